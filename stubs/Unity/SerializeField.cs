@@ -1,0 +1,6 @@
+// Stand-in for the Unity engine (UnityEngine): see README.md, "Stand-ins".
+namespace UnityEngine
+{
+    [System.AttributeUsage(System.AttributeTargets.Field)]
+    public class SerializeField : System.Attribute { }
+}
