@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using BPProtocol;
 using Facebook.Unity;
-using TeamUtility.IO;
 using UnityEngine;
 using ElneFen.Logic;
 using BPProtocol.Utility;
@@ -117,7 +116,7 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 		// to the default case, which sends the player to login.
 		OnFailed(errorType);
 			break;
-		case RequestErrorType.sessionKeyInvalid:
+		case RequestErrorType.InvalidSessionKey:
 			string textTitle = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.stage.bonus.notice");
 			string textMessage = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("error.message.sessionkeyinvalid");
 			string buttonOK = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.ui.ok");
@@ -310,7 +309,7 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 		// Otherwise the login is forced to a plain Default guest login, with no stale token.
 		if(!TMonoSingleton<SPASSNSManager>.Instance.IsLogin || null == ClientDataManager.Instance.PlatformInfo.Payload)
 		{
-			ClientDataManager.Instance.PlatformInfo.PlatformType = PlatformType.Default;
+			ClientDataManager.Instance.PlatformInfo.PlatformType = PlatformType.kGuest;
 			ClientDataManager.Instance.PlatformInfo.Payload = null;
 		}
 
@@ -326,7 +325,7 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 			// The server answered as a guest account while the device still holds a social
 			// session. The social session is logged out and local data deleted, so the two
 			// identities are not mixed; IsGuestFacebookLogin records that this happened.
-			if(loginResultMessage.Platform == PlatformType.Default && TMonoSingleton<SPASSNSManager>.Instance.IsLogin)
+			if(loginResultMessage.Platform == PlatformType.kGuest && TMonoSingleton<SPASSNSManager>.Instance.IsLogin)
 			{
 				TMonoSingleton<SPASSNSManager>.Instance.LogOut(false);
 				ClientDataManager.Instance.DeleteClientData();
@@ -481,7 +480,7 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 				Action okAction = delegate {
 
 					string loginType = string.Empty;
-					if (ClientDataManager.Instance.PlatformInfo.PlatformType == PlatformType.Facebook)
+					if (ClientDataManager.Instance.PlatformInfo.PlatformType == PlatformType.kFacebook)
 					{
 						loginType = "Facebook";
 					}
@@ -534,7 +533,7 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 		FacebookInfo fbInfo = new FacebookInfo();
 		fbInfo.FBID = fbID;
 		fbInfo.AccessToken = accessToken;
-		ClientDataManager.Instance.PlatformInfo.PlatformType = PlatformType.Facebook;
+		ClientDataManager.Instance.PlatformInfo.PlatformType = PlatformType.kFacebook;
 		ClientDataManager.Instance.PlatformInfo.Payload = fbInfo.Encode();
 	}
 
@@ -768,7 +767,7 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 	/// star rate is updated. itemList is iterated without a null check on success, so a caller that
 	/// uses its default must not reach that path.
 	/// </summary>
-	public void SendStageEnter(int stageNum, PlayType playType = PlayType.Story, List<ItemInfo> itemList = null, Action stageEnterSuccess = null, Action<string, string> stageEnterFail = null)
+	public void SendStageEnter(int stageNum, PlayType playType = PlayType.StageTypeNormal, List<ItemInfo> itemList = null, Action stageEnterSuccess = null, Action<string, string> stageEnterFail = null)
 	{
 		if (IsDeveleopment)
 		{
@@ -791,7 +790,7 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 			}
 			ClientDataManager.Instance.ClearUsedItemInfo();
 
-			if (playType == PlayType.Story &&  TMonoSingleton<StageMapManager>.Instance != null )
+			if (playType == PlayType.StageTypeNormal &&  TMonoSingleton<StageMapManager>.Instance != null )
 			{
 				TMonoSingleton<StageMapManager>.Instance.UpdateCurrentBonusStageStarRate(stageNum, true);
 			}
@@ -811,7 +810,7 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 	/// tiers and the star rate. The request still goes out on a failed run, so used items are
 	/// consumed on the server either way.
 	/// </summary>
-	public void SendStageClear(int stageNum, int Score, int inMove, int remainMove, int skillUseCount, bool isClear, List<ItemInfo> usedItemList, PlayType playType = PlayType.Story, System.Action stageClearRequestSuccess = null, System.Action<string, string> stageClearRequestFail = null)
+	public void SendStageClear(int stageNum, int Score, int inMove, int remainMove, int skillUseCount, bool isClear, List<ItemInfo> usedItemList, PlayType playType = PlayType.StageTypeNormal, System.Action stageClearRequestSuccess = null, System.Action<string, string> stageClearRequestFail = null)
 	{
 		if (IsDeveleopment)
 		{
@@ -841,12 +840,14 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 			if(isClear)
 			{
 
-				if (playType == PlayType.Seasonal)
+				if (playType == PlayType.StageTypeBonus)
 				{
 					List<StageClearRewardInfo> stageClearRewardInfoList = stageClearResultMessage.RewardInfos;
 					// Assumes a StageClearInfos entry already exists for this seasonal stage; Find
 					// returns null otherwise.
-					ClientDataManager.Instance.StageClearInfos.Find(x => x.PlayType == playType && x.Stage == stageNum).ReceivedRewardTier = stageClearResultMessage.ReceivedRewardTier;
+					StageClearInfo stageClearInfo = ClientDataManager.Instance.StageClearInfos.Find(x => x.PlayType == playType && x.Stage == stageNum);
+					int beforeRewardTier = stageClearInfo.ReceivedRewardTier;
+					stageClearInfo.ReceivedRewardTier = stageClearResultMessage.ReceivedRewardTier;
 
 					if( null != stageClearRewardInfoList )
 					{
@@ -855,11 +856,24 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 							ClientDataManager.Instance.GiveReward(stageClearRewardInfoList[i].RewardResult);
 						}
 					}
-					
+
+					// The rewards of the newly received star tiers are shown on the map, by the
+					// reward popup, before the next stage popup.
+					List<RewardInfo> eventRewardInfoList = new List<RewardInfo>();
+					BonusStageData bonusStageData = TMonoSingleton<LogicDataManager>.Instance.BonusStageDataStorage.BonusStageDataDict[stageNum];
+					for (int tier = beforeRewardTier + 1; tier <= stageClearResultMessage.ReceivedRewardTier; tier++)
+					{
+						RewardData rewardData = bonusStageData.rewardDatas[tier];
+						eventRewardInfoList.Add(new RewardInfo { RewardType = (RewardType)rewardData.RewardType, TypeID = rewardData.RewardId, Amount = rewardData.RewardAmount });
+					}
+					if (eventRewardInfoList.Count > 0)
+					{
+						ClientDataManager.Instance.GetEventRewardInfoList = eventRewardInfoList;
+					}
 				}
 				// Runs the star-rate update for any play type whenever a stage map is present; the
 				// inner check still guards Story when none is loaded.
-				if(playType == PlayType.Story || TMonoSingleton<StageMapManager>.Instance != null)
+				if(playType == PlayType.StageTypeNormal || TMonoSingleton<StageMapManager>.Instance != null)
 				{
 					if( TMonoSingleton<StageMapManager>.Instance != null )
 					{

@@ -91,7 +91,7 @@ public class BonusStageIcon : MonoBehaviour
         // UI Check
         if (isOpened == true)
         {
-            int starTier = ClientDataManager.Instance.GetStarTier(PlayType.Bonus, this.m_bonusStageNum);
+            int starTier = ClientDataManager.Instance.GetStarTier(PlayType.StageTypeBonus, this.m_bonusStageNum);
             m_bonusStageAnimator.Play(AnimatorHash.Idle);
             m_starRateBack.gameObject.SetActive(starTier > 0);
 

@@ -100,7 +100,7 @@ public class CanvasEvents : MonoBehaviour {
 
         // An empty tile acts as an eraser, so its layer follows whichever layer toggle is on, with
         // under-layer checked first.
-        if(StageEditorManager.Instance.CurrrentTileInfo.kind == (int)TileKind.Empty) {
+        if(StageEditorManager.Instance.CurrrentTileInfo.kind == (int)TileKind.none) {
             if(StageEditorManager.Instance.StageMain.IsUnderOn) {
                 panelType = EditorPanelType.kUnderLayMainPanel;
             }

@@ -739,7 +739,7 @@ public class ClientDataManager
         ///  <param name="sList">점수 정보</param>
         private void createMyScoreInfo(int stageNum, List<ScoreInfo> sList)
         {
-            int myScore = GetBestScore(PlayType.kClassic, stageNum);
+            int myScore = GetBestScore(PlayType.StageTypeNormal, stageNum);
             ScoreInfo myScoreInfo = new ScoreInfo();
             if (myScore > 0)
             {
@@ -825,7 +825,7 @@ public class ClientDataManager
 
                 if (_myScoreInfo != null)
                 {
-                    _myScoreInfo.Score = GetBestScore(PlayType.kClassic, stageNum);
+                    _myScoreInfo.Score = GetBestScore(PlayType.StageTypeNormal, stageNum);
                 }
                 else
                 {
@@ -1603,7 +1603,7 @@ public class ClientDataManager
             StarScore.Value += starRate;
 
             // 보스전인 경우 받을수 있는 보상을 모두 받도록 해 준다.
-            if (stageType == PlayType.kBoss)
+            if (stageType == PlayType.StageTypeBonus)
             {
                 // A boss stage marks every reward tier up to its star rate as received on the
                 // first clear, so those tiers are never offered again.
@@ -1662,18 +1662,18 @@ public class ClientDataManager
         { 
             StageSpec stageSpec = null;
 
-            if (stageType == PlayType.kClassic)
+            if (stageType == PlayType.StageTypeNormal)
             {
                 stageSpec = TMonoSingleton<StageManager>.Instance.GetStageSpec(stageNum);
             }
-            else if (stageType == PlayType.kBoss)
+            else if (stageType == PlayType.StageTypeBonus)
             {
                 stageSpec = TMonoSingleton<BonusStageManager>.Instance.GetStageSpec(stageNum);
             }
 
             // Tiers are checked from highest to lowest against the spec thresholds. A score below
-            // Star1Score gives 0 stars even on a cleared stage. Play types other than kClassic and
-            // kBoss find no spec.
+            // Star1Score gives 0 stars even on a cleared stage. Play types other than StageTypeNormal
+            // and StageTypeBonus find no spec.
             if (stageClearInfo.Score >= stageSpec.Star3Score)
             {
                 starTire = 3;

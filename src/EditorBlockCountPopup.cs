@@ -34,7 +34,7 @@ public class EditorBlockCountPopup : MonoBehaviour {
                 // The lists are row-major, so the cell at (x, y) is at index y * Col + x; with Col
                 // 9, (2, 3) is index 29.
                 TileButton button = m_stageMain.MainTileButtonList[y * m_stageMain.Col + x];
-                if(button.m_tileInfo.kind == (int)TileKind.Empty) continue;
+                if(button.m_tileInfo.kind == (int)TileKind.none) continue;
                 Sprite buttonSprite = button.m_tileView.m_baseSpriteRenderer.sprite;
                 if(spriteDic.ContainsKey(buttonSprite)) {
                     spriteDic[buttonSprite] += 1;
@@ -48,7 +48,7 @@ public class EditorBlockCountPopup : MonoBehaviour {
         for(int y = 0; y < m_stageMain.Row; y++) {
             for(int x = 0; x < m_stageMain.Col; x++) {
                 TileButton button = m_stageMain.OverTileButtonList[y * m_stageMain.Col + x];
-                if(button.m_tileInfo.kind == (int)TileKind.Empty) continue;
+                if(button.m_tileInfo.kind == (int)TileKind.none) continue;
                 Sprite buttonSprite = button.m_tileView.m_baseSpriteRenderer.sprite;
                 if(spriteDic.ContainsKey(buttonSprite)) {
                     spriteDic[buttonSprite] += 1;
@@ -62,7 +62,7 @@ public class EditorBlockCountPopup : MonoBehaviour {
         for(int y = 0; y < m_stageMain.Row; y++) {
             for(int x = 0; x < m_stageMain.Col; x++) {
                 TileButton button = m_stageMain.UnderTileBUttonList[y * m_stageMain.Col + x];
-                if(button.m_tileInfo.kind == (int)TileKind.Empty) continue;
+                if(button.m_tileInfo.kind == (int)TileKind.none) continue;
                 Sprite buttonSprite = button.m_tileView.m_baseSpriteRenderer.sprite;
                 if(spriteDic.ContainsKey(buttonSprite)) {
                     spriteDic[buttonSprite] += 1;

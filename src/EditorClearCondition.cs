@@ -67,7 +67,7 @@ public class EditorClearCondition : MonoBehaviour {
         bool isClearCondition = false;
 
         for(int i = 0; i < m_kConditionMaxNum; i++) {
-            if(m_buttons[i].m_tileInfo.kind != (int)TileKind.Empty) {
+            if(m_buttons[i].m_tileInfo.kind != (int)TileKind.none) {
                 // Non-numeric text makes int.Parse throw.
                 if(int.Parse(m_inputfields[i].text) != 0) {
                     sSpec.AddClearCondition((TileKind)m_buttons[i].m_tileInfo.kind, (TileColorInfo)m_buttons[i].m_tileInfo.color, int.Parse(m_inputfields[i].text));

@@ -81,7 +81,7 @@ public class EditorLineBlockPopUp : MonoBehaviour {
             int unValidValue = 0;
             if(colList != null) {
                 for(int i = 0; i < colList.Count; i++) {
-                    if(m_nextBlockList[colList[i] + unValidValue].m_tileInfo.kind == (int)TileKind.Empty) {
+                    if(m_nextBlockList[colList[i] + unValidValue].m_tileInfo.kind == (int)TileKind.none) {
                         unValidValue++;
                         i--;
                     }
@@ -135,7 +135,7 @@ public class EditorLineBlockPopUp : MonoBehaviour {
         // allowed, the column has no entry.
         bool check = false;
         for(int i = 0; i < m_kItemMaxNum; i++) {
-            if(m_toggleList[i].isOn == false && m_nextBlockList[i].m_tileInfo.kind != (int)TileKind.Empty) {
+            if(m_toggleList[i].isOn == false && m_nextBlockList[i].m_tileInfo.kind != (int)TileKind.none) {
                 check = true;
                 break;
             }
@@ -154,7 +154,7 @@ public class EditorLineBlockPopUp : MonoBehaviour {
             // Stores positions counted over non-empty blocks only, matching how Open reads them
             // back.
             for(int i=0; i<m_kItemMaxNum; i++) {
-                if(StageEditorManager.Instance.NextBlockPanel.NextBlockList[i].m_tileInfo.kind != (int)TileKind.Empty) {
+                if(StageEditorManager.Instance.NextBlockPanel.NextBlockList[i].m_tileInfo.kind != (int)TileKind.none) {
                     if(m_toggleList[i].isOn) {
                         lineList.Add(checkNext);
                     }

@@ -83,7 +83,7 @@ public class EditorNextBlockPanel : MonoBehaviour
         bool isSave = false;
         for (int i = 0; i < m_kListMaxNum; i++ )
         {
-            if(m_nextBlockList[i].m_tileInfo.kind != (int)TileKind.kNone )
+            if(m_nextBlockList[i].m_tileInfo.kind != (int)TileKind.none )
             {
                 m_nextBlockList[i].m_tileInfo.probability = int.Parse(m_inputFieldList[i].text);
                 sSpec.SpawnableTileInfos.Add(m_nextBlockList[i].m_tileInfo);

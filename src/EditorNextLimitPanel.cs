@@ -73,7 +73,7 @@ public class EditorNextLimitPanel : MonoBehaviour
         {
             m_nextBlockBaseImageList[vIndex].sprite = tButton.m_tileView.m_baseSpriteRenderer.sprite;
             m_nextBlockOverlayImageList[vIndex].sprite = tButton.m_tileView.m_overlaySpriteRenderer.sprite;
-			if( tButton.m_tileInfo.kind == (int)TileKind.kNone )
+			if( tButton.m_tileInfo.kind == (int)TileKind.none )
 			{
 				m_inputMaxInBoardList[vIndex].text = "0";
 				m_inputMaxInStageList[vIndex].text = "0";
@@ -110,7 +110,7 @@ public class EditorNextLimitPanel : MonoBehaviour
 
         for (int i=0; i<m_kListMaxNum; i++)
         {	
-            if (m_nextBlockList[i].m_tileInfo.kind != (int)TileKind.kNone)
+            if (m_nextBlockList[i].m_tileInfo.kind != (int)TileKind.none)
             {
                 maxinboard = byte.Parse(m_inputMaxInBoardList[i].text);
                 maxinstage = byte.Parse(m_inputMaxInStageList[i].text);

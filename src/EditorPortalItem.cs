@@ -28,14 +28,14 @@ public class EditorPortalItem : MonoBehaviour
     public void OnClickItem()
     {
         // Clicks alternate in then out, driven by the manager's IsInPortal flag.
-        ProtoBufClientData.Portal.Type vType = TMonoSingleton<StageEditorPortalManager>.Instance.IsInPortal ? ProtoBufClientData.Portal.Type.kIn : ProtoBufClientData.Portal.Type.kOut;
+        ProtoBufClientData.Portal.Type vType = TMonoSingleton<StageEditorPortalManager>.Instance.IsInPortal ? ProtoBufClientData.Portal.Type.In : ProtoBufClientData.Portal.Type.Out;
 
         int vRet = TMonoSingleton<StageEditorPortalManager>.Instance.AddPortal(m_row, m_col, vType);
 		// -1 from AddPortal means no portal was placed, so the flag is left unchanged.
 		if (vRet == -1)
 			return;
 
-        if (vType == ProtoBufClientData.Portal.Type.kOut)
+        if (vType == ProtoBufClientData.Portal.Type.Out)
         {
             TMonoSingleton<StageEditorManager>.Instance.SetPortalWarnning("IN", false);
             StartCoroutine(TMonoSingleton<StageEditorManager>.Instance.StageMain.ActivePortal(false));
@@ -54,9 +54,9 @@ public class EditorPortalItem : MonoBehaviour
         TMonoSingleton<StageEditorPortalManager>.Instance.IsInPortal = !TMonoSingleton<StageEditorPortalManager>.Instance.IsInPortal;
 
     }
-    public void SetPortalInfo(int row, int col, int portalID = -1, ProtoBufClientData.Portal.Type pType = ProtoBufClientData.Portal.Type.kIn)
+    public void SetPortalInfo(int row, int col, int portalID = -1, ProtoBufClientData.Portal.Type pType = ProtoBufClientData.Portal.Type.In)
     {
-        if (pType == ProtoBufClientData.Portal.Type.kIn)
+        if (pType == ProtoBufClientData.Portal.Type.In)
         {
             m_InId = portalID;
         }
@@ -78,7 +78,7 @@ public class EditorPortalItem : MonoBehaviour
     /// </summary>
     public void SetPortalImage(ProtoBufClientData.Portal.Type pType)
     {
-        if (pType == ProtoBufClientData.Portal.Type.kIn)
+        if (pType == ProtoBufClientData.Portal.Type.In)
         {
             m_imgIn.color = TMonoSingleton<StageEditorPortalManager>.Instance.GetPortalColor(m_InId);
             m_imgIn.gameObject.SetActive(true);
@@ -92,7 +92,7 @@ public class EditorPortalItem : MonoBehaviour
 
     public void DisableItem(ProtoBufClientData.Portal.Type pType)
     {
-        if (pType == ProtoBufClientData.Portal.Type.kIn)
+        if (pType == ProtoBufClientData.Portal.Type.In)
         {
             m_imgIn.gameObject.SetActive(false);
             m_InId = -1;

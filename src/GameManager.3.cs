@@ -3,6 +3,7 @@ using Facebook.MiniJSON;
 using Facebook.Unity;
 using ProtoBuf;
 using PelbeLor.Library;
+using BPProtocol;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -655,7 +656,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
                     PlayCharacterAnimation(AnimatorHash.Use);
                     EffectManager.Instance.ShowEffect(EffectType.SkillUseBackgroundEffect);
                     SoundManager.Instance.PlayFX(SoundType.UISkillUsed);
-                    StartCoroutine(SkillMatchProcess(activateSkill, tileList, SkillUseDelay));
+                    StartCoroutine(SkillMatchProcess(activateSkill, tileList, SkillUseDelay, 0));
                 }
 
             }
@@ -678,7 +679,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
                     PlayCharacterAnimation(AnimatorHash.Use);
                     EffectManager.Instance.ShowEffect(EffectType.SkillUseBackgroundEffect);
                     SoundManager.Instance.PlayFX(SoundType.UISkillUsed);
-                    StartCoroutine(SkillMatchProcess(activateSkill, wrapperList, SkillUseDelay));
+                    StartCoroutine(SkillMatchProcess(activateSkill, wrapperList, SkillUseDelay, 0));
                 }
             }
             else if (activateSkill.Target() == AffectTo.Etc)
@@ -712,7 +713,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 
                     EffectManager.Instance.ShowEffect(EffectType.SkillUseBackgroundEffect);
                     SoundManager.Instance.PlayFX(SoundType.UISkillUsed);
-                    StartCoroutine(SkillMatchProcess(activateSkill.IsDestroySkill(), tileList, wrapperList, underlayList, SkillUseDelay));
+                    StartCoroutine(SkillMatchProcess(activateSkill.IsDestroySkill(), tileList, wrapperList, underlayList, SkillUseDelay, 0));
                 }
             }
 
@@ -764,7 +765,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
                     PlayCharacterAnimation(AnimatorHash.Use);
                     EffectManager.Instance.ShowEffect(EffectType.SkillUseBackgroundEffect);
                     SoundManager.Instance.PlayFX(SoundType.UISkillUsed);
-                    yield return StartCoroutine(SkillMatchProcess(currentSkill, tileList, SkillUseDelay));
+                    yield return StartCoroutine(SkillMatchProcess(currentSkill, tileList, SkillUseDelay, 0));
                 }
             }
             else if (currentSkill.Target() == AffectTo.TileWrapper)
@@ -779,7 +780,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
                     PlayCharacterAnimation(AnimatorHash.Use);
                     EffectManager.Instance.ShowEffect(EffectType.SkillUseBackgroundEffect);
                     SoundManager.Instance.PlayFX(SoundType.UISkillUsed);
-                    yield return StartCoroutine(SkillMatchProcess(currentSkill, wrapperList, SkillUseDelay));
+                    yield return StartCoroutine(SkillMatchProcess(currentSkill, wrapperList, SkillUseDelay, 0));
                 }
             }
             else if (currentSkill.Target() == AffectTo.Etc)
@@ -803,7 +804,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 
                     EffectManager.Instance.ShowEffect(EffectType.SkillUseBackgroundEffect);
                     SoundManager.Instance.PlayFX(SoundType.UISkillUsed);
-                    StartCoroutine(SkillMatchProcess(currentSkill.IsDestroySkill(), tileList, wrapperList, underlayList, SkillUseDelay));
+                    StartCoroutine(SkillMatchProcess(currentSkill.IsDestroySkill(), tileList, wrapperList, underlayList, SkillUseDelay, 0));
                 }
             }
         }
@@ -828,11 +829,11 @@ public partial class GameManager : TMonoSingleton<GameManager>
 
     public void InitializeData(PlayType stageType, int stageNum)
     {
-        if( stageType == PlayType.Stage )
+        if( stageType == PlayType.StageTypeNormal )
         {
             m_currentStageSpec = StageManager.Instance.GetStageSpec(stageNum);
         }
-        else if( stageType == PlayType.Bonus )
+        else if( stageType == PlayType.StageTypeBonus )
         {
             m_currentStageSpec = BonusStageManager.Instance.GetStageSpec(stageNum);
         }
@@ -999,7 +1000,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
             // with worldPositionStays false.
             Vector3 pos = TileUtility.RowColumnToPosition(CurrentStageRow, CurrentStageColumn, CurrentStageWidth, CurrentStageHeight, portal.Row, portal.Column);
 
-            if (portal.PortalType == Portal.Type.Input)
+            if (portal.PortalType == ProtoBufClientData.Portal.Type.In)
             {
 				portalObject = Instantiate(Resources.Load<GameObject>("Prefabs/PortalIN"));
                 portalObject.transform.SetParent(m_tileBoardPivotAnimator.transform, false );

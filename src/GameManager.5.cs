@@ -490,6 +490,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
             // runs. The count passed in is taken from the final matchedTiles list.
             Tile itemTile = m_tileBoard.CreateItem(selectedTile, ValidTileCountInList(matchedTiles));
             m_tileBoardView.CreateItem(itemTile, itemTile.m_colorInfo);
+            MissionManager.Instance.AddSpecialBlockCreationCount(itemTile.m_kind, 1);
         }
 
         // Tiles are moved down first and new tiles are spawned after. The view drops existing

@@ -355,13 +355,13 @@ public partial class GameManager : PelbeLor.Library.TMonoSingleton<GameManager>
 
         if (ClientDataManager.Instance.CurrentCharacter != null)
         {
-            ClientDataManager.Instance.CurrentCharacter.MatchProgress(tile.m_prevKind, tile.m_prevColorInfo);
+            ClientDataManager.Instance.CurrentCharacter.MatchProgress(tile.m_prevKind, tile.m_prevColorInfo, 1);
         }
 
         if (affectToClearCondition == true)
         {
             // 클리어 조건에도 반영 해 줌.
-            m_clearConditionChecker.AddMatchedTile(tile.m_prevKind, tile.m_prevColorInfo);
+            m_clearConditionChecker.AddMatchedTile(tile.m_prevKind, tile.m_prevColorInfo, 1);
 
             UIGame uiGame = (UIGame)UIManager.Instance.GetUI(UIType.kGame);
             if (uiGame != null)

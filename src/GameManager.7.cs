@@ -251,7 +251,7 @@ public partial class GameManager : PelbeLor.Library.TMonoSingleton<GameManager>
 		// with zero stars.
 		ClientDataManager.Instance.SetStageClearInfo(PelbeLor.Library.TMonoSingleton<StageManager>.Instance.CurrentStageType, PelbeLor.Library.TMonoSingleton<StageManager>.Instance.CurrentStageNum, CurrentScore, m_currentStarRate);
 
-        if (PelbeLor.Library.TMonoSingleton<StageManager>.Instance.CurrentStageType == PlayType.PlayType_Current)
+        if (PelbeLor.Library.TMonoSingleton<StageManager>.Instance.CurrentStageType == PlayType.StageTypeNormal)
         {
 			if (PelbeLor.Library.TMonoSingleton<StageManager>.Instance.CurrentStageNum == 1)
             {
@@ -329,8 +329,8 @@ public partial class GameManager : PelbeLor.Library.TMonoSingleton<GameManager>
 
 			Action addMove = () =>
 			{
-				// Every time bomb gains 5 counts each time extra moves are taken.
-				AddCountToAllTimeBomb(5);
+				// Every time bomb below 5 gains 5 counts each time extra moves are taken.
+				AddCountToAllTimeBomb(5, null);
 
 				m_addMoveCount++; // 광고보고 이동수를 추가한 횟수.
 
@@ -442,7 +442,7 @@ public partial class GameManager : PelbeLor.Library.TMonoSingleton<GameManager>
 			m_currentUsedMoveCountForServer,
 			m_remainMovesForAnalytics,
 			m_currentSkillUseCountForServer,
-			isCleared: true,
+			isClear: true,
 			ClientDataManager.Instance.UsedItemInfoList,
             PelbeLor.Library.TMonoSingleton<StageManager>.Instance.CurrentStageType,
 			() =>
@@ -500,7 +500,7 @@ public partial class GameManager : PelbeLor.Library.TMonoSingleton<GameManager>
 			m_currentUsedMoveCountForServer,
 			m_clearConditionChecker.m_remainMoves,
 			m_currentSkillUseCountForServer,
-			isCleared: false,
+			isClear: false,
 			ClientDataManager.Instance.UsedItemInfoList,            
             PelbeLor.Library.TMonoSingleton<StageManager>.Instance.CurrentStageType,
 			() =>

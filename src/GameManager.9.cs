@@ -3,7 +3,6 @@ using UnityEngine;
 using ElneFen.Logic;
 using BPProtocol;
 using ElneFen.Data;
-using Data.Stage;
 using DG.Tweening;
 using LogicDataManager_ = PelbeLor.Library.TMonoSingleton<LogicDataManager>;
 using UIManager_ = PelbeLor.Library.TMonoSingleton<UIManager>;

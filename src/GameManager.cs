@@ -2,14 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ElneFen.ConstantStrings;
 using ElneFen.Logic;
 using DG.Tweening;
 using ProtoBufClientData;
 using PelbeLor.Library;
 using UnityEngine;
 using UnityEngine.UI;
-using Star = ElneFen.Logic.Star;
 
 public partial class GameManager : TMonoSingleton<GameManager>
 {	
@@ -83,35 +81,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
     private GameState m_gameState;
     public ClearConditionChecker m_clearConditionChecker;
     private StageSpec m_currentStageSpec;
-    public StageSpec CurrentStage
-    {
-        get
-        {
-            return m_currentStageSpec;
-        }
-    }
     private ElneFen.Logic.GameConstantsData m_gameConstData;
-
-    public int CurrentStageRow {
-        get {
-            return m_currentStageSpec.StageRowToIndex;
-        }
-    }
-    public int CurrentStageColumn {
-        get {
-            return m_currentStageSpec.StageColumnToIndex;
-        }
-    }
-    public int CurrentStageWidth {
-        get {
-            return m_currentStageSpec.StageWidthToIndex;
-        }
-    }
-    public int CurrentStageHeight {
-        get {
-            return m_currentStageSpec.StageHeightToIndex;
-        }
-    }
     
     // Managers
     public TileBoard m_tileBoard;
@@ -154,12 +124,6 @@ public partial class GameManager : TMonoSingleton<GameManager>
 	
 	// Tile board initialize retry prob
 	private TileSpawnChecker m_tileSpawnChecker;
-    public TileSpawnChecker TileSpawnChecker {
-        get
-        {
-            return m_tileSpawnChecker;
-        }
-    }
     public Dictionary<int, MultiTile> m_multiTileDict = new Dictionary<int, MultiTile>();
 
     // AddMove

@@ -239,7 +239,7 @@ public class IAPManager : TMonoSingleton<IAPManager>, IStoreListener
 	{
 		checkAndPurchaseRequest(delegate
 		{
-			TMonoSingleton<UIManager>.Instance.OnLoadingActive(active: true);
+			TMonoSingleton<UIManager>.Instance.OnLoadingActive(isActive: true);
 			IAPData data = TMonoSingleton<LogicDataManager>.Instance.IAPDataStorage.IAPDataDict[iapDataId];
 			IAPReadyRequest iapReadyRequest = new IAPReadyRequest();
 			iapReadyRequest.IapID = iapDataId;
@@ -265,19 +265,19 @@ public class IAPManager : TMonoSingleton<IAPManager>, IStoreListener
 						RequestIAPValidation(iAPValidationRequest, delegate(string validationError, RewardResultInfo rewardResult)
 						{
 							taskDone(validationError, rewardResult);
-							TMonoSingleton<UIManager>.Instance.OnLoadingActive(active: false);
+							TMonoSingleton<UIManager>.Instance.OnLoadingActive(isActive: false);
 						});
 					}
 					else
 					{
 						taskDone(purchaseError, null);
-						TMonoSingleton<UIManager>.Instance.OnLoadingActive(active: false);
+						TMonoSingleton<UIManager>.Instance.OnLoadingActive(isActive: false);
 					}
 				});
 			}, delegate(RequestErrorType readyError)
 			{
 				taskDone(readyError.ToString(), null);
-				TMonoSingleton<UIManager>.Instance.OnLoadingActive(active: false);
+				TMonoSingleton<UIManager>.Instance.OnLoadingActive(isActive: false);
 			});
 		});
 	}

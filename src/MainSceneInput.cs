@@ -1,5 +1,4 @@
 using UnityEngine;
-using SACodelessResource;
 using BPProtocol;
 using PelbeLor.Library;
 using DG.Tweening;
@@ -174,7 +173,7 @@ public class MainSceneInput : MonoBehaviour
 				// 단순히 스테이지 프로필띄우기
 				if(StageManager.Instance.TotalStages >= m_currentStageNum)
 				{
-					StageManager.Instance.SetCurrentStageNum(PlayType.PlayNormal, m_currentStageNum);
+					StageManager.Instance.SetCurrentStageNum(PlayType.StageTypeNormal, m_currentStageNum);
 					ClientDataManager.Instance.CurrentPlayingStage = m_currentStageNum;
 					UIManager.Instance.Open(UIType.kStagePopup);
 					SoundManager.Instance.PlayFX(SoundType.UIButtonTouched);
@@ -191,7 +190,7 @@ public class MainSceneInput : MonoBehaviour
 			}
 			else if(m_currentBonusStageNum != 0 && m_currentBonusStageNum == GetBonusStageCollierNumber())
 			{
-				StageManager.Instance.SetCurrentStageNum(PlayType.BonusStage, m_currentBonusStageNum);
+				StageManager.Instance.SetCurrentStageNum(PlayType.StageTypeBonus, m_currentBonusStageNum);
 				UIReward uiScript = (UIReward)UIManager.Instance.GetUI(UIType.kReward);
 				if(uiScript != null)
 				{

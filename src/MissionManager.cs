@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using ElneFen.Data;
 using ElneFen.Logic;
 using BPProtocol;
-using DataExportedData;
-using PelbeLor.Library.Utility;
 using UnityEngine;
 using LogicDataManager_ = PelbeLor.Library.TMonoSingleton<LogicDataManager>;
 

@@ -236,15 +236,15 @@ public class NetworkManager : TMonoSingleton<NetworkManager> {
 					(requestResult) => {
 						if ((int)requestResult.ErrorType == 1000001) {	// 1000001 is success error type
 							if (TMonoSingleton<MissionManager>.Instance != null
-								&& result.UpdateInfo != null) {
-								if (result.UpdateInfo.MissionList != null) {
-									foreach (var mission in result.UpdateInfo.MissionList) {
+								&& requestResult.UpdateInfo != null) {
+								if (requestResult.UpdateInfo.MissionList != null) {
+									foreach (var mission in requestResult.UpdateInfo.MissionList) {
 										TMonoSingleton<MissionManager>.Instance.UpdateProgress(
 											mission.MissionID, mission.Count, mission.IsClear); 
 									}
 								}
-								if (result.UpdateInfo.AchivementList != null) {
-									foreach (var achivement in result.UpdateInfo.AchivementList) {
+								if (requestResult.UpdateInfo.AchivementList != null) {
+									foreach (var achivement in requestResult.UpdateInfo.AchivementList) {
 										TMonoSingleton<AchievementManager>.Instance.UpdateProgress(
 											achivement.AchievementID, achivement.Count, achivement.IsClear); 
 									}

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ElneFen.Data;
-using Data.Tile;
 using UIManager_ = PelbeLor.Library.TMonoSingleton<UIManager>;
 
 /// <summary>

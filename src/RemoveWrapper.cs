@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ElneFen.Data;
-using Data.Tile;
 using UiManager_ = PelbeLor.Library.TMonoSingleton<UIManager>;
 
 /// <summary>

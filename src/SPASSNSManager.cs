@@ -7,8 +7,6 @@ using Facebook.MiniJSON;
 using System.Linq;
 using BPProtocol;
 
-using Proto = ProtoBufClientData;
-
 /// <summary>
 /// Self-registering singleton: Awake runs Initialize, which resets the login-loaded flag and starts
 /// SDK initialisation.

@@ -124,7 +124,7 @@ public class SceneMaster : MonoBehaviour
 	{
 		AssetBundleDownLoader downloader = TMonoSingleton<AssetBundleDownLoader>.Create();
 		downloader.ClearLoadedBundles();
-		if (EditorSettingScript.BundleOption == BundleSettingType.kServer)
+		if (EditorSettingScript.BundleOption == EditorSettingScript.AssetBundle.Server)
 		{
 			downloader.SetURL(NetworkConfig.AssetBundleDownloadPath, NetworkConfig.AssetBundleDownloadSecondPath);
 		}
@@ -157,7 +157,7 @@ public class SceneMaster : MonoBehaviour
 		TMonoSingleton<UIManager>.Instance.OnLoadingActive(false, false);
 		UIMessagePopUp uimessagePopUp = TMonoSingleton<UIManager>.Instance.Open(UIType.kMessagePopUp, 0) as UIMessagePopUp;
 		UIMessagePopUp uimessagePopUp2 = uimessagePopUp;
-		MessagePopupType messageType = data.messageType;
+		BPMessageType messageType = data.messageType;
 		string title = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.stage.bonus.notice");
 		string message = data.message;
 		string okayButtonString = data.okayButtonString;
@@ -250,7 +250,7 @@ public class SceneMaster : MonoBehaviour
 
 	private List<EventPopupData> getShowingPopupDataList()
 	{
-		Dictionary<int, EventPopupData> eventPopupData = TMonoSingleton<LogicDataManager>.Instance.NoticePopupDataStorage.EventPopupData;
+		Dictionary<int, EventPopupData> eventPopupData = TMonoSingleton<LogicDataManager>.Instance.EventPopupDataStorage.EventPopupData;
 		List<EventPopupData> list = new List<EventPopupData>();
 		foreach (EventPopupData eventPopupData2 in eventPopupData.Values)
 		{

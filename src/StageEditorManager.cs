@@ -13,7 +13,7 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
 {
     #region Field & Property
 
-    private PlayType m_currentStageType = PlayType.Normal;
+    private PlayType m_currentStageType = PlayType.StageTypeNormal;
 
     public PlayType CurrentStageType { get { return m_currentStageType; } }
 
@@ -217,7 +217,7 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
         m_errorSound = GameObject.Find("ErrorSound").GetComponent<AudioSource>();
 
         m_currentStageNum = PlayerPrefs.GetInt(m_kCurrentEditorStageKey, 1);
-        m_currentStageType = (PlayType)PlayerPrefs.GetInt(m_kCurrentEditorStageType, (int)PlayType.Normal);
+        m_currentStageType = (PlayType)PlayerPrefs.GetInt(m_kCurrentEditorStageType, (int)PlayType.StageTypeNormal);
         m_inputFieldNavi = GameObject.Find("StageEditorMain").GetComponent<InputFieldNavigation>();
 
         m_canvasTrnas = GameObject.Find("Canvas").transform;
@@ -513,13 +513,13 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
         // 노말 스테이지
         for (int i = 1; i <= EditorStageDataManager.Instance.TotalStages; i++)
         {
-            addStageList(PlayType.Normal);
+            addStageList(PlayType.StageTypeNormal);
         }
 
         // 보너스 스테이지
         for (int i = 0; i < EditorStageDataManager.Instance.BonusStageSpecList.Count; i++)
         {
-            addStageList(PlayType.Bonus);
+            addStageList(PlayType.StageTypeBonus);
         }
 
         // 이벤트 스테이지
@@ -535,7 +535,7 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
         m_currentStageNum = PlayerPrefs.GetInt(m_kCurrentEditorStageKey, 1);
 
         // 현재 선택된 스테이지 타입 할당
-        SetCurrentStageType((PlayType)PlayerPrefs.GetInt(m_kCurrentEditorStageType, (int)(PlayType.Normal)));
+        SetCurrentStageType((PlayType)PlayerPrefs.GetInt(m_kCurrentEditorStageType, (int)(PlayType.StageTypeNormal)));
 
         m_currentStageSpec = EditorStageDataManager.Instance.GetStageSpec(m_currentStageNum, m_currentStageType);
 
@@ -548,20 +548,20 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
         ChangeStage(m_currentStageNum);
     }
 
-    void addStageList(PlayType sType = PlayType.Normal)
+    void addStageList(PlayType sType = PlayType.StageTypeNormal)
     {
 
         List<StageEditorStageToggle> toggleList = null;
         Transform listContentTrans = null;
         ToggleGroup group = null;
 
-        if (sType == PlayType.Normal)
+        if (sType == PlayType.StageTypeNormal)
         {
             toggleList = m_stageToggleList;
             listContentTrans = m_stageListGridTrans;
             group = m_listToggleGroup;
         }
-        else if (sType == PlayType.Bonus)
+        else if (sType == PlayType.StageTypeBonus)
         {
             toggleList = m_bonusStageToggleList;
             listContentTrans = m_bonusListGridTrans;
@@ -604,11 +604,11 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
 
         string stageType;
 
-        if (m_currentStageType == PlayType.Normal)
+        if (m_currentStageType == PlayType.StageTypeNormal)
         {
             stageType = "STAGE";
         }
-        else if (m_currentStageType == PlayType.Bonus)
+        else if (m_currentStageType == PlayType.StageTypeBonus)
         {
             stageType = "BONUS";
         }
@@ -1081,14 +1081,14 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
     public void SetCurrentStageType(PlayType sType)
     {
         m_currentStageType = sType;
-        if (sType == PlayType.Normal)
+        if (sType == PlayType.StageTypeNormal)
         {
             m_currentToggleList = m_stageToggleList;
             m_currentScrollRect = m_stageScrollRect;
             m_bonusListToggleGroup.SetAllTogglesOff();
             m_eventListToggleGroup.SetAllTogglesOff();
         }
-        else if (sType == PlayType.Bonus)
+        else if (sType == PlayType.StageTypeBonus)
         {
             m_currentToggleList = m_bonusStageToggleList;
             m_currentScrollRect = m_bonusStageScrollRect;
@@ -1257,11 +1257,11 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
 
         m_eventStageScrollRect.gameObject.SetActive(!isEventClick);
 
-        if (m_currentStageType != PlayType.Normal)
+        if (m_currentStageType != PlayType.StageTypeNormal)
         {
             if (m_currentStageType == PlayType.Event)
             {
-                SetCurrentStageType(PlayType.Bonus);
+                SetCurrentStageType(PlayType.StageTypeBonus);
             }
             else
             {

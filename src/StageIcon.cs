@@ -75,7 +75,7 @@ public class StageIcon : MonoBehaviour
 
         if (isEnabled == true)
         {
-            starTier = ClientDataManager.Instance.GetStarTier(BPProtocol.PlayType.Stage, this.StageNumber);
+            starTier = ClientDataManager.Instance.GetStarTier(BPProtocol.PlayType.StageTypeNormal, this.StageNumber);
             m_starRateBack.gameObject.SetActive(starTier > 0);
 
             // starTier above 3 would index past the star array.

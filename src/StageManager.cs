@@ -126,7 +126,7 @@ public class StageManager : TMonoSingleton<StageManager>
         // The stage range is inclusive at both ends and sums only Normal-mode star tiers.
         for (int i = bonusStageData.startStage; i <= bonusStageData.endStage; i++)
         {
-            starTierSum += ClientDataManager.Instance.GetStarTier(BPProtocol.PlayType.Normal, i);		//	보너스층이 되기 위해 별 개수를 채워야 하는 것은 일반 스테이지의 합.
+            starTierSum += ClientDataManager.Instance.GetStarTier(BPProtocol.PlayType.StageTypeNormal, i);		//	보너스층이 되기 위해 별 개수를 채워야 하는 것은 일반 스테이지의 합.
         }
         return starTierSum >= bonusStageData.needStar;
     }
@@ -139,7 +139,7 @@ public class StageManager : TMonoSingleton<StageManager>
 
         for (int i = bonusStageData.startStage; i <= bonusStageData.endStage; i++)
         {
-            starTierSum += ClientDataManager.Instance.GetStarTier(BPProtocol.PlayType.Normal, i);		//	보너스층이 되기 위해 별 개수를 채워야 하는 것은 일반 스테이지의 합.
+            starTierSum += ClientDataManager.Instance.GetStarTier(BPProtocol.PlayType.StageTypeNormal, i);		//	보너스층이 되기 위해 별 개수를 채워야 하는 것은 일반 스테이지의 합.
         }
         return starTierSum;
     }
@@ -162,10 +162,10 @@ public class StageManager : TMonoSingleton<StageManager>
         // Any play type other than these three yields an empty string.
         switch (pType)
         {
-            case PlayType.Normal:
+            case PlayType.StageTypeNormal:
                 typeThemeName = LogicDataManager.Instance.StringBagStorage.GetString("common.stage.level.normal");
                 break;
-            case PlayType.Bonus:
+            case PlayType.StageTypeBonus:
                 typeThemeName = LogicDataManager.Instance.StringBagStorage.GetString("common.stage.level.bonus");
                 break;
             case PlayType.Event:
@@ -721,13 +721,13 @@ public class CountbaseAnimateTileView : TileView
 {
     public override void Reset()
     {
-        m_animator.Play(TileView.AnimatorHash.FirstState);
+        m_animator.Play(AnimatorHash.FirstState);
         SetCount(0);
     }
 
     public override void SetCount(int count)
     {
-        m_animator.SetInteger(TileView.AnimatorHash.Count, count);
+        m_animator.SetInteger(AnimatorHash.Count, count);
     }
 
     public override void SetSpriteFor(Tile tile) { } 

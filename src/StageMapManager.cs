@@ -102,7 +102,7 @@ public class StageMapManager : PelbeLor.Library.TMonoSingleton<StageMapManager>
 
     public IEnumerator LoadStageMap()
     {
-        int focusStageNum = (PelbeLor.Library.TMonoSingleton<StageManager>.Instance.CurrentStageType == PlayType.kPlay) ? ClientDataManager.Instance.CurrentPlayingStage : ClientDataManager.Instance.MaxPlayAbleStage;
+        int focusStageNum = (PelbeLor.Library.TMonoSingleton<StageManager>.Instance.CurrentStageType == PlayType.StageTypeNormal) ? ClientDataManager.Instance.CurrentPlayingStage : ClientDataManager.Instance.MaxPlayAbleStage;
         if (PelbeLor.Library.TMonoSingleton<LoginManager>.Instance.isFirstLogin && m_preLastStageNum == -1) m_preLastStageNum = 0;
         m_isFirstClearLoad = (m_preLastStageNum >= 0) && (ClientDataManager.Instance.LastClearedStage > m_preLastStageNum);
         m_preLastStageNum = ClientDataManager.Instance.LastClearedStage;
@@ -361,7 +361,7 @@ public class StageMapManager : PelbeLor.Library.TMonoSingleton<StageMapManager>
                     return;
                 }
 
-                OpenStagePopup(0, PlayType.kPlay);
+                OpenStagePopup(0, PlayType.StageTypeNormal);
             }
             PelbeLor.Library.TMonoSingleton<SoundManager>.Instance.PlayFX(SoundType.UIButtonTouched);
         }
@@ -667,7 +667,7 @@ public class StageMapManager : PelbeLor.Library.TMonoSingleton<StageMapManager>
         }
         else
         {
-            if(PelbeLor.Library.TMonoSingleton<StageManager>.Instance.CurrentStageType == PlayType.kPlay)
+            if(PelbeLor.Library.TMonoSingleton<StageManager>.Instance.CurrentStageType == PlayType.StageTypeNormal)
             {
                 // The bonus opens on leaving only if it was not already open on entering and the
                 // star rate now passes.
@@ -682,7 +682,7 @@ public class StageMapManager : PelbeLor.Library.TMonoSingleton<StageMapManager>
     {
     }
 
-    public void OpenStagePopup(int stageNum = 0, PlayType pType = PlayType.kPlay)
+    public void OpenStagePopup(int stageNum = 0, PlayType pType = PlayType.StageTypeNormal)
     {
         if(ClientDataManager.Instance.GetEventRewardInfoList != null)
         {
@@ -728,7 +728,7 @@ public class StageMapManager : PelbeLor.Library.TMonoSingleton<StageMapManager>
             stageMap.BonusStageIcon.PlayOpenBonusAnimation();
             yield return Yielders.WaitForSeconds(1.5f);
             PelbeLor.Library.TMonoSingleton<UIManager>.Instance.TouchEnable();
-            PelbeLor.Library.TMonoSingleton<StageManager>.Instance.SetCurrentStageNum(PlayType.kBonus, m_openedBonusStageNum);
+            PelbeLor.Library.TMonoSingleton<StageManager>.Instance.SetCurrentStageNum(PlayType.StageTypeBonus, m_openedBonusStageNum);
 
             UIReward uiReward = (UIReward)PelbeLor.Library.TMonoSingleton<UIManager>.Instance.GetUI(UIType.kReward);
             if(uiReward != null)

@@ -93,7 +93,7 @@ public class TutorialMananger : TMonoSingleton<TutorialMananger> {
         // Start and clear tutorials apply only to story stages.
         if (cType == Tutorial.CheckType.kGameStart || cType == Tutorial.CheckType.kGameClear)
         {
-            if (StageManager.Instance.CurrentStageType != BPProtocol.PlayType.Story)
+            if (StageManager.Instance.CurrentStageType != BPProtocol.PlayType.StageTypeNormal)
             {
                 return false;
             }
@@ -147,7 +147,7 @@ public class TutorialMananger : TMonoSingleton<TutorialMananger> {
         TutorialCamera.SetActive(true);
 
         m_isShowingTutorial = true;
-        m_tutorialUI = (UITutorial)UIManager.Instance.Open(UIType.kTutorial, SpawnType.Clone);
+        m_tutorialUI = (UITutorial)UIManager.Instance.Open(UIType.kTutorial, (int)SpawnType.Clone);
 
         m_tutorialUI.SetTutorialUI(m_currentTutorialData);
 

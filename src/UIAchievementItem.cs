@@ -46,7 +46,7 @@ public class UIAchievementItem : MonoBehaviour {
         m_imageMissionIcon.sprite = missionSprite;
         m_imageMissionIcon.SetNativeSize();
 
-        BPProtocol.RewardInfo reward = m_achievementData.AchievementData.reward;
+        ElneFen.Logic.RewardData reward = m_achievementData.AchievementData.reward;
 
         m_imageRewardImage.sprite = SpriteManager.Instance.GetRewardSprite((BPProtocol.RewardType)reward.RewardType, reward.RewardId);
 

@@ -2,7 +2,6 @@ using DG.Tweening;
 using Facebook.Unity;
 using BPProtocol;
 using ElneFen.Logic;
-using GameData;
 using PelbeLor.Library;
 using System;
 using System.Collections.Generic;
@@ -10,7 +9,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using ElneFen.Logic.Entity;
 
 /// <summary>
 /// Sells extra moves for gems when a stage runs out. The price doubles with each continue.
@@ -160,7 +158,7 @@ public class UIAddMovePopUp : UIPopupBase
                     currency.UpdateCurrency(true);
 
                     // The local gem balance drops only after the server confirms.
-                    ClientDataManager.Instance.DecreaseCurrency(CurrencyType.eCT_GEM, m_continuePrice);
+                    ClientDataManager.Instance.DecreaseCurrency(CurrencyType.kCash, m_continuePrice);
                     // The loading overlay stays up until the delayed callback hides it.
                     TMonoSingleton<UIManager>.Instance.OnLoadingActive(true);
 

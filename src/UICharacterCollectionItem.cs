@@ -64,7 +64,7 @@ public class UICharacterCollectionItem : PooledScrollRectElement<CharacterCollec
 
         // Chip and Item rewards ask for the horizontal variant of the reward sprite.
         bool isRewardItemHorizontalImage = m_collectionData.rewardData.RewardType == (int)RewardType.Chip 
-                                           || m_collectionData.rewardData.RewardType == (int)RewardType.Item;
+                                           || m_collectionData.rewardData.RewardType == (int)RewardType.kItem;
         m_imageReward.sprite = TMonoSingleton<SpriteManager>.Instance.
                                         GetRewardSprite((RewardType)m_collectionData.rewardData.RewardType, m_collectionData.rewardData.RewardId, isRewardItemHorizontalImage);
 

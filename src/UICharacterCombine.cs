@@ -86,7 +86,7 @@ public class UICharacterCombine : UIBase
 		m_uiCharacterList.gameObject.SetActive(value: true);
 		// The label matches the order set by isCompareSortCharacterType: owned characters first.
 		m_textCurrentSortType.text = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("character.ui.sort.collected");
-		(TMonoSingleton<UIManager>.Instance.GetUI(UIType.kCurrency) as UICurrency).SetPanelInfo(isActive: true);
+		(TMonoSingleton<UIManager>.Instance.GetUI(UIType.kCurrency) as UICurrency).SetPanelInfo(isDouble: true);
 	}
 
 	private void updateCharacterDataList()
@@ -182,7 +182,7 @@ public class UICharacterCombine : UIBase
 			return;
 		}
 		m_combineButton.SetActive(value: false);
-		m_combineSeletedItemList[index].setActiveOffImage(isOff: false);
+		m_combineSeletedItemList[index].setActiveOffImage(isActive: false);
 	}
 
 	public void UnSelectCharcterItem(CharacterData cData, bool isSelectedItem = false)
@@ -206,7 +206,7 @@ public class UICharacterCombine : UIBase
 			if (!m_combineSeletedItemList[num].IsSelected)
 			{
 				index = num;
-				m_combineSeletedItemList[index].setActiveOffImage(isOff: true);
+				m_combineSeletedItemList[index].setActiveOffImage(isActive: true);
 			}
 			else
 			{
@@ -214,8 +214,8 @@ public class UICharacterCombine : UIBase
 			}
 		}
 		TMonoSingleton<SoundManager>.Instance.PlayFX(SoundType.UICharacterCombineDeselected);
-		// Only the lowest empty slot, the next one to fill, gets isOff false.
-		m_combineSeletedItemList[index].setActiveOffImage(isOff: false);
+		// Only the lowest empty slot, the next one to fill, has its off image hidden.
+		m_combineSeletedItemList[index].setActiveOffImage(isActive: false);
 		m_combineButton.SetActive(value: false);
 		if (flag)
 		{
@@ -256,7 +256,7 @@ public class UICharacterCombine : UIBase
 			m_combineSeletedItemList[i].UnSelectItem();
 		}
 		m_combineButton.SetActive(value: false);
-		m_combineSeletedItemList[0].setActiveOffImage(isOff: false);
+		m_combineSeletedItemList[0].setActiveOffImage(isActive: false);
 		m_imageCombineGrade.sprite = TMonoSingleton<SpriteManager>.Instance.GetGradeIconSprite(0);
 	}
 

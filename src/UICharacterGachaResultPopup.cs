@@ -87,7 +87,7 @@ public class UICharacterGachaResultPopup : MonoBehaviour
 		// time 0.
 		Animator componentInChildren = m_charcterGo.GetComponentInChildren<Animator>();
 		componentInChildren.Play(AnimatorHash.Hello, -1, 0f);
-		(TMonoSingleton<UIManager>.Instance.GetUI(UIType.kCurrency) as UICurrency).UpdateCurrency(isPlayAni: true);
+		(TMonoSingleton<UIManager>.Instance.GetUI(UIType.kCurrency) as UICurrency).UpdateCurrency(isInit: false);
 		base.gameObject.SetActive(value: true);
 	}
 

@@ -138,7 +138,7 @@ public class UICharacterInfoPopup : UIPopupBase
 
 	public override void Close()
 	{
-		ClosePopUp(m_animator, is_notDestroy: false);
+		ClosePopUp(m_animator, forNextPopup: false);
 	}
 
 	public void OnClickSelect()

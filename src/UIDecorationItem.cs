@@ -66,12 +66,12 @@ public class UIDecorationItem : MonoBehaviour
         m_textGoldPrice.text = string.Format("{0:N0}", m_decoData.CurrencyValueUnlock);
         m_textCashPrice.text = string.Format("{0:N0}", m_decoData.CurrencyValueOriginal);
         
-        // Types above kFloor are wide objects with their own image. Wall and floor use masked
+        // Types above kFlooring are wide objects with their own image. Wall and floor use masked
         // images, so this depends on the DecorationType order.
-        bool isWideObject = dData.Type > (int)DecorationType.kFloor;
+        bool isWideObject = dData.Type > (int)DecorationType.kFlooring;
         if (isWideObject == false)
         {
-            if (dData.Type == (int)DecorationType.kWall)
+            if (dData.Type == (int)DecorationType.kWallpaper)
             {
                 m_imageWallItem.sprite = itemSprite;
                 m_wallMaskGo.SetActive(true);
@@ -135,8 +135,8 @@ public class UIDecorationItem : MonoBehaviour
                     TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.ui.ok"),
                     TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("character.ui.combine.cancel"),
                     "No",
-                    isClose:true,
-                    okClick: () => 
+                    isOver:true,
+                    actionOk: () => 
                     {
                         TMonoSingleton<BPNetworkManager>.Instance.BuyDecorationItem(m_decoData, isGold,
                         () =>
@@ -193,7 +193,7 @@ public class UIDecorationItem : MonoBehaviour
         ReleaseDecoration();
 
         // 배치 아이템 없는 슬롯 기본 아이템으로 동작
-        if (m_decoData.Type <= (int)DecorationType.kFloor)
+        if (m_decoData.Type <= (int)DecorationType.kFlooring)
         {
             m_uiUserHome.PlacedDefalutDecoration((DecorationType)m_decoData.Type);
         }

@@ -52,14 +52,14 @@ public class UIGachaPanel : MonoBehaviour
             m_textTitle.text = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.ui.gacha.premium");
             m_gachaButton.image.sprite = TMonoSingleton<SpriteManager>.Instance.GachaPremiumButtonBG;
             m_freeCouponButton.image.sprite = TMonoSingleton<SpriteManager>.Instance.GachaPremiumButtonBG;
-            SetGachaButton(IngameItemType.PremiumCoupon);
+            SetGachaButton(IngameItemType.kItemEventGachaCoupon);
         }
         else
         {
             m_textTitle.text = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.ui.gacha.normal");
             m_gachaButton.image.sprite = TMonoSingleton<SpriteManager>.Instance.GachaNormalButtonBG;
             m_freeCouponButton.image.sprite = TMonoSingleton<SpriteManager>.Instance.GachaNormalButtonBG;
-            SetGachaButton(IngameItemType.NormalCoupon);
+            SetGachaButton(IngameItemType.kItemNormalGachaCoupon);
         }
     }
 
@@ -95,7 +95,7 @@ public class UIGachaPanel : MonoBehaviour
         {
             if (ClientDataManager.Instance.CheckBuyAbleCurrency((CurrencyType)m_stockData.priceType, m_stockData.priceValue))
             {
-                TMonoSingleton<BPNetworkManager>.Instance.TryGachaCharacter(m_stockData, isCoupon);
+                TMonoSingleton<BPNetworkManager>.Instance.TryGachaCharacter(m_stockData, isCoupon, false);
             }
             else
             {
@@ -105,7 +105,7 @@ public class UIGachaPanel : MonoBehaviour
         }
         else
         {
-            TMonoSingleton<BPNetworkManager>.Instance.TryGachaCharacter(m_stockData, isCoupon);
+            TMonoSingleton<BPNetworkManager>.Instance.TryGachaCharacter(m_stockData, isCoupon, false);
         }
     }
 }

@@ -190,7 +190,7 @@ public class UIGachaPopup : UIPopupBase
                 
             }
             m_gachaStartNormalGameObject.SetActive(true);
-            SetOneMoreButton(IngameItemType.NormalCoupon);
+            SetOneMoreButton(IngameItemType.kItemNormalGachaCoupon);
         }
         else
         {
@@ -215,7 +215,7 @@ public class UIGachaPopup : UIPopupBase
                 }
                 m_gachaStartPremiumGameObject.SetActive(true);
             }
-            SetOneMoreButton(IngameItemType.PremiumCoupon);
+            SetOneMoreButton(IngameItemType.kItemEventGachaCoupon);
         }
 
         ((UICurrency)TMonoSingleton<UIManager>.Instance.GetUI(UIType.kCurrency)).UpdateCurrency(true);
@@ -295,7 +295,7 @@ public class UIGachaPopup : UIPopupBase
             m_couponOneMoreButton.gameObject.SetActive(true);
 
             m_couponOneMoreButtonCount.text = couponCount.ToString();
-            if(couponType == IngameItemType.PremiumCoupon)
+            if(couponType == IngameItemType.kItemEventGachaCoupon)
             {
                 m_couponOneMoreButtonCoupon.sprite = TMonoSingleton<SpriteManager>.Instance.GachaPremiumCoupon;
             }

@@ -624,7 +624,7 @@ public class UIGame : UIBase
 
                 if(popUp != null)
                 {
-                    popUp.SetItemInfo(BPProtocol.RewardType.Item, 1+index, UIType.kInvalid);
+                    popUp.SetItemInfo(BPProtocol.RewardType.kItem, 1+index, UIType.kInvalid);
                 }
 
                 m_inGameItemToggles[index].isOn = false;

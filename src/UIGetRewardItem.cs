@@ -5,8 +5,8 @@ using UnityEngine.UI;
 using TMPro;
 
 /// <summary>
-/// Holds the icon and count widgets for one reward row; Initialize is called once per reward by the
-/// popup.
+/// One reward row of the reward popup: the reward's icon and amount; Initialize is called once
+/// per reward by the popup.
 /// </summary>
 public class UIGetRewardItem : MonoBehaviour 
 {
@@ -17,6 +17,7 @@ public class UIGetRewardItem : MonoBehaviour
 
 	public void Initialize ( RewardInfo rInfo )
 	{
-		
+		m_rewardImage.sprite = TMonoSingleton<SpriteManager>.Instance.GetRewardSprite ( rInfo.RewardType , rInfo.TypeID );
+		m_rewardCount.text = string.Format ( "x{0}" , rInfo.Amount );
 	}
 }

@@ -46,7 +46,7 @@ public class UIGetRewardPopup : UIPopupBase
 		{
 			// A fresh row is loaded for every reward and kept in m_rewardItems so Close can
 			// destroy it; calling this twice before Close stacks both sets.
-			GameObject unit = TMonoSingleton< ResourceManager >.Instance.Load<GameObject> ("Prefabs/UI/UIGetRewardItem");
+			GameObject unit = Instantiate ( TMonoSingleton< ResourceManager >.Instance.Load<GameObject> ("Prefabs/UI/UIGetRewardItem") );
 			unit.transform.SetParent( m_itemLayoutTran , false );
 			
 			UIGetRewardItem item = unit.GetComponent<UIGetRewardItem> ();
@@ -74,6 +74,6 @@ public class UIGetRewardPopup : UIPopupBase
 		ClosePopUp ( m_animator );
 
 		// Closing this popup always opens the story stage popup with 0 as the stage argument.
-		TMonoSingleton<StageMapManager>.Instance.OpenStagePopup ( 0 , PlayType.PLAY_STORY );
+		TMonoSingleton<StageMapManager>.Instance.OpenStagePopup ( 0 , PlayType.StageTypeNormal );
 	}
 }

@@ -7,6 +7,14 @@ using TMPro;
 
 public class UIHeart : UIPopupBase 
 {
+	/// <summary>
+	/// Screen type the heart popup is opened with (UIManager keeps it in its history).
+	/// </summary>
+	public enum UIScreenType
+	{
+		PlayerScreen = 0,
+	}
+
     private Animator m_animator;
 
     [SerializeField]

@@ -150,7 +150,7 @@ public class UILogin : UIBase
         // The tutorial stage is entered with no items.
         List<ItemInfo> currentItemList = new List<ItemInfo>();
 
-        TMonoSingleton<StageManager>.Instance.SetCurrentStageNum(PlayType.PLAY_STORY,
+        TMonoSingleton<StageManager>.Instance.SetCurrentStageNum(PlayType.StageTypeNormal,
                                                                 stageNum);
 
         TMonoSingleton<BPNetworkManager>.Instance.SendStageEnter(TMonoSingleton<StageManager>.Instance.CurrentStageNum,

@@ -65,7 +65,7 @@ public class UIMailItem : PooledScrollRectElement<UIMailData>{
                 : m_currentData.PostInfo.Description;
 
         //보낸 사람 이미지
-        m_senderImage.texture = m_currentData.PostInfo.PostType == PostType.USER
+        m_senderImage.texture = m_currentData.PostInfo.PostType == PostType.Friend
             ? ClientDataManager.Instance.GetFriendPostTexture(m_currentData.PostInfo.Title)
             : SpriteManager.Instance.GetDefalutNPCProfileTexture();
         
@@ -149,7 +149,7 @@ public class UIMailItem : PooledScrollRectElement<UIMailData>{
             var currentLife = ClientDataManager.Instance.LifeInfo.Value;
             // A life reward that would lift lives above MaxLife is refused with a popup and
             // nothing is sent.
-            if (m_currentData.PostInfo.Reward.RewardType == RewardType.Life)
+            if (m_currentData.PostInfo.Reward.RewardType == RewardType.kLife)
             {
                 // Lives 4, reward 2, cap 5 gives 6, so the claim is blocked; reaching the cap
                 // exactly is allowed.

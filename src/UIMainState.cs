@@ -192,8 +192,8 @@ public class UIMainState : UIBase {
 
         if (uiCurrency != null)
         {
-            uiCurrency.SetPanelInfo(isShowMailButton: false);
-            uiCurrency.UpdateCurrency(isAni: true);
+            uiCurrency.SetPanelInfo(isDouble: false);
+            uiCurrency.UpdateCurrency(isInit: false);
         }
 
         gameObject.SetActive(true);
@@ -447,7 +447,7 @@ public class UIMainState : UIBase {
         // skipped too. Posts of other types are always sent.
         for (int i = 0; i < curList.Count; i++)
         {
-            if (curList[i].PostInfo.Reward.RewardType == RewardType.Life)
+            if (curList[i].PostInfo.Reward.RewardType == RewardType.kLife)
             {
                 currentLife += curList[i].PostInfo.Reward.Amount;
 

@@ -129,7 +129,7 @@ public class UIManager : TMonoSingleton<UIManager>{
         /// 获取当前场景的UI列表
         SceneType scene    = TMonoSingleton<SceneManager>.Instance.CurrentScene;
         SceneData sceneData    = TMonoSingleton<LogicDataManager>.Instance.SceneDataStorage.SceneDataDict[scene];
-        Dictionary<UIType, string> uiDict = sceneData.uiList;
+        List<KeyValuePair<UIType, string>> uiDict = sceneData.uiList;
 
         //uiDictが0個の時はランディングシーンの判断出来ないは恐れがあるので
         if(uiDict.Count == 0){

@@ -222,6 +222,6 @@ public class UINoHeartLeft : UIPopupBase
         }
         TMonoSingleton<SoundManager>.Instance.PlayFX(SoundType.UIButtonTouched, false);
         var ui  = TMonoSingleton<UIManager>.Instance.Open(UIType.kShopPopup) as UIShopPopup;
-        ui.OpenOrderToggle(CurrencyType.kGem);
+        ui.OpenOrderToggle(CurrencyType.kCash);
     }
 } // class UINoHeartLeft

@@ -179,8 +179,8 @@ public class UIRankingUp : UIBase
 
         createCharacter(m_rankingUpMyCharacterPivot);
         m_textMyRank.text = string.Format("{0}", myRanking);
-        // My score is always read from PlayType.kDaily, whatever stage type was played.
-        m_textMyScore.text = string.Format("{0:N0}", ClientDataManager.Instance.GetBestScore(PlayType.kDaily, stageNum));
+        // My score is always read from PlayType.StageTypeNormal, whatever stage type was played.
+        m_textMyScore.text = string.Format("{0:N0}", ClientDataManager.Instance.GetBestScore(PlayType.StageTypeNormal, stageNum));
         m_textRankMyName.text = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("ui.me");
         m_rawImageMyProfile.texture = ClientDataManager.Instance.getMyTexture();
         m_textRankingUpShareDescription.text = string.Format("{0}", TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("game.ui.beatlevel.description"));

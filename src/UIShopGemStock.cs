@@ -123,7 +123,7 @@ public class UIShopGemStock : MonoBehaviour
     {
         if(IAPID > 0)
         {
-            IAPPlatformType platFormType = IAPPlatformType.eIT_GOOGLE;
+            IAPPlatformType platFormType = IAPPlatformType.kAppGoogle;
 
             TMonoSingleton<IAPManager>.Instance.IAPReadyRequest(IAPID, platFormType, (string error, RewardResultInfo result) =>
             {
@@ -269,7 +269,7 @@ public class UIShopGemStock : MonoBehaviour
                 string errorMessage = string.Empty;
 
                 // Any currency other than gems is reported as a lack of coins.
-                if (cType == CurrencyType.eCT_GEM)
+                if (cType == CurrencyType.kCash)
                 {
                     errorMessage = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("error.message.lack.gem");
                 }

@@ -159,7 +159,7 @@ public class UIShopPackageStock : MonoBehaviour {
 		if( IAPID > 0 )
 		{
 			// The platform is always sent as Google, whatever device this runs on.
-			IAPPlatformType _type = IAPPlatformType.kGoogle;
+			IAPPlatformType _type = IAPPlatformType.kAppGoogle;
 
 			TMonoSingleton<IAPManager>.Instance.IAPReadyRequest( IAPID, _type, ( error, result ) =>
 			{
@@ -267,7 +267,7 @@ public class UIShopPackageStock : MonoBehaviour {
 				//재화가 모자람
 				string messageText = string.Empty;
 				// Any currency other than gems, gold included, gets the coin shortage message.
-				if( cType == CurrencyType.kGem )
+				if( cType == CurrencyType.kCash )
 				{
 					messageText = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString( "error.message.lack.gem" );
 				}

@@ -13,6 +13,16 @@ public class UIShopPopup : UIPopupBase {
 	public UIShopGemStock m_gemStockPrefab;
 	public UIShopPackageStock m_packageStockPrefab;
 
+	/// <summary>
+	/// The shop's tabs; one scroll view each.
+	/// </summary>
+	private enum CurrentTab
+	{
+		Package,
+		Gem,
+		Coin,
+	}
+
 	private CurrentTab m_currentTab;
 
 	[SerializeField]
@@ -80,7 +90,7 @@ public class UIShopPopup : UIPopupBase {
 
 		// The object is deactivated before ClosePopUp runs, so the popup vanishes at once.
 		this.gameObject.SetActive( false );
-		ClosePopUp();
+		ClosePopUp(null);
 	}
 
 	public void AddNewGemStock( BPProtocol.RewardType type, int value, BPProtocol.RewardType type2, int value2 )
@@ -147,7 +157,7 @@ public class UIShopPopup : UIPopupBase {
 		{
 			m_togglePackage.isOn = true;
 		}
-		else if( cType == BPProtocol.CurrencyType.kGem )
+		else if( cType == BPProtocol.CurrencyType.kCash )
 		{
 			m_toggleGem.isOn = true;
 			tab = CurrentTab.Gem;

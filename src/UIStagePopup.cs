@@ -541,7 +541,7 @@ public class UIStagePopUp : UIPopupBase
             UIBuyItemPopUp buyItemPopUp = (UIBuyItemPopUp)UIManager.Instance.Open(UIType.kBuyItemPopUp);
             if (buyItemPopUp != null)
             {
-                buyItemPopUp.SetItemInfo(RewardType.Item, m_kStartItemFirstID + toggleNum, UIType.kStagePopup);
+                buyItemPopUp.SetItemInfo(RewardType.kItem, m_kStartItemFirstID + toggleNum, UIType.kStagePopup);
             }
 		}
 		else

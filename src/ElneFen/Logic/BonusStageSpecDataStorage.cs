@@ -39,7 +39,7 @@ namespace ElneFen.Logic
 		/// <param name="path"> byte file path</param>
 		public void Load(string path)
 		{
-			m_stageSpecDataDict = new Dictionary<int, StageSpec>();
+			m_stageSpecDataDict = new Dictionary<int, ProtoBufClientData.StageSpec>();
 
 			// The whole file is read into memory before deserializing.
 			using (var bytes = new MemoryStream(File.ReadAllBytes(path)))

@@ -87,6 +87,14 @@ namespace ElneFen.Logic
 	/// </summary>
 	public class CharacterData
 	{
+		/// <summary>
+		/// Named values of grade; legend is the top grade, which cannot be combined further.
+		/// </summary>
+		public enum Grade
+		{
+			legend = 5,
+		}
+
 		public CharacterData()
 		{
 		}

@@ -8,14 +8,14 @@ namespace ElneFen.Logic
     public class StageSpecDataStorage : ILogicDataStorage
     {
         private const string m_kStageByteFileName = "StageData.bytes";
-        private Dictionary<int, StageSpec> m_stageSpecDataDict;
+        private Dictionary<int, ProtoBufClientData.StageSpec> m_stageSpecDataDict;
 
         public StageSpecDataStorage(string path)
         {
             Load(path + m_kStageByteFileName);
         }
 
-        public Dictionary<int, StageSpec> StageSpecDataDict
+        public Dictionary<int, ProtoBufClientData.StageSpec> StageSpecDataDict
         {
             get { return m_stageSpecDataDict; }
         }
@@ -26,12 +26,12 @@ namespace ElneFen.Logic
         /// </summary>
         public void Load(string path)
         {
-            m_stageSpecDataDict = new Dictionary<int, StageSpec>();
+            m_stageSpecDataDict = new Dictionary<int, ProtoBufClientData.StageSpec>();
 
             using (var memStream = new MemoryStream(File.ReadAllBytes(path)))
             {
                 var compiler = new ProtoBufClientData_Compiler();
-                var stageSpecList = (List<StageSpec>)compiler.Deserialize(memStream, null, typeof(List<StageSpec>));
+                var stageSpecList = (List<ProtoBufClientData.StageSpec>)compiler.Deserialize(memStream, null, typeof(List<ProtoBufClientData.StageSpec>));
                 stageSpecList.ForEach(x => m_stageSpecDataDict.Add(x.Number, x));
             }
         }

@@ -1,0 +1,40 @@
+/// <summary>
+/// The UIs a scene can hold. The numbers are the uiList keys of the SceneData table, so they must
+/// stay as they are.
+/// </summary>
+public enum UIType
+{
+	kInvalid = -1,
+	kNone = 0,
+	kLoginBase = 1,
+	kMainState = 2,
+	kGame = 3,
+	kCurrency = 4,
+	kMessagePopUp = 5,
+	kNotice = 6,
+	kTutorial = 7,
+	kStagePopup = 8,
+	kStartGoalPopUp = 9,
+	kPopUpResult = 10,
+	kAddMove = 11,
+	kPausePopUp = 12,
+	kBuyItemPopUp = 13,
+	kNoHeartLeft = 14,
+	kShopPopup = 15,
+	kGachaPopup = 16,
+	kCharacterSelect = 17,
+	kCharacterInfoPopup = 18,
+	kCharacterCombine = 19,
+	kUserHome = 20,
+	kFriendInfo = 21,
+	kHeart = 22,
+	kRank = 23,
+	kRankingUp = 24,
+	kDailyReward = 25,
+	kGetRewardPopup = 26,
+	kReward = 27,
+	kEventPopup = 28,
+	kPostPopup = 29,
+	kRatingPopup = 30,
+	kSetting = 31,
+}
