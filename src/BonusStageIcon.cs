@@ -1,9 +1,7 @@
 using ElneFen.Logic;
 using BPProtocol;
 using DG.Tweening;
-using Stores;
 using PelbeLor.Library;
-using TestLib.ForDevelop;
 using UnityEngine;
 
 /// <summary>

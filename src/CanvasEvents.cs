@@ -1,6 +1,5 @@
 using UnityEngine;
 using PelbeLor.Library;
-using PSDBackgroundMaker;
 using ProtoBufClientData;
 
 /// <summary>
@@ -87,13 +86,13 @@ public class CanvasEvents : MonoBehaviour {
     /// </summary>
     public void OnClickFillButton() {
         EditorPanelType panelType = EditorPanelType.kStageMainPanel;
-        if(StageEditorManager.Instance.CurrrentTileInfo.kind == (int)TileKind.MagicTile || StageEditorManager.Instance.CurrrentTileInfo.kind == (int)TileKind.Wrapper) {
+        if(Tile.IsWrapperTileKind((TileKind)StageEditorManager.Instance.CurrrentTileInfo.kind)) {
             panelType = EditorPanelType.kOverMainPanel;
         }
-        else if(StageEditorManager.Instance.CurrrentTileInfo.kind == (int)TileKind.TileObject) {
+        else if(StageEditorManager.Instance.CurrrentTileInfo.kind == (int)TileKind.UnderlayerBoard) {
             panelType = EditorPanelType.kUnderLayMainPanel;
         }
-        else if(StageEditorManager.Instance.CurrrentTileInfo.kind == (int)TileKind.OutPortal) {
+        else if(StageEditorManager.Instance.CurrrentTileInfo.kind == (int)TileKind.ConveyorBeltPortal) {
             // An out portal is never bulk-filled.
             return;
         }

@@ -1,4 +1,3 @@
-using DanielLochner.Assets.SimpleScrollSnap;
 using PelbeLor.Library;
 using UnityEngine;
 using UnityEngine.UI;

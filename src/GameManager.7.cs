@@ -359,7 +359,7 @@ public partial class GameManager : PelbeLor.Library.TMonoSingleton<GameManager>
 					UIGame uiGame = PelbeLor.Library.TMonoSingleton<UIManager>.Instance.GetUI(UIType.kGame) as UIGame;
 					if (uiGame != null)
 					{
-						uiGame.SetMoveAlert(isOpen: false);
+						uiGame.SetMoveAlert(isAlertActivate: false);
 					}
 
 					float popResultDelay = 0f;
@@ -397,7 +397,7 @@ public partial class GameManager : PelbeLor.Library.TMonoSingleton<GameManager>
 				UIGame uiGame = PelbeLor.Library.TMonoSingleton<UIManager>.Instance.GetUI(UIType.kGame) as UIGame;
                 if (uiGame != null)
                 {
-					uiGame.SetMoveAlert(isOpen: false);
+					uiGame.SetMoveAlert(isAlertActivate: false);
 				}
 
 				float popResultDelay = 0f;

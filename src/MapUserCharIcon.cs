@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ElneFen.Logic;
 using BPProtocol;
-using BPUIFrame;
 using UnityEngine;
 using DG.Tweening;
 using PelbeLor.Library;

@@ -32,7 +32,7 @@ public class ServerStatus
 
 	public IEnumerator Load(Action failed)
 	{
-		string url = kServerStatusUrl + ((Application.platform == RuntimePlatform.IPhonePlayer) ? kFileNameIOS : kFileNameAOS);
+		string url = (Environment.GetEnvironmentVariable("GAME_SERVER_STATUS_URL") ?? kServerStatusUrl) + ((Application.platform == RuntimePlatform.IPhonePlayer) ? kFileNameIOS : kFileNameAOS);
         WWW www = new WWW(url+"?p="+UnityEngine.Random.Range(1,100000000));
 		yield return www;
 

@@ -1,5 +1,4 @@
 using ElneFen.Logic;
-using Stores;
 using PelbeLor.Library;
 using UnityEngine;
 

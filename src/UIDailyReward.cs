@@ -382,5 +382,6 @@ public class UIDailyReward : UIPopupBase
 			mainState.RefreshButtons();
 
         TMonoSingleton<UIManager>.Instance.ClosePopUp(this, false);
+        SendClosedEvent();
     }
 }

@@ -8,7 +8,6 @@ using System.Linq;
 
 using BPClient;
 using BPClient.Logic;
-using BPClient.Login.Logic;
 using ElneFen.Logic;
 
 using BPProtocol;
@@ -270,10 +269,19 @@ public class UIManager : TMonoSingleton<UIManager>{
     /// UIのClose callback
     /// </summary>
     private void closedEvent(){
-        // Runs whenever any UIBase closes: drops the newest entry, then redisplays the one below
-        // it with its saved screen type. This needs at least two entries, because an empty list
-        // after the removal leaves no entry to redisplay.
+        // Runs whenever a popup closes: drops the newest entry, then redisplays the one below it
+        // with its saved screen type. A popup opened without Open has no entry of its own, so the
+        // history may already be short; nothing is dropped from an empty one or redisplayed then.
+        if(m_uiHistoris.Count == 0){
+            return;
+        }
+
         m_uiHistoris.RemoveAt(m_uiHistoris.GetLastIndex());
+
+        if(m_uiHistoris.Count == 0){
+            return;
+        }
+
         m_uiHistoris[m_uiHistoris.GetLastIndex()].ui.Display(m_uiHistoris[m_uiHistoris.GetLastIndex()].uiTypeIndex);
     }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ElneFen.Server;
 using BPProtocol;
 using PelbeLor.Library;
 using UnityEngine;

@@ -4,7 +4,6 @@ using TMPro;
 
 using BPClient;
 using BPProtocol;
-using BPClient.Login;
 
 #region 概要説明
 /*

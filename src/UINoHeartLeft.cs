@@ -5,6 +5,7 @@ using BPClient;
 using TMPro;
 using DG.Tweening;
 using ElneFen.Logic;
+using PelbeLor.Library;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -54,6 +54,8 @@ public abstract class UIPopupBase : UIBase
 			{
 				TMonoSingleton<UIManager>.Instance.ClosePopUp(this, false);
 			}
+			// UIManager drops the popup's entry from its history.
+			SendClosedEvent();
 		}
 	}
 

@@ -72,6 +72,7 @@ public class UIRank : UIBase
             m_currentRankList[i].gameObject.SetActive(false);
         }
         base.gameObject.SetActive(false);
+        SendClosedEvent();
 	}
 
     /// <summary>

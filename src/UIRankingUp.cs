@@ -4,7 +4,6 @@ using TMPro;
 using PelbeLor.Library;
 using ElneFen.Logic;
 using BPProtocol;
-using Assets.Scripts.Common;
 
 /// <summary>
 /// End-of-stage screen with two panels, ranking-up and beat-level. Either or both are filled by the

@@ -5,7 +5,6 @@ using ElneFen.Logic;
 using PelbeLor.Library;
 using BPProtocol;
 using TMPro;
-using Assets.Scripts.Common;
 using UnityEngine.Purchasing;
 using UnityEngine.SceneManagement;
 

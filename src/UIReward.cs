@@ -46,6 +46,7 @@ public class UIReward : UIBase
 	public override void Close()
 	{
 		gameObject.SetActive(false);
+		SendClosedEvent();
 	}
 
 	/// <summary>

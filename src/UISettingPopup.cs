@@ -6,7 +6,6 @@ using PelbeLor.Library;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using UniRx;
 
 /// <summary>
 /// Settings popup: toggles sound, music and push, switches language, handles social login/logout,

@@ -6,7 +6,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Purchasing;
-using GameData;
 
 /// <summary>
 /// A shop tile. IAPID above zero means a real-money product. Otherwise TEMPSTOCKID selects a store

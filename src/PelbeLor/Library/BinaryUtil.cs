@@ -31,9 +31,8 @@ namespace PelbeLor.Library
 					return (T)new BinaryFormatter().Deserialize(stream);
 				}
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
-				LogUtility.PrintLogError("BinaryUtil.Deserialize failed: " + e.Message);
 				return default(T);
 			}
 		}

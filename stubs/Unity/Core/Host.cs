@@ -1,0 +1,162 @@
+// Stand-in for the Unity engine (UnityEngine): the host API that the player and the tests call to run
+// the headless engine (frames at a fixed 1/60 s, taps, scene loads, lookups).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public static partial class Host
+    {
+        public const float FrameTime = 1f / 60f;
+
+        // Raised after a scene load replaced the scene's objects, with the scene's name.
+        public static event Action<string> SceneLoaded;
+
+        // Scene names by build index, for SceneManager.LoadScene(int) and Application.LoadLevel(int).
+        public static readonly List<string> SceneNames = new List<string>();
+
+        // Messages of Debug.LogError/LogException/Assert and of exceptions caught in scripts.
+        public static readonly List<string> Errors = new List<string>();
+
+        // The URLs the code passed to Application.OpenURL, in order (nothing is opened).
+        public static readonly List<string> OpenedUrls = new List<string>();
+
+        // Set when the code called Application.Quit.
+        public static bool QuitRequested { get; internal set; }
+
+        public static string ResourcesPath { get; private set; }
+
+        public static Scene ActiveScene { get { return s_ActiveScene; } }
+
+        // The root objects of the scene (DontDestroyOnLoad ones included), inactive ones too.
+        public static GameObject[] Roots { get { return s_Roots.Select(t => t.gameObject).ToArray(); } }
+
+        // A fresh engine: no objects, time 0, the given folders.
+        public static void Reset(string resourcesPath, string streamingAssetsPath, string persistentDataPath)
+        {
+            // The old engine's objects are gone (no messages), so references kept in statics read as null.
+            foreach (GameObject go in AllSceneObjects()) MarkDestroyed(go);
+            Resources.Reset();
+            s_Roots.Clear();
+            s_Behaviours.Clear();
+            s_Coroutines.Clear();
+            s_Rigidbodies.Clear();
+            s_Invokes.Clear();
+            s_PendingDestroy.Clear();
+            s_PendingScene = null;
+            s_InEndOfFrame = false;
+            s_InStep = false;
+            s_LevelLoadTime = 0f;
+            SceneLoaded = null;
+            SceneManager.ResetEvents();
+            Errors.Clear();
+            OpenedUrls.Clear();
+            QuitRequested = false;
+            s_FixedTime = 0f;
+            s_MouseTarget = null;
+            Time.Reset();
+            Input.Reset();
+            Camera.s_Main = null;
+            ResourcesPath = resourcesPath;
+            string dataPath = Path.Combine(Path.GetDirectoryName((resourcesPath ?? streamingAssetsPath ?? "").TrimEnd('/', '\\')) ?? "", "Assets");
+            Application.Reset(dataPath, streamingAssetsPath, persistentDataPath);
+            PlayerPrefs.Load();
+            s_ActiveScene = new Scene(SceneNames.Count > 0 ? SceneNames[0] : "", 0);
+        }
+
+        // One frame of 1/60 s game time (times Time.timeScale).
+        public static void Step()
+        {
+            s_InStep = true;
+            try
+            {
+                RunFrame();
+            }
+            finally
+            {
+                s_InStep = false;
+            }
+        }
+
+        static void RunFrame()
+        {
+            Time.s_FrameCount++;
+            Time.s_UnscaledDeltaTime = FrameTime;
+            Time.s_UnscaledTime += FrameTime;
+            Time.s_DeltaTime = FrameTime * Time.s_TimeScale;
+            Time.s_Time += Time.s_DeltaTime;
+            Input.NextFrame();
+
+            RunStarts();
+            SendMouseEvents();
+            RunFixedUpdates();
+            foreach (MonoBehaviour b in s_Behaviours.ToArray())
+            {
+                if (b.m_Started && b.isActiveAndEnabled) CallLifecycle(b, "Update");
+            }
+            Frame?.Invoke();
+            RunInvokes();
+            foreach (Coroutine c in s_Coroutines.ToArray())
+            {
+                if (c.Ready()) c.Advance();
+            }
+            s_Coroutines.RemoveAll(c => c.m_Done);
+            foreach (MonoBehaviour b in s_Behaviours.ToArray())
+            {
+                if (b.m_Started && b.isActiveAndEnabled) CallLifecycle(b, "LateUpdate");
+            }
+
+            s_InEndOfFrame = true;
+            foreach (Coroutine c in s_Coroutines.ToArray())
+            {
+                if (!c.m_Done && c.m_EndOfFrame && c.m_EndOfFrameAfter < Time.frameCount) c.Advance();
+            }
+            s_Coroutines.RemoveAll(c => c.m_Done);
+            s_InEndOfFrame = false;
+
+            RunDestroys();
+            RunSceneLoad();
+        }
+
+        public static void RunFrames(int n)
+        {
+            for (int i = 0; i < n; i++) Step();
+        }
+
+        // Frames for that much unscaled game time.
+        public static void RunSeconds(float seconds)
+        {
+            int n = (int)Math.Ceiling(seconds / FrameTime - 0.0001);
+            RunFrames(n);
+        }
+
+        // A touch at screen coordinates (750x1334): down in the next frame, up in the one after.
+        public static void Tap(float x, float y)
+        {
+            Input.QueueTap(new Vector2(x, y));
+        }
+
+        // A key pressed in the next frame (Input.GetKeyDown), e.g. KeyCode.Escape for the back key.
+        public static void PressKey(KeyCode key)
+        {
+            Input.QueueKey(key);
+        }
+
+        // An object by path from the roots ("UI Root/Login"), inactive ones too; null when none.
+        public static GameObject Find(string path)
+        {
+            string[] parts = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return null;
+            foreach (Transform root in s_Roots.ToArray())
+            {
+                if (root.m_Destroyed || root.gameObject.name != parts[0]) continue;
+                Transform t = root.FindExisting(string.Join("/", parts.Skip(1)));
+                if (t != null) return t.gameObject;
+            }
+            return null;
+        }
+    }
+}
