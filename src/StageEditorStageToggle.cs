@@ -22,6 +22,7 @@ public class StageEditorStageToggle : MonoBehaviour
     {
         m_stageNumber = number;
         m_stageType = sType;
+        gameObject.name = string.Format("Stage{0}", number);
 
         m_stageToggle = GetComponent<Toggle>();
         m_stageToggle.group = tGroup;

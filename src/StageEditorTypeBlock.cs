@@ -17,6 +17,7 @@ public class StageEditorTypeBlock : MonoBehaviour
     {
         m_tileKind = tKind;
         m_toggle = GetComponent<Toggle>();
+        gameObject.name = tKind.ToString();
 
         transform.FindChild("Label").GetComponent<TextMeshProUGUI>().text = string.Format("{0} {1}", (int)tKind, tKind);
 

@@ -118,6 +118,7 @@ namespace BPProtocol
 		MissionInfo = 27,
 		AchievementReward = 28,
 		ShareReward = 29,
+		CharacterCollectionComplete = 30,
 	}
 
 	public enum AuthenticaionType

@@ -358,6 +358,27 @@ namespace BPProtocol
 		public override MessageType MessageType { get { return MessageType.CouponUse; } }
 	}
 	#endregion
+
+	#region Character collection
+	/// <summary>
+	/// Claims the reward of a character collection whose characters the user owns.
+	/// </summary>
+	[ProtoContract]
+	public class CharacterCollectionCompleteRequest : MessageBase
+	{
+		[ProtoMember(1)] public int CollectionID;
+
+		public override MessageType MessageType { get { return MessageType.CharacterCollectionComplete; } }
+	}
+
+	[ProtoContract]
+	public class CharacterCollectionCompleteResult : MessageBase
+	{
+		[ProtoMember(1)] public RewardResultInfo RewardResult;
+
+		public override MessageType MessageType { get { return MessageType.CharacterCollectionComplete; } }
+	}
+	#endregion
 }
 
 namespace BPProtocol.ServiceModel.Requests

@@ -139,6 +139,7 @@ namespace GameServer
             case MessageType.CouponUse: throw refuse(RequestErrorType.COUPON_USE_NON_EXISTING_COUPON_KEY_FAIL); // the data has no coupon table
             case MessageType.CharacterGachaBuy: return gacha(user, read<CharacterGachaBuyRequest>(payload));
             case MessageType.CharacterCombine: return combine(user, read<CharacterCombineRequest>(payload));
+            case MessageType.CharacterCollectionComplete: return collectionComplete(user, read<CharacterCollectionCompleteRequest>(payload));
             case MessageType.CharacterChange: characterChange(user, read<CharacterChangeRequest>(payload)); return null;
             case MessageType.DailyRewardRefresh: return dailyRewardRefresh(user);
             case MessageType.DailyRewardClaim: return dailyRewardClaim(user, read<DailyRewardClaimRequest>(payload));

@@ -2,6 +2,7 @@
 // and answers the client's protobuf requests from an in-memory record per user and the game's data tables.
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -74,7 +75,7 @@ namespace GameServer
                 {
                     return;
                 }
-                string body;
+                byte[] body;
                 int status = 200;
                 try
                 {
@@ -85,29 +86,32 @@ namespace GameServer
                     if (body == null)
                     {
                         status = 404;
-                        body = "not found";
+                        body = Encoding.UTF8.GetBytes("not found");
                     }
                 }
                 catch (Exception e)
                 {
                     status = 500;
-                    body = e.ToString();
+                    body = Encoding.UTF8.GetBytes(e.ToString());
                     Console.Error.WriteLine("game server stand-in: " + e);
                 }
-                byte[] bytes = Encoding.UTF8.GetBytes(body);
                 context.Response.StatusCode = status;
-                context.Response.ContentLength64 = bytes.Length;
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.ContentLength64 = body.Length;
+                context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
             }
         }
 
-        private string Answer(HttpListenerRequest request)
+        private byte[] Answer(HttpListenerRequest request)
         {
             string path = request.Url.AbsolutePath;
             if (path.StartsWith("/status/networkconfig_"))
             {
-                return StatusFile();
+                return Encoding.UTF8.GetBytes(StatusFile());
+            }
+            if (path.StartsWith("/bundles/"))
+            {
+                return Bundle(path.Substring("/bundles/".Length));
             }
             if (path == "/request" && request.HttpMethod == "POST")
             {
@@ -116,9 +120,30 @@ namespace GameServer
                 {
                     form = reader.ReadToEnd();
                 }
-                return AnswerRequest(form);
+                return Encoding.UTF8.GetBytes(AnswerRequest(form));
             }
             return null;
+        }
+
+        /// <summary>An asset bundle as the engine downloads one: the zip of its folder under src/BundleFiles.</summary>
+        private byte[] Bundle(string name)
+        {
+            string folder = Path.Combine(ProjectRoot, "src", "BundleFiles", name);
+            if (name.Contains("..") || !Directory.Exists(folder))
+            {
+                return null;
+            }
+            using (MemoryStream zip = new MemoryStream())
+            {
+                using (ZipArchive archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+                {
+                    foreach (string file in Directory.GetFiles(folder))
+                    {
+                        archive.CreateEntryFromFile(file, Path.GetFileName(file));
+                    }
+                }
+                return zip.ToArray();
+            }
         }
 
         /// <summary>

@@ -148,6 +148,32 @@ namespace GameServer
             return new CharacterCombineResult { result = result };
         }
 
+        /// <summary>
+        /// The reward of a CharacterCollection row, once, when every character of the row has been collected:
+        /// CharacterCollectCompleted when it was claimed before, verifyProcessError while one is missing.
+        /// </summary>
+        private CharacterCollectionCompleteResult collectionComplete(UserRecord user, CharacterCollectionCompleteRequest request)
+        {
+            PList collection = row(m_characterCollection, request.CollectionID);
+            if (collection == null)
+            {
+                throw refuse(RequestErrorType.invalidMessageFormatError);
+            }
+            if (user.CharacterCollectionInfo.CompletedCollectionList.Contains(request.CollectionID))
+            {
+                throw refuse(RequestErrorType.CharacterCollectCompleted);
+            }
+            foreach (object character in (List<object>)collection["character"])
+            {
+                if (!user.CharacterCollectionInfo.CharacterList.Contains((int)character))
+                {
+                    throw refuse(RequestErrorType.verifyProcessError);
+                }
+            }
+            user.CharacterCollectionInfo.CompletedCollectionList.Add(request.CollectionID);
+            return new CharacterCollectionCompleteResult { RewardResult = give(user, (int)collection["rewardType"], (int)collection["rewardID"], (int)collection["amount"], new RewardResultInfo()) };
+        }
+
         private void characterChange(UserRecord user, CharacterChangeRequest request)
         {
             if (user.CharacterInfos.Find(x => x.UID == request.UID) == null)

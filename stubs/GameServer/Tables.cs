@@ -19,6 +19,7 @@ namespace GameServer
         private PList m_randomTable;
         private PList m_characterCombine;
         private PList m_characters;
+        private PList m_characterCollection;
         private PList m_storeStock;
         private PList m_iap;
         private PList m_dailyReward;
@@ -42,6 +43,7 @@ namespace GameServer
             m_randomTable = loadTable("RandomTable");
             m_characterCombine = loadTable("CharacterCombine");
             m_characters = loadTable("Character");
+            m_characterCollection = loadTable("CharacterCollection");
             m_storeStock = loadTable("StoreStock");
             m_iap = loadTable("IAP");
             m_dailyReward = loadTable("DailyRewardClient");

@@ -229,11 +229,13 @@ namespace UnityEngine
             return null;
         }
 
-        // Placeholder rule 3: null serialized GameObject/component fields get blank child objects.
+        // Placeholder rule 3: null serialized GameObject/component fields get blank child objects. Only on
+        // objects that stand for scene or prefab content (placeholders); a component the code adds to an object
+        // it built keeps Unity's null fields.
         static void FillPlaceholders(MonoBehaviour mb)
         {
             GameObject go = mb.gameObject;
-            if (go.m_PlaceholderDepth >= PlaceholderDepthLimit) return;
+            if (!go.m_IsPlaceholder || go.m_PlaceholderDepth >= PlaceholderDepthLimit) return;
             foreach (FieldInfo f in SerializedFields(mb.GetType()))
             {
                 Type ft = f.FieldType;

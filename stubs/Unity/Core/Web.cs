@@ -22,6 +22,8 @@ namespace UnityEngine
         string m_LocalPath;
         AssetBundle m_AssetBundle;
         Hash128? m_CacheHash;
+        // The request is made at once, but as in Unity it reports done no earlier than the next frame.
+        readonly int m_Frame = Time.frameCount;
 
         public WWW(string url) : this(url, null, null) { }
 
@@ -105,10 +107,10 @@ namespace UnityEngine
             return null;
         }
 
-        public override bool keepWaiting { get { return false; } }
+        public override bool keepWaiting { get { return !isDone; } }
 
-        public bool isDone { get { return true; } }
-        public float progress { get { return 1f; } }
+        public bool isDone { get { return Time.frameCount > m_Frame; } }
+        public float progress { get { return isDone ? 1f : 0f; } }
         public string url { get { return m_Url; } }
         public string error { get { return m_Error; } }
         public byte[] bytes { get { return m_Bytes; } }

@@ -1,0 +1,121 @@
+// The player: the host's part that Unity's player would be. It points the engine stand-in at the project's
+// data, starts the stand-in game server (or takes an address), puts ApplicationMain on the first scene, runs
+// frames in game time and takes commands from standard input:
+//   wait <seconds> | tap <x> <y> | send <object path> <method> [argument] | show <object path> | quit
+using System;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using UnityEngine;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        string root = GameServer.Server.FindProjectRoot(Directory.GetCurrentDirectory());
+        string server = null;
+        // A new device by default: the stand-in server keeps its users in memory, so the saved login of an
+        // earlier run is only good against the same server (--server with --data).
+        string data = Path.Combine(Path.GetTempPath(), "player-" + Path.GetRandomFileName());
+        for (int i = 0; i + 1 < args.Length; i += 2)
+        {
+            if (args[i] == "--server") server = args[i + 1];
+            else if (args[i] == "--data") data = args[i + 1];
+        }
+        if (server == null)
+        {
+            server = GameServer.Server.Start(0, root).Url;
+        }
+        Environment.SetEnvironmentVariable("GAME_SERVER_STATUS_URL", server + "status/");
+
+        Boot(root, data);
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            if (!Run(line.Trim()))
+            {
+                break;
+            }
+        }
+        return 0;
+    }
+
+    /// <summary>Starts the game as the Unity player does: the first scene holds ApplicationMain.</summary>
+    public static void Boot(string root, string persistentDataPath)
+    {
+        Host.Reset(Path.Combine(root, "src", "Resources"), Path.Combine(root, "src", "StreamingAssets"), persistentDataPath);
+        Scenes.Supply();
+        new GameObject("ApplicationMain").AddComponent<ApplicationMain>();
+        Host.Step();
+    }
+
+    /// <summary>Runs one command; false on quit.</summary>
+    public static bool Run(string line)
+    {
+        string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0 || words[0].StartsWith("#"))
+        {
+            return true;
+        }
+        switch (words[0])
+        {
+            case "wait":
+                Host.RunSeconds(float.Parse(words[1], CultureInfo.InvariantCulture));
+                break;
+            case "tap":
+                Host.Tap(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
+                Host.RunFrames(3);
+                break;
+            case "send":
+                // Paths may hold spaces ("UI Root/..."): the longest leading words that name an object are the path.
+                for (int n = words.Length - 2; n >= 1; n--)
+                {
+                    GameObject target = Host.Find(string.Join(" ", words, 1, n));
+                    if (target != null)
+                    {
+                        if (words.Length > n + 2) target.SendMessage(words[n + 1], string.Join(" ", words, n + 2, words.Length - n - 2));
+                        else target.SendMessage(words[n + 1]);
+                        Host.RunFrames(1);
+                        return !Host.QuitRequested;
+                    }
+                }
+                Console.WriteLine("no object in: " + line);
+                break;
+            case "show":
+                string path = string.Join(" ", words, 1, words.Length - 1);
+                GameObject shown = Host.Find(path);
+                Console.Write(shown != null ? Show(shown.transform, 0) : "no object " + path + "\n");
+                break;
+            case "quit":
+                return false;
+            default:
+                Console.WriteLine("commands: wait <seconds> | tap <x> <y> | send <path> <method> [argument] | show <path> | quit");
+                break;
+        }
+        return !Host.QuitRequested;
+    }
+
+    /// <summary>The headless screen: the active objects under a transform, with the texts they show.</summary>
+    public static string Show(Transform transform, int depth)
+    {
+        if (!transform.gameObject.activeInHierarchy)
+        {
+            return string.Empty;
+        }
+        StringBuilder text = new StringBuilder(new string(' ', depth * 2) + transform.name);
+        foreach (TMPro.TMP_Text label in transform.GetComponents<TMPro.TMP_Text>())
+        {
+            text.Append(" \"" + label.text + "\"");
+        }
+        foreach (UnityEngine.UI.Text label in transform.GetComponents<UnityEngine.UI.Text>())
+        {
+            text.Append(" \"" + label.text + "\"");
+        }
+        text.Append('\n');
+        for (int i = 0; i < transform.childCount; i++)
+        {
+            text.Append(Show(transform.GetChild(i), depth + 1));
+        }
+        return text.ToString();
+    }
+}
