@@ -14,6 +14,7 @@ public static class Program
     {
         string root = GameServer.Server.FindProjectRoot(Directory.GetCurrentDirectory());
         string server = null;
+        string scene = null;
         // A new device by default: the stand-in server keeps its users in memory, so the saved login of an
         // earlier run is only good against the same server (--server with --data).
         string data = Path.Combine(Path.GetTempPath(), "player-" + Path.GetRandomFileName());
@@ -21,6 +22,7 @@ public static class Program
         {
             if (args[i] == "--server") server = args[i + 1];
             else if (args[i] == "--data") data = args[i + 1];
+            else if (args[i] == "--scene") scene = args[i + 1];
         }
         if (server == null)
         {
@@ -28,7 +30,8 @@ public static class Program
         }
         Environment.SetEnvironmentVariable("GAME_SERVER_STATUS_URL", server + "status/");
 
-        Boot(root, data);
+        if (scene != null) BootScene(root, data, scene);
+        else Boot(root, data);
         string line;
         while ((line = Console.ReadLine()) != null)
         {
@@ -49,6 +52,18 @@ public static class Program
         Host.Step();
     }
 
+    /// <summary>
+    /// Starts on another scene, as Unity's editor plays the scene open in it (--scene StageEditor: the stage
+    /// editor, whose scene boots itself).
+    /// </summary>
+    public static void BootScene(string root, string persistentDataPath, string scene)
+    {
+        Host.Reset(Path.Combine(root, "src", "Resources"), Path.Combine(root, "src", "StreamingAssets"), persistentDataPath);
+        Scenes.Supply();
+        UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+        Host.Step();
+    }
+
     /// <summary>Runs one command; false on quit.</summary>
     public static bool Run(string line)
     {
@@ -60,7 +75,7 @@ public static class Program
         switch (words[0])
         {
             case "wait":
-                Host.RunSeconds(float.Parse(words[1], CultureInfo.InvariantCulture));
+                Wait(float.Parse(words[1], CultureInfo.InvariantCulture));
                 break;
             case "tap":
                 Host.Tap(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
@@ -95,6 +110,26 @@ public static class Program
         return !Host.QuitRequested;
     }
 
+    private static readonly System.Diagnostics.Stopwatch s_clock = System.Diagnostics.Stopwatch.StartNew();
+
+    /// <summary>
+    /// Runs frames for that much game time, never ahead of the wall clock: some of the game's waits count
+    /// real time (BPUtillity.SleepEndEvent), as they may on a device, where a frame takes its time.
+    /// </summary>
+    public static void Wait(float seconds)
+    {
+        float end = Time.unscaledTime + seconds;
+        while (Time.unscaledTime < end)
+        {
+            Host.Step();
+            double ahead = Time.unscaledTime - s_clock.Elapsed.TotalSeconds;
+            if (ahead > 0)
+            {
+                System.Threading.Thread.Sleep((int)(ahead * 1000));
+            }
+        }
+    }
+
     /// <summary>The headless screen: the active objects under a transform, with the texts they show.</summary>
     public static string Show(Transform transform, int depth)
     {
@@ -110,6 +145,14 @@ public static class Program
         foreach (UnityEngine.UI.Text label in transform.GetComponents<UnityEngine.UI.Text>())
         {
             text.Append(" \"" + label.text + "\"");
+        }
+        foreach (TMPro.TMP_InputField field in transform.GetComponents<TMPro.TMP_InputField>())
+        {
+            text.Append(" [" + field.text + "]");
+        }
+        foreach (SpriteRenderer renderer in transform.GetComponents<SpriteRenderer>())
+        {
+            if (renderer.sprite != null) text.Append(" <" + renderer.sprite.name + ">");
         }
         text.Append('\n');
         for (int i = 0; i < transform.childCount; i++)

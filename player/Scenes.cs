@@ -9,6 +9,17 @@ internal static class Scenes
     {
         // The scene transition prefab's component is abstract in code (SceneTransition).
         Resources.Load<GameObject>("Prefabs/SceneTransition/UISceneTransition_" + SceneTransitionAnimationType.kFadeInOut).AddComponent<SceneTransitionFadeInOut>();
+        // Effect prefabs whose children the game reads: the goal icon that flies from the start popup shows
+        // the goal's sprite, the score popup shows the points in a world-space text.
+        new GameObject("Icon", typeof(SpriteRenderer)).transform.SetParent(Resources.Load<GameObject>("Prefabs/Effect/" + EffectType.FlyingMissionObject).transform, false);
+        new GameObject("Text", typeof(TMPro.TextMeshPro)).transform.SetParent(Resources.Load<GameObject>("Prefabs/Effect/" + EffectType.ScoreEffect).transform, false);
+        // The rank row prefab held its medal sprites: index 0 for ranks past 3, 1 to 3 for the medals.
+        Sprite[] medals = new Sprite[4];
+        for (int i = 0; i < medals.Length; i++)
+        {
+            medals[i] = Resources.Load<Sprite>("Sprites/UI/RankMedal" + i);
+        }
+        SetField(Resources.Load<GameObject>("Prefabs/UI/UIRankUser").GetComponent<UIRankUser>(), "m_rankingMedalSprites", medals);
         Host.SceneLoaded += OnSceneLoaded;
     }
 
@@ -16,6 +27,17 @@ internal static class Scenes
     {
         // Every scene holds the SceneMaster whose methods SceneData's initializeMethods name.
         GameObject.Find("SceneMaster").AddComponent<SceneMaster>();
+        // Every scene's canvases came with an EventSystem (touch input and selection of the UI; the tutorial and
+        // the touch inputs read EventSystem.current), set up by the game's EventSystemTouchSensitivity.
+        GameObject eventSystem = GameObject.Find("EventSystem");
+        eventSystem.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        eventSystem.AddComponent<EventSystemTouchSensitivity>();
+        ShopUIs(scene);
+        Editor(scene);
+        Lists(scene);
+        Map(scene);
+        Home(scene);
+        Settings(scene);
         if (scene == "GameScene" || scene == "EditorGameScene")
         {
             // The game scene holds the board views, the board pivot (found by tag) and the touch input.
@@ -32,6 +54,436 @@ internal static class Scenes
             pivot.AddComponent<Animator>();
             GameObject.Find("TouchManager").AddComponent<TouchManager>();
         }
+        // Last: the scene's other content above may still find its popups by name (GameObject.Find sees active
+        // objects only).
+        Popups(scene);
+    }
+
+    /// <summary>
+    /// What the scene's shop, currency bar and gacha popup held (SceneData's uiList says which the scene has).
+    /// </summary>
+    private static void ShopUIs(string scene)
+    {
+        LogicDataManager data = PelbeLor.Library.TMonoSingleton<LogicDataManager>.Instance;
+        if (data == null)
+        {
+            return;
+        }
+        foreach (BPClient.Logic.SceneData sceneData in data.SceneDataStorage.SceneDataDict.Values)
+        {
+            if (sceneData.sceneName != scene)
+            {
+                continue;
+            }
+            foreach (System.Collections.Generic.KeyValuePair<UIType, string> ui in sceneData.uiList)
+            {
+                if (ui.Key == UIType.kShopPopup)
+                {
+                    Shop(GameObject.Find("UI Root/" + ui.Value).AddComponent<UIShopPopup>(), data);
+                }
+                else if (ui.Key == UIType.kCurrency)
+                {
+                    // The currency bar held the LifeInfoUpdater that shows its lives and the time to the next one.
+                    UICurrency bar = GameObject.Find("UI Root/" + ui.Value).AddComponent<UICurrency>();
+                    GameObject updater = new GameObject("LifeInfoUpdater");
+                    updater.transform.SetParent(bar.transform, false);
+                    SetField(updater.AddComponent<LifeInfoUpdater>(), "m_uiCurrency", bar);
+                }
+                else if (ui.Key == UIType.kGachaPopup)
+                {
+                    // The draw panels' buttons are drawn by an image, whose sprite the panels set by gacha type; the
+                    // result panel is hidden until a draw's result shows.
+                    UIGachaPopup gacha = GameObject.Find("UI Root/" + ui.Value).AddComponent<UIGachaPopup>();
+                    ((GameObject)GetField(gacha, "m_reusltPanel")).SetActive(false);
+                    foreach (string panel in new[] { "m_promotionPanel", "m_premiumPanel", "m_eventPanel", "m_normalPanel" })
+                    {
+                        foreach (string button in new[] { "m_gachaButton", "m_freeCouponButton" })
+                        {
+                            UnityEngine.UI.Button drawButton = (UnityEngine.UI.Button)GetField(GetField(gacha, panel), button);
+                            drawButton.image = drawButton.gameObject.AddComponent<UnityEngine.UI.Image>();
+                        }
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The shop popup's prefab held its tiles, each set to one product: a real-money product by its IAP row
+    /// (IAPID) or a stock priced in game currency by its StoreStock row (TEMPSTOCKID). A tile stands for each
+    /// row: gem products on the gem tab, gold products and gold stocks on the coin tab, the other stocks
+    /// (boosters, a heart) as packages. Tiles are named by their row: IAP1, Stock92. Each tab's contents sit in
+    /// its scroll view, which the tabs turn on and off.
+    /// </summary>
+    private static void Shop(UIShopPopup shop, LogicDataManager data)
+    {
+        shop.m_packageScrollViewContents.SetParent(shop.m_packageScrollView, false);
+        shop.m_gemScrollViewContents.SetParent(shop.m_gemScrollView, false);
+        shop.m_coinScrollViewContents.SetParent(shop.m_coinScrollView, false);
+        foreach (System.Collections.Generic.KeyValuePair<int, ElneFen.Logic.IAPData> iap in data.IAPDataStorage.IAPDataDict)
+        {
+            Transform list = iap.Value.reward.RewardType == (int)BPProtocol.RewardType.kGold ? shop.m_coinScrollViewContents : shop.m_gemScrollViewContents;
+            list.Find("IAP" + iap.Key).gameObject.AddComponent<UIShopGemStock>().IAPID = iap.Key;
+        }
+        foreach (System.Collections.Generic.KeyValuePair<int, ElneFen.Logic.StoreStockData> stock in data.StoreStockDataStorage.StoreStockDataDict)
+        {
+            if (stock.Value.reward.RewardType == (int)BPProtocol.RewardType.kGold)
+            {
+                shop.m_coinScrollViewContents.Find("Stock" + stock.Key).gameObject.AddComponent<UIShopGemStock>().TEMPSTOCKID = stock.Key;
+            }
+            else
+            {
+                shop.m_packageScrollViewContents.Find("Stock" + stock.Key).gameObject.AddComponent<UIShopPackageStock>().TEMPSTOCKID = stock.Key;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A scene held its popups (the SceneData uiList entries under CanvasPopUp) and the tutorial overlay
+    /// inactive: their Open turns them on and their close turns them off again, and the code reads their active
+    /// flag as "showing" (UIBase.IsActive, back key, UIGame's tutorial check, the rank strip).
+    /// </summary>
+    private static void Popups(string scene)
+    {
+        LogicDataManager data = PelbeLor.Library.TMonoSingleton<LogicDataManager>.Instance;
+        if (data == null)
+        {
+            return;
+        }
+        foreach (BPClient.Logic.SceneData sceneData in data.SceneDataStorage.SceneDataDict.Values)
+        {
+            if (sceneData.sceneName != scene)
+            {
+                continue;
+            }
+            foreach (System.Collections.Generic.KeyValuePair<UIType, string> ui in sceneData.uiList)
+            {
+                if (ui.Value.StartsWith("CanvasPopUp/") || ui.Key == UIType.kTutorial)
+                {
+                    GameObject.Find("UI Root/" + ui.Value).SetActive(false);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The stage editor's scenes boot themselves (the editor plays them directly). StageEditor held the game
+    /// managers the editor and its test play read (logic tables loaded, the stage data bundle, the user's data
+    /// the editor's way), the editor's managers, the prefab box and the values below; its canvas is found by
+    /// name. Test play (EditorGameScene) holds the game scene and EditorGameMain.
+    /// </summary>
+    private static void Editor(string scene)
+    {
+        if (scene == "StageEditor")
+        {
+            // Its canvases are canvases: what is under them is laid out in rect transforms.
+            GameObject.Find("Canvas").AddComponent<Canvas>();
+            GameObject.Find("PopUpCanvas").AddComponent<Canvas>();
+            Held<LocalizationManager>();
+            Held<LogicDataManager>().LoadLogicData();
+            Held<TileSpriteManager>();
+            Held<AssetBundleDownLoader>().m_bundleStorage["stagedata"] = AssetBundle.LoadFromFile(Application.dataPath.Replace("Assets", string.Empty) + "BundleFiles/Android/stagedata");
+            Held<SoundManager>();
+            Held<BPNetworkManager>();
+            Held<UserManager>();
+            Held<TutorialMananger>();
+            Held<TileAnimatorManager>();
+            ClientDataManager.Instance.InitPropertiesForEditor();
+            // The tile button prefab and the current tile hold the game's tile view on a kinematic body.
+            GameObject tileButton = GameObject.Find("EditorPrefabBox/TileButton");
+            KinematicBody(tileButton.AddComponent<TileButton>().m_tileView);
+            KinematicBody(GameObject.Find("Canvas/CurrentBlockPanel/Back/Tile").AddComponent<DefaultTileView>());
+            GameObject.Find("EditorPrefabBox").AddComponent<EditorPrefabBox>().TileButton = tileButton;
+            // The stage lists scroll with their scrollbars; the type panel's first child is its grid; the count
+            // buttons are images and the count field starts at 0; the buttons send to the canvas's CanvasEvents.
+            foreach (string list in new[] { "StageScrollView", "BonusStagePanel", "EventStagePanel" })
+            {
+                GameObject.Find("Canvas/" + list).AddComponent<UnityEngine.UI.ScrollRect>().verticalScrollbar = GameObject.Find("Canvas/" + list + "/Scrollbar Vertical").AddComponent<UnityEngine.UI.Scrollbar>();
+            }
+            GameObject.Find("Canvas/TypePanel/MainPanel");
+            for (int i = 0; i < 27; i++)
+            {
+                GameObject.Find("Canvas/CountPanel/MainPanel/Scroll View/Viewport/Content/Layout/CountToggle (" + i + ")").AddComponent<UnityEngine.UI.Image>();
+            }
+            GameObject.Find("Canvas/CountPanel/MainPanel/InputField").AddComponent<TMPro.TMP_InputField>().text = "0";
+            GameObject.Find("Canvas").AddComponent<CanvasEvents>();
+            // Saving captures the stage into the editor's LevelImages/<type> folder, under the working folder.
+            foreach (BPProtocol.PlayType type in new[] { BPProtocol.PlayType.StageTypeNormal, BPProtocol.PlayType.StageTypeBonus, BPProtocol.PlayType.Event })
+            {
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine("LevelImages", type.ToString()));
+            }
+            Held<EditorStageDataManager>();
+            Held<EditorCaptureScreenMananger>();
+            Held<StageEditorManager>();
+        }
+        else if (scene == "EditorGameScene")
+        {
+            GameObject.Find("EditorGameMain").AddComponent<EditorGameMain>();
+        }
+    }
+
+    /// <summary>
+    /// A manager the scene holds on its own object. As in Unity, one that lives on from an earlier scene stays
+    /// (the new copy destroys itself in Awake); returns the live one.
+    /// </summary>
+    private static T Held<T>() where T : PelbeLor.Library.TMonoSingleton<T>
+    {
+        new GameObject(typeof(T).Name).AddComponent<T>();
+        return PelbeLor.Library.TMonoSingleton<T>.Instance;
+    }
+
+    /// <summary>
+    /// What scenes and prefabs held in lists (the placeholder rules leave lists and arrays empty). Main scene: the
+    /// daily reward wheel's eight slots and the medal rank row's backs (the top three ranks and the rest).
+    /// Character scene: the three cells of a character row (prefab UICharacterItem; a cell sits right under its
+    /// row, as it finds its list four parents up), the four cells of a collection row (prefab
+    /// UICharacterCollectionItem), the character lists' grade backs (one per grade, up to legend) and the combine
+    /// popup's three material slots, which point back at the popup. Every character prefab held its animated
+    /// model on a child (the result popups play it).
+    /// </summary>
+    private static void Lists(string scene)
+    {
+        LogicDataManager data = PelbeLor.Library.TMonoSingleton<LogicDataManager>.Instance;
+        if (data == null || data.CharacterDataStorage == null)
+        {
+            return;
+        }
+        foreach (ElneFen.Logic.CharacterData character in data.CharacterDataStorage.CharacterDataDict.Values)
+        {
+            Resources.Load<GameObject>("Prefabs/Character/" + character.image).transform.Find("Model").GetComponent<Animator>();
+        }
+        if (scene == "MainScene")
+        {
+            UIDailyReward wheel = GameObject.Find("UI Root/CanvasPopUp/UIDailyReward").AddComponent<UIDailyReward>();
+            System.Collections.Generic.List<UIDailyRewardItem> slots = new System.Collections.Generic.List<UIDailyRewardItem>();
+            for (int i = 0; i < 8; i++)
+            {
+                slots.Add(wheel.transform.Find("RouletteBoard/Slot" + i).gameObject.AddComponent<UIDailyRewardItem>());
+            }
+            SetField(wheel, "m_dailyRewardItems", slots);
+            Sprite[] rankBacks = new Sprite[4];
+            for (int i = 0; i < rankBacks.Length; i++)
+            {
+                rankBacks[i] = Resources.Load<Sprite>("Sprites/UI/RankBack" + i);
+            }
+            SetField(Resources.Load<GameObject>("Prefabs/UI/UIMedalRankItem").GetComponent<UIMedalRankItem>(), "m_rankBackSprite", rankBacks);
+        }
+        else if (scene == "CharacterScene")
+        {
+            Sprite[] gradeBacks = CharacterRows();
+            UICharacterCollectionItem collection = Resources.Load<GameObject>("Prefabs/UI/UICharacterCollectionItem").GetComponent<UICharacterCollectionItem>();
+            if (collection.m_uiCharacterCollectionCells == null)
+            {
+                collection.m_uiCharacterCollectionCells = new UICharacterColletionCell[UICharacterCollectionItem.m_kMaxCollectionCellCount];
+                for (int i = 0; i < collection.m_uiCharacterCollectionCells.Length; i++)
+                {
+                    collection.m_uiCharacterCollectionCells[i] = collection.transform.Find("Cell" + i).gameObject.AddComponent<UICharacterColletionCell>();
+                }
+            }
+            UICharacterSelect select = GameObject.Find("UI Root/Canvas/UICharacterSelect").AddComponent<UICharacterSelect>();
+            ((UICharacterList)GetField(select, "m_uiCharacterList")).GradeBackSprites = gradeBacks;
+            UICharacterCombine combine = GameObject.Find("UI Root/CanvasPopUp/UICharacterCombine").AddComponent<UICharacterCombine>();
+            ((UICharacterList)GetField(combine, "m_uiCharacterList")).GradeBackSprites = gradeBacks;
+            System.Collections.Generic.List<UICombineSeletedItem> materials = new System.Collections.Generic.List<UICombineSeletedItem>();
+            for (int i = 0; i < 3; i++)
+            {
+                UICombineSeletedItem material = combine.transform.Find("Materials/Slot" + i).gameObject.AddComponent<UICombineSeletedItem>();
+                Object.DestroyImmediate(((Component)GetField(material, "m_UIcharacterCombine")).gameObject);
+                SetField(material, "m_UIcharacterCombine", combine);
+                materials.Add(material);
+            }
+            SetField(combine, "m_combineSeletedItemList", materials);
+        }
+    }
+
+    /// <summary>
+    /// The character row prefab's three cells (a cell sits right under its row, as it finds its list four parents
+    /// up), and the grade backs of a character list, one per grade up to legend.
+    /// </summary>
+    private static Sprite[] CharacterRows()
+    {
+        UICharacterItem row = Resources.Load<GameObject>("Prefabs/UI/UICharacterItem").GetComponent<UICharacterItem>();
+        if (row.m_characterCells == null)
+        {
+            row.m_characterCells = new UICharacterCell[UICharacterSelect.m_kCharacterCellSize];
+            for (int i = 0; i < row.m_characterCells.Length; i++)
+            {
+                row.m_characterCells[i] = row.transform.Find("Cell" + i).gameObject.AddComponent<UICharacterCell>();
+            }
+        }
+        Sprite[] gradeBacks = new Sprite[(int)ElneFen.Logic.CharacterData.Grade.legend + 1];
+        for (int i = 0; i < gradeBacks.Length; i++)
+        {
+            gradeBacks[i] = Resources.Load<Sprite>("Sprites/UI/GradeBack" + i);
+        }
+        return gradeBacks;
+    }
+
+    /// <summary>
+    /// The map scene: its camera is the main one; the stage icon's collider child and the bonus stage icons (by
+    /// the names the map data gives) are what a tap on the map finds by tag; the map user icon prefab held five
+    /// avatar slots two levels down (inactive but the first) and a count badge that takes the tap on a stack
+    /// (the badge holds the count text, the code turns it on through the text's parent); the character prefabs,
+    /// which the map's own icon walks and idles, hold their animator.
+    /// </summary>
+    private static void Map(string scene)
+    {
+        LogicDataManager data = PelbeLor.Library.TMonoSingleton<LogicDataManager>.Instance;
+        if (scene != "MainScene" || data == null)
+        {
+            return;
+        }
+        GameObject.Find("Main Camera").tag = "MainCamera";
+        GameObject stageIcon = Resources.Load<GameObject>("Prefabs/StageMap/StageIcon");
+        GameObject collider = stageIcon.transform.Find("Colider").gameObject;
+        collider.tag = "Stage";
+        collider.GetComponent<BoxCollider2D>().size = new Vector2(90f, 90f);
+        foreach (BPClient.Logic.StageMapData section in data.StageMapDataStorage.StageMapDataPack.Values)
+        {
+            foreach (string name in section.BonusPrefabList)
+            {
+                GameObject bonus = Resources.Load<GameObject>("Prefabs/StageMap/" + name);
+                bonus.tag = "BonusStage";
+                bonus.GetComponent<BoxCollider2D>().size = new Vector2(90f, 90f);
+            }
+        }
+        MapUserCharIcon userIcon = Resources.Load<GameObject>("Prefabs/MapUserCharIcon").GetComponent<MapUserCharIcon>();
+        if (GetField(userIcon, "m_mapUserElements") == null)
+        {
+            Vector3 avatar = new Vector3(0f, 122.2f, 0f);
+            Transform badge = ((SpriteRenderer)GetField(userIcon, "countBackSpriteRenderer")).transform;
+            badge.SetParent(userIcon.transform.Find("Count"), false);
+            ((TMPro.TextMeshPro)GetField(userIcon, "m_textFriendCount")).transform.SetParent(badge, false);
+            badge.tag = "FriendOverlapIcon";
+            badge.localPosition = avatar;
+            badge.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(MapUserCharIcon.kUserIconSize, MapUserCharIcon.kUserIconSize);
+            badge.gameObject.SetActive(false);
+            MapUserIconElement[] elements = new MapUserIconElement[5];
+            for (int i = 0; i < elements.Length; i++)
+            {
+                Transform element = userIcon.transform.Find("Users/User" + i);
+                element.tag = "FriendIcon";
+                element.localPosition = avatar;
+                element.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(MapUserCharIcon.kUserIconSize, MapUserCharIcon.kUserIconSize);
+                elements[i] = element.gameObject.AddComponent<MapUserIconElement>();
+                element.gameObject.SetActive(i == 0);
+            }
+            SetField(userIcon, "m_mapUserElements", elements);
+        }
+        foreach (ElneFen.Logic.CharacterData character in data.CharacterDataStorage.CharacterDataDict.Values)
+        {
+            Resources.Load<GameObject>("Prefabs/Character/" + character.image).GetComponent<Animator>();
+        }
+    }
+
+    /// <summary>
+    /// The settings popup's language panel held a row per language it offers under its content, each row's
+    /// toggle in the panel's toggle group and wired to LanguagePanel.ToggleLanguage with its row: the languages
+    /// whose string bags the project holds. Rows are named by their SupportLanguage.
+    /// </summary>
+    private static void Settings(string scene)
+    {
+        if (scene != "MainScene")
+        {
+            return;
+        }
+        UISettingPopup settings = GameObject.Find("UI Root/CanvasPopUp/UISettingPopup").AddComponent<UISettingPopup>();
+        LanguagePanel panel = (LanguagePanel)GetField(settings, "m_languagePanel");
+        Transform content = panel.transform.Find("Panel/Scroll View/Viewport/Content");
+        foreach (SupportLanguage language in new[] { SupportLanguage.kEnglish, SupportLanguage.kSpanish })
+        {
+            LanguageContent row = content.Find(language.ToString()).gameObject.AddComponent<LanguageContent>();
+            row.m_language = language;
+            UnityEngine.UI.Toggle toggle = (UnityEngine.UI.Toggle)GetField(row, "m_checkImage");
+            toggle.group = panel.GetComponent<UnityEngine.UI.ToggleGroup>();
+            toggle.onValueChanged.AddListener(isOn => panel.ToggleLanguage(row));
+        }
+    }
+
+    /// <summary>
+    /// The home room (DecorationPrefab, in the home and game scenes) held its default wallpaper and flooring and
+    /// its decoration box: a sprite per decoration, named by the table's SpriteID. The home screen (UserHomeScene)
+    /// held the list items' state backs and name colours, the sort check marks, a tab toggle per decoration type
+    /// (the code finds the wallpaper one by the prefab's name; Unity numbers the copies), the placing pack and the
+    /// grids hidden until an item is placed, and 35-unit grid cells. The list item prefab held one state object
+    /// per DecorationCurrentStatType.
+    /// </summary>
+    private static void Home(string scene)
+    {
+        LogicDataManager data = PelbeLor.Library.TMonoSingleton<LogicDataManager>.Instance;
+        if ((scene != "UserHomeScene" && scene != "GameScene") || data == null)
+        {
+            return;
+        }
+        DecorationManager room = GameObject.Find("DecorationPrefab").AddComponent<DecorationManager>();
+        room.transform.Find("Wallpaper").GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("Sprites/Home/Wallpaper");
+        room.transform.Find("Flooring").GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("Sprites/Home/Flooring");
+        DecorationBox box = room.DecorationBox;
+        foreach (ElneFen.Logic.DecorationData deco in data.DecorationDataStorage.DecorationDataDict.Values)
+        {
+            System.Collections.Generic.List<Sprite>[] lists = { box.WallpaperSprites, box.FlooringSprites, box.WallDecorationSprites, box.RugSprites, box.FurnitureSprites };
+            lists[deco.Type - (int)DecorationType.kWallpaper].Add(Resources.Load<Sprite>("Sprites/Decoration/" + deco.SpriteID));
+        }
+        if (scene != "UserHomeScene")
+        {
+            return;
+        }
+        UIUserHome home = GameObject.Find("UI Root/Canvas/UIUserHome").AddComponent<UIUserHome>();
+        int states = System.Enum.GetValues(typeof(DecorationCurrentStatType)).Length;
+        home.DecortaionBack = new Sprite[states];
+        GameObject item = Resources.Load<GameObject>("Prefabs/UI/UIDecorationItem");
+        GameObject[] stateObjects = new GameObject[states];
+        for (int i = 0; i < states; i++)
+        {
+            home.DecortaionBack[i] = Resources.Load<Sprite>("Sprites/UI/DecorationBack" + i);
+            stateObjects[i] = item.transform.Find("State/" + (DecorationCurrentStatType)i).gameObject;
+        }
+        SetField(item.GetComponent<UIDecorationItem>(), "m_currentStateGos", stateObjects);
+        home.DecorationNameColor = new[] { Color.white, Color.gray };
+        ((UICharacterList)GetField(home, "m_uiCharacterList")).GradeBackSprites = CharacterRows();
+        GameObject sortGroup = ((GameObject)GetField(home, "m_sortGroupGo"));
+        SetField(home, "m_sortCheckGos", new[] { sortGroup.transform.Find("Collected/Check").gameObject, sortGroup.transform.Find("Character/Check").gameObject });
+        GameObject friendSortGroup = ((GameObject)GetField(home, "m_sortFriendGroupGo"));
+        SetField(home, "m_sortFriendCheckGos", new[] { friendSortGroup.transform.Find("Grade/Check").gameObject, friendSortGroup.transform.Find("Type/Check").gameObject });
+        // The character on/off buttons sit in their own group, which the friend's home hides.
+        Transform characterButtons = home.transform.Find("CharacterButtons");
+        ((GameObject)GetField(home, "m_buttonOnCharacter")).transform.SetParent(characterButtons, false);
+        ((GameObject)GetField(home, "m_buttonOffCharacter")).transform.SetParent(characterButtons, false);
+        Transform toggles = home.transform.Find("CollectionPanel/TogglesLayout");
+        foreach (DecorationType type in System.Enum.GetValues(typeof(DecorationType)))
+        {
+            int n = type - DecorationType.kWallpaper;
+            SetField(toggles.Find(n == 0 ? "UIDecoItemToggle" : "UIDecoItemToggle (" + n + ")").gameObject.AddComponent<UIDecoItemToggle>(), "m_decoType", type);
+        }
+        home.transform.Find("SelectPanel/CurrentItemPack").gameObject.SetActive(false);
+        home.transform.Find("SelectPanel/WallPaperGrid").gameObject.SetActive(false);
+        home.transform.Find("SelectPanel/FlooringGrid").gameObject.SetActive(false);
+        string[] grids = { "FurnitureGrid", "RugGrid", "WallDecorationGrid" };
+        int[] cells = { 60, 60, 80 };
+        for (int g = 0; g < grids.Length; g++)
+        {
+            Transform grid = home.transform.Find("SelectPanel/" + grids[g]);
+            grid.gameObject.SetActive(false);
+            for (int i = 0; i < cells[g]; i++)
+            {
+                grid.Find("CellRound (" + i + ")").GetComponent<RectTransform>().sizeDelta = new Vector2(35f, 35f);
+            }
+        }
+    }
+
+    private static object GetField(object target, string name)
+    {
+        return target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+    }
+
+    private static void SetField(object target, string name, object value)
+    {
+        target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+    }
+
+    private static void KinematicBody(Component view)
+    {
+        view.gameObject.AddComponent<Rigidbody2D>().isKinematic = true;
     }
 
     /// <summary>

@@ -84,8 +84,8 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 		IsLoggedIn = false;
 	}
 	/// <summary>
-	/// Turns a request failure into UI. Account, database and transaction errors go back to the
-	/// caller's OnFailed so it can react. An invalid session, or any error not listed, shows a
+	/// Turns a request failure into UI. Account, database, transaction and purchase validation
+	/// errors go back to the caller's OnFailed so it can react. An invalid session, or any error not listed, shows a
 	/// popup that returns to login. The overlay is hidden first on every path.
 	/// </summary>
 	public void ShowOnFailedErrorType(RequestErrorType errorType, Action<RequestErrorType> OnFailed)
@@ -112,6 +112,14 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 		case RequestErrorType.verifyProcessError:
 		case RequestErrorType.invalidMessageFormatError:
 		case RequestErrorType.lastClearStageError:
+		// A refused purchase validation: the login drops a pending request that can never pass.
+		case RequestErrorType.IAP_ERROR_INVALIDATE_INVALID_SIGNATURE:
+		case RequestErrorType.IAP_ERROR_INVALIDATE_ALREADY_REGIST:
+		case RequestErrorType.IAP_ERROR_INVALIDATE_ALREADY_PURCHASED:
+		case RequestErrorType.IAP_ERROR_INVALIDATE_NO_SUCH_PURCHASEINFO:
+		case RequestErrorType.IAP_ERROR_INVALIDATE_ALREADY_VALIDATED:
+		case RequestErrorType.IAP_VALIDATION_STARTUP:
+		case RequestErrorType.IAP_ERROR_INVALIDATE_FORGED:
 		// Only these errors reach the caller's handler. Any error added to RequestErrorType falls
 		// to the default case, which sends the player to login.
 		OnFailed(errorType);

@@ -1612,6 +1612,14 @@ public class ClientDataManager
 
             StageClearInfos.Add(stageClearInfo);
 
+            // The first clear of a normal stage opens the next one, as the server records it; the map
+            // walks the icon on when it sees the last cleared stage grow.
+            if (stageType == PlayType.StageTypeNormal && stageNum > LastClearedStage)
+            {
+                LastClearedStage = stageNum;
+                MaxPlayAbleStage = stageNum + 1;
+            }
+
             if (TMonoSingleton<StageMapManager>.Instance != null)
             {
                 TMonoSingleton<StageMapManager>.Instance.SetMapBgClearStageInfo(stageNum);

@@ -220,6 +220,7 @@ public class SceneMaster : MonoBehaviour
 		yield return base.StartCoroutine(TMonoSingleton<StageMapManager>.Instance.LoadStageMap());
 		TMonoSingleton<UIManager>.Instance.Open(UIType.kMainState, 0);
 		TMonoSingleton<StageMapManager>.Instance.StartStageMapAni();
+		base.StartCoroutine(this.displayNoticePopups());
 		TMonoSingleton<SoundManager>.Instance.PlayBGM(SoundType.BGMMap, true);
 		TMonoSingleton<SoundManager>.Instance.ChangeBGMVolume(SoundVolumeStandard.Normal);
 		taskDone(true, 1f);

@@ -239,6 +239,8 @@ public class UIPausePopUp : UIPopupBase
         // turned off.
         SoundManager.Instance.SetBGM(!SoundManager.Instance.IsBGMOn());
         SetBGMButton();
+        // Saved at once, as the setting popup saves on close: retry leaves this popup without Close.
+        ClientDataManager.Instance.SaveSettingValue();
     }
 
     /// <summary>
@@ -249,6 +251,7 @@ public class UIPausePopUp : UIPopupBase
         SoundManager.Instance.PlayFX(SoundType.UIButtonTouched);
         SoundManager.Instance.SetFX(!SoundManager.Instance.IsFXOn());
         SetSoundButton();
+        ClientDataManager.Instance.SaveSettingValue();
     }
 
 

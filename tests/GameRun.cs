@@ -38,6 +38,9 @@ public static class GameRun
     {
         GameServer.Server server = Server;
         device = device ?? NewDevice();
+        // A boot is a new process: the game's plain static cache (ClientDataManager) starts empty and reads
+        // the device's PlayerPrefs again, as it does on the player's start.
+        typeof(ClientDataManager).GetField("m_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         Program.Boot(Root, device);
         return device;
     }

@@ -17,6 +17,17 @@ namespace GameServer
         private readonly Dictionary<string, UserRecord> m_usersByUid = new Dictionary<string, UserRecord>();
         /// <summary>Store order ids whose receipt was validated already, of every user.</summary>
         private readonly HashSet<string> m_validatedOrders = new HashSet<string>();
+
+        /// <summary>The record of the user with this UID, or null: what the host (tests) reads back.</summary>
+        public UserRecord UserByUid(string uid)
+        {
+            lock (m_lock)
+            {
+                UserRecord user;
+                m_usersByUid.TryGetValue(uid ?? string.Empty, out user);
+                return user;
+            }
+        }
         #endregion
 
         /// <summary>

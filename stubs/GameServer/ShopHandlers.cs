@@ -241,8 +241,8 @@ namespace GameServer
 
         #region Decorations
         /// <summary>
-        /// A decoration from DecorationData, owned unplaced (Index -1). Its price is the Original pair once the
-        /// user's stars reach UnlockStar, the Unlock pair before.
+        /// A decoration from DecorationData, owned unplaced (Index -1). Its price is the Unlock pair (gold, the
+        /// list's gold price) once the user's stars reach UnlockStar, the Original pair (cash) before.
         /// </summary>
         private DecoBuyResult decoBuy(UserRecord user, DecoBuyRequest request)
         {
@@ -251,7 +251,7 @@ namespace GameServer
             {
                 throw refuse(RequestErrorType.invalidMessageFormatError);
             }
-            string pair = starScore(user) >= (int)deco["UnlockStar"] ? "Original" : "Unlock";
+            string pair = starScore(user) >= (int)deco["UnlockStar"] ? "Unlock" : "Original";
             pay(user, (int)deco["CurrencyType" + pair], (int)deco["CurrencyValue" + pair]);
             user.DecoList.Add(new DecoInfo { DecoID = request.DecoID, Index = -1 });
             return new DecoBuyResult();

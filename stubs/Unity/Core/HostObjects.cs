@@ -22,7 +22,9 @@ namespace UnityEngine
         static Scene s_ActiveScene = new Scene("", 0);
 
         const BindingFlags DeclaredMembers = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        const int PlaceholderDepthLimit = 2;
+        // How deep rule 3 fills: a scene UI (0), a panel it references (1), the row prefab the panel copies (2), the
+        // row's own labels and cells (3). The limit only stops references that lead back to their own types.
+        const int PlaceholderDepthLimit = 4;
 
         #region Hierarchy
         internal static void AddRoot(GameObject go)

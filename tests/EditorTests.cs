@@ -1,0 +1,134 @@
+using System.IO;
+using BPProtocol;
+using PelbeLor.Library;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The stage editor (job 24), started as the player starts it (--scene StageEditor: its scene boots itself),
+/// on a copy of the project's data, since saving writes the stage data files.
+/// </summary>
+public class EditorTests
+{
+    [Fact]
+    public void EditorListsEditsSavesReloadsAndTestPlaysAStage()
+    {
+        string root = BootEditor();
+        Assert.Equal(15, Host.Find("Canvas/StageScrollView/Viewport/Content").transform.childCount);
+
+        field("Canvas/MovePanel/MainPanel/InputField").text = "31";
+        GameRun.Send("Canvas/TypePanel/MainPanel/Ice", "set_isOn", true);
+        GameRun.Send("Canvas/StagePanel/MainGrid/TileButton0_0", "OnClick");
+        field("Canvas/ClearConditionPanel/TextPanel/InputField0").text = "27";
+        GameRun.Send("Canvas", "OnClickSaveButton");
+        Assert.Equal("Save Success", popUpText());
+
+        // A fresh start reads the saved file.
+        Program.BootScene(root, GameRun.NewDevice(), "StageEditor");
+        GameRun.RunUntil(() => TMonoSingleton<StageEditorManager>.Instance.CurrentStageSpec != null, 5f);
+        Assert.Equal("31", field("Canvas/MovePanel/MainPanel/InputField").text);
+        Assert.Equal("27", field("Canvas/ClearConditionPanel/TextPanel/InputField0").text);
+        Assert.Equal((int)TileKind.Ice, TMonoSingleton<StageEditorManager>.Instance.StageMain.MainTileButtonList[0].m_tileInfo.kind);
+
+        GameRun.Send("Canvas", "OnClickPlayButton");
+        Assert.True(GameRun.RunUntil(() => TMonoSingleton<GameManager>.Instance != null && TMonoSingleton<GameManager>.Instance.m_tileBoard != null, 5f));
+        Assert.Equal(31, TMonoSingleton<GameManager>.Instance.CurrentStage.MoveLimit);
+        Assert.Equal(TileKind.Ice, TMonoSingleton<GameManager>.Instance.m_tileBoard.GetTileAt(0, 0).m_kind);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void InsertRemoveCopyAndPasteKeepStagesNumberedByPosition()
+    {
+        BootEditor();
+        EditorStageDataManager data = TMonoSingleton<EditorStageDataManager>.Instance;
+        StageSpec third = data.GetStageSpec(3, PlayType.StageTypeNormal);
+
+        TMonoSingleton<StageEditorManager>.Instance.ChangeStage(2);
+        GameRun.Send("Canvas", "OnClickInsert");
+        Assert.Equal(16, data.TotalStages);
+        Assert.Equal(3, TMonoSingleton<StageEditorManager>.Instance.CurrentStageNum);
+        Assert.Equal(4, third.Number);
+        Assert.Equal(20, data.GetStageSpec(3, PlayType.StageTypeNormal).MoveLimit);
+
+        GameRun.Send("Canvas", "OnClickRemove");
+        Assert.Equal(15, data.TotalStages);
+        Assert.Same(third, data.GetStageSpec(3, PlayType.StageTypeNormal));
+        Assert.Equal(15, Host.Find("Canvas/StageScrollView/Viewport/Content").transform.childCount);
+
+        TMonoSingleton<StageEditorManager>.Instance.ChangeStage(1);
+        GameRun.Send("Canvas", "OnClicCopy");
+        TMonoSingleton<StageEditorManager>.Instance.ChangeStage(4);
+        GameRun.Send("Canvas", "OnClickPaste");
+        StageSpec first = data.GetStageSpec(1, PlayType.StageTypeNormal);
+        StageSpec pasted = data.GetStageSpec(4, PlayType.StageTypeNormal);
+        Assert.Equal(4, pasted.Number);
+        Assert.Equal(first.TileKindPreset, pasted.TileKindPreset);
+        Assert.NotSame(first.TileKindPreset, pasted.TileKindPreset);
+        Assert.Equal(first.MoveLimit, pasted.MoveLimit);
+    }
+
+    [Fact]
+    public void PortalPairsAreSavedWholeAndAnOpenPairIsRefused()
+    {
+        BootEditor();
+        GameRun.Send("Canvas", "OnClickAddPortal");
+        GameRun.Send("Canvas/StagePanel/PortalGrid/PortalItem0_0", "OnClickItem");
+        GameRun.Send("Canvas", "OnClickSaveButton");
+        Assert.Equal("Check Main", popUpText());
+
+        GameRun.Send("Canvas/StagePanel/PortalGrid/PortalItem0_0", "OnClickItem");
+        GameRun.Send("Canvas/StagePanel/PortalGrid/PortalItem2_1", "OnClickItem");
+        GameRun.Send("Canvas", "OnClickSaveButton");
+        Assert.Equal("Save Success", popUpText());
+
+        // The saved file holds the pair: In at (0, 0), Out at (2, 1), one id.
+        TMonoSingleton<EditorStageDataManager>.Instance.LoadData();
+        ProtoBufClientData.Portal[] portals = TMonoSingleton<EditorStageDataManager>.Instance.GetStageSpec(1, PlayType.StageTypeNormal).PortalList.ToArray();
+        Assert.Equal(2, portals.Length);
+        Assert.Equal(portals[0].ID, portals[1].ID);
+        Assert.Equal(new[] { "In 0 0", "Out 2 1" }, System.Array.ConvertAll(portals, x => x.PortalType + " " + x.Row + " " + x.Column));
+    }
+
+    /// <summary>Starts the editor on a copy of the project's data and runs until it shows its first stage.</summary>
+    private static string BootEditor()
+    {
+        string root = Path.Combine(Path.GetTempPath(), "editor-test-" + Path.GetRandomFileName());
+        foreach (string folder in new[] { "Resources", "StreamingAssets", "BundleFiles" })
+        {
+            copy(Path.Combine(GameRun.Root, "src", folder), Path.Combine(root, "src", folder));
+        }
+        Program.BootScene(root, GameRun.NewDevice(), "StageEditor");
+        GameRun.RunUntil(() => TMonoSingleton<StageEditorManager>.Instance.CurrentStageSpec != null, 5f);
+        return root;
+    }
+
+    private static TMP_InputField field(string path)
+    {
+        return Host.Find(path).GetComponent<TMP_InputField>();
+    }
+
+    /// <summary>The editor's message once the save (and its capture) is through.</summary>
+    private static string popUpText()
+    {
+        GameObject popUp = Host.Find("PopUpCanvas/EditorPopUp");
+        GameRun.RunUntil(() => popUp.activeSelf, 2f);
+        string text = popUp.transform.Find("MessageBack/Text").GetComponent<TextMeshProUGUI>().text;
+        popUp.SetActive(false);
+        return text;
+    }
+
+    private static void copy(string from, string to)
+    {
+        Directory.CreateDirectory(to);
+        foreach (string file in Directory.GetFiles(from))
+        {
+            File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+        }
+        foreach (string folder in Directory.GetDirectories(from))
+        {
+            copy(folder, Path.Combine(to, Path.GetFileName(folder)));
+        }
+    }
+}

@@ -1,0 +1,130 @@
+using System;
+using BPProtocol;
+using PelbeLor.Library;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Job 12: lives. A new device's first login lands in the tutorial stage; leaving it (GameManager.GameQuit, what
+/// the pause popup's quit calls) costs a life.
+/// </summary>
+public class LivesTests
+{
+    private const string kNoHeartLeft = "UI Root/CanvasPopUp/UINoHeartLeft";
+
+    /// <summary>Boots a device to the tutorial stage; with loseLife, leaves it, and the life is gone.</summary>
+    private static void EnterGame(bool loseLife, string device = null)
+    {
+        GameRun.BootToLoginScreen(device);
+        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame)));
+        if (loseLife)
+        {
+            bool reported = false;
+            GameManager.Instance.GameQuit(false, () => reported = true);
+            Assert.True(GameRun.RunUntil(() => reported, 10f));
+        }
+    }
+
+    /// <summary>Runs frames no faster than the wall clock, for at most two seconds, until the condition holds.</summary>
+    private static bool RunPaced(Func<bool> condition)
+    {
+        System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!condition() && clock.Elapsed.TotalSeconds < 2)
+        {
+            System.Threading.Thread.Sleep(15);
+            Host.Step();
+        }
+        return condition();
+    }
+
+    private static string Text(string path)
+    {
+        return Host.Find(path).GetComponent<TMPro.TextMeshProUGUI>().text;
+    }
+
+    private static string Localized(string key)
+    {
+        return TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString(key);
+    }
+
+    [Fact]
+    public void NoHeartsPopupShowsTheRefillAndBuysAHeart()
+    {
+        EnterGame(true);
+        ClientDataManager data = ClientDataManager.Instance;
+        Assert.Equal(4, data.LifeInfo.Value);
+        // The bar redraws at most once a second (of the clock the code reads).
+        Assert.True(RunPaced(() => Text("UI Root/Canvas/UICurrency/m_textLife") == "4"));
+
+        GameRun.Send("UI Root/Canvas/UICurrency", "OnClickLife");
+
+        Assert.Equal(Localized("common.ui.noheartleft.refilltime"), Text(kNoHeartLeft + "/m_textMessage"));
+        Assert.Contains(Text(kNoHeartLeft + "/m_textMinute") + ":" + Text(kNoHeartLeft + "/m_textSecond"), new[] { "30:00", "29:59" });
+        Assert.True(Host.Find(kNoHeartLeft + "/m_buttonBuyItemGo").activeSelf);
+
+        GameRun.Send(kNoHeartLeft, "OnClickBuyHeart");
+        Assert.True(GameRun.RunUntil(() => data.LifeInfo.Value == 5, 10f));
+
+        Assert.Equal(90, data.Cash);
+        GameServer.UserRecord record = GameRun.Server.UserByUid(data.UserUID);
+        Assert.Equal(5, record.LifeInfo.Value);
+        Assert.Equal(90, record.Cash);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Theory]
+    [InlineData(29, 4)]
+    [InlineData(31, 5)]
+    [InlineData(120, 5)]
+    public void LivesRefillOneEveryHalfHourUpToTheMaximum(int minutesAgo, int lives)
+    {
+        EnterGame(true);
+        RefreshableInfo life = ClientDataManager.Instance.LifeInfo;
+
+        life.LastRefreshTime = DateTime.UtcNow.AddMinutes(-minutesAgo);
+        Host.Step();
+
+        Assert.Equal(lives, life.Value);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void GoingToBackgroundSchedulesTheLivesFullNotification(bool loseLife)
+    {
+        EnterGame(loseLife);
+        LocalNotification.Calls.Clear();
+
+        GameRun.Send("SystemManager", "OnApplicationPause", true);
+        if (loseLife)
+        {
+            // One life missing: full when it refills.
+            var call = Assert.Single(LocalNotification.Calls);
+            Assert.Equal(("SendNotification", 1004), (call.Method, call.Id));
+            Assert.InRange(call.DelaySeconds, 1790, 1800);
+            Assert.Equal(Localized("message.push.heart.full"), call.Message);
+        }
+        else
+        {
+            Assert.Empty(LocalNotification.Calls);
+        }
+
+        GameRun.Send("SystemManager", "OnApplicationPause", false);
+        Assert.Equal("CancelAllNotifications", LocalNotification.Calls[LocalNotification.Calls.Count - 1].Method);
+    }
+
+    [Fact]
+    public void UnlimitedLifeKeepsTheLives()
+    {
+        string device = GameRun.BootToLoginScreen();
+        GameRun.Server.UserByUid(ClientDataManager.Instance.UserUID).UnlimitedLife = DateTime.UtcNow.AddHours(3);
+
+        EnterGame(true, device);
+
+        Assert.Equal(5, ClientDataManager.Instance.LifeInfo.Value);
+        Assert.Equal(5, GameRun.Server.UserByUid(ClientDataManager.Instance.UserUID).LifeInfo.Value);
+        Assert.True(RunPaced(() => Host.Find("UI Root/Canvas/UICurrency/m_unlimitedImageGo").activeSelf));
+        Assert.Equal("02", Text("UI Root/Canvas/UICurrency/m_textMinute"));
+    }
+}

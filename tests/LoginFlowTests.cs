@@ -1,0 +1,231 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using BPProtocol;
+using PelbeLor.Library;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Boot, scene changes, the login scene and screen, and the network layer's error paths (jobs 1 to 4 and 25).
+/// </summary>
+public class LoginFlowTests
+{
+    private const string kMessagePopup = "UI Root/CanvasPopUp/UIMessagePopUp";
+
+    [Fact]
+    public void BootRunsTheLogoSceneIntoTheLoginSceneWithEveryManager()
+    {
+        // No mobile network or SIM here: the country comes from the device's region.
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("ko-KR");
+        try
+        {
+            GameRun.BootToLoginScreen();
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+
+        Assert.Equal("1.0.0", ApplicationMain.ClientVersion);
+        Assert.Equal("KR", ApplicationMain.CountryCode);
+        Assert.Contains(("client_version", "1.0.0"), OneSignal.SentTags);
+        Assert.NotNull(TMonoSingleton<UserManager>.Instance);
+        Assert.NotNull(TMonoSingleton<SoundManager>.Instance);
+        Assert.NotNull(TMonoSingleton<StageManager>.Instance);
+        Assert.NotNull(TMonoSingleton<IAPManager>.Instance);
+        Assert.NotNull(TMonoSingleton<MissionManager>.Instance);
+        Assert.NotNull(TMonoSingleton<BPNotificationManager>.Instance);
+        // The login scene's UIs come from its SceneData: the login screen open, its popup closed.
+        Assert.True(GameRun.RunUntil(() => Host.Find("UI Root/Canvas/UILogin/m_buttonLogin").activeInHierarchy, 10f));
+        Assert.IsType<UIMessagePopUp>(TMonoSingleton<UIManager>.Instance.GetUI(UIType.kMessagePopUp));
+        Assert.False(TMonoSingleton<UIManager>.Instance.GetUI(UIType.kMessagePopUp).IsActive());
+        // The login tags push and crash reports with the server's user id.
+        string uid = ClientDataManager.Instance.UserUID;
+        Assert.Contains(("user_id", uid), OneSignal.SentTags);
+        Assert.Equal(uid, Fabric.Crashlytics.Crashlytics.UserIdentifiers.Last());
+        Assert.True(Host.Errors.Count == 0, string.Join("\n", Host.Errors));
+    }
+
+    [Fact]
+    public void GuestStartEntersTheTutorialStageFirstAndTheMapAfter()
+    {
+        string device = GameRun.BootToLoginScreen();
+        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame), 30f));
+        Assert.Equal(1, TMonoSingleton<StageManager>.Instance.CurrentStageNum);
+        Assert.IsType<UIGame>(TMonoSingleton<UIManager>.Instance.GetUI(UIType.kGame));
+
+        GameRun.BootToLoginScreen(device);
+        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain), 30f));
+        Assert.IsType<UIMainState>(TMonoSingleton<UIManager>.Instance.GetUI(UIType.kMainState));
+        Assert.Null(TMonoSingleton<UIManager>.Instance.GetUI(UIType.kLoginBase));
+    }
+
+    [Theory]
+    [InlineData(2, "0.0.1", "Server Closed.", null)]
+    [InlineData(3, "0.0.1", "Maintenance Mode.", "https://www.facebook.com/ExamplePuzzle")]
+    [InlineData(1, "9.0.0", "error.message.update", "store")]
+    public void ServerStatusThatForbidsPlayStopsTheLoginWithItsPopup(int state, string minClientVersion, string message, string openedUrl)
+    {
+        GameServer.Server server = GameRun.Server;
+        try
+        {
+            server.State = state;
+            server.MinClientVersion = minClientVersion;
+            GameRun.Boot();
+            Assert.True(GameRun.RunUntil(() => TMonoSingleton<UIManager>.Instance.IsPopupOpened(), 30f));
+            GameRun.RunUntil(() => false, 5f);
+            Assert.False(TMonoSingleton<BPNetworkManager>.Instance.IsLoggedIn);
+            string expected = message.StartsWith("error.") ? TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString(message) : message;
+            Assert.Equal(expected, PopupMessage());
+
+            GameRun.Send(kMessagePopup, "OnClickOk");
+            Assert.True(Host.QuitRequested);
+            if (openedUrl != null)
+            {
+                Assert.EndsWith(openedUrl, Host.OpenedUrls.Last());
+            }
+        }
+        finally
+        {
+            server.State = 1;
+            server.MinClientVersion = "0.0.1";
+        }
+    }
+
+    [Fact]
+    public void PendingPurchaseValidationIsResentAtLoginAndARefusedOneIsDropped()
+    {
+        GameRun.BootToLoginScreen();
+        string uid = ClientDataManager.Instance.UserUID;
+        int iapId = TMonoSingleton<LogicDataManager>.Instance.IAPDataStorage.IAPDataDict.Keys.First();
+        IAPValidationRequest pending = new IAPValidationRequest { IapID = iapId, Receipt = "not a store receipt", DeveloperPayload = "none" };
+        TMonoSingleton<IAPManager>.Instance.SaveValidationRequestMessage(uid, pending);
+
+        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
+
+        // The server refuses the receipt; the request can never pass, so it is dropped and the start goes on.
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame), 30f));
+        Assert.Null(TMonoSingleton<IAPManager>.Instance.GetValidationRequestMessage(uid));
+    }
+
+    [Fact]
+    public void StageClearStoreBuyAndGachaChangeWhatTheNextLoginReturns()
+    {
+        string device = GameRun.BootToLoginScreen();
+        BPNetworkManager network = TMonoSingleton<BPNetworkManager>.Instance;
+        bool cleared = false, bought = false;
+        network.SendStageEnter(1, PlayType.StageTypeNormal, new System.Collections.Generic.List<ItemInfo>(), () =>
+            network.SendStageClear(1, 5000, 20, 10, 0, true, new System.Collections.Generic.List<ItemInfo>(), PlayType.StageTypeNormal, () => cleared = true));
+        Assert.True(GameRun.RunUntil(() => cleared, 10f));
+        int cash = ClientDataManager.Instance.Cash;
+        int item = ClientDataManager.Instance.GetItemCount(IngameItemType.hammer);
+        network.TryStoreStockBuy(11, () => bought = true);
+        Assert.True(GameRun.RunUntil(() => bought, 10f));
+
+        // The next login on this device: stage 1 is cleared, so the start goes to the map, where the gacha is.
+        GameRun.BootToLoginScreen(device);
+        Assert.Equal(1, ClientDataManager.Instance.LastClearedStage);
+        Assert.Equal(cash - 10, ClientDataManager.Instance.Cash);
+        Assert.Equal(item + 1, ClientDataManager.Instance.GetItemCount(IngameItemType.hammer));
+        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain), 30f));
+        int characters = CharacterCount();
+        int gold = ClientDataManager.Instance.Gold;
+        TMonoSingleton<BPNetworkManager>.Instance.TryGachaCharacter(TMonoSingleton<LogicDataManager>.Instance.GachaStockDataStorage.GachaStockDataPack[1], false, false);
+        Assert.True(GameRun.RunUntil(() => CharacterCount() == characters + 1, 10f));
+
+        GameRun.BootToLoginScreen(device);
+        Assert.Equal(characters + 1, CharacterCount());
+        Assert.True(ClientDataManager.Instance.Gold < gold);
+        Assert.True(Host.Errors.Count == 0, string.Join("\n", Host.Errors));
+    }
+
+    [Fact]
+    public void SoundTogglesOfThePausePopupSurviveARestart()
+    {
+        string device = GameRun.BootToLoginScreen();
+        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame), 30f));
+        TMonoSingleton<UIManager>.Instance.Open(UIType.kPausePopUp);
+        GameRun.Send("UI Root/CanvasPopUp/UIPausePopUp", "OnClickBGM");
+        GameRun.Send("UI Root/CanvasPopUp/UIPausePopUp", "OnClickFX");
+
+        GameRun.BootToLoginScreen(device);
+        Assert.False(TMonoSingleton<SoundManager>.Instance.IsBGMOn());
+        Assert.False(TMonoSingleton<SoundManager>.Instance.IsFXOn());
+    }
+
+    [Fact]
+    public void BadSessionKeyRelogsInAndResendsTheRequestThroughNetworkManager()
+    {
+        GameRun.BootToLoginScreen();
+        string uid = ClientDataManager.Instance.UserUID;
+        string key = ClientDataManager.Instance.LastSessionKey;
+        TMonoSingleton<NetworkManager>.Instance.SetSessionData(new AuthenticationSessionInfo { UID = uid, SessionKey = "stale" });
+
+        StoreStockBuyResultMessage result = null;
+        TMonoSingleton<NetworkManager>.Instance.RequestMessage<StoreStockBuyRequestMessage, StoreStockBuyResultMessage>(
+            new StoreStockBuyRequestMessage { StockId = 11 }, r => result = r, e => Assert.Fail(e.ToString()));
+
+        Assert.True(GameRun.RunUntil(() => result != null, 10f));
+        Assert.Contains(result.RewardResult.ItemInfos, i => i.ItemID == 1);
+        Assert.NotEqual(key, ClientDataManager.Instance.LastSessionKey);
+        Assert.False(TMonoSingleton<UIManager>.Instance.IsPopupOpened());
+    }
+
+    [Fact]
+    public void LoginOnAnotherDeviceSendsThisOneBackToLogin()
+    {
+        GameRun.BootToLoginScreen();
+        int logins = 0;
+        Host.SceneLoaded += scene => logins += scene == "LoginScene" ? 1 : 0;
+        // The same account logs in elsewhere: the server replaces the session this device holds.
+        UserManager user = TMonoSingleton<UserManager>.Instance;
+        bool other = false;
+        TMonoSingleton<NetworkManager>.Instance.RequestMessage<UserLoginRequestMessage, UserLoginResultMessage>(
+            new UserLoginRequestMessage { ID = user.UserProperty.userID, Password = user.UserProperty.userPW, PlatformInfo = new PlatformInfo() }, r => other = true, e => { });
+        Assert.True(GameRun.RunUntil(() => other, 10f));
+
+        TMonoSingleton<BPNetworkManager>.Instance.TryStoreStockBuy(11, () => Assert.Fail("bought"));
+        Assert.True(GameRun.RunUntil(() => TMonoSingleton<UIManager>.Instance.IsPopupOpened(), 10f));
+        Assert.Equal(TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("error.message.sessionkeyinvalid"), PopupMessage());
+        GameRun.Send(kMessagePopup, "OnClickOk");
+        Assert.True(GameRun.RunUntil(() => logins == 1 && GameRun.InScene(SceneType.kLogin), 30f));
+    }
+
+    [Fact]
+    public void ConnectionFailureOffersARetryThatResendsTheRequest()
+    {
+        GameRun.BootToLoginScreen();
+        string url = NetworkConfig.RequestUrl;
+        TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+        closed.Start();
+        NetworkConfig.RequestUrl = "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port + "/request";
+        closed.Stop();
+        bool bought = false;
+        int item = ClientDataManager.Instance.GetItemCount(IngameItemType.hammer);
+        TMonoSingleton<BPNetworkManager>.Instance.TryStoreStockBuy(11, () => bought = true);
+
+        Assert.True(GameRun.RunUntil(() => Host.Find(kMessagePopup).activeSelf, 20f));
+        Assert.Equal(TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("error.message.network1"), PopupMessage());
+        NetworkConfig.RequestUrl = url;
+        GameRun.Send(kMessagePopup, "OnClickOk");
+        Assert.True(GameRun.RunUntil(() => bought, 10f));
+        Assert.Equal(item + 1, ClientDataManager.Instance.GetItemCount(IngameItemType.hammer));
+    }
+
+    private static string PopupMessage()
+    {
+        return Host.Find(kMessagePopup + "/MessageBack/Text").GetComponent<TMPro.TextMeshProUGUI>().text;
+    }
+
+    private static int CharacterCount()
+    {
+        return ClientDataManager.Instance.m_characters.Values.Sum(list => list.Count);
+    }
+}

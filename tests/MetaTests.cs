@@ -1,0 +1,230 @@
+using System;
+using System.Collections.Generic;
+using BPProtocol;
+using PelbeLor.Library;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Characters, the daily roulette, missions and achievements, mail (jobs 15-18).</summary>
+public class MetaTests
+{
+    private const string kMailRows = "UI Root/Canvas/UIMainState/SidePanel/SidePanelObject/SidePanelPivot/BackPanel/MailPanel/Scroll View/Viewport/Content/UIMailItem(Clone)";
+
+    /// <summary>A new user on a new device, logged in; arrange lets the test set the server record first.</summary>
+    private static GameServer.UserRecord NewUser(out string device)
+    {
+        device = GameRun.BootToLoginScreen();
+        return GameRun.Server.UserByUid(ClientDataManager.Instance.UserUID);
+    }
+
+    /// <summary>Reports a play of a normal stage as the game does at its end.</summary>
+    private static void Play(int stage, bool isClear, int skillUseCount = 0)
+    {
+        bool done = false;
+        TMonoSingleton<BPNetworkManager>.Instance.SendStageClear(stage, 100000, 10, 5, skillUseCount, isClear, new List<ItemInfo>(), PlayType.StageTypeNormal, () => done = true);
+        Assert.True(GameRun.RunUntil(() => done, 10f));
+    }
+
+    /// <summary>Boots the device again and logs in: a user who cleared stage 1 goes to the map.</summary>
+    private static void ToMap(string device)
+    {
+        GameRun.BootToLoginScreen(device);
+        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain), 30f));
+        Host.RunSeconds(1f);
+    }
+
+    /// <summary>A life from another new user to this one (a post in its mail).</summary>
+    private static void LifeFromFriend(string uid)
+    {
+        GameRun.BootToLoginScreen();
+        bool sent = false;
+        TMonoSingleton<BPNetworkManager>.Instance.SendPlatformLife(new List<string> { uid }, () => sent = true);
+        Assert.True(GameRun.RunUntil(() => sent, 10f));
+    }
+
+    private static void Own(GameServer.UserRecord user, params int[] ids)
+    {
+        foreach (int id in ids)
+        {
+            user.CharacterInfos.Add(new CharacterInfo { DataID = id, UID = Guid.NewGuid().ToString("N") });
+            if (!user.CharacterCollectionInfo.CharacterList.Contains(id))
+            {
+                user.CharacterCollectionInfo.CharacterList.Add(id);
+            }
+        }
+    }
+
+    [Fact]
+    public void CharacterSceneSetsCurrentClaimsACollectionAndCombinesThree()
+    {
+        string device;
+        GameServer.UserRecord user = NewUser(out device);
+        Play(1, true);
+        user.CharacterInfos.Clear();
+        user.CharacterCollectionInfo.CharacterList.Clear();
+        Own(user, 1004, 1004, 1005, 1005, 1006, 1006);
+        user.CurrentCharacter = user.CharacterInfos[0].UID;
+        ToMap(device);
+        GameRun.Send("UI Root/Canvas/UIMainState", "OnClickCharacterScene");
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kCharacter), 30f));
+
+        // Owned first, higher ids first: the first row is 1006, 1005, 1004. Info popup, then select.
+        GameRun.Send("UI Root/Canvas/UICharacterSelect/m_uiCharacterList/Viewport/Content/UICharacterItem(Clone)/Cell0", "OnClickCharacter");
+        Assert.Equal("Character 6", Host.Find("UI Root/CanvasPopUp/UICharacterInfoPopup/m_textCharacterName").GetComponent<TMPro.TMP_Text>().text);
+        GameRun.Send("UI Root/CanvasPopUp/UICharacterInfoPopup", "OnClickSelect");
+        Host.RunSeconds(1f);
+        Assert.Equal(1006, ClientDataManager.Instance.CurrentCharacter.m_id);
+        Assert.Equal(1006, user.CharacterInfos.Find(x => x.UID == user.CurrentCharacter).DataID);
+
+        // Collection 1 (1004-1006) is complete: its reward is 10 cash, once.
+        GameRun.Send("UI Root/Canvas/UICharacterSelect/m_uicharacterCollectionScrollList/Viewport/Content/UICharacterCollectionItem(Clone)", "OnClickGetRewrad");
+        Host.RunSeconds(1f);
+        Assert.Equal(110, ClientDataManager.Instance.Cash);
+        Assert.Equal(new List<int> { 1 }, user.CharacterCollectionInfo.CompletedCollectionList);
+
+        // Three grade-2 characters and 500 gold make one grade-3 character.
+        GameRun.Send("UI Root/Canvas/UICharacterSelect", "OnClickCombineScene");
+        string row = "UI Root/CanvasPopUp/UICharacterCombine/m_uiCharacterList/Viewport/Content/UICharacterItem(Clone)/";
+        GameRun.Send(row + "Cell0", "OnClickCharacter");
+        GameRun.Send(row + "Cell1", "OnClickCharacter");
+        GameRun.Send(row + "Cell2", "OnClickCharacter");
+        GameRun.Send("UI Root/CanvasPopUp/UICharacterCombine", "OnClickCombine");
+        Host.RunSeconds(1f);
+        Assert.Equal(4500, ClientDataManager.Instance.Gold);
+        List<int> owned = user.CharacterInfos.ConvertAll(x => x.DataID);
+        Assert.Equal(4, owned.Count);
+        Assert.Contains(owned[3], new[] { 1002, 1003 });
+        Assert.True(Host.Find("UI Root/CanvasPopUp/UICharacterCombine/m_resultPopup").activeSelf);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void RouletteGivesAFreeSpinThenAPaidOne()
+    {
+        string device;
+        GameServer.UserRecord user = NewUser(out device);
+        Play(1, true);
+        ToMap(device);
+        GameRun.Send("UI Root/Canvas/UIMainState", "OnClickDailyReward");
+        Host.RunSeconds(1f);
+        Assert.Equal(8, ClientDataManager.Instance.DailyRewardInfo.Count);
+        Assert.Equal("Free Spin", Host.Find("UI Root/CanvasPopUp/UIDailyReward/m_textButtonStart").GetComponent<TMPro.TMP_Text>().text);
+
+        GameRun.Send("UI Root/CanvasPopUp/UIDailyReward", "OnClickStart");
+        Host.RunSeconds(9f);
+        Assert.False(ClientDataManager.Instance.IsDailyRewardFree());
+        Assert.StartsWith("You got", Host.Find("UI Root/CanvasPopUp/UIDailyReward/m_textReward").GetComponent<TMPro.TMP_Text>().text);
+        Assert.Equal("5", Host.Find("UI Root/CanvasPopUp/UIDailyReward/m_textButtonStart").GetComponent<TMPro.TMP_Text>().text);
+        Assert.Equal(user.Gold, ClientDataManager.Instance.Gold);
+        Assert.Equal(user.Cash, ClientDataManager.Instance.Cash);
+
+        int cash = user.Cash;
+        GameRun.Send("UI Root/CanvasPopUp/UIDailyReward", "OnClickOk");
+        GameRun.Send("UI Root/CanvasPopUp/UIDailyReward", "OnClickStart");
+        Host.RunSeconds(9f);
+        // The price (5 cash) is paid; a cash prize is 5 or 20.
+        Assert.Contains(user.Cash - (cash - 5), new[] { 0, 5, 20 });
+        Assert.Equal(user.Cash, ClientDataManager.Instance.Cash);
+        Assert.Equal(user.Gold, ClientDataManager.Instance.Gold);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void PaidSpinWithTooLittleCashOpensTheShopAndSendsNothing()
+    {
+        string device;
+        GameServer.UserRecord user = NewUser(out device);
+        Play(1, true);
+        user.LastDailyRewardClaimTime = DateTime.UtcNow;
+        user.Cash = 4;
+        ToMap(device);
+        GameRun.Send("UI Root/Canvas/UIMainState", "OnClickDailyReward");
+        Host.RunSeconds(1f);
+        GameRun.Send("UI Root/CanvasPopUp/UIDailyReward", "OnClickStart");
+        Host.RunSeconds(1f);
+        Assert.True(Host.Find("UI Root/CanvasPopUp/UIShopPopup").activeSelf);
+        Assert.Equal(4, user.Cash);
+    }
+
+    [Fact]
+    public void PlayCompletesMissionsAndAchievementsWhoseRewardsAreClaimed()
+    {
+        string device;
+        GameServer.UserRecord user = NewUser(out device);
+        Play(1, true);
+        ToMap(device);
+        // Clearing stage 1 completed "clear 1 stage", reported to Google Play.
+        UIAchievementItemData clearOne = TMonoSingleton<AchievementManager>.Instance.AchievementItemDataDict[1];
+        Assert.Equal(clearOne.MaxProgress, clearOne.CurrentProgress);
+        Assert.Contains(("achievement_1", 100.0), GooglePlayGames.PlayGamesStandIn.ReportedAchievements);
+
+        // A play that meets every daily mission's goal: the server counts its play log, the toast shows.
+        MissionManager missions = TMonoSingleton<MissionManager>.Instance;
+        missions.AddBrokenBlock(100);
+        missions.AddSpecialBlockCreationCount(TileKind.special_horizontal, 5);
+        missions.RecordBlockDestroyCountInOneMove(8);
+        Play(2, true, 2);
+        Host.RunSeconds(0.2f);
+        Assert.Equal("Mission complete!", Host.Find("UI Root/CanvasOverUI/UINotice/m_noticeMessage").GetComponent<TMPro.TMP_Text>().text);
+        UIMissionItemData first = missions.MissionItemDataList[0];
+        Assert.All(missions.MissionItemDataList, x => Assert.Equal(x.MaxMissionProgress, x.CurrentMissionProgress));
+
+        GameRun.Send("UI Root/Canvas/UIMainState/m_uiDailyMissionPanel/m_contents/m_missionItemPrefab(Clone)", "TryGetReward");
+        Host.RunSeconds(1f);
+        Assert.True(first.IsAlreadyCleared);
+        Assert.True(user.MissionList.Find(x => x.MissionID == first.MissionData.ID).IsClear);
+        Assert.Equal(1, missions.AllClearMission.CurrentMissionProgress);
+
+        int gold = ClientDataManager.Instance.Gold;
+        GameRun.Send("UI Root/Canvas/UIMainState/m_uiAchievementPanel/m_contents/m_achievementItemPrefab(Clone)", "TryGetReward");
+        Host.RunSeconds(1f);
+        Assert.Equal(gold + 100, ClientDataManager.Instance.Gold);
+        Assert.True(clearOne.IsAlreadyCleared);
+        Assert.True(TMonoSingleton<AchievementManager>.Instance.AchievementItemDataDict.ContainsKey(2));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void MailListsALifeFromAFriendAndClaimsIt()
+    {
+        string device;
+        GameServer.UserRecord user = NewUser(out device);
+        Play(1, true);
+        Play(2, false);
+        LifeFromFriend(user.UID);
+        ToMap(device);
+        Assert.Equal(4, ClientDataManager.Instance.LifeInfo.Value);
+        Assert.Equal("A heart from a friend.", Host.Find(kMailRows + "/m_textDescription").GetComponent<TMPro.TMP_Text>().text);
+
+        GameRun.Send(kMailRows, "OnClickItem");
+        Host.RunSeconds(1f);
+        Assert.Equal(5, ClientDataManager.Instance.LifeInfo.Value);
+        Assert.Empty(user.Posts);
+        Assert.True(Host.Find("UI Root/Canvas/UIMainState/SidePanel/SidePanelObject/SidePanelPivot/BackPanel/MailPanel/NoMessagePanel").activeSelf);
+    }
+
+    [Fact]
+    public void MailClaimsLivesOnlyUpToMaxLife()
+    {
+        string device;
+        GameServer.UserRecord user = NewUser(out device);
+        Play(1, true);
+        Play(2, false);
+        LifeFromFriend(user.UID);
+        LifeFromFriend(user.UID);
+        ToMap(device);
+
+        // Lives 4 of 5 and two lives in the mail: claim all takes one.
+        GameRun.Send("UI Root/Canvas/UIMainState", "OnClickReceiveAllMailItem");
+        Host.RunSeconds(1f);
+        Assert.Equal(5, ClientDataManager.Instance.LifeInfo.Value);
+        Assert.Single(user.Posts);
+
+        // At full lives the last one is refused without a request.
+        GameRun.Send(kMailRows, "OnClickItem");
+        Host.RunSeconds(1f);
+        Assert.Single(user.Posts);
+        Assert.True(Host.Find("UI Root/CanvasPopUp/UIMessagePopUp").activeSelf);
+    }
+}

@@ -1,0 +1,302 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using BPProtocol;
+using BPProtocol.ServiceModel.DataContract;
+using PelbeLor.Library;
+using ProtoBufClientData;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Playing a stage (jobs 7-10): the first login's tutorial stage (stage 1: clear 10 red in 20 moves) or a
+/// stage entered from the map, played by taps at screen coordinates through TouchManager.
+/// </summary>
+public class PlayTests
+{
+    private static GameManager Game
+    {
+        get { return GameManager.Instance; }
+    }
+
+    #region Helpers
+
+    /// <summary>
+    /// Runs frames no faster than the wall clock until the condition holds: the goal popup, the result popup and
+    /// the add-move popup time their waits with DateTime (BPUtillity.SleepEndEvent).
+    /// </summary>
+    private static bool RunPaced(Func<bool> condition, float seconds = 10f)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        int frames = 0;
+        while (clock.Elapsed.TotalSeconds < seconds)
+        {
+            if (condition())
+            {
+                return true;
+            }
+            if (frames * Host.FrameTime > clock.Elapsed.TotalSeconds)
+            {
+                System.Threading.Thread.Sleep(1);
+                continue;
+            }
+            Host.Step();
+            frames++;
+        }
+        return condition();
+    }
+
+    /// <summary>The goal popup opens, a tap closes it, the stage starts.</summary>
+    private static void StartStage(GameState startState)
+    {
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame)));
+        GameObject goal = Host.Find("UI Root/CanvasPopUp/UIStartGoalPopUp");
+        Assert.True(RunPaced(() => goal.activeInHierarchy));
+        GameRun.Send("UI Root/CanvasPopUp/UIStartGoalPopUp", "OnClickScreen");
+        Assert.True(RunPaced(() => Game.GameState == startState));
+    }
+
+    /// <summary>Boot, first login (into the tutorial at stage 1), through the tutorial's tap, to free play.</summary>
+    private static void PlayTutorialStage()
+    {
+        GameRun.BootToLoginScreen();
+        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
+        StartStage(GameState.Tutorial);
+        // The tutorial spotlights the tiles 0 and 1 and hands the tap on one of them to the game.
+        Host.RunSeconds(4f);
+        Tap(0, 0);
+        Assert.True(Settle());
+    }
+
+    /// <summary>Boot with stages up to stage-1 cleared, log in to the map, open the stage popup, play.</summary>
+    private static void PlayStageFromMap(int stage)
+    {
+        string device = GameRun.BootToLoginScreen();
+        for (int cleared = 1; cleared < stage; cleared++)
+        {
+            bool done = false;
+            TMonoSingleton<BPNetworkManager>.Instance.SendStageClear(cleared, 1000, 10, 5, 0, true, new List<ItemInfo>(), PlayType.StageTypeNormal, () => done = true);
+            Assert.True(GameRun.RunUntil(() => done, 10f));
+        }
+        GameRun.BootToLoginScreen(device);
+        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain)));
+        Host.RunSeconds(2f);
+        StageMapManager.Instance.OpenStagePopup(stage);
+        GameRun.Send("UI Root/CanvasPopUp/UIStagePopUp", "OnClickPlay");
+        StartStage(GameState.Playing);
+        Assert.True(Settle());
+    }
+
+    /// <summary>A touch on the tile's view, at its screen position.</summary>
+    private static void Tap(int row, int column)
+    {
+        Vector3 point = Camera.main.WorldToScreenPoint(Game.m_tileBoard.GetTileAt(row, column).m_linkedGameObject.transform.position);
+        Host.Tap(point.x, point.y);
+        Host.RunFrames(3);
+    }
+
+    /// <summary>Runs until the turn is over and the falling tiles have landed.</summary>
+    private static bool Settle()
+    {
+        bool done = GameRun.RunUntil(() => Game.Inputable && Game.GameState == GameState.Playing || Game.GameState == GameState.Clear || Game.GameState == GameState.GameOver, 30f);
+        Host.RunSeconds(1f);
+        return done;
+    }
+
+    private static List<Tile> Groups(Func<List<Tile>, bool> wanted, Func<List<Tile>, int> order)
+    {
+        Game.m_tileBoard.FindMatchTiles();
+        return Game.m_tileBoard.MatchedList.Where(g => g[0].m_kind == TileKind.normal && wanted(g)).OrderBy(order).FirstOrDefault();
+    }
+
+    private static int RedGoal
+    {
+        get { return Game.m_clearConditionChecker.m_clearCondition.m_clearConditionDictionary[ClearCondition.GetKey((int)TileKind.normal, (int)TileColorInfo.Red)]; }
+    }
+
+    /// <summary>
+    /// Plays without reaching the goal: always the smallest group of a colour the goal doesn't ask for.
+    /// </summary>
+    private static void PlayUntilOutOfMoves(TileColorInfo goalColor)
+    {
+        for (int i = 0; i < 60 && Game.GameState == GameState.Playing; i++)
+        {
+            Game.m_tileBoard.FindMatchTiles();
+            List<Tile> group = Game.m_tileBoard.MatchedList
+                .Where(g => g[0].m_kind == TileKind.normal && g[0].m_colorInfo != goalColor && g.Count(t => Game.m_tileBoard.GetTileWrapperAt(t.m_row, t.m_column) == null) >= 2)
+                .OrderBy(g => g.Count)
+                .FirstOrDefault();
+            Assert.True(group != null, "no group at " + Game.RemainMoves + " moves: " + string.Join(" ", Game.m_tileBoard.MatchedList.Select(g => g[0].m_kind + ":" + g[0].m_colorInfo + "x" + g.Count)));
+            Tile free = group.First(t => Game.m_tileBoard.GetTileWrapperAt(t.m_row, t.m_column) == null);
+            Tap(free.m_row, free.m_column);
+            Settle();
+        }
+        Assert.Equal(GameState.GameOver, Game.GameState);
+    }
+
+    private static string Text(string path)
+    {
+        return Host.Find("UI Root/" + path).GetComponent<TMPro.TMP_Text>().text;
+    }
+
+    private static GameServer.UserRecord ServerUser
+    {
+        get { return GameRun.Server.UserByUid(ClientDataManager.Instance.UserUID); }
+    }
+
+    #endregion
+
+    #region Jobs
+
+    [Fact]
+    public void TapOnAGroupClearsItRefillsTheBoardAndUpdatesMovesGoalAndScore()
+    {
+        PlayTutorialStage();
+        int moves = Game.RemainMoves;
+        int goal = RedGoal;
+        List<Tile> group = Groups(g => g[0].m_colorInfo == TileColorInfo.Red && g.Count < goal, g => -g.Count);
+
+        Tap(group[0].m_row, group[0].m_column);
+        Assert.True(Settle());
+
+        Assert.Equal(moves - 1, Game.RemainMoves);
+        Assert.Equal(Game.RemainMoves.ToString(), Text("Canvas/UIGame/Top/MoveBack/Text"));
+        Assert.Equal(goal - group.Count, RedGoal);
+        Assert.Equal(RedGoal.ToString(), Text("Canvas/UIGame/Top/GoalBack/Item0/ItemNum"));
+        Assert.True(Game.CurrentScore > 0);
+        Assert.Equal(Game.CurrentScore.ToString(), Text("Canvas/UIGame/Top/ScoreLayout/Score"));
+        // The group is gone and the board is full again.
+        Assert.All(group, t => Assert.NotSame(t, Game.m_tileBoard.GetTileAt(t.m_row, t.m_column)));
+        Assert.All(Game.m_tileBoard.m_tiles, t => Assert.NotNull(t));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void SpecialsFireAndTwoTouchingSpecialsCombine()
+    {
+        // Stage 2 holds a bomb next to a horizontal missile (row 4) and a vertical missile at (2, 5).
+        PlayStageFromMap(2);
+        Assert.Equal(2, StageManager.Instance.CurrentStageNum);
+
+        Tile vertical = Game.m_tileBoard.GetTileAt(2, 5);
+        Tile bomb = Game.m_tileBoard.GetTileAt(4, 3);
+        Tile horizontal = Game.m_tileBoard.GetTileAt(4, 4);
+        Assert.Equal(TileKind.special_vertical, vertical.m_kind);
+        Tap(2, 5);
+        Assert.True(Settle());
+        Assert.DoesNotContain(vertical, Game.m_tileBoard.m_tiles);
+
+        int moves = Game.RemainMoves;
+        Tile[] before = (Tile[])Game.m_tileBoard.m_tiles.Clone();
+        TileWrapper[] wrapped = (TileWrapper[])Game.m_tileBoard.m_tileWrappers.Clone();
+        Tap(4, 3);
+        Assert.True(Settle());
+        Assert.DoesNotContain(bomb, Game.m_tileBoard.m_tiles);
+        Assert.DoesNotContain(horizontal, Game.m_tileBoard.m_tiles);
+        Assert.Equal(moves - 1, Game.RemainMoves);
+        // A bomb with a missile clears three rows and three columns through the tapped tile.
+        TileBoard board = Game.m_tileBoard;
+        for (int i = 0; i < before.Length; i++)
+        {
+            int row = i / board.Columns, column = i % board.Columns;
+            if ((Math.Abs(row - 4) <= 1 || Math.Abs(column - 3) <= 1) && wrapped[i] == null)
+            {
+                Assert.NotSame(before[i], board.m_tiles[i]);
+            }
+        }
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void StageClearReportsTheScoreAndSavesBestScoreAndStars()
+    {
+        PlayTutorialStage();
+        for (int i = 0; i < 20 && Game.GameState == GameState.Playing; i++)
+        {
+            List<Tile> group = Groups(g => true, g => (g[0].m_colorInfo == TileColorInfo.Red ? 0 : 100) - g.Count);
+            Tap(group[0].m_row, group[0].m_column);
+            Settle();
+        }
+        Assert.Equal(GameState.Clear, Game.GameState);
+
+        // Leftover moves turn into specials that fire, then the clear is reported and the result shows.
+        GameObject result = Host.Find("UI Root/CanvasPopUp/UIResultPopUp");
+        Assert.True(GameRun.RunUntil(() => result.activeInHierarchy, 120f) || RunPaced(() => result.activeInHierarchy));
+        Assert.Equal(0, Game.RemainMoves);
+        Assert.True(result.transform.Find("Clear").gameObject.activeSelf);
+        Assert.Equal(string.Format("{0:N0}", Game.CurrentScore), Text("CanvasPopUp/UIResultPopUp/Score"));
+        int stars = Game.CurrentStarRate;
+        Assert.InRange(stars, 1, 3);
+        Assert.True(result.transform.Find("StarBack/Star" + (stars - 1)).gameObject.activeSelf);
+
+        Assert.Equal(Game.CurrentScore, ClientDataManager.Instance.GetBestScore(PlayType.StageTypeNormal, 1));
+        GameServer.UserRecord user = ServerUser;
+        Assert.Equal(1, user.LastClearStage);
+        Assert.Equal(Game.CurrentScore, user.StageClearInfos.Single(x => x.Stage == 1).Score);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void OutOfMovesBuysFiveMovesWithGemsOrCostsALife(bool buy)
+    {
+        // Stage 4 asks for yellow tiles and holds a yellow time bomb that goes off after 15 moves: other colours only.
+        PlayStageFromMap(4);
+        int cash = ClientDataManager.Instance.Cash;
+        int lives = ClientDataManager.Instance.LifeInfo.Value;
+        PlayUntilOutOfMoves(TileColorInfo.Yellow);
+
+        GameObject addMove = Host.Find("UI Root/CanvasPopUp/UIAddMovePopUp");
+        Assert.True(RunPaced(() => addMove.activeInHierarchy));
+        int price = int.Parse(Text("CanvasPopUp/UIAddMovePopUp/AddMoveButton/TextCount"));
+        if (buy)
+        {
+            GameRun.Send("UI Root/CanvasPopUp/UIAddMovePopUp", "OnAddMoveClick");
+            Assert.True(RunPaced(() => Game.GameState == GameState.Playing && Game.Inputable));
+            Assert.True(Game.RemainMoves >= 5);
+            Assert.Equal(cash - price, ClientDataManager.Instance.Cash);
+            Assert.Equal(cash - price, ServerUser.Cash);
+            Assert.Equal(lives, ServerUser.LifeInfo.Value);
+        }
+        else
+        {
+            GameRun.Send("UI Root/CanvasPopUp/UIAddMovePopUp", "Close");
+            GameObject result = Host.Find("UI Root/CanvasPopUp/UIResultPopUp");
+            Assert.True(RunPaced(() => result.activeInHierarchy));
+            Assert.True(result.transform.Find("Fail").gameObject.activeSelf);
+            Assert.Equal(lives - 1, ClientDataManager.Instance.LifeInfo.Value);
+            Assert.Equal(lives - 1, ServerUser.LifeInfo.Value);
+            Assert.Equal(cash, ServerUser.Cash);
+            Assert.Equal(3, ServerUser.LastClearStage);
+        }
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void HammerBoosterBreaksTheTappedTileAndTakesOneFromStock()
+    {
+        PlayTutorialStage();
+        int stock = ClientDataManager.Instance.GetUserItemCount(IngameItemType.hammer);
+        int moves = Game.RemainMoves;
+        Tile target = Game.m_tileBoard.GetTileAt(3, 3);
+
+        // The hammer toggle (the first of UIGame's booster toggles) arms the hammer; the next tap uses it.
+        Host.Find("UI Root/Canvas/UIGame/Bottom/ItemLayOut/ItemToggle0").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        GameRun.Send("UI Root/Canvas/UIGame", "OnChangeInGameItem", 0);
+        Assert.Equal(GameState.UseItem, Game.GameState);
+        Tap(3, 3);
+        Assert.True(Settle());
+
+        Assert.NotSame(target, Game.m_tileBoard.GetTileAt(3, 3));
+        Assert.Equal(moves, Game.RemainMoves);
+        Assert.Equal(stock - 1, ClientDataManager.Instance.GetUserItemCount(IngameItemType.hammer));
+        Assert.Equal((stock - 1).ToString(), Text("Canvas/UIGame/Bottom/ItemLayOut/ItemToggle0/Background/Label"));
+        Assert.Empty(Host.Errors);
+    }
+
+    #endregion
+}

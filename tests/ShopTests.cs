@@ -1,0 +1,149 @@
+using BPProtocol;
+using PelbeLor.Library;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+/// <summary>
+/// Job 13: the shop's tiles (stock items for gems, real-money products through the billing stand-in).
+/// The shop is opened from the currency bar of the game scene, where a new device's first login lands.
+/// </summary>
+public class ShopTests
+{
+    private const string kShop = "UI Root/CanvasPopUp/UIShopPopup";
+    private const string kGemTab = kShop + "/m_gemScrollView/m_gemScrollViewContents/";
+    private const string kCoinTab = kShop + "/m_coinScrollView/m_coinScrollViewContents/";
+    private const string kPackageTab = kShop + "/m_packageScrollView/m_packageScrollViewContents/";
+    private const string kMessage = "UI Root/CanvasPopUp/UIMessagePopUp";
+
+    /// <summary>A new device's first login (the tutorial stage), then a currency bar button that opens the shop.</summary>
+    private static void OpenShop(string currencyButton)
+    {
+        GameRun.BootToLoginScreen();
+        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame)));
+        StandInStore.Reset();
+        GameRun.Send("UI Root/Canvas/UICurrency", currencyButton);
+    }
+
+    private static GameServer.UserRecord ServerRecord()
+    {
+        return GameRun.Server.UserByUid(ClientDataManager.Instance.UserUID);
+    }
+
+    private static string MessageText()
+    {
+        return Host.Find(kMessage + "/MessageBack/Text").GetComponent<TMPro.TextMeshProUGUI>().text;
+    }
+
+    private static string Text(string key)
+    {
+        return TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString(key);
+    }
+
+    private static bool Loading()
+    {
+        return Host.Find("UI Root/TopmostCanvas/UINetworkWait").activeSelf;
+    }
+
+    [Fact]
+    public void ShopBuysStockItemsWithGems()
+    {
+        OpenShop("OnClickBuyCoin");
+        ClientDataManager data = ClientDataManager.Instance;
+
+        // Coin tab: 1000 gold for 10 gems, after the confirmation.
+        GameRun.Send(kCoinTab + "Stock92", "Temp_Purchase");
+        Assert.Equal(Text("ui.buyitem.confirm"), MessageText());
+        GameRun.Send(kMessage, "OnClickOk");
+        Assert.True(GameRun.RunUntil(() => data.Cash == 90, 10f));
+        Assert.Equal(6000, data.Gold);
+        Assert.Equal(Text("uimessage.purchase.success"), MessageText());
+
+        // Package tab: five of booster 1 (three given at join) for 40 gems.
+        GameRun.Send(kShop, "OnPackageTabToggled", true);
+        GameRun.Send(kPackageTab + "Stock15", "BuyPackage");
+        GameRun.Send(kMessage, "OnClickOk");
+        Assert.True(GameRun.RunUntil(() => data.Cash == 50, 10f));
+        Assert.Equal(8, data.GetItemCount(IngameItemType.hammer));
+
+        GameServer.UserRecord record = ServerRecord();
+        Assert.Equal(50, record.Cash);
+        Assert.Equal(6000, record.Gold);
+        Assert.Equal(8, record.ItemInfos.Find(x => x.ItemID == 1).Count);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void RealMoneyPurchaseEndsUnpaid()
+    {
+        OpenShop("OnClickBuyCash");
+        string before = MessageText();
+
+        GameRun.Send(kGemTab + "IAP1", "Temp_Purchase");
+        Assert.True(GameRun.RunUntil(() => StandInStore.Purchases.Count == 1 && !Loading(), 10f));
+
+        // The store was asked for the product with the server's payload and declined it: no receipt, nothing
+        // to validate, no gems on either side, no success popup.
+        Assert.Equal("gem_pack_100", StandInStore.Purchases[0].ProductId);
+        Assert.False(string.IsNullOrEmpty(StandInStore.Purchases[0].Payload));
+        Assert.Null(StandInStore.Purchases[0].Receipt);
+        Assert.Null(TMonoSingleton<IAPManager>.Instance.GetValidationRequestMessage(ClientDataManager.Instance.UserUID));
+        Assert.Equal(100, ClientDataManager.Instance.Cash);
+        Assert.Equal(100, ServerRecord().Cash);
+        Assert.Equal(before, MessageText());
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void ApprovedPurchaseIsValidatedByTheServer()
+    {
+        OpenShop("OnClickBuyCoin");
+        StandInStore.ApproveNextPurchase();
+
+        GameRun.Send(kCoinTab + "IAP3", "Temp_Purchase");
+        Assert.True(GameRun.RunUntil(() => ClientDataManager.Instance.Gold == 15000 && !Loading(), 10f));
+
+        Assert.Equal(PurchaseProcessingResult.Complete, StandInStore.Purchases[0].Result);
+        Assert.Equal(15000, ServerRecord().Gold);
+        // Validated: the request kept for a resend at login is gone.
+        Assert.Null(TMonoSingleton<IAPManager>.Instance.GetValidationRequestMessage(ClientDataManager.Instance.UserUID));
+        Assert.Equal(Text("uimessage.purchase.success"), MessageText());
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void StockBeyondTheBalanceIsRefusedWithoutAsking()
+    {
+        OpenShop("OnClickBuyCoin");
+        ClientDataManager data = ClientDataManager.Instance;
+        // 100 gems: two packs of 5000 gold (45 each) leave 10.
+        for (int i = 0; i < 2; i++)
+        {
+            int cash = data.Cash;
+            GameRun.Send(kCoinTab + "Stock93", "Temp_Purchase");
+            GameRun.Send(kMessage, "OnClickOk");
+            Assert.True(GameRun.RunUntil(() => data.Cash == cash - 45, 10f));
+        }
+
+        GameRun.Send(kCoinTab + "Stock93", "Temp_Purchase");
+
+        Assert.Equal(Text("error.message.lack.gem"), MessageText());
+        Assert.Equal(10, data.Cash);
+        Assert.Equal(10, ServerRecord().Cash);
+        Assert.Equal(15000, ServerRecord().Gold);
+    }
+
+    [Theory]
+    [InlineData("OnClickBuyCash", "m_gemScrollView")]
+    [InlineData("OnClickBuyCoin", "m_coinScrollView")]
+    public void CurrencyBarOpensTheShopOnItsTab(string currencyButton, string tab)
+    {
+        OpenShop(currencyButton);
+
+        foreach (string view in new[] { "m_packageScrollView", "m_gemScrollView", "m_coinScrollView" })
+        {
+            Assert.Equal(view == tab, Host.Find(kShop + "/" + view).activeSelf);
+        }
+    }
+}
