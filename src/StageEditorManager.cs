@@ -38,7 +38,7 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
     public const float kButtonScaleValue = 0.385f;
 
     // 현재 선택한 타일의 정보 (Color, Kind, Count)
-    private ProtoBufClientData.TileInfo m_currentTileInfo = new ProtoBufClientData.TileInfo();
+    private ProtoBufClientData.TileInfo m_currentTileInfo;
     public ProtoBufClientData.TileInfo CurrrentTileInfo { get { return m_currentTileInfo; } }
 
     private TextMeshProUGUI m_countTitle;

@@ -697,9 +697,8 @@ public class StageSpec
                     {
                         TileColorInfo color;
                         GameManager.Instance.GetRandomColorBasedOnSpawnableInfo(out color);
-                        // This writes the chosen colour into the shared TileInfo stored in
-                        // MagicHatTileInfos. Later picks of this entry see that colour instead of
-                        // random.
+                        // curTileInfo is a copy (TileInfo is a struct): the entry in MagicHatTileInfos
+                        // stays random for later picks.
                         curTileInfo.color = (int)color;
                     }
 

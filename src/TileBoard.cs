@@ -131,7 +131,7 @@ public class TileBoard
                     tileInfo = DrawSpawnableTile(-1);
                 }
 
-                if (tileInfo == null || tileInfo.kind == (int)TileKind.none)
+                if (tileInfo.kind == (int)TileKind.none)
                 {
                     continue;
                 }
@@ -1431,7 +1431,7 @@ public class TileBoard
             for (int i = emptyCount - 1; i >= 0; i--)
             {
                 ProtoBufClientData.TileInfo tileInfo = DrawSpawnableTile(spawnColumn);
-                if (tileInfo == null || tileInfo.kind == (int)TileKind.none)
+                if (tileInfo.kind == (int)TileKind.none)
                 {
                     break;
                 }
@@ -1446,20 +1446,20 @@ public class TileBoard
 
     /// <summary>
     /// Draws from the spawn table of a column (-1 for the whole stage), redrawing while the spawn
-    /// limits refuse the kind and colour. Null when the column spawns nothing.
+    /// limits refuse the kind and colour. Kind none when the column spawns nothing.
     /// </summary>
     private ProtoBufClientData.TileInfo DrawSpawnableTile(int column)
     {
         TileSpawnChecker spawnChecker = GetSpawnChecker();
-        ProtoBufClientData.TileInfo tileInfo = null;
+        ProtoBufClientData.TileInfo tileInfo = new ProtoBufClientData.TileInfo();
 
         for (int retry = 0; retry < SpawnRetryMax; retry++)
         {
             bool cantSpawn;
             tileInfo = m_stageSpec.GetRandomSpawnableTileType(column, out cantSpawn);
-            if (tileInfo == null || tileInfo.kind == (int)TileKind.none)
+            if (tileInfo.kind == (int)TileKind.none)
             {
-                return null;
+                return tileInfo;
             }
 
             if (spawnChecker == null || spawnChecker.IsActivated == false)

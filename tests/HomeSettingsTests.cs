@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using BPProtocol;
 using PelbeLor.Library;
 using UnityEngine;
@@ -12,25 +11,6 @@ public class HomeSettingsTests
     private const string Message = "UI Root/CanvasPopUp/UIMessagePopUp";
     private const string Settings = "UI Root/CanvasPopUp/UISettingPopup";
 
-    /// <summary>A user who cleared stage 1 logs in on the same device again: the map. Returns the device.</summary>
-    private static string BootToMap(string device = null)
-    {
-        device = GameRun.BootToLoginScreen(device);
-        bool cleared = false;
-        TMonoSingleton<BPNetworkManager>.Instance.SendStageClear(1, 1000, 10, 5, 0, true, new List<ItemInfo>(), PlayType.StageTypeNormal, () => cleared = true);
-        Assert.True(GameRun.RunUntil(() => cleared, 10f));
-        GameRun.BootToLoginScreen(device);
-        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
-        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain), 30f));
-        Host.RunSeconds(1f);
-        return device;
-    }
-
-    private static GameServer.UserRecord Record()
-    {
-        return GameRun.Server.UserByUid(ClientDataManager.Instance.UserUID);
-    }
-
     private static void ToMyHome()
     {
         GameRun.Send("UI Root/Canvas/UIMainState", "OnClickMyHomeScene");
@@ -42,7 +22,7 @@ public class HomeSettingsTests
     {
         GameRun.Send(Decorations + "DecoItem" + decoId, "OnClickBuyItem", isGold);
         GameRun.Send(Message, "OnClickOk");
-        Assert.True(GameRun.RunUntil(() => Record().DecoList.Exists(x => x.DecoID == decoId), 10f));
+        Assert.True(GameRun.RunUntil(() => GameRun.Record().DecoList.Exists(x => x.DecoID == decoId), 10f));
         Host.RunFrames(2);
     }
 
@@ -55,8 +35,8 @@ public class HomeSettingsTests
     [Fact]
     public void BoughtDecorationIsPlacedInTheRoomAndSavedToTheServerOnLeavingHome()
     {
-        BootToMap();
-        GameServer.UserRecord user = Record();
+        GameRun.BootToMap();
+        GameServer.UserRecord user = GameRun.Record();
         int gold = user.Gold;
         ToMyHome();
         GameRun.Send(Tabs + "UIDecoItemToggle (2)", "OnChangedToggle", true);
@@ -75,8 +55,8 @@ public class HomeSettingsTests
     [Fact]
     public void LockedDecorationCostsGemsAndAnOccupiedSpotTakesNothingUntilReleased()
     {
-        BootToMap();
-        GameServer.UserRecord user = Record();
+        GameRun.BootToMap();
+        GameServer.UserRecord user = GameRun.Record();
         int cash = user.Cash;
         ToMyHome();
         GameRun.Send(Tabs + "UIDecoItemToggle (4)", "OnChangedToggle", true);
@@ -106,7 +86,7 @@ public class HomeSettingsTests
     [Fact]
     public void VisitedNpcHomeShowsTheNpcsRoomAndCharacters()
     {
-        BootToMap();
+        GameRun.BootToMap();
         FriendInfo npc = TMonoSingleton<NPCManager>.Instance.GetNPCList()[0];
         ((UIFriendInfo)UIManager.Instance.GetUI(UIType.kFriendInfo)).SetFriendInfo(npc);
         UIManager.Instance.Open(UIType.kFriendInfo);
@@ -125,7 +105,7 @@ public class HomeSettingsTests
     [Fact]
     public void SettingsKeepTheSoundAndPushTogglesAndTheChosenLanguageOnTheDevice()
     {
-        string device = BootToMap();
+        string device = GameRun.BootToMap();
         GameRun.Send("UI Root/Canvas/UIMainState", "OnClickSetting");
         GameRun.Send(Settings, "OnClickBGM");
         GameRun.Send(Settings, "OnClickFX");
@@ -150,8 +130,8 @@ public class HomeSettingsTests
     [Fact]
     public void UnknownCouponIsRefusedWithAPopupWhoseOkGoesBackToLogin()
     {
-        BootToMap();
-        GameServer.UserRecord user = Record();
+        GameRun.BootToMap();
+        GameServer.UserRecord user = GameRun.Record();
         int gold = user.Gold, cash = user.Cash;
         GameRun.Send("UI Root/Canvas/UIMainState", "OnClickSetting");
         GameRun.Send(Settings, "OnClickCoupon");
@@ -167,7 +147,7 @@ public class HomeSettingsTests
     [Fact]
     public void SupportMailCarriesTheUserAndTheAchievementsOpenOnThePlayServices()
     {
-        BootToMap();
+        GameRun.BootToMap();
         GameRun.Send("UI Root/Canvas/UIMainState", "OnClickSetting");
         GameRun.Send(Settings, "OnClickCustomerService");
         GameRun.Send(Settings, "OnClickCSError");
@@ -176,11 +156,63 @@ public class HomeSettingsTests
         GameRun.Send(Settings, "OnClickGameCenter");
         Assert.Contains("achievements", GooglePlayGames.PlayGamesStandIn.ScreensShown);
     }
+
+    /// <summary>The day's event popup opens over the map; closed with "don't show again today" ticked, it stays away for the day.</summary>
     [Fact]
-    public void ScratchEvent()
+    public void EventPopupShowsOnEachStartUntilClosedWithItsTodayToggle()
     {
-        BootToMap();
-        System.IO.File.WriteAllText("/tmp/social2/log.txt", Program.Show(Host.Find("UI Root/CanvasPopUp").transform, 0) + "\nERR " + string.Join("\n", Host.Errors) + "\nkeys " );
-        Assert.Fail("x");
+        // BootToMap saw it open and closed it unticked: the next start shows it again.
+        string device = GameRun.BootToMap();
+        LoginToMap(device);
+        GameObject events = Host.Find(GameRun.EventPopup);
+        Assert.True(GameRun.RunUntil(() => events.activeSelf, 5f));
+        events.GetComponentInChildren<UnityEngine.UI.Toggle>(true).isOn = true;
+        GameRun.Send(GameRun.EventPopup, "OnClickCancel");
+
+        LoginToMap(device);
+        Host.RunSeconds(2f);
+        Assert.False(Host.Find(GameRun.EventPopup).activeSelf);
+    }
+
+    private static void LoginToMap(string device)
+    {
+        GameRun.BootToLoginScreen(device);
+        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain), 30f));
+    }
+
+    [Fact]
+    public void RatingPromptShowsOnceADayAndItsOkIsRememberedAndOpensTheStore()
+    {
+        GameRun.BootToMap();
+        // A three-star clear from stage 15 on raises the chance to 100.
+        UIManager.Instance.RaiseRatingPopupChance(100);
+        Assert.True(UIManager.Instance.CheckRatingPopup());
+        Assert.True(Host.Find("UI Root/CanvasPopUp/UIRatingPopup").activeInHierarchy);
+        Assert.Equal(System.DateTime.UtcNow.Day, PlayerPrefs.GetInt("LastRatingDay"));
+        UIManager.Instance.RaiseRatingPopupChance(100);
+        Assert.False(UIManager.Instance.CheckRatingPopup());
+
+        GameRun.Send("UI Root/CanvasPopUp/UIRatingPopup", "OnClickOk");
+        Assert.Equal(1, PlayerPrefs.GetInt("AlreadyRated"));
+        Assert.Equal(UIManager.Instance.StoreURL, Host.OpenedUrls[Host.OpenedUrls.Count - 1]);
+    }
+
+    [Fact]
+    public void NoticesShowOneAfterAnotherAndTheSameOneOnlyOnce()
+    {
+        GameRun.BootToMap();
+        TMPro.TextMeshProUGUI message = Host.Find("UI Root/CanvasOverUI/UINotice/m_noticeMessage").GetComponent<TMPro.TextMeshProUGUI>();
+        NoticeManager.Instance.CreateNotice(NoticeType.Mission, 1, null, "first", null);
+        NoticeManager.Instance.CreateNotice(NoticeType.Mission, 2, null, "second", null);
+        NoticeManager.Instance.CreateNotice(NoticeType.Mission, 1, null, "first again", null);
+        Host.RunFrames(2);
+        Assert.Equal("first", message.text);
+        // 0.5 s appear, 1 s idle, 0.5 s disappear, then the next.
+        Host.RunSeconds(2.1f);
+        Assert.Equal("second", message.text);
+        Host.RunSeconds(2.1f);
+        Assert.False(NoticeManager.Instance.Showing);
+        Assert.Equal("second", message.text);
     }
 }

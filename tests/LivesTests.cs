@@ -15,37 +15,13 @@ public class LivesTests
     /// <summary>Boots a device to the tutorial stage; with loseLife, leaves it, and the life is gone.</summary>
     private static void EnterGame(bool loseLife, string device = null)
     {
-        GameRun.BootToLoginScreen(device);
-        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
-        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame)));
+        GameRun.BootToGame(device);
         if (loseLife)
         {
             bool reported = false;
             GameManager.Instance.GameQuit(false, () => reported = true);
             Assert.True(GameRun.RunUntil(() => reported, 10f));
         }
-    }
-
-    /// <summary>Runs frames no faster than the wall clock, for at most two seconds, until the condition holds.</summary>
-    private static bool RunPaced(Func<bool> condition)
-    {
-        System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-        while (!condition() && clock.Elapsed.TotalSeconds < 2)
-        {
-            System.Threading.Thread.Sleep(15);
-            Host.Step();
-        }
-        return condition();
-    }
-
-    private static string Text(string path)
-    {
-        return Host.Find(path).GetComponent<TMPro.TextMeshProUGUI>().text;
-    }
-
-    private static string Localized(string key)
-    {
-        return TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString(key);
     }
 
     [Fact]
@@ -55,19 +31,19 @@ public class LivesTests
         ClientDataManager data = ClientDataManager.Instance;
         Assert.Equal(4, data.LifeInfo.Value);
         // The bar redraws at most once a second (of the clock the code reads).
-        Assert.True(RunPaced(() => Text("UI Root/Canvas/UICurrency/m_textLife") == "4"));
+        Assert.True(GameRun.RunPaced(() => GameRun.Text("UI Root/Canvas/UICurrency/m_textLife") == "4"));
 
         GameRun.Send("UI Root/Canvas/UICurrency", "OnClickLife");
 
-        Assert.Equal(Localized("common.ui.noheartleft.refilltime"), Text(kNoHeartLeft + "/m_textMessage"));
-        Assert.Contains(Text(kNoHeartLeft + "/m_textMinute") + ":" + Text(kNoHeartLeft + "/m_textSecond"), new[] { "30:00", "29:59" });
+        Assert.Equal(GameRun.Localized("common.ui.noheartleft.refilltime"), GameRun.Text(kNoHeartLeft + "/m_textMessage"));
+        Assert.Contains(GameRun.Text(kNoHeartLeft + "/m_textMinute") + ":" + GameRun.Text(kNoHeartLeft + "/m_textSecond"), new[] { "30:00", "29:59" });
         Assert.True(Host.Find(kNoHeartLeft + "/m_buttonBuyItemGo").activeSelf);
 
         GameRun.Send(kNoHeartLeft, "OnClickBuyHeart");
         Assert.True(GameRun.RunUntil(() => data.LifeInfo.Value == 5, 10f));
 
         Assert.Equal(90, data.Cash);
-        GameServer.UserRecord record = GameRun.Server.UserByUid(data.UserUID);
+        GameServer.UserRecord record = GameRun.Record();
         Assert.Equal(5, record.LifeInfo.Value);
         Assert.Equal(90, record.Cash);
         Assert.Empty(Host.Errors);
@@ -103,7 +79,7 @@ public class LivesTests
             var call = Assert.Single(LocalNotification.Calls);
             Assert.Equal(("SendNotification", 1004), (call.Method, call.Id));
             Assert.InRange(call.DelaySeconds, 1790, 1800);
-            Assert.Equal(Localized("message.push.heart.full"), call.Message);
+            Assert.Equal(GameRun.Localized("message.push.heart.full"), call.Message);
         }
         else
         {
@@ -118,13 +94,13 @@ public class LivesTests
     public void UnlimitedLifeKeepsTheLives()
     {
         string device = GameRun.BootToLoginScreen();
-        GameRun.Server.UserByUid(ClientDataManager.Instance.UserUID).UnlimitedLife = DateTime.UtcNow.AddHours(3);
+        GameRun.Record().UnlimitedLife = DateTime.UtcNow.AddHours(3);
 
         EnterGame(true, device);
 
         Assert.Equal(5, ClientDataManager.Instance.LifeInfo.Value);
-        Assert.Equal(5, GameRun.Server.UserByUid(ClientDataManager.Instance.UserUID).LifeInfo.Value);
-        Assert.True(RunPaced(() => Host.Find("UI Root/Canvas/UICurrency/m_unlimitedImageGo").activeSelf));
-        Assert.Equal("02", Text("UI Root/Canvas/UICurrency/m_textMinute"));
+        Assert.Equal(5, GameRun.Record().LifeInfo.Value);
+        Assert.True(GameRun.RunPaced(() => Host.Find("UI Root/Canvas/UICurrency/m_unlimitedImageGo").activeSelf));
+        Assert.Equal("02", GameRun.Text("UI Root/Canvas/UICurrency/m_textMinute"));
     }
 }

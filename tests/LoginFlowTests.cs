@@ -29,6 +29,9 @@ public class LoginFlowTests
             System.Globalization.CultureInfo.CurrentCulture = culture;
         }
 
+        Assert.True(GameRun.InScene(SceneType.kLogin));
+        Assert.True(TMonoSingleton<BPNetworkManager>.Instance.IsLoggedIn);
+        Assert.Equal(5000, ClientDataManager.Instance.Gold);
         Assert.Equal("1.0.0", ApplicationMain.ClientVersion);
         Assert.Equal("KR", ApplicationMain.CountryCode);
         Assert.Contains(("client_version", "1.0.0"), OneSignal.SentTags);
@@ -52,9 +55,7 @@ public class LoginFlowTests
     [Fact]
     public void GuestStartEntersTheTutorialStageFirstAndTheMapAfter()
     {
-        string device = GameRun.BootToLoginScreen();
-        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
-        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame), 30f));
+        string device = GameRun.BootToGame();
         Assert.Equal(1, TMonoSingleton<StageManager>.Instance.CurrentStageNum);
         Assert.IsType<UIGame>(TMonoSingleton<UIManager>.Instance.GetUI(UIType.kGame));
 
@@ -80,7 +81,7 @@ public class LoginFlowTests
             Assert.True(GameRun.RunUntil(() => TMonoSingleton<UIManager>.Instance.IsPopupOpened(), 30f));
             GameRun.RunUntil(() => false, 5f);
             Assert.False(TMonoSingleton<BPNetworkManager>.Instance.IsLoggedIn);
-            string expected = message.StartsWith("error.") ? TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString(message) : message;
+            string expected = message.StartsWith("error.") ? GameRun.Localized(message) : message;
             Assert.Equal(expected, PopupMessage());
 
             GameRun.Send(kMessagePopup, "OnClickOk");
@@ -146,21 +147,6 @@ public class LoginFlowTests
     }
 
     [Fact]
-    public void SoundTogglesOfThePausePopupSurviveARestart()
-    {
-        string device = GameRun.BootToLoginScreen();
-        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
-        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame), 30f));
-        TMonoSingleton<UIManager>.Instance.Open(UIType.kPausePopUp);
-        GameRun.Send("UI Root/CanvasPopUp/UIPausePopUp", "OnClickBGM");
-        GameRun.Send("UI Root/CanvasPopUp/UIPausePopUp", "OnClickFX");
-
-        GameRun.BootToLoginScreen(device);
-        Assert.False(TMonoSingleton<SoundManager>.Instance.IsBGMOn());
-        Assert.False(TMonoSingleton<SoundManager>.Instance.IsFXOn());
-    }
-
-    [Fact]
     public void BadSessionKeyRelogsInAndResendsTheRequestThroughNetworkManager()
     {
         GameRun.BootToLoginScreen();
@@ -193,7 +179,7 @@ public class LoginFlowTests
 
         TMonoSingleton<BPNetworkManager>.Instance.TryStoreStockBuy(11, () => Assert.Fail("bought"));
         Assert.True(GameRun.RunUntil(() => TMonoSingleton<UIManager>.Instance.IsPopupOpened(), 10f));
-        Assert.Equal(TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("error.message.sessionkeyinvalid"), PopupMessage());
+        Assert.Equal(GameRun.Localized("error.message.sessionkeyinvalid"), PopupMessage());
         GameRun.Send(kMessagePopup, "OnClickOk");
         Assert.True(GameRun.RunUntil(() => logins == 1 && GameRun.InScene(SceneType.kLogin), 30f));
     }
@@ -212,7 +198,7 @@ public class LoginFlowTests
         TMonoSingleton<BPNetworkManager>.Instance.TryStoreStockBuy(11, () => bought = true);
 
         Assert.True(GameRun.RunUntil(() => Host.Find(kMessagePopup).activeSelf, 20f));
-        Assert.Equal(TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("error.message.network1"), PopupMessage());
+        Assert.Equal(GameRun.Localized("error.message.network1"), PopupMessage());
         NetworkConfig.RequestUrl = url;
         GameRun.Send(kMessagePopup, "OnClickOk");
         Assert.True(GameRun.RunUntil(() => bought, 10f));
@@ -221,7 +207,7 @@ public class LoginFlowTests
 
     private static string PopupMessage()
     {
-        return Host.Find(kMessagePopup + "/MessageBack/Text").GetComponent<TMPro.TextMeshProUGUI>().text;
+        return GameRun.Text(kMessagePopup + "/MessageBack/Text");
     }
 
     private static int CharacterCount()

@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using BPProtocol;
-using BPProtocol.ServiceModel.DataContract;
 using PelbeLor.Library;
 using UnityEngine;
 using Xunit;
@@ -10,75 +8,31 @@ public class MapTests
     private const string Map = "StageMapPivot/StageMap0/";
     private const string Popup = "UI Root/CanvasPopUp/UIStagePopUp";
 
-    /// <summary>A new device whose first stages the server has cleared with three stars, logged in again: the map.</summary>
-    private static void BootToMap(int clearedStages)
-    {
-        string device = GameRun.BootToLoginScreen();
-        for (int stage = 1; stage <= clearedStages; stage++)
-        {
-            Clear(stage, 100000);
-        }
-        GameRun.BootToLoginScreen(device);
-        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
-        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain) && Host.Find(Map + "StageIcons/Stage1") != null, 30f));
-        Host.RunSeconds(1f);
-    }
-
-    private static void Clear(int stage, int score)
-    {
-        bool cleared = false;
-        TMonoSingleton<BPNetworkManager>.Instance.SendStageClear(stage, score, 10, 5, 0, true, new List<ItemInfo>(), PlayType.StageTypeNormal, () => cleared = true);
-        Assert.True(GameRun.RunUntil(() => cleared, 10f));
-    }
-
     /// <summary>A touch on the screen where the map object shows.</summary>
     private static void Tap(string path)
     {
-        Tap(Host.Find(path).transform);
-    }
-
-    private static void Tap(Transform target)
-    {
-        Vector3 screen = Camera.main.WorldToScreenPoint(target.position);
-        Host.Tap(screen.x, screen.y);
-        Host.RunFrames(3);
-    }
-
-    /// <summary>Frames at about the real pace, for the waits the code times by the wall clock.</summary>
-    private static bool RunPaced(System.Func<bool> condition)
-    {
-        System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-        while (!condition() && clock.Elapsed.TotalSeconds < 6)
-        {
-            System.Threading.Thread.Sleep(15);
-            Host.Step();
-        }
-        return condition();
-    }
-
-    private static string Text(string path)
-    {
-        return Host.Find(path).GetComponent<TMPro.TMP_Text>().text;
+        GameRun.Tap(Host.Find(path).transform);
     }
 
     [Fact]
     public void MapShowsStagesStarsBonusAndRivalsAndATapOnAStageOpensItsPopup()
     {
-        BootToMap(1);
+        // BootToMap has seen the day's event popup open over the map and closed it.
+        GameRun.BootToMap(1);
 
-        Assert.Equal("1", Text(Map + "StageIcons/Stage1/TextStage"));
+        Assert.Equal("1", GameRun.Text(Map + "StageIcons/Stage1/TextStage"));
         Assert.True(Host.Find(Map + "StageIcons/Stage1/StarRates/Stars/map_star02 (2)").activeSelf);
         Assert.False(Host.Find(Map + "StageIcons/Stage2/StarRates/Stars/map_star02 (0)").activeSelf);
         Assert.True(Host.Find(Map + "StageIcons/Stage2/Colider").GetComponent<BoxCollider2D>().enabled);
         Assert.False(Host.Find(Map + "StageIcons/Stage3/Colider").GetComponent<BoxCollider2D>().enabled);
-        Assert.Equal("3/9", Text(Map + "BonusStages/BonusStageIcon(Clone)/TextStar"));
+        Assert.Equal("3/9", GameRun.Text(Map + "BonusStages/BonusStageIcon(Clone)/TextStar"));
         Assert.Equal(Host.Find(Map + "StageIcons/Stage2").transform.position, Host.Find("StageMapPivot/MYIconPivot").transform.position + Vector3.forward);
         Assert.NotEmpty(Object.FindObjectsOfType<MapUserCharIcon>());
 
         Tap(Map + "StageIcons/Stage2");
 
         Assert.True(Host.Find(Popup).activeSelf);
-        Assert.Equal("Level 2", Text(Popup + "/m_textStageLevel"));
+        Assert.Equal("Level 2", GameRun.Text(Popup + "/m_textStageLevel"));
         Assert.Equal(2, TMonoSingleton<StageManager>.Instance.CurrentStageNum);
         Assert.True(Host.Find("UI Root/CanvasPopUp/UIRank").activeSelf);
         Assert.Empty(Host.Errors);
@@ -87,7 +41,7 @@ public class MapTests
     [Fact]
     public void PlayOnTheStagePopupEntersTheStageWithTheChosenStarterItemAndLoadsTheGame()
     {
-        BootToMap(1);
+        GameRun.BootToMap(1);
         Tap(Map + "StageIcons/Stage2");
         int missiles = ClientDataManager.Instance.GetUserItemCount((IngameItemType)6);
         Host.Find(Popup + "/BoostItem/BoostItem0").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
@@ -105,7 +59,7 @@ public class MapTests
     [Fact]
     public void PlayWithNoLivesLeftOpensTheNoHeartPopupAndStaysOnTheMap()
     {
-        BootToMap(1);
+        GameRun.BootToMap(1);
         Tap(Map + "StageIcons/Stage2");
         ClientDataManager.Instance.LifeInfo.Value = 0;
 
@@ -126,7 +80,7 @@ public class MapTests
     [InlineData(1, false)]
     public void AfterAClearMyIconWalksOnAndTheBonusStageOpensWhenTheStarsReachItsNeed(int stars, bool bonusOpens)
     {
-        BootToMap(2);
+        GameRun.BootToMap(2);
         Tap(Map + "StageIcons/Stage3");
         GameRun.Send(Popup, "OnClickPlay");
         Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame), 30f));
@@ -134,13 +88,13 @@ public class MapTests
         // What the game records and reports on the clear.
         int score = stars == 3 ? spec.Star3Score : spec.Star1Score;
         ClientDataManager.Instance.SetStageClearInfo(PlayType.StageTypeNormal, 3, score, stars);
-        Clear(3, score);
+        GameRun.ReportStage(3, score);
 
         TMonoSingleton<SceneManager>.Instance.ChangeScene(SceneType.kMain);
         Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain), 30f));
         // The map waits a second of wall-clock time before the walk.
         GameObject popup = Host.Find(Popup);
-        Assert.True(RunPaced(() => popup.activeSelf));
+        Assert.True(GameRun.RunPaced(() => popup.activeSelf));
 
         Assert.Equal((Vector2)Host.Find(Map + "StageIcons/Stage4").transform.position, (Vector2)Host.Find("StageMapPivot/MYIconPivot").transform.position);
         Assert.Equal(bonusOpens ? PlayType.StageTypeBonus : PlayType.StageTypeNormal, TMonoSingleton<StageManager>.Instance.CurrentStageType);
@@ -152,10 +106,10 @@ public class MapTests
     [Fact]
     public void TappingARivalOnTheMapOpensTheirProfile()
     {
-        BootToMap(1);
+        GameRun.BootToMap(1);
         MapUserIconElement rival = Object.FindObjectsOfType<MapUserCharIcon>()[0].transform.Find("Users/User0").GetComponent<MapUserIconElement>();
 
-        Tap(rival.transform);
+        GameRun.Tap(rival.transform);
 
         Assert.True(Host.Find("UI Root/CanvasPopUp/UIFriendInfo").activeSelf);
         Assert.Equal(rival.GetFriendInfo().CurrentCharacter, Host.Find("UI Root/CanvasPopUp/UIFriendInfo/FriendInfoPanel/FriendName").GetComponent<UnityEngine.UI.Text>().text);

@@ -10,30 +10,6 @@ public class MetaTests
 {
     private const string kMailRows = "UI Root/Canvas/UIMainState/SidePanel/SidePanelObject/SidePanelPivot/BackPanel/MailPanel/Scroll View/Viewport/Content/UIMailItem(Clone)";
 
-    /// <summary>A new user on a new device, logged in; arrange lets the test set the server record first.</summary>
-    private static GameServer.UserRecord NewUser(out string device)
-    {
-        device = GameRun.BootToLoginScreen();
-        return GameRun.Server.UserByUid(ClientDataManager.Instance.UserUID);
-    }
-
-    /// <summary>Reports a play of a normal stage as the game does at its end.</summary>
-    private static void Play(int stage, bool isClear, int skillUseCount = 0)
-    {
-        bool done = false;
-        TMonoSingleton<BPNetworkManager>.Instance.SendStageClear(stage, 100000, 10, 5, skillUseCount, isClear, new List<ItemInfo>(), PlayType.StageTypeNormal, () => done = true);
-        Assert.True(GameRun.RunUntil(() => done, 10f));
-    }
-
-    /// <summary>Boots the device again and logs in: a user who cleared stage 1 goes to the map.</summary>
-    private static void ToMap(string device)
-    {
-        GameRun.BootToLoginScreen(device);
-        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
-        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain), 30f));
-        Host.RunSeconds(1f);
-    }
-
     /// <summary>A life from another new user to this one (a post in its mail).</summary>
     private static void LifeFromFriend(string uid)
     {
@@ -41,6 +17,13 @@ public class MetaTests
         bool sent = false;
         TMonoSingleton<BPNetworkManager>.Instance.SendPlatformLife(new List<string> { uid }, () => sent = true);
         Assert.True(GameRun.RunUntil(() => sent, 10f));
+    }
+
+    /// <summary>A failed play of stage 2 costs a life; a friend sends one.</summary>
+    private static void LostALifeAndGotOne(GameServer.UserRecord user)
+    {
+        GameRun.ReportStage(2, isClear: false);
+        LifeFromFriend(user.UID);
     }
 
     private static void Own(GameServer.UserRecord user, params int[] ids)
@@ -58,20 +41,20 @@ public class MetaTests
     [Fact]
     public void CharacterSceneSetsCurrentClaimsACollectionAndCombinesThree()
     {
-        string device;
-        GameServer.UserRecord user = NewUser(out device);
-        Play(1, true);
-        user.CharacterInfos.Clear();
-        user.CharacterCollectionInfo.CharacterList.Clear();
-        Own(user, 1004, 1004, 1005, 1005, 1006, 1006);
-        user.CurrentCharacter = user.CharacterInfos[0].UID;
-        ToMap(device);
+        GameRun.BootToMap(setup: record =>
+        {
+            record.CharacterInfos.Clear();
+            record.CharacterCollectionInfo.CharacterList.Clear();
+            Own(record, 1004, 1004, 1005, 1005, 1006, 1006);
+            record.CurrentCharacter = record.CharacterInfos[0].UID;
+        });
+        GameServer.UserRecord user = GameRun.Record();
         GameRun.Send("UI Root/Canvas/UIMainState", "OnClickCharacterScene");
         Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kCharacter), 30f));
 
         // Owned first, higher ids first: the first row is 1006, 1005, 1004. Info popup, then select.
         GameRun.Send("UI Root/Canvas/UICharacterSelect/m_uiCharacterList/Viewport/Content/UICharacterItem(Clone)/Cell0", "OnClickCharacter");
-        Assert.Equal("Character 6", Host.Find("UI Root/CanvasPopUp/UICharacterInfoPopup/m_textCharacterName").GetComponent<TMPro.TMP_Text>().text);
+        Assert.Equal("Character 6", GameRun.Text("UI Root/CanvasPopUp/UICharacterInfoPopup/m_textCharacterName"));
         GameRun.Send("UI Root/CanvasPopUp/UICharacterInfoPopup", "OnClickSelect");
         Host.RunSeconds(1f);
         Assert.Equal(1006, ClientDataManager.Instance.CurrentCharacter.m_id);
@@ -102,20 +85,18 @@ public class MetaTests
     [Fact]
     public void RouletteGivesAFreeSpinThenAPaidOne()
     {
-        string device;
-        GameServer.UserRecord user = NewUser(out device);
-        Play(1, true);
-        ToMap(device);
+        GameRun.BootToMap();
+        GameServer.UserRecord user = GameRun.Record();
         GameRun.Send("UI Root/Canvas/UIMainState", "OnClickDailyReward");
         Host.RunSeconds(1f);
         Assert.Equal(8, ClientDataManager.Instance.DailyRewardInfo.Count);
-        Assert.Equal("Free Spin", Host.Find("UI Root/CanvasPopUp/UIDailyReward/m_textButtonStart").GetComponent<TMPro.TMP_Text>().text);
+        Assert.Equal("Free Spin", GameRun.Text("UI Root/CanvasPopUp/UIDailyReward/m_textButtonStart"));
 
         GameRun.Send("UI Root/CanvasPopUp/UIDailyReward", "OnClickStart");
         Host.RunSeconds(9f);
         Assert.False(ClientDataManager.Instance.IsDailyRewardFree());
-        Assert.StartsWith("You got", Host.Find("UI Root/CanvasPopUp/UIDailyReward/m_textReward").GetComponent<TMPro.TMP_Text>().text);
-        Assert.Equal("5", Host.Find("UI Root/CanvasPopUp/UIDailyReward/m_textButtonStart").GetComponent<TMPro.TMP_Text>().text);
+        Assert.StartsWith("You got", GameRun.Text("UI Root/CanvasPopUp/UIDailyReward/m_textReward"));
+        Assert.Equal("5", GameRun.Text("UI Root/CanvasPopUp/UIDailyReward/m_textButtonStart"));
         Assert.Equal(user.Gold, ClientDataManager.Instance.Gold);
         Assert.Equal(user.Cash, ClientDataManager.Instance.Cash);
 
@@ -133,27 +114,24 @@ public class MetaTests
     [Fact]
     public void PaidSpinWithTooLittleCashOpensTheShopAndSendsNothing()
     {
-        string device;
-        GameServer.UserRecord user = NewUser(out device);
-        Play(1, true);
-        user.LastDailyRewardClaimTime = DateTime.UtcNow;
-        user.Cash = 4;
-        ToMap(device);
+        GameRun.BootToMap(setup: user =>
+        {
+            user.LastDailyRewardClaimTime = DateTime.UtcNow;
+            user.Cash = 4;
+        });
         GameRun.Send("UI Root/Canvas/UIMainState", "OnClickDailyReward");
         Host.RunSeconds(1f);
         GameRun.Send("UI Root/CanvasPopUp/UIDailyReward", "OnClickStart");
         Host.RunSeconds(1f);
         Assert.True(Host.Find("UI Root/CanvasPopUp/UIShopPopup").activeSelf);
-        Assert.Equal(4, user.Cash);
+        Assert.Equal(4, GameRun.Record().Cash);
     }
 
     [Fact]
     public void PlayCompletesMissionsAndAchievementsWhoseRewardsAreClaimed()
     {
-        string device;
-        GameServer.UserRecord user = NewUser(out device);
-        Play(1, true);
-        ToMap(device);
+        GameRun.BootToMap();
+        GameServer.UserRecord user = GameRun.Record();
         // Clearing stage 1 completed "clear 1 stage", reported to Google Play.
         UIAchievementItemData clearOne = TMonoSingleton<AchievementManager>.Instance.AchievementItemDataDict[1];
         Assert.Equal(clearOne.MaxProgress, clearOne.CurrentProgress);
@@ -164,9 +142,9 @@ public class MetaTests
         missions.AddBrokenBlock(100);
         missions.AddSpecialBlockCreationCount(TileKind.special_horizontal, 5);
         missions.RecordBlockDestroyCountInOneMove(8);
-        Play(2, true, 2);
+        GameRun.ReportStage(2, skillUseCount: 2);
         Host.RunSeconds(0.2f);
-        Assert.Equal("Mission complete!", Host.Find("UI Root/CanvasOverUI/UINotice/m_noticeMessage").GetComponent<TMPro.TMP_Text>().text);
+        Assert.Equal("Mission complete!", GameRun.Text("UI Root/CanvasOverUI/UINotice/m_noticeMessage"));
         UIMissionItemData first = missions.MissionItemDataList[0];
         Assert.All(missions.MissionItemDataList, x => Assert.Equal(x.MaxMissionProgress, x.CurrentMissionProgress));
 
@@ -188,14 +166,10 @@ public class MetaTests
     [Fact]
     public void MailListsALifeFromAFriendAndClaimsIt()
     {
-        string device;
-        GameServer.UserRecord user = NewUser(out device);
-        Play(1, true);
-        Play(2, false);
-        LifeFromFriend(user.UID);
-        ToMap(device);
+        GameRun.BootToMap(setup: LostALifeAndGotOne);
+        GameServer.UserRecord user = GameRun.Record();
         Assert.Equal(4, ClientDataManager.Instance.LifeInfo.Value);
-        Assert.Equal("A heart from a friend.", Host.Find(kMailRows + "/m_textDescription").GetComponent<TMPro.TMP_Text>().text);
+        Assert.Equal("A heart from a friend.", GameRun.Text(kMailRows + "/m_textDescription"));
 
         GameRun.Send(kMailRows, "OnClickItem");
         Host.RunSeconds(1f);
@@ -207,13 +181,12 @@ public class MetaTests
     [Fact]
     public void MailClaimsLivesOnlyUpToMaxLife()
     {
-        string device;
-        GameServer.UserRecord user = NewUser(out device);
-        Play(1, true);
-        Play(2, false);
-        LifeFromFriend(user.UID);
-        LifeFromFriend(user.UID);
-        ToMap(device);
+        GameRun.BootToMap(setup: record =>
+        {
+            LostALifeAndGotOne(record);
+            LifeFromFriend(record.UID);
+        });
+        GameServer.UserRecord user = GameRun.Record();
 
         // Lives 4 of 5 and two lives in the mail: claim all takes one.
         GameRun.Send("UI Root/Canvas/UIMainState", "OnClickReceiveAllMailItem");

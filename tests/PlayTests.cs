@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using BPProtocol;
-using BPProtocol.ServiceModel.DataContract;
 using PelbeLor.Library;
 using ProtoBufClientData;
 using UnityEngine;
@@ -23,79 +20,21 @@ public class PlayTests
 
     #region Helpers
 
-    /// <summary>
-    /// Runs frames no faster than the wall clock until the condition holds: the goal popup, the result popup and
-    /// the add-move popup time their waits with DateTime (BPUtillity.SleepEndEvent).
-    /// </summary>
-    private static bool RunPaced(Func<bool> condition, float seconds = 10f)
-    {
-        Stopwatch clock = Stopwatch.StartNew();
-        int frames = 0;
-        while (clock.Elapsed.TotalSeconds < seconds)
-        {
-            if (condition())
-            {
-                return true;
-            }
-            if (frames * Host.FrameTime > clock.Elapsed.TotalSeconds)
-            {
-                System.Threading.Thread.Sleep(1);
-                continue;
-            }
-            Host.Step();
-            frames++;
-        }
-        return condition();
-    }
-
-    /// <summary>The goal popup opens, a tap closes it, the stage starts.</summary>
-    private static void StartStage(GameState startState)
-    {
-        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame)));
-        GameObject goal = Host.Find("UI Root/CanvasPopUp/UIStartGoalPopUp");
-        Assert.True(RunPaced(() => goal.activeInHierarchy));
-        GameRun.Send("UI Root/CanvasPopUp/UIStartGoalPopUp", "OnClickScreen");
-        Assert.True(RunPaced(() => Game.GameState == startState));
-    }
-
-    /// <summary>Boot, first login (into the tutorial at stage 1), through the tutorial's tap, to free play.</summary>
-    private static void PlayTutorialStage()
-    {
-        GameRun.BootToLoginScreen();
-        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
-        StartStage(GameState.Tutorial);
-        // The tutorial spotlights the tiles 0 and 1 and hands the tap on one of them to the game.
-        Host.RunSeconds(4f);
-        Tap(0, 0);
-        Assert.True(Settle());
-    }
-
     /// <summary>Boot with stages up to stage-1 cleared, log in to the map, open the stage popup, play.</summary>
     private static void PlayStageFromMap(int stage)
     {
-        string device = GameRun.BootToLoginScreen();
-        for (int cleared = 1; cleared < stage; cleared++)
-        {
-            bool done = false;
-            TMonoSingleton<BPNetworkManager>.Instance.SendStageClear(cleared, 1000, 10, 5, 0, true, new List<ItemInfo>(), PlayType.StageTypeNormal, () => done = true);
-            Assert.True(GameRun.RunUntil(() => done, 10f));
-        }
-        GameRun.BootToLoginScreen(device);
-        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
-        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain)));
-        Host.RunSeconds(2f);
+        GameRun.BootToMap(stage - 1);
         StageMapManager.Instance.OpenStagePopup(stage);
         GameRun.Send("UI Root/CanvasPopUp/UIStagePopUp", "OnClickPlay");
-        StartStage(GameState.Playing);
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame)));
+        GameRun.StartStage(GameState.Playing);
         Assert.True(Settle());
     }
 
     /// <summary>A touch on the tile's view, at its screen position.</summary>
     private static void Tap(int row, int column)
     {
-        Vector3 point = Camera.main.WorldToScreenPoint(Game.m_tileBoard.GetTileAt(row, column).m_linkedGameObject.transform.position);
-        Host.Tap(point.x, point.y);
-        Host.RunFrames(3);
+        GameRun.Tap(Game.m_tileBoard.GetTileAt(row, column).m_linkedGameObject.transform);
     }
 
     /// <summary>Runs until the turn is over and the falling tiles have landed.</summary>
@@ -137,16 +76,6 @@ public class PlayTests
         Assert.Equal(GameState.GameOver, Game.GameState);
     }
 
-    private static string Text(string path)
-    {
-        return Host.Find("UI Root/" + path).GetComponent<TMPro.TMP_Text>().text;
-    }
-
-    private static GameServer.UserRecord ServerUser
-    {
-        get { return GameRun.Server.UserByUid(ClientDataManager.Instance.UserUID); }
-    }
-
     #endregion
 
     #region Jobs
@@ -154,20 +83,26 @@ public class PlayTests
     [Fact]
     public void TapOnAGroupClearsItRefillsTheBoardAndUpdatesMovesGoalAndScore()
     {
-        PlayTutorialStage();
+        // The board's colours are random: a new device until it holds a red group that leaves the goal open.
+        List<Tile> group;
+        do
+        {
+            GameRun.PlayTutorialStage();
+            group = Groups(g => g[0].m_colorInfo == TileColorInfo.Red && g.Count < RedGoal, g => -g.Count);
+        }
+        while (group == null);
         int moves = Game.RemainMoves;
         int goal = RedGoal;
-        List<Tile> group = Groups(g => g[0].m_colorInfo == TileColorInfo.Red && g.Count < goal, g => -g.Count);
 
         Tap(group[0].m_row, group[0].m_column);
         Assert.True(Settle());
 
         Assert.Equal(moves - 1, Game.RemainMoves);
-        Assert.Equal(Game.RemainMoves.ToString(), Text("Canvas/UIGame/Top/MoveBack/Text"));
+        Assert.Equal(Game.RemainMoves.ToString(), GameRun.Text("UI Root/Canvas/UIGame/Top/MoveBack/Text"));
         Assert.Equal(goal - group.Count, RedGoal);
-        Assert.Equal(RedGoal.ToString(), Text("Canvas/UIGame/Top/GoalBack/Item0/ItemNum"));
+        Assert.Equal(RedGoal.ToString(), GameRun.Text("UI Root/Canvas/UIGame/Top/GoalBack/Item0/ItemNum"));
         Assert.True(Game.CurrentScore > 0);
-        Assert.Equal(Game.CurrentScore.ToString(), Text("Canvas/UIGame/Top/ScoreLayout/Score"));
+        Assert.Equal(Game.CurrentScore.ToString(), GameRun.Text("UI Root/Canvas/UIGame/Top/ScoreLayout/Score"));
         // The group is gone and the board is full again.
         Assert.All(group, t => Assert.NotSame(t, Game.m_tileBoard.GetTileAt(t.m_row, t.m_column)));
         Assert.All(Game.m_tileBoard.m_tiles, t => Assert.NotNull(t));
@@ -213,7 +148,7 @@ public class PlayTests
     [Fact]
     public void StageClearReportsTheScoreAndSavesBestScoreAndStars()
     {
-        PlayTutorialStage();
+        GameRun.PlayTutorialStage();
         for (int i = 0; i < 20 && Game.GameState == GameState.Playing; i++)
         {
             List<Tile> group = Groups(g => true, g => (g[0].m_colorInfo == TileColorInfo.Red ? 0 : 100) - g.Count);
@@ -224,16 +159,18 @@ public class PlayTests
 
         // Leftover moves turn into specials that fire, then the clear is reported and the result shows.
         GameObject result = Host.Find("UI Root/CanvasPopUp/UIResultPopUp");
-        Assert.True(GameRun.RunUntil(() => result.activeInHierarchy, 120f) || RunPaced(() => result.activeInHierarchy));
+        Assert.True(GameRun.RunUntil(() => result.activeInHierarchy, 120f) || GameRun.RunPaced(() => result.activeInHierarchy));
         Assert.Equal(0, Game.RemainMoves);
         Assert.True(result.transform.Find("Clear").gameObject.activeSelf);
-        Assert.Equal(string.Format("{0:N0}", Game.CurrentScore), Text("CanvasPopUp/UIResultPopUp/Score"));
+        Assert.Equal(string.Format("{0:N0}", Game.CurrentScore), GameRun.Text("UI Root/CanvasPopUp/UIResultPopUp/Score"));
         int stars = Game.CurrentStarRate;
         Assert.InRange(stars, 1, 3);
         Assert.True(result.transform.Find("StarBack/Star" + (stars - 1)).gameObject.activeSelf);
+        // The clear goes to analytics with its star label.
+        Assert.Equal(new[] { "Bronze", "Silver", "Gold" }[stars - 1], GoogleAnalyticsV4.SentEvents.Last(e => e.GetEventAction() == "clear").GetEventLabel());
 
         Assert.Equal(Game.CurrentScore, ClientDataManager.Instance.GetBestScore(PlayType.StageTypeNormal, 1));
-        GameServer.UserRecord user = ServerUser;
+        GameServer.UserRecord user = GameRun.Record();
         Assert.Equal(1, user.LastClearStage);
         Assert.Equal(Game.CurrentScore, user.StageClearInfos.Single(x => x.Stage == 1).Score);
         Assert.Empty(Host.Errors);
@@ -251,27 +188,27 @@ public class PlayTests
         PlayUntilOutOfMoves(TileColorInfo.Yellow);
 
         GameObject addMove = Host.Find("UI Root/CanvasPopUp/UIAddMovePopUp");
-        Assert.True(RunPaced(() => addMove.activeInHierarchy));
-        int price = int.Parse(Text("CanvasPopUp/UIAddMovePopUp/AddMoveButton/TextCount"));
+        Assert.True(GameRun.RunPaced(() => addMove.activeInHierarchy));
+        int price = int.Parse(GameRun.Text("UI Root/CanvasPopUp/UIAddMovePopUp/AddMoveButton/TextCount"));
         if (buy)
         {
             GameRun.Send("UI Root/CanvasPopUp/UIAddMovePopUp", "OnAddMoveClick");
-            Assert.True(RunPaced(() => Game.GameState == GameState.Playing && Game.Inputable));
+            Assert.True(GameRun.RunPaced(() => Game.GameState == GameState.Playing && Game.Inputable));
             Assert.True(Game.RemainMoves >= 5);
             Assert.Equal(cash - price, ClientDataManager.Instance.Cash);
-            Assert.Equal(cash - price, ServerUser.Cash);
-            Assert.Equal(lives, ServerUser.LifeInfo.Value);
+            Assert.Equal(cash - price, GameRun.Record().Cash);
+            Assert.Equal(lives, GameRun.Record().LifeInfo.Value);
         }
         else
         {
             GameRun.Send("UI Root/CanvasPopUp/UIAddMovePopUp", "Close");
             GameObject result = Host.Find("UI Root/CanvasPopUp/UIResultPopUp");
-            Assert.True(RunPaced(() => result.activeInHierarchy));
+            Assert.True(GameRun.RunPaced(() => result.activeInHierarchy));
             Assert.True(result.transform.Find("Fail").gameObject.activeSelf);
             Assert.Equal(lives - 1, ClientDataManager.Instance.LifeInfo.Value);
-            Assert.Equal(lives - 1, ServerUser.LifeInfo.Value);
-            Assert.Equal(cash, ServerUser.Cash);
-            Assert.Equal(3, ServerUser.LastClearStage);
+            Assert.Equal(lives - 1, GameRun.Record().LifeInfo.Value);
+            Assert.Equal(cash, GameRun.Record().Cash);
+            Assert.Equal(3, GameRun.Record().LastClearStage);
         }
         Assert.Empty(Host.Errors);
     }
@@ -279,7 +216,7 @@ public class PlayTests
     [Fact]
     public void HammerBoosterBreaksTheTappedTileAndTakesOneFromStock()
     {
-        PlayTutorialStage();
+        GameRun.PlayTutorialStage();
         int stock = ClientDataManager.Instance.GetUserItemCount(IngameItemType.hammer);
         int moves = Game.RemainMoves;
         Tile target = Game.m_tileBoard.GetTileAt(3, 3);
@@ -294,7 +231,7 @@ public class PlayTests
         Assert.NotSame(target, Game.m_tileBoard.GetTileAt(3, 3));
         Assert.Equal(moves, Game.RemainMoves);
         Assert.Equal(stock - 1, ClientDataManager.Instance.GetUserItemCount(IngameItemType.hammer));
-        Assert.Equal((stock - 1).ToString(), Text("Canvas/UIGame/Bottom/ItemLayOut/ItemToggle0/Background/Label"));
+        Assert.Equal((stock - 1).ToString(), GameRun.Text("UI Root/Canvas/UIGame/Bottom/ItemLayOut/ItemToggle0/Background/Label"));
         Assert.Empty(Host.Errors);
     }
 

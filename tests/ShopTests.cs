@@ -1,4 +1,3 @@
-using BPProtocol;
 using PelbeLor.Library;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -19,26 +18,20 @@ public class ShopTests
     /// <summary>A new device's first login (the tutorial stage), then a currency bar button that opens the shop.</summary>
     private static void OpenShop(string currencyButton)
     {
-        GameRun.BootToLoginScreen();
-        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
-        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame)));
+        GameRun.BootToGame();
         StandInStore.Reset();
         GameRun.Send("UI Root/Canvas/UICurrency", currencyButton);
     }
 
-    private static GameServer.UserRecord ServerRecord()
-    {
-        return GameRun.Server.UserByUid(ClientDataManager.Instance.UserUID);
-    }
-
     private static string MessageText()
     {
-        return Host.Find(kMessage + "/MessageBack/Text").GetComponent<TMPro.TextMeshProUGUI>().text;
+        return GameRun.Text(kMessage + "/MessageBack/Text");
     }
 
-    private static string Text(string key)
+    /// <summary>The one tab the shop shows.</summary>
+    private static string ShownTab()
     {
-        return TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString(key);
+        return Assert.Single(new[] { "m_packageScrollView", "m_gemScrollView", "m_coinScrollView" }, view => Host.Find(kShop + "/" + view).activeSelf);
     }
 
     private static bool Loading()
@@ -50,15 +43,16 @@ public class ShopTests
     public void ShopBuysStockItemsWithGems()
     {
         OpenShop("OnClickBuyCoin");
+        Assert.Equal("m_coinScrollView", ShownTab());
         ClientDataManager data = ClientDataManager.Instance;
 
         // Coin tab: 1000 gold for 10 gems, after the confirmation.
         GameRun.Send(kCoinTab + "Stock92", "Temp_Purchase");
-        Assert.Equal(Text("ui.buyitem.confirm"), MessageText());
+        Assert.Equal(GameRun.Localized("ui.buyitem.confirm"), MessageText());
         GameRun.Send(kMessage, "OnClickOk");
         Assert.True(GameRun.RunUntil(() => data.Cash == 90, 10f));
         Assert.Equal(6000, data.Gold);
-        Assert.Equal(Text("uimessage.purchase.success"), MessageText());
+        Assert.Equal(GameRun.Localized("uimessage.purchase.success"), MessageText());
 
         // Package tab: five of booster 1 (three given at join) for 40 gems.
         GameRun.Send(kShop, "OnPackageTabToggled", true);
@@ -67,7 +61,7 @@ public class ShopTests
         Assert.True(GameRun.RunUntil(() => data.Cash == 50, 10f));
         Assert.Equal(8, data.GetItemCount(IngameItemType.hammer));
 
-        GameServer.UserRecord record = ServerRecord();
+        GameServer.UserRecord record = GameRun.Record();
         Assert.Equal(50, record.Cash);
         Assert.Equal(6000, record.Gold);
         Assert.Equal(8, record.ItemInfos.Find(x => x.ItemID == 1).Count);
@@ -78,6 +72,7 @@ public class ShopTests
     public void RealMoneyPurchaseEndsUnpaid()
     {
         OpenShop("OnClickBuyCash");
+        Assert.Equal("m_gemScrollView", ShownTab());
         string before = MessageText();
 
         GameRun.Send(kGemTab + "IAP1", "Temp_Purchase");
@@ -90,7 +85,7 @@ public class ShopTests
         Assert.Null(StandInStore.Purchases[0].Receipt);
         Assert.Null(TMonoSingleton<IAPManager>.Instance.GetValidationRequestMessage(ClientDataManager.Instance.UserUID));
         Assert.Equal(100, ClientDataManager.Instance.Cash);
-        Assert.Equal(100, ServerRecord().Cash);
+        Assert.Equal(100, GameRun.Record().Cash);
         Assert.Equal(before, MessageText());
         Assert.Empty(Host.Errors);
     }
@@ -105,10 +100,10 @@ public class ShopTests
         Assert.True(GameRun.RunUntil(() => ClientDataManager.Instance.Gold == 15000 && !Loading(), 10f));
 
         Assert.Equal(PurchaseProcessingResult.Complete, StandInStore.Purchases[0].Result);
-        Assert.Equal(15000, ServerRecord().Gold);
+        Assert.Equal(15000, GameRun.Record().Gold);
         // Validated: the request kept for a resend at login is gone.
         Assert.Null(TMonoSingleton<IAPManager>.Instance.GetValidationRequestMessage(ClientDataManager.Instance.UserUID));
-        Assert.Equal(Text("uimessage.purchase.success"), MessageText());
+        Assert.Equal(GameRun.Localized("uimessage.purchase.success"), MessageText());
         Assert.Empty(Host.Errors);
     }
 
@@ -128,22 +123,9 @@ public class ShopTests
 
         GameRun.Send(kCoinTab + "Stock93", "Temp_Purchase");
 
-        Assert.Equal(Text("error.message.lack.gem"), MessageText());
+        Assert.Equal(GameRun.Localized("error.message.lack.gem"), MessageText());
         Assert.Equal(10, data.Cash);
-        Assert.Equal(10, ServerRecord().Cash);
-        Assert.Equal(15000, ServerRecord().Gold);
-    }
-
-    [Theory]
-    [InlineData("OnClickBuyCash", "m_gemScrollView")]
-    [InlineData("OnClickBuyCoin", "m_coinScrollView")]
-    public void CurrencyBarOpensTheShopOnItsTab(string currencyButton, string tab)
-    {
-        OpenShop(currencyButton);
-
-        foreach (string view in new[] { "m_packageScrollView", "m_gemScrollView", "m_coinScrollView" })
-        {
-            Assert.Equal(view == tab, Host.Find(kShop + "/" + view).activeSelf);
-        }
+        Assert.Equal(10, GameRun.Record().Cash);
+        Assert.Equal(15000, GameRun.Record().Gold);
     }
 }

@@ -7,63 +7,23 @@ using Xunit;
 
 public class SocialTests
 {
-    /// <summary>A user who cleared stage 1 logs in on the same device again and goes to the map.</summary>
-    private static string BootToMap()
-    {
-        string device = GameRun.BootToLoginScreen();
-        bool cleared = false;
-        TMonoSingleton<BPNetworkManager>.Instance.SendStageClear(1, 1000, 10, 5, 0, true, new List<ItemInfo>(), PlayType.StageTypeNormal, () => cleared = true);
-        GameRun.RunUntil(() => cleared, 10f);
-        GameRun.BootToLoginScreen(device);
-        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
-        GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain), 30f);
-        Host.RunSeconds(2f);
-        return device;
-    }
-
-    /// <summary>Runs frames no faster than the wall clock (the game times some waits by DateTime) until the condition holds.</summary>
-    private static bool RunPaced(Func<bool> condition, float seconds = 10f)
-    {
-        System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-        int frames = 0;
-        while (clock.Elapsed.TotalSeconds < seconds)
-        {
-            if (condition())
-            {
-                return true;
-            }
-            if (frames * Host.FrameTime > clock.Elapsed.TotalSeconds)
-            {
-                System.Threading.Thread.Sleep(1);
-                continue;
-            }
-            Host.Step();
-            frames++;
-        }
-        return condition();
-    }
-
     [Fact]
     public void FirstLoginTutorialShowsItsStepsWaitsForTheSpotlitTilesAndIsRememberedAsRead()
     {
-        string device = GameRun.BootToLoginScreen();
-        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
-        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame), 60f));
-        GameObject goal = Host.Find("UI Root/CanvasPopUp/UIStartGoalPopUp");
-        Assert.True(RunPaced(() => goal.activeInHierarchy));
-        GameRun.Send("UI Root/CanvasPopUp/UIStartGoalPopUp", "OnClickScreen");
-        Assert.True(RunPaced(() => TutorialMananger.Instance.IsShowingTutorial));
+        string device = GameRun.BootToGame();
+        GameRun.StartStage(GameState.Tutorial);
+        Assert.True(GameRun.RunPaced(() => TutorialMananger.Instance.IsShowingTutorial));
         GameObject tutorial = ((UITutorial)UIManager.Instance.GetUI(UIType.kTutorial)).gameObject;
         string text = "TextPanel/PanelBack/BgGroup/Text";
-        Assert.Equal(LogicDataManager.Instance.StringBagStorage.GetString("tutorial.description.1"), tutorial.transform.Find(text).GetComponent<TMPro.TextMeshProUGUI>().text);
+        Assert.Equal(GameRun.Localized("tutorial.description.1"), tutorial.transform.Find(text).GetComponent<TMPro.TextMeshProUGUI>().text);
 
         // The first step ends after its wait and chains to the second: tiles 0 and 1 spotlit, the arrow on them.
         TileBoard board = GameManager.Instance.m_tileBoard;
         GameObject tile = board.GetTutorialTileObject(0);
-        Assert.True(RunPaced(() => tile.layer == TutorialMananger.KtutorialLayerNumber, 5f));
+        Assert.True(GameRun.RunPaced(() => tile.layer == TutorialMananger.KtutorialLayerNumber, 5f));
         Assert.Equal(TutorialMananger.KtutorialLayerNumber, board.GetTutorialTileObject(1).layer);
         Assert.True(tutorial.transform.Find("Arrow").gameObject.activeSelf);
-        Assert.Equal(LogicDataManager.Instance.StringBagStorage.GetString("tutorial.description.2"), tutorial.transform.Find(text).GetComponent<TMPro.TextMeshProUGUI>().text);
+        Assert.Equal(GameRun.Localized("tutorial.description.2"), tutorial.transform.Find(text).GetComponent<TMPro.TextMeshProUGUI>().text);
 
         // A tap beside the spotlit tiles keeps it waiting; a tap on one plays it and ends the tutorial.
         Host.Tap(20f, 20f);
@@ -71,7 +31,7 @@ public class SocialTests
         Assert.True(TutorialMananger.Instance.IsShowingTutorial);
         Vector3 screen = Camera.main.WorldToScreenPoint(tile.transform.position);
         Host.Tap(screen.x, screen.y);
-        Assert.True(RunPaced(() => !TutorialMananger.Instance.IsShowingTutorial, 5f));
+        Assert.True(GameRun.RunPaced(() => !TutorialMananger.Instance.IsShowingTutorial, 5f));
         Assert.Equal(0, tile.layer);
         Assert.False(tutorial.activeSelf);
 
@@ -99,7 +59,7 @@ public class SocialTests
     {
         string fbId = NewFacebookId();
         FacebookUser(fbId);
-        BootToMap();
+        GameRun.BootToMap();
         string uid = ClientDataManager.Instance.UserUID;
         GameRun.Send("UI Root/Canvas/UIMainState", "OnClickSetting");
         GameRun.Send("UI Root/CanvasPopUp/UISettingPopup", "OnClickFacebookButton");

@@ -62,25 +62,20 @@ namespace ProtoBufClientData
 
     /// <summary>
     /// A tile kind and colour (as their enum numbers) with a count, and a weight when it is an
-    /// entry of a spawn table.
+    /// entry of a spawn table. A value type: assigning one copies it (the stage editor's
+    /// setCurrentTile and the magic hat's random-colour entry rely on that).
     /// </summary>
     [ProtoContract]
-    public class TileInfo
+    public struct TileInfo
     {
         [ProtoMember(1)] public int kind;
         [ProtoMember(2)] public int color;
         [ProtoMember(3)] public byte count;
         [ProtoMember(4)] public int probability;
 
-        public TileInfo()
-        {
-        }
-
         public TileInfo(int kind, int color, byte count)
+            : this(kind, color, count, 0)
         {
-            this.kind = kind;
-            this.color = color;
-            this.count = count;
         }
 
         public TileInfo(int kind, int color, byte count, int probability)

@@ -8,7 +8,7 @@
 // Graph queries answer from that user, as JSON in the Graph API's shape: /me, /me/friends,
 // /me/invitable_friends and /{id}/picture (a blank silhouette, written as a PNG file under the
 // temporary folder and given as a file:// url). Invites, app requests, shares and purchase logs are
-// recorded in FacebookStandIn and sent nowhere. Answers come at once, in the calling frame. The
+// sent nowhere. Answers come at once, in the calling frame. The
 // session lasts as long as the process, as the SDK keeps it on the device across app starts.
 using System;
 using System.Collections.Generic;
@@ -87,18 +87,15 @@ namespace Facebook.Unity
 
     public class AccessToken
     {
-        internal AccessToken(string tokenString, string userId, IEnumerable<string> permissions)
+        internal AccessToken(string tokenString, IEnumerable<string> permissions)
         {
             TokenString = tokenString;
-            UserId = userId;
             Permissions = permissions;
         }
 
         public static AccessToken CurrentAccessToken { get; internal set; }
 
         public string TokenString { get; private set; }
-
-        public string UserId { get; private set; }
 
         public IEnumerable<string> Permissions { get; private set; }
     }
@@ -128,8 +125,7 @@ namespace Facebook.Unity
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
             FacebookStandIn.load();
-            AccessToken.CurrentAccessToken = new AccessToken(Guid.NewGuid().ToString("N"), FacebookStandIn.UserId,
-                new List<string>(permissions ?? new string[0]));
+            AccessToken.CurrentAccessToken = new AccessToken(Guid.NewGuid().ToString("N"), new List<string>(permissions ?? new string[0]));
             StandInResult result = new StandInResult(new Dictionary<string, object>
             {
                 { "user_id", FacebookStandIn.UserId },
@@ -151,7 +147,6 @@ namespace Facebook.Unity
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
         {
             FacebookStandIn.load();
-            FacebookStandIn.GraphQueries.Add(query);
             StandInResult result = FacebookStandIn.graph(query);
             if (callback != null)
             {
@@ -161,7 +156,6 @@ namespace Facebook.Unity
 
         public static void ShareLink(Uri contentURL = null, string contentTitle = "", string contentDescription = "", Uri photoURL = null, FacebookDelegate<IShareResult> callback = null)
         {
-            FacebookStandIn.ShareLinks.Add((contentURL, contentTitle, contentDescription, photoURL));
             if (callback != null)
             {
                 callback(FacebookStandIn.postResult());
@@ -170,7 +164,6 @@ namespace Facebook.Unity
 
         public static void FeedShare(string toId = "", Uri link = null, string linkName = "", string linkCaption = "", string linkDescription = "", Uri picture = null, string mediaSource = "", FacebookDelegate<IShareResult> callback = null)
         {
-            FacebookStandIn.FeedShares.Add((toId, link, linkName, linkCaption, linkDescription, picture));
             if (callback != null)
             {
                 callback(FacebookStandIn.postResult());
@@ -180,7 +173,6 @@ namespace Facebook.Unity
         public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
         {
             List<string> recipients = new List<string>(to ?? new string[0]);
-            FacebookStandIn.AppRequests.Add((message, recipients, data, title));
             if (callback != null)
             {
                 callback(new StandInResult(new Dictionary<string, object>
@@ -193,14 +185,12 @@ namespace Facebook.Unity
 
         public static void LogPurchase(float logPurchase, string currency = null, Dictionary<string, object> parameters = null)
         {
-            FacebookStandIn.PurchaseLogs.Add((logPurchase, currency, parameters));
         }
 
         public static class Mobile
         {
             public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl = null, FacebookDelegate<IAppInviteResult> callback = null)
             {
-                FacebookStandIn.AppInvites.Add((appLinkUrl, previewImageUrl));
                 if (callback != null)
                 {
                     callback(new StandInResult(new Dictionary<string, object> { { "didComplete", true } }));
@@ -210,7 +200,7 @@ namespace Facebook.Unity
     }
 
     /// <summary>
-    /// The stand-in's settings and records, for the player and tests: no game code calls these.
+    /// The stand-in's settings, for the player and tests: no game code calls these.
     /// </summary>
     public static class FacebookStandIn
     {
@@ -228,26 +218,8 @@ namespace Facebook.Unity
         /// <summary>Friends who don't play yet (FB_INVITABLE_FRIENDS), id and name.</summary>
         public static readonly List<KeyValuePair<string, string>> InvitableFriends = new List<KeyValuePair<string, string>>();
 
-        /// <summary>Every Graph query asked, as the code wrote it.</summary>
-        public static readonly List<string> GraphQueries = new List<string>();
-
-        public static readonly List<(string Message, List<string> To, string Data, string Title)> AppRequests
-            = new List<(string Message, List<string> To, string Data, string Title)>();
-
-        public static readonly List<(Uri AppLinkUrl, Uri PreviewImageUrl)> AppInvites = new List<(Uri AppLinkUrl, Uri PreviewImageUrl)>();
-
-        public static readonly List<(string ToId, Uri Link, string LinkName, string LinkCaption, string LinkDescription, Uri Picture)> FeedShares
-            = new List<(string ToId, Uri Link, string LinkName, string LinkCaption, string LinkDescription, Uri Picture)>();
-
-        public static readonly List<(Uri ContentUrl, string Title, string Description, Uri PhotoUrl)> ShareLinks
-            = new List<(Uri ContentUrl, string Title, string Description, Uri PhotoUrl)>();
-
-        public static readonly List<(float Amount, string Currency, Dictionary<string, object> Parameters)> PurchaseLogs
-            = new List<(float Amount, string Currency, Dictionary<string, object> Parameters)>();
-
         /// <summary>
-        /// Reads the settings again, ends the session and the SDK's initialisation, and forgets
-        /// the records.
+        /// Reads the settings again and ends the session and the SDK's initialisation.
         /// </summary>
         public static void Reset()
         {
@@ -255,12 +227,6 @@ namespace Facebook.Unity
             load();
             AccessToken.CurrentAccessToken = null;
             FB.IsInitialized = false;
-            GraphQueries.Clear();
-            AppRequests.Clear();
-            AppInvites.Clear();
-            FeedShares.Clear();
-            ShareLinks.Clear();
-            PurchaseLogs.Clear();
         }
 
         internal static void load()

@@ -25,39 +25,12 @@ public class GoogleAnalyticsV4 : MonoBehaviour
 
 public class EventHitBuilder
 {
-    private string m_eventCategory = string.Empty;
-    private string m_eventAction = string.Empty;
-    private string m_eventLabel = string.Empty;
-    private long m_eventValue;
-    private readonly Dictionary<int, string> m_customDimensions = new Dictionary<int, string>();
-    private readonly Dictionary<int, string> m_customMetrics = new Dictionary<int, string>();
-
-    public string GetEventCategory()
-    {
-        return m_eventCategory;
-    }
-
-    public EventHitBuilder SetEventCategory(string eventCategory)
-    {
-        if (eventCategory != null)
-        {
-            m_eventCategory = eventCategory;
-        }
-        return this;
-    }
+    private string m_eventAction;
+    private string m_eventLabel;
 
     public string GetEventAction()
     {
         return m_eventAction;
-    }
-
-    public EventHitBuilder SetEventAction(string eventAction)
-    {
-        if (eventAction != null)
-        {
-            m_eventAction = eventAction;
-        }
-        return this;
     }
 
     public string GetEventLabel()
@@ -65,45 +38,35 @@ public class EventHitBuilder
         return m_eventLabel;
     }
 
-    public EventHitBuilder SetEventLabel(string eventLabel)
+    public EventHitBuilder SetEventCategory(string eventCategory)
     {
-        if (eventLabel != null)
-        {
-            m_eventLabel = eventLabel;
-        }
         return this;
     }
 
-    public long GetEventValue()
+    public EventHitBuilder SetEventAction(string eventAction)
     {
-        return m_eventValue;
+        m_eventAction = eventAction;
+        return this;
+    }
+
+    public EventHitBuilder SetEventLabel(string eventLabel)
+    {
+        m_eventLabel = eventLabel;
+        return this;
     }
 
     public EventHitBuilder SetEventValue(long eventValue)
     {
-        m_eventValue = eventValue;
         return this;
-    }
-
-    public Dictionary<int, string> GetCustomDimensions()
-    {
-        return m_customDimensions;
     }
 
     public EventHitBuilder SetCustomDimension(int dimensionNumber, string value)
     {
-        m_customDimensions[dimensionNumber] = value;
         return this;
-    }
-
-    public Dictionary<int, string> GetCustomMetrics()
-    {
-        return m_customMetrics;
     }
 
     public EventHitBuilder SetCustomMetric(int metricNumber, string value)
     {
-        m_customMetrics[metricNumber] = value;
         return this;
     }
 }

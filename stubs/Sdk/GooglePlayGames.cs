@@ -192,15 +192,6 @@ namespace GooglePlayGames
             PlayGamesStandIn.ScreensShown.Add("leaderboards");
         }
 
-        internal static void reset()
-        {
-            if (s_instance != null && Social.Active == s_instance)
-            {
-                Social.Active = null;
-            }
-            s_instance = null;
-        }
-
         private class PlayGamesLocalUser : ILocalUser
         {
             public bool authenticated { get; private set; }
@@ -229,16 +220,5 @@ namespace GooglePlayGames
 
         /// <summary>The screens asked for, in order: "achievements" or "leaderboards".</summary>
         public static readonly List<string> ScreensShown = new List<string>();
-
-        /// <summary>
-        /// Signs out (drops the platform; Social.Active goes back to the local one) and forgets the
-        /// records.
-        /// </summary>
-        public static void Reset()
-        {
-            PlayGamesPlatform.reset();
-            ReportedAchievements.Clear();
-            ScreensShown.Clear();
-        }
     }
 }

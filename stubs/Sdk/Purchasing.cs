@@ -16,8 +16,7 @@ namespace UnityEngine.Purchasing
 
     public enum PurchaseProcessingResult
     {
-        Complete,
-        Pending
+        Complete
     }
 
     public enum PurchaseFailureReason
@@ -96,20 +95,14 @@ namespace UnityEngine.Purchasing
 
     public class ProductMetadata
     {
-        public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice)
+        public ProductMetadata(string priceString, string currencyCode, decimal localizedPrice)
         {
             localizedPriceString = priceString;
-            localizedTitle = title;
-            localizedDescription = description;
             isoCurrencyCode = currencyCode;
             this.localizedPrice = localizedPrice;
         }
 
         public string localizedPriceString { get; internal set; }
-
-        public string localizedTitle { get; internal set; }
-
-        public string localizedDescription { get; internal set; }
 
         public string isoCurrencyCode { get; internal set; }
 
@@ -175,7 +168,7 @@ namespace UnityEngine.Purchasing
             List<Product> products = new List<Product>();
             foreach (KeyValuePair<string, ProductType> definition in builder.m_products)
             {
-                products.Add(new Product(definition.Key, new ProductMetadata(string.Empty, string.Empty, string.Empty, string.Empty, 0m)));
+                products.Add(new Product(definition.Key, new ProductMetadata(string.Empty, string.Empty, 0m)));
             }
             listener.OnInitialized(new StandInStoreController(listener, new ProductCollection(products)), new StandInExtensionProvider());
         }

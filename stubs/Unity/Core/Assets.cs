@@ -9,13 +9,6 @@ namespace UnityEngine
     {
         internal byte[] m_Bytes = new byte[0];
 
-        public TextAsset() { }
-
-        public TextAsset(string text)
-        {
-            m_Bytes = Encoding.UTF8.GetBytes(text ?? "");
-        }
-
         internal TextAsset(string name, byte[] bytes)
         {
             m_Name = name;
@@ -42,8 +35,7 @@ namespace UnityEngine
 
     public enum TextureFormat
     {
-        Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12,
-        RGBA4444 = 13, BGRA32 = 14, ETC_RGB4 = 34, ETC2_RGBA8 = 47
+        RGB24 = 3
     }
 
     public partial class Texture : Object
@@ -97,7 +89,6 @@ namespace UnityEngine
             }
         }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
 
         // Takes the size from a PNG header; pixels are not decoded.
         public bool LoadImage(byte[] data)
@@ -169,7 +160,6 @@ namespace UnityEngine
 
     public sealed partial class Sprite : Object
     {
-        Texture2D m_Texture;
         Rect m_Rect;
         Vector2 m_Pivot;
         float m_PixelsPerUnit = 100f;
@@ -178,7 +168,7 @@ namespace UnityEngine
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            return new Sprite { m_Texture = texture, m_Rect = rect, m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), m_PixelsPerUnit = pixelsPerUnit, m_Name = texture != null ? texture.name : "" };
+            return new Sprite { m_Rect = rect, m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), m_PixelsPerUnit = pixelsPerUnit, m_Name = texture != null ? texture.name : "" };
         }
 
         internal static Sprite Blank(string name)
@@ -189,9 +179,7 @@ namespace UnityEngine
             return s;
         }
 
-        public Texture2D texture { get { return m_Texture; } }
         public Rect rect { get { return m_Rect; } }
-        public Vector2 pivot { get { return m_Pivot; } }
         public float pixelsPerUnit { get { return m_PixelsPerUnit; } }
 
         public Bounds bounds
@@ -208,34 +196,21 @@ namespace UnityEngine
     public partial class Shader : Object
     {
         public static Shader Find(string name) { return new Shader { m_Name = name }; }
-
-        public static int PropertyToID(string name) { return name.GetHashCode(); }
     }
 
     public partial class Material : Object
     {
-        Shader m_Shader;
+        public Material(Shader shader) { }
 
-        public Material(Shader shader) { m_Shader = shader; }
-        public Material(Material source) { m_Shader = source.m_Shader; color = source.color; m_Name = source.m_Name; }
-
-        public Shader shader { get { return m_Shader; } set { m_Shader = value; } }
-        public Color color { get; set; }
         public Texture mainTexture { get; set; }
 
         readonly System.Collections.Generic.Dictionary<string, object> m_Values = new System.Collections.Generic.Dictionary<string, object>();
 
         public void SetFloat(string name, float value) { m_Values[name] = value; }
-        public float GetFloat(string name) { object v; return m_Values.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
-        public void SetInt(string name, int value) { m_Values[name] = value; }
-        public int GetInt(string name) { object v; return m_Values.TryGetValue(name, out v) && v is int ? (int)v : 0; }
-        public void SetColor(string name, Color value) { m_Values[name] = value; }
-        public Color GetColor(string name) { object v; return m_Values.TryGetValue(name, out v) && v is Color ? (Color)v : Color.white; }
     }
 
     public sealed partial class AudioClip : Object
     {
-        public float length { get; internal set; }
     }
 
     public partial class RuntimeAnimatorController : Object

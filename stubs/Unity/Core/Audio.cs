@@ -7,27 +7,15 @@ namespace UnityEngine
 {
     public sealed partial class AudioSource : Behaviour
     {
-        bool m_Playing;
-
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
         public bool mute { get; set; }
         public float volume { get; set; } = 1f;
         public bool playOnAwake { get; set; } = true;
-        public bool isPlaying { get { return m_Playing && clip != null && (loop || Time.time - m_StartTime < clip.length); } }
 
-        float m_StartTime;
-
-        public void Play()
-        {
-            m_Playing = true;
-            m_StartTime = Time.time;
-        }
-
-        public void Stop() { m_Playing = false; }
-        public void Pause() { m_Playing = false; }
+        public void Play() { }
+        public void Stop() { }
         public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
     public static partial class SystemInfo

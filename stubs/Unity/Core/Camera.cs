@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): Camera (an orthographic main camera on a 750x1334
 // screen, 100 px per unit) and Screen.
-using System;
 
 namespace UnityEngine
 {
@@ -9,7 +8,6 @@ namespace UnityEngine
         internal static Camera s_Main;
 
         float m_OrthographicSize = Screen.DefaultHeight / 200f;
-        bool m_Orthographic = true;
 
         // The camera tagged MainCamera; made on first use after each scene load.
         public static Camera main
@@ -32,16 +30,10 @@ namespace UnityEngine
             }
         }
 
-        public static Camera current { get { return main; } }
-
-        public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
         public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
         public RenderTexture targetTexture { get; set; }
 
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
         public Rect pixelRect { get { return new Rect(0f, 0f, Screen.width, Screen.height); } set { } }
-        public float aspect { get { return (float)Screen.width / Screen.height; } set { } }
 
         float UnitsPerPixel { get { return 2f * m_OrthographicSize / Screen.height; } }
 
@@ -57,17 +49,6 @@ namespace UnityEngine
             Vector3 c = transform.position;
             float k = UnitsPerPixel;
             return new Vector3((position.x - c.x) / k + Screen.width / 2f, (position.y - c.y) / k + Screen.height / 2f, position.z - c.z);
-        }
-
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            return ScreenToWorldPoint(new Vector3(position.x * Screen.width, position.y * Screen.height, position.z));
-        }
-
-        public Vector3 WorldToViewportPoint(Vector3 position)
-        {
-            Vector3 s = WorldToScreenPoint(position);
-            return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z);
         }
 
         public Ray ScreenPointToRay(Vector3 position)
@@ -95,12 +76,9 @@ namespace UnityEngine
 
     public enum ScreenOrientation
     {
-        Unknown = 0,
         Portrait = 1,
-        PortraitUpsideDown = 2,
         LandscapeLeft = 3,
         LandscapeRight = 4,
-        AutoRotation = 5,
         Landscape = 3
     }
 
@@ -135,8 +113,5 @@ namespace UnityEngine
         }
 
         public static RenderTexture active { get; set; }
-
-        public bool Create() { return true; }
-        public void Release() { }
     }
 }

@@ -117,33 +117,6 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public partial class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_WaitUntilTime;
-
-        public WaitForSecondsRealtime(float time) { m_WaitUntilTime = Time.realtimeSinceStartup + time; }
-
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_WaitUntilTime; } }
-    }
-
-    public sealed partial class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-
-        public override bool keepWaiting { get { return !m_Predicate(); } }
-    }
-
-    public sealed partial class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-
-        public override bool keepWaiting { get { return m_Predicate(); } }
-    }
-
     public partial class AsyncOperation : YieldInstruction
     {
         internal bool m_IsDone;
@@ -152,7 +125,6 @@ namespace UnityEngine
 
         public bool isDone { get { return m_IsDone; } }
         public float progress { get { return m_Progress; } }
-        public int priority { get; set; }
 
         public bool allowSceneActivation
         {
@@ -160,13 +132,10 @@ namespace UnityEngine
             set { m_AllowSceneActivation = value; }
         }
 
-        public event Action<AsyncOperation> completed;
-
         internal void Complete()
         {
             m_Progress = 1f;
             m_IsDone = true;
-            if (completed != null) completed(this);
         }
     }
 }

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -15,10 +14,7 @@ namespace UnityEngine
         // Raised after a scene load replaced the scene's objects, with the scene's name.
         public static event Action<string> SceneLoaded;
 
-        // Scene names by build index, for SceneManager.LoadScene(int) and Application.LoadLevel(int).
-        public static readonly List<string> SceneNames = new List<string>();
-
-        // Messages of Debug.LogError/LogException/Assert and of exceptions caught in scripts.
+        // Messages of Debug.LogError/LogException and of exceptions caught in scripts.
         public static readonly List<string> Errors = new List<string>();
 
         // The URLs the code passed to Application.OpenURL, in order (nothing is opened).
@@ -28,11 +24,6 @@ namespace UnityEngine
         public static bool QuitRequested { get; internal set; }
 
         public static string ResourcesPath { get; private set; }
-
-        public static Scene ActiveScene { get { return s_ActiveScene; } }
-
-        // The root objects of the scene (DontDestroyOnLoad ones included), inactive ones too.
-        public static GameObject[] Roots { get { return s_Roots.Select(t => t.gameObject).ToArray(); } }
 
         // A fresh engine: no objects, time 0, the given folders.
         public static void Reset(string resourcesPath, string streamingAssetsPath, string persistentDataPath)
@@ -44,14 +35,11 @@ namespace UnityEngine
             s_Behaviours.Clear();
             s_Coroutines.Clear();
             s_Rigidbodies.Clear();
-            s_Invokes.Clear();
             s_PendingDestroy.Clear();
             s_PendingScene = null;
             s_InEndOfFrame = false;
             s_InStep = false;
-            s_LevelLoadTime = 0f;
             SceneLoaded = null;
-            SceneManager.ResetEvents();
             Errors.Clear();
             OpenedUrls.Clear();
             QuitRequested = false;
@@ -64,7 +52,6 @@ namespace UnityEngine
             string dataPath = Path.Combine(Path.GetDirectoryName((resourcesPath ?? streamingAssetsPath ?? "").TrimEnd('/', '\\')) ?? "", "Assets");
             Application.Reset(dataPath, streamingAssetsPath, persistentDataPath);
             PlayerPrefs.Load();
-            s_ActiveScene = new Scene(SceneNames.Count > 0 ? SceneNames[0] : "", 0);
         }
 
         // One frame of 1/60 s game time (times Time.timeScale).
@@ -98,7 +85,6 @@ namespace UnityEngine
                 if (b.m_Started && b.isActiveAndEnabled) CallLifecycle(b, "Update");
             }
             Frame?.Invoke();
-            RunInvokes();
             foreach (Coroutine c in s_Coroutines.ToArray())
             {
                 if (c.Ready()) c.Advance();
@@ -137,12 +123,6 @@ namespace UnityEngine
         public static void Tap(float x, float y)
         {
             Input.QueueTap(new Vector2(x, y));
-        }
-
-        // A key pressed in the next frame (Input.GetKeyDown), e.g. KeyCode.Escape for the back key.
-        public static void PressKey(KeyCode key)
-        {
-            Input.QueueKey(key);
         }
 
         // An object by path from the roots ("UI Root/Login"), inactive ones too; null when none.

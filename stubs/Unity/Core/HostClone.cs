@@ -12,7 +12,7 @@ namespace UnityEngine
     {
         static readonly MethodInfo s_MemberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
-        internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
+        internal static Object Clone(Object original)
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original as GameObject;
@@ -43,27 +43,12 @@ namespace UnityEngine
             }
             clone.name = source.name + "(Clone)";
 
-            bool asset = parent != null && parent.gameObject.m_IsAsset;
-            MarkScene(clone, asset);
+            MarkScene(clone);
             Transform t = clone.transform;
             t.m_Parent = null;
-            Reparent(t, parent, -1);
-            if (position.HasValue)
-            {
-                t.position = position.Value;
-                t.rotation = rotation.Value;
-            }
-            else if (parent != null && worldPositionStays)
-            {
-                Transform st = source.transform;
-                t.position = st.position;
-                t.rotation = st.rotation;
-            }
-            if (!asset)
-            {
-                RegisterTree(clone);
-                if (clone.activeInHierarchy) ActiveChanged(clone, true);
-            }
+            Reparent(t, null, -1);
+            RegisterTree(clone);
+            if (clone.activeInHierarchy) ActiveChanged(clone, true);
             if (original is Component) return (Object)map[original];
             return clone;
         }
@@ -104,10 +89,10 @@ namespace UnityEngine
             return go;
         }
 
-        static void MarkScene(GameObject go, bool asset)
+        static void MarkScene(GameObject go)
         {
-            go.m_IsAsset = asset;
-            foreach (Transform c in go.transform.m_Children) MarkScene(c.gameObject, asset);
+            go.m_IsAsset = false;
+            foreach (Transform c in go.transform.m_Children) MarkScene(c.gameObject);
         }
 
         static void RegisterTree(GameObject go)

@@ -1,11 +1,10 @@
 // Stand-in for the Unity engine (UnityEngine): the Host's object bookkeeping: hierarchy, components,
-// lifecycle messages, Destroy, Instantiate, placeholders, coroutines, Invoke and scene loads.
+// lifecycle messages, Destroy, Instantiate, placeholders, coroutines and scene loads.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -18,8 +17,6 @@ namespace UnityEngine
         internal static bool s_CreatingAsset;
         internal static bool s_InEndOfFrame;
         internal static bool s_InStep;
-        internal static float s_LevelLoadTime;
-        static Scene s_ActiveScene = new Scene("", 0);
 
         const BindingFlags DeclaredMembers = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         // How deep rule 3 fills: a scene UI (0), a panel it references (1), the row prefab the panel copies (2), the
@@ -158,14 +155,9 @@ namespace UnityEngine
                 Debug.LogError("AddComponent asking for invalid type " + type);
                 return null;
             }
-            if (type.IsDefined(typeof(DisallowMultipleComponent), true))
-            {
-                Component existing = go.m_Components.FirstOrDefault(c => type.IsInstanceOfType(c));
-                if (existing != null) return existing;
-            }
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                foreach (Type req in new[] { rc.m_Type0, rc.m_Type1 })
                 {
                     if (req != null && !req.IsAbstract && go.FindComponent(req) == null) AddComponent(go, req);
                 }
@@ -290,7 +282,6 @@ namespace UnityEngine
                 if (mb.m_Awoken && mb.isActiveAndEnabled) CallLifecycle(mb, "OnDisable");
                 if (mb.m_Awoken) CallLifecycle(mb, "OnDestroy");
                 StopCoroutines(mb, x => true);
-                CancelInvoke(mb, null);
                 s_Behaviours.Remove(mb);
             }
             c.m_Destroyed = true;
@@ -324,7 +315,6 @@ namespace UnityEngine
                 {
                     if (mb.m_Awoken) CallLifecycle(mb, "OnDestroy");
                     StopCoroutines(mb, x => true);
-                    CancelInvoke(mb, null);
                     s_Behaviours.Remove(mb);
                 }
                 c.m_Destroyed = true;
@@ -554,49 +544,6 @@ namespace UnityEngine
         }
         #endregion
 
-        #region Invoke
-        class PendingInvoke
-        {
-            public MonoBehaviour Target;
-            public string Method;
-            public float Time;
-            public float Repeat;
-        }
-
-        static readonly List<PendingInvoke> s_Invokes = new List<PendingInvoke>();
-
-        internal static void AddInvoke(MonoBehaviour target, string methodName, float time, float repeatRate)
-        {
-            s_Invokes.Add(new PendingInvoke { Target = target, Method = methodName, Time = Time.time + time, Repeat = repeatRate });
-        }
-
-        internal static void CancelInvoke(MonoBehaviour target, string methodName)
-        {
-            s_Invokes.RemoveAll(i => i.Target == (object)target && (methodName == null || i.Method == methodName));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour target, string methodName)
-        {
-            return s_Invokes.Any(i => i.Target == (object)target && (methodName == null || i.Method == methodName));
-        }
-
-        static void RunInvokes()
-        {
-            foreach (PendingInvoke i in s_Invokes.OrderBy(x => x.Time).ToArray())
-            {
-                if (i.Time > Time.time || !s_Invokes.Contains(i)) continue;
-                if (i.Target.m_Destroyed)
-                {
-                    s_Invokes.Remove(i);
-                    continue;
-                }
-                if (i.Repeat > 0f) i.Time += i.Repeat;
-                else s_Invokes.Remove(i);
-                InvokeMessage(i.Target, i.Method, null);
-            }
-        }
-        #endregion
-
         #region Destroy
         class PendingDestroy
         {
@@ -628,27 +575,16 @@ namespace UnityEngine
         internal class SceneLoad
         {
             public string Name;
-            public int Index;
             public int Frame;
             public AsyncOperation Operation;
         }
 
-        internal static AsyncOperation QueueSceneLoad(string name, int index, bool async)
+        internal static AsyncOperation QueueSceneLoad(string name, bool async)
         {
             AsyncOperation op = new AsyncOperation();
             int current = s_InStep ? Time.frameCount : Time.frameCount + 1;
-            s_PendingScene = new SceneLoad { Name = name, Index = index, Frame = current + (async ? 1 : 0), Operation = op };
+            s_PendingScene = new SceneLoad { Name = name, Frame = current + (async ? 1 : 0), Operation = op };
             return op;
-        }
-
-        internal static string SceneName(int index)
-        {
-            return index >= 0 && index < SceneNames.Count ? SceneNames[index] : index.ToString();
-        }
-
-        internal static int SceneIndex(string name)
-        {
-            return SceneNames.IndexOf(name);
         }
 
         static void RunSceneLoad()
@@ -666,11 +602,11 @@ namespace UnityEngine
                 return;
             }
             s_PendingScene = null;
-            LoadSceneNow(load.Name, load.Index);
+            LoadSceneNow(load.Name);
             load.Operation.Complete();
         }
 
-        static void LoadSceneNow(string name, int index)
+        static void LoadSceneNow(string name)
         {
             foreach (Transform root in s_Roots.ToArray())
             {
@@ -678,10 +614,7 @@ namespace UnityEngine
             }
             s_PendingDestroy.RemoveAll(d => !d.Target);
             Camera.s_Main = null;
-            s_ActiveScene = new Scene(name, index);
-            s_LevelLoadTime = Time.time;
             if (SceneLoaded != null) SceneLoaded(name);
-            SceneManager.RaiseSceneLoaded(s_ActiveScene, LoadSceneMode.Single);
         }
         #endregion
     }

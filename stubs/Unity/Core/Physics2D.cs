@@ -9,20 +9,10 @@ namespace UnityEngine
 {
     public partial class Renderer : Component
     {
-        Material m_Material;
-
         public bool enabled { get; set; } = true;
         public string sortingLayerName { get { return SortingLayer.IDToName(sortingLayerID); } set { sortingLayerID = SortingLayer.NameToID(value); } }
         public int sortingLayerID { get; set; }
         public int sortingOrder { get; set; }
-
-        public Material material
-        {
-            get { return m_Material ?? (m_Material = new Material((Shader)null)); }
-            set { m_Material = value; }
-        }
-
-        public Material sharedMaterial { get { return material; } set { material = value; } }
     }
 
     public sealed partial class SpriteRenderer : Renderer
@@ -58,9 +48,7 @@ namespace UnityEngine
 
     public partial class Collider2D : Behaviour
     {
-        public Vector2 offset { get; set; }
-
-        public virtual Bounds bounds { get { return new Bounds(transform.TransformPoint(offset), Vector3.zero); } }
+        public virtual Bounds bounds { get { return new Bounds(transform.TransformPoint(Vector2.zero), Vector3.zero); } }
 
         public bool OverlapPoint(Vector2 point)
         {
@@ -79,7 +67,7 @@ namespace UnityEngine
             {
                 Vector3 s = transform.lossyScale;
                 Vector2 scaled = new Vector2(Math.Abs(size.x * s.x), Math.Abs(size.y * s.y));
-                return new Bounds(transform.TransformPoint(offset), new Vector3(scaled.x, scaled.y, 0f));
+                return new Bounds(transform.TransformPoint(Vector2.zero), new Vector3(scaled.x, scaled.y, 0f));
             }
         }
     }
@@ -87,15 +75,13 @@ namespace UnityEngine
     public sealed partial class Rigidbody2D : Component
     {
         public Vector2 velocity { get; set; }
-        public float gravityScale { get; set; } = 1f;
-        public bool simulated { get; set; } = true;
         public bool isKinematic { get; set; }
 
         // One physics step: gravity and velocity, nothing else.
         internal void Integrate(float dt)
         {
-            if (isKinematic || !simulated || !gameObject.activeInHierarchy) return;
-            velocity += Physics2D.gravity * gravityScale * dt;
+            if (isKinematic || !gameObject.activeInHierarchy) return;
+            velocity += Physics2D.s_Gravity * dt;
             Vector3 p = transform.position;
             transform.position = new Vector3(p.x + velocity.x * dt, p.y + velocity.y * dt, p.z);
         }
@@ -104,17 +90,13 @@ namespace UnityEngine
     public partial struct RaycastHit2D
     {
         public Collider2D collider { get; set; }
-        public Vector2 point { get; set; }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
-
-        public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
     public static partial class Physics2D
     {
-        public const int DefaultRaycastLayers = -5;
+        const int DefaultRaycastLayers = -5;
 
-        public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
+        internal static readonly Vector2 s_Gravity = new Vector2(0f, -9.81f);
 
         // Active, enabled colliders whose bounds hold the point, the nearest to the camera (lowest z) first.
         static IEnumerable<Collider2D> At(Vector2 point, int layerMask)
@@ -132,27 +114,18 @@ namespace UnityEngine
             return hits.Select((c, i) => new { c, i }).OrderBy(x => x.c.transform.position.z).ThenByDescending(x => x.i).Select(x => x.c);
         }
 
-        public static Collider2D OverlapPoint(Vector2 point) { return OverlapPoint(point, DefaultRaycastLayers); }
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask) { return At(point, layerMask).FirstOrDefault(); }
-        public static Collider2D[] OverlapPointAll(Vector2 point) { return OverlapPointAll(point, DefaultRaycastLayers); }
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask) { return At(point, layerMask).ToArray(); }
+        public static Collider2D OverlapPoint(Vector2 point) { return At(point, DefaultRaycastLayers).FirstOrDefault(); }
 
         // Only the ray's origin is tested (the code casts with a zero direction, a point query).
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return Raycast(origin, direction, float.PositiveInfinity, DefaultRaycastLayers); }
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) { return Raycast(origin, direction, distance, DefaultRaycastLayers); }
-
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction)
         {
-            RaycastHit2D[] all = RaycastAll(origin, direction, distance, layerMask);
+            RaycastHit2D[] all = RaycastAll(origin, direction);
             return all.Length > 0 ? all[0] : new RaycastHit2D();
         }
 
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction) { return RaycastAll(origin, direction, float.PositiveInfinity, DefaultRaycastLayers); }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance) { return RaycastAll(origin, direction, distance, DefaultRaycastLayers); }
-
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask)
+        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction)
         {
-            return At(origin, layerMask).Select(c => new RaycastHit2D { collider = c, point = origin }).ToArray();
+            return At(origin, DefaultRaycastLayers).Select(c => new RaycastHit2D { collider = c }).ToArray();
         }
     }
 

@@ -96,8 +96,6 @@ namespace UnityEngine
 
         public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
 
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-
         public static ResourceRequest LoadAsync(string path, Type type)
         {
             ResourceRequest request = new ResourceRequest();

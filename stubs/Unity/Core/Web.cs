@@ -18,7 +18,6 @@ namespace UnityEngine
         readonly string m_Url;
         byte[] m_Bytes = new byte[0];
         string m_Error;
-        Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>();
         string m_LocalPath;
         AssetBundle m_AssetBundle;
         Hash128? m_CacheHash;
@@ -28,8 +27,6 @@ namespace UnityEngine
         public WWW(string url) : this(url, null, null) { }
 
         public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
@@ -80,11 +77,6 @@ namespace UnityEngine
                         response.Content.ReadAsStream().CopyTo(ms);
                         m_Bytes = ms.ToArray();
                     }
-                    m_ResponseHeaders["STATUS"] = "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;
-                    foreach (KeyValuePair<string, IEnumerable<string>> h in response.Headers.Concat(response.Content.Headers))
-                    {
-                        m_ResponseHeaders[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-                    }
                     if (!response.IsSuccessStatusCode) m_Error = (int)response.StatusCode + " " + response.ReasonPhrase;
                 }
             }
@@ -111,10 +103,7 @@ namespace UnityEngine
 
         public bool isDone { get { return Time.frameCount > m_Frame; } }
         public float progress { get { return isDone ? 1f : 0f; } }
-        public string url { get { return m_Url; } }
         public string error { get { return m_Error; } }
-        public byte[] bytes { get { return m_Bytes; } }
-        public Dictionary<string, string> responseHeaders { get { return m_ResponseHeaders; } }
 
         public string text
         {
@@ -173,7 +162,6 @@ namespace UnityEngine
         readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
 
         public void AddField(string fieldName, string value) { m_Fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
 
         public Dictionary<string, string> headers
         {
@@ -231,15 +219,7 @@ namespace UnityEngine
             return Open(path, null, File.ReadAllBytes(path), null);
         }
 
-        public string[] GetAllAssetNames()
-        {
-            return Directory.GetFiles(m_Folder, "*", SearchOption.AllDirectories)
-                .Select(f => Path.GetRelativePath(m_Folder, f).Replace('\\', '/').ToLowerInvariant()).OrderBy(f => f).ToArray();
-        }
-
         public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
-
-        public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
 
         // The file of that name (any extension): a TextAsset, an AssetBundleManifest, or a blank of the
         // asked type for art; null when the bundle has no such file.
@@ -313,8 +293,6 @@ namespace UnityEngine
 
         static string Key(string url, Hash128 hash) { return url.Split('?')[0] + " " + hash; }
 
-        public static bool ready { get { return true; } }
-
         public static bool IsVersionCached(string url, Hash128 hash) { return Read().Contains(Key(url, hash)); }
 
         internal static void MarkCached(string url, Hash128 hash)
@@ -323,14 +301,6 @@ namespace UnityEngine
             set.Add(Key(url, hash));
             Directory.CreateDirectory(Application.temporaryCachePath);
             File.WriteAllLines(FilePath, set.ToArray());
-        }
-
-        public static bool ClearCache()
-        {
-            string folder = Path.Combine(Application.temporaryCachePath, "bundles");
-            if (Directory.Exists(folder)) Directory.Delete(folder, true);
-            if (File.Exists(FilePath)) File.Delete(FilePath);
-            return true;
         }
     }
 
@@ -349,8 +319,6 @@ namespace UnityEngine
             m_U32_3 = u32_3;
         }
 
-        public bool isValid { get { return m_U32_0 != 0 || m_U32_1 != 0 || m_U32_2 != 0 || m_U32_3 != 0; } }
-
         public static Hash128 Parse(string hashString)
         {
             string s = (hashString ?? "").PadRight(32, '0');
@@ -359,8 +327,6 @@ namespace UnityEngine
 
         public override string ToString() { return m_U32_0.ToString("x8") + m_U32_1.ToString("x8") + m_U32_2.ToString("x8") + m_U32_3.ToString("x8"); }
 
-        public static bool operator ==(Hash128 a, Hash128 b) { return a.Equals(b); }
-        public static bool operator !=(Hash128 a, Hash128 b) { return !a.Equals(b); }
         public bool Equals(Hash128 other) { return m_U32_0 == other.m_U32_0 && m_U32_1 == other.m_U32_1 && m_U32_2 == other.m_U32_2 && m_U32_3 == other.m_U32_3; }
         public override bool Equals(object obj) { return obj is Hash128 && Equals((Hash128)obj); }
         public override int GetHashCode() { return (int)(m_U32_0 ^ m_U32_1 ^ m_U32_2 ^ m_U32_3); }

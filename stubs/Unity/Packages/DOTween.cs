@@ -13,7 +13,6 @@ namespace DG.Tweening
 
     public enum Ease
     {
-        Unset = 0,
         Linear = 1,
         OutSine = 3,
         InOutSine = 4,
@@ -33,17 +32,12 @@ namespace DG.Tweening
 
     public enum PathMode
     {
-        Ignore = 0,
-        Full3D = 1,
-        TopDown2D = 2,
-        Sidescroller2D = 3
+        Full3D = 1
     }
 
     public enum LogBehaviour
     {
-        Default = 0,
-        Verbose = 1,
-        ErrorsOnly = 2
+        Default = 0
     }
 
     public interface IDOTweenInit
@@ -54,8 +48,6 @@ namespace DG.Tweening
     public partial class DOTween
     {
         public static bool useSafeMode = true;
-        public static LogBehaviour logBehaviour = LogBehaviour.ErrorsOnly;
-        public static bool defaultRecyclable;
         public static Ease defaultEaseType = Ease.OutQuad;
 
         sealed class Settings : IDOTweenInit
@@ -68,9 +60,7 @@ namespace DG.Tweening
 
         public static IDOTweenInit Init(bool? recycleAllByDefault = null, bool? useSafeMode = null, LogBehaviour? logBehaviour = null)
         {
-            if (recycleAllByDefault != null) defaultRecyclable = recycleAllByDefault.Value;
             if (useSafeMode != null) DOTween.useSafeMode = useSafeMode.Value;
-            if (logBehaviour != null) DOTween.logBehaviour = logBehaviour.Value;
             return s_Settings;
         }
 

@@ -1,11 +1,8 @@
-// Stand-in for the UniClipboard plug-in (static class UniClipboard): the device's clipboard. Here the
-// clipboard is this process's own: the text set is kept.
+// Stand-in for the UniClipboard plug-in (static class UniClipboard): the device's clipboard. Here
+// the text set goes nowhere: nothing reads the clipboard back.
 public partial class UniClipboard
 {
-    static string s_Text = "";
-
     public static void SetText(string str)
     {
-        s_Text = str;
     }
 }

@@ -112,18 +112,12 @@ namespace UnityEngine.EventSystems
             get { return m_GameObject; }
             set { m_GameObject = value; }
         }
-
-        public BaseRaycaster module;
-        public int depth;
     }
 
     public partial class BaseEventData
     {
-        readonly EventSystem m_EventSystem;
-
         public BaseEventData(EventSystem eventSystem)
         {
-            m_EventSystem = eventSystem;
         }
     }
 

@@ -1,7 +1,6 @@
-// Stand-in for Unity's UnityEngine.UI graphics: Graphic, MaskableGraphic, Image, RawImage, Text and
-// the GraphicRaycaster. Nothing is drawn; the values the code sets are kept and read back.
+// Stand-in for Unity's UnityEngine.UI graphics: Graphic, MaskableGraphic, Image, RawImage and Text.
+// Nothing is drawn; the values the code sets are kept and read back.
 using System.Collections;
-using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -12,7 +11,6 @@ namespace UnityEngine.UI
         static Material s_DefaultGraphicMaterial;
 
         Color m_Color = Color.white;
-        bool m_RaycastTarget = true;
         Material m_Material;
         [System.NonSerialized] Coroutine m_AlphaFade;
 
@@ -20,12 +18,6 @@ namespace UnityEngine.UI
         {
             get { return m_Color; }
             set { m_Color = value; }
-        }
-
-        public virtual bool raycastTarget
-        {
-            get { return m_RaycastTarget; }
-            set { m_RaycastTarget = value; }
         }
 
         public static Material defaultGraphicMaterial
@@ -146,32 +138,6 @@ namespace UnityEngine.UI
         {
             get { return m_Text; }
             set { m_Text = value ?? ""; }
-        }
-    }
-
-    [RequireComponent(typeof(Canvas))]
-    public partial class GraphicRaycaster : BaseRaycaster
-    {
-        /// <summary>
-        /// Hits the active, raycast-target graphics under this canvas whose rectangle holds the
-        /// event's position; the one drawn last (frontmost) comes first.
-        /// </summary>
-        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
-        {
-            Canvas canvas = GetComponent<Canvas>();
-            Camera eventCamera = canvas == null || canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
-            Graphic[] graphics = GetComponentsInChildren<Graphic>();
-            for (int i = graphics.Length - 1; i >= 0; i--)
-            {
-                Graphic g = graphics[i];
-                if (!g.IsActive() || !g.raycastTarget) continue;
-                if (g.rectTransform == null || !RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position, eventCamera)) continue;
-                RaycastResult result = new RaycastResult();
-                result.gameObject = g.gameObject;
-                result.module = this;
-                result.depth = i;
-                resultAppendList.Add(result);
-            }
         }
     }
 }

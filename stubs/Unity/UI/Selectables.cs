@@ -2,7 +2,6 @@
 // and ScrollRect. Their values are kept; Toggle and ToggleGroup keep Unity's on/off rules and
 // callbacks. No pointer input reaches them here: the host drives the code through its own calls.
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -40,13 +39,6 @@ namespace UnityEngine.UI
 
     public partial class Button : Selectable
     {
-        public partial class ButtonClickedEvent : UnityEvent
-        {
-        }
-
-        readonly ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-
-        public ButtonClickedEvent onClick { get { return m_OnClick; } }
     }
 
     public partial class Toggle : Selectable
@@ -146,11 +138,6 @@ namespace UnityEngine.UI
             return m_Toggles.Find(x => x.isOn) != null;
         }
 
-        public IEnumerable<Toggle> ActiveToggles()
-        {
-            return m_Toggles.Where(x => x.isOn);
-        }
-
         public void SetAllTogglesOff()
         {
             bool oldAllowSwitchOff = m_AllowSwitchOff;
@@ -207,14 +194,9 @@ namespace UnityEngine.UI
         [SerializeField] RectTransform m_Content;
         [SerializeField] RectTransform m_Viewport;
         [SerializeField] Scrollbar m_VerticalScrollbar;
-        bool m_Horizontal = true;
-        bool m_Vertical = true;
-        Vector2 m_Velocity;
         readonly ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
         [System.NonSerialized] Vector3 m_PrevContentPosition;
 
-        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-        public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
         public Scrollbar verticalScrollbar
         {
             get { return m_VerticalScrollbar; }
@@ -226,9 +208,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
-        public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
-        public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
         public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } }
 
         RectTransform viewRect { get { return m_Viewport != null ? m_Viewport : transform as RectTransform; } }
@@ -256,11 +235,6 @@ namespace UnityEngine.UI
         }
 
         void SetVerticalNormalizedPosition(float value) { SetNormalizedPosition(value, 1); }
-
-        public void StopMovement()
-        {
-            m_Velocity = Vector2.zero;
-        }
 
         // The content's rectangle in the viewport's space (the content is the viewport's child).
         Rect ContentBounds()
@@ -295,9 +269,6 @@ namespace UnityEngine.UI
             {
                 localPosition[axis] = newPosition;
                 m_Content.localPosition = localPosition;
-                Vector2 v = m_Velocity;
-                v[axis] = 0f;
-                m_Velocity = v;
             }
         }
 
