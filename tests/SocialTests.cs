@@ -98,4 +98,78 @@ public class SocialTests
         Assert.Contains(GameRun.Server.UserByUid(friendUid).Posts, x => x.Reward.RewardType == RewardType.kLife);
         Assert.Contains(ClientDataManager.Instance.LifeSendInfo.LifeSendFriendInfos, x => x.UID == friendUid);
     }
+
+    /// <summary>
+    /// A friend (another user who linked a new Facebook id), then the map of a user who linked their own Facebook
+    /// account with that friend. Returns the friend's uid.
+    /// </summary>
+    private static string BootToMapWithFriend(int clearedStages = 1)
+    {
+        string friendFb = NewFacebookId();
+        FacebookUser(friendFb);
+        GameRun.BootToLoginScreen();
+        string friendUid = ClientDataManager.Instance.UserUID;
+        TMonoSingleton<BPNetworkManager>.Instance.FacebookJoin();
+        Assert.True(GameRun.RunUntil(() => GameRun.Server.UserByUid(friendUid).FacebookID == friendFb, 10f));
+
+        FacebookUser(NewFacebookId(), friendFb + ":Friend");
+        string device = GameRun.BootToLoginScreen();
+        for (int stage = 1; stage <= clearedStages; stage++)
+        {
+            GameRun.ReportStage(stage);
+        }
+        TMonoSingleton<BPNetworkManager>.Instance.FacebookJoin();
+        Assert.True(GameRun.RunUntil(() => !GameRun.InScene(SceneType.kLogin), 10f));
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kLogin), 20f));
+        GameRun.BootToLoginScreen(device);
+        GameRun.Send("UI Root/Canvas/UILogin", "OnClickLogin");
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain), 30f));
+        GameObject events = Host.Find(GameRun.EventPopup);
+        Assert.True(GameRun.RunUntil(() => events.activeSelf, 5f));
+        GameRun.Send(GameRun.EventPopup, "OnClickCancel");
+        Host.RunSeconds(1f);
+        return friendUid;
+    }
+
+    [Fact]
+    public void HeartsScreenOpensOnTheMapAndSendsTheCheckedFriendAHeart()
+    {
+        string friendUid = BootToMapWithFriend();
+        // Logged in with a friend and no heart sent today: the map opens the hearts screen on its send list.
+        const string heart = "UI Root/CanvasPopUp/UIHeart";
+        const string item = heart + "/m_sendScrollHeartList/Viewport/Content/UIHeartItem(Clone)";
+        Assert.True(Host.Find(heart).activeSelf);
+        Assert.Equal(GameRun.Localized("uiheart.title.1"), GameRun.Text(heart + "/m_textTitle"));
+        Assert.Equal("Friend", Host.Find(item + "/m_textUserName").GetComponent<UnityEngine.UI.Text>().text);
+
+        // The friend checked, OK: the request goes out, then the life to the server, and the row is disabled.
+        GameRun.Send(item, "OnChangeToggle", true);
+        GameRun.Send(heart, "OnClickOk");
+        Assert.True(GameRun.RunUntil(() => Host.Find(item + "/m_sendDisableButton").activeSelf, 10f));
+        Assert.Contains(GameRun.Server.UserByUid(friendUid).Posts, x => x.Reward.RewardType == RewardType.kLife);
+        Assert.Contains(ClientDataManager.Instance.LifeSendInfo.LifeSendFriendInfos, x => x.UID == friendUid);
+
+        // Asking: the lives button's popup sends to the same screen in request mode, listing the friend.
+        GameRun.Send("UI Root/Canvas/UICurrency", "OnClickLife");
+        GameRun.Send("UI Root/CanvasPopUp/UINoHeartLeft", "OnClickAskFriends");
+        Assert.Equal(GameRun.Localized("uiheart.title.2"), GameRun.Text(heart + "/m_textTitle"));
+        Assert.Equal("Friend", Host.Find(heart + "/m_requestScrollHeartList/Viewport/Content/UIHeartItem(Clone)/m_textUserName").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void MedalRankingListsMeAndTheFriendByStars()
+    {
+        BootToMapWithFriend(2);
+        GameRun.Send("UI Root/Canvas/UIMainState", "OnChangeMedalRank");
+        GameObject content = Host.Find("UI Root/Canvas/UIMainState/SidePanel/SidePanelObject/SidePanelPivot/BackPanel/MedalRankPanel/Scroll View");
+        Assert.True(content.activeInHierarchy);
+        // Two cleared stages with three stars each before a friend with none.
+        List<string> rows = new List<string>();
+        foreach (UIMedalRankItem row in content.GetComponentsInChildren<UIMedalRankItem>())
+        {
+            rows.Add(row.transform.Find("m_textUserName").GetComponent<UnityEngine.UI.Text>().text + ":" + row.transform.Find("m_textMedalCount").GetComponent<TMPro.TextMeshProUGUI>().text);
+        }
+        Assert.Equal(new[] { GameRun.Localized("ui.me") + ":6", "Friend:0" }, rows);
+    }
 }
