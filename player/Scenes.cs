@@ -65,43 +65,32 @@ internal static class Scenes
     private static void ShopUIs(string scene)
     {
         LogicDataManager data = PelbeLor.Library.TMonoSingleton<LogicDataManager>.Instance;
-        if (data == null)
+        foreach (System.Collections.Generic.KeyValuePair<UIType, string> ui in UIList(scene))
         {
-            return;
-        }
-        foreach (BPClient.Logic.SceneData sceneData in data.SceneDataStorage.SceneDataDict.Values)
-        {
-            if (sceneData.sceneName != scene)
+            if (ui.Key == UIType.kShopPopup)
             {
-                continue;
+                Shop(GameObject.Find("UI Root/" + ui.Value).AddComponent<UIShopPopup>(), data);
             }
-            foreach (System.Collections.Generic.KeyValuePair<UIType, string> ui in sceneData.uiList)
+            else if (ui.Key == UIType.kCurrency)
             {
-                if (ui.Key == UIType.kShopPopup)
+                // The currency bar held the LifeInfoUpdater that shows its lives and the time to the next one.
+                UICurrency bar = GameObject.Find("UI Root/" + ui.Value).AddComponent<UICurrency>();
+                GameObject updater = new GameObject("LifeInfoUpdater");
+                updater.transform.SetParent(bar.transform, false);
+                SetField(updater.AddComponent<LifeInfoUpdater>(), "m_uiCurrency", bar);
+            }
+            else if (ui.Key == UIType.kGachaPopup)
+            {
+                // The draw panels' buttons are drawn by an image, whose sprite the panels set by gacha type; the
+                // result panel is hidden until a draw's result shows.
+                UIGachaPopup gacha = GameObject.Find("UI Root/" + ui.Value).AddComponent<UIGachaPopup>();
+                ((GameObject)GetField(gacha, "m_reusltPanel")).SetActive(false);
+                foreach (string panel in new[] { "m_promotionPanel", "m_premiumPanel", "m_eventPanel", "m_normalPanel" })
                 {
-                    Shop(GameObject.Find("UI Root/" + ui.Value).AddComponent<UIShopPopup>(), data);
-                }
-                else if (ui.Key == UIType.kCurrency)
-                {
-                    // The currency bar held the LifeInfoUpdater that shows its lives and the time to the next one.
-                    UICurrency bar = GameObject.Find("UI Root/" + ui.Value).AddComponent<UICurrency>();
-                    GameObject updater = new GameObject("LifeInfoUpdater");
-                    updater.transform.SetParent(bar.transform, false);
-                    SetField(updater.AddComponent<LifeInfoUpdater>(), "m_uiCurrency", bar);
-                }
-                else if (ui.Key == UIType.kGachaPopup)
-                {
-                    // The draw panels' buttons are drawn by an image, whose sprite the panels set by gacha type; the
-                    // result panel is hidden until a draw's result shows.
-                    UIGachaPopup gacha = GameObject.Find("UI Root/" + ui.Value).AddComponent<UIGachaPopup>();
-                    ((GameObject)GetField(gacha, "m_reusltPanel")).SetActive(false);
-                    foreach (string panel in new[] { "m_promotionPanel", "m_premiumPanel", "m_eventPanel", "m_normalPanel" })
+                    foreach (string button in new[] { "m_gachaButton", "m_freeCouponButton" })
                     {
-                        foreach (string button in new[] { "m_gachaButton", "m_freeCouponButton" })
-                        {
-                            UnityEngine.UI.Button drawButton = (UnityEngine.UI.Button)GetField(GetField(gacha, panel), button);
-                            drawButton.image = drawButton.gameObject.AddComponent<UnityEngine.UI.Image>();
-                        }
+                        UnityEngine.UI.Button drawButton = (UnityEngine.UI.Button)GetField(GetField(gacha, panel), button);
+                        drawButton.image = drawButton.gameObject.AddComponent<UnityEngine.UI.Image>();
                     }
                 }
             }
@@ -145,25 +134,30 @@ internal static class Scenes
     /// </summary>
     private static void Popups(string scene)
     {
-        LogicDataManager data = PelbeLor.Library.TMonoSingleton<LogicDataManager>.Instance;
-        if (data == null)
+        foreach (System.Collections.Generic.KeyValuePair<UIType, string> ui in UIList(scene))
         {
-            return;
-        }
-        foreach (BPClient.Logic.SceneData sceneData in data.SceneDataStorage.SceneDataDict.Values)
-        {
-            if (sceneData.sceneName != scene)
+            if (ui.Value.StartsWith("CanvasPopUp/") || ui.Key == UIType.kTutorial)
             {
-                continue;
+                GameObject.Find("UI Root/" + ui.Value).SetActive(false);
             }
-            foreach (System.Collections.Generic.KeyValuePair<UIType, string> ui in sceneData.uiList)
+        }
+    }
+
+    /// <summary>The UIs SceneData lists for the scene (none before the data tables load).</summary>
+    private static System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<UIType, string>> UIList(string scene)
+    {
+        LogicDataManager data = PelbeLor.Library.TMonoSingleton<LogicDataManager>.Instance;
+        if (data != null)
+        {
+            foreach (BPClient.Logic.SceneData sceneData in data.SceneDataStorage.SceneDataDict.Values)
             {
-                if (ui.Value.StartsWith("CanvasPopUp/") || ui.Key == UIType.kTutorial)
+                if (sceneData.sceneName == scene)
                 {
-                    GameObject.Find("UI Root/" + ui.Value).SetActive(false);
+                    return sceneData.uiList;
                 }
             }
         }
+        return new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<UIType, string>>();
     }
 
     /// <summary>

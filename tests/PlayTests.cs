@@ -102,7 +102,7 @@ public class PlayTests
         Assert.Equal(goal - group.Count, RedGoal);
         Assert.Equal(RedGoal.ToString(), GameRun.Text("UI Root/Canvas/UIGame/Top/GoalBack/Item0/ItemNum"));
         Assert.True(Game.CurrentScore > 0);
-        Assert.Equal(Game.CurrentScore.ToString(), GameRun.Text("UI Root/Canvas/UIGame/Top/ScoreLayout/Score"));
+        Assert.Equal(string.Format("{0:N0}", Game.CurrentScore), GameRun.Text("UI Root/Canvas/UIGame/Top/ScoreLayout/Score"));
         // The group is gone and the board is full again.
         Assert.All(group, t => Assert.NotSame(t, Game.m_tileBoard.GetTileAt(t.m_row, t.m_column)));
         Assert.All(Game.m_tileBoard.m_tiles, t => Assert.NotNull(t));

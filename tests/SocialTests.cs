@@ -73,13 +73,8 @@ public class SocialTests
     [Fact]
     public void LinkedFriendIsListedAndGetsTheHeartSent()
     {
-        // The friend: another user of the server who linked that Facebook id.
-        string friendFb = NewFacebookId();
-        FacebookUser(friendFb);
-        GameRun.BootToLoginScreen();
-        string friendUid = ClientDataManager.Instance.UserUID;
-        TMonoSingleton<BPNetworkManager>.Instance.FacebookJoin();
-        Assert.True(GameRun.RunUntil(() => GameRun.Server.UserByUid(friendUid).FacebookID == friendFb, 10f));
+        string friendFb;
+        string friendUid = NewFriend(out friendFb);
 
         FacebookUser(NewFacebookId(), friendFb + ":Friend");
         GameRun.BootToLoginScreen();
@@ -99,18 +94,27 @@ public class SocialTests
         Assert.Contains(ClientDataManager.Instance.LifeSendInfo.LifeSendFriendInfos, x => x.UID == friendUid);
     }
 
+    /// <summary>A friend: another user of the server who linked a new Facebook id. Returns the friend's uid.</summary>
+    private static string NewFriend(out string friendFb)
+    {
+        friendFb = NewFacebookId();
+        FacebookUser(friendFb);
+        GameRun.BootToLoginScreen();
+        string friendUid = ClientDataManager.Instance.UserUID;
+        TMonoSingleton<BPNetworkManager>.Instance.FacebookJoin();
+        string fb = friendFb;
+        Assert.True(GameRun.RunUntil(() => GameRun.Server.UserByUid(friendUid).FacebookID == fb, 10f));
+        return friendUid;
+    }
+
     /// <summary>
     /// A friend (another user who linked a new Facebook id), then the map of a user who linked their own Facebook
     /// account with that friend. Returns the friend's uid.
     /// </summary>
     private static string BootToMapWithFriend(int clearedStages = 1)
     {
-        string friendFb = NewFacebookId();
-        FacebookUser(friendFb);
-        GameRun.BootToLoginScreen();
-        string friendUid = ClientDataManager.Instance.UserUID;
-        TMonoSingleton<BPNetworkManager>.Instance.FacebookJoin();
-        Assert.True(GameRun.RunUntil(() => GameRun.Server.UserByUid(friendUid).FacebookID == friendFb, 10f));
+        string friendFb;
+        string friendUid = NewFriend(out friendFb);
 
         FacebookUser(NewFacebookId(), friendFb + ":Friend");
         string device = GameRun.BootToLoginScreen();

@@ -132,18 +132,18 @@ namespace DG.Tweening
     {
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
         {
-            return TweenManager.Add(new VectorTweener(target, duration, () => target.position, v => target.position = v, endValue, snapping));
+            return TweenManager.Add(new ValueTweener<Vector3>(target, duration, () => target.position, v => target.position = v, endValue, Interpolation.Vector(snapping)));
         }
 
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
         {
-            return TweenManager.Add(new VectorTweener(target, duration, () => target.localPosition, v => target.localPosition = v, endValue, snapping));
+            return TweenManager.Add(new ValueTweener<Vector3>(target, duration, () => target.localPosition, v => target.localPosition = v, endValue, Interpolation.Vector(snapping)));
         }
 
         public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
         {
-            return TweenManager.Add(new FloatTweener(target, duration, () => target.localPosition.x,
-                x => target.localPosition = new Vector3(x, target.localPosition.y, target.localPosition.z), endValue, snapping));
+            return TweenManager.Add(new ValueTweener<float>(target, duration, () => target.localPosition.x,
+                x => target.localPosition = new Vector3(x, target.localPosition.y, target.localPosition.z), endValue, Interpolation.Float(snapping)));
         }
 
         public static Tweener DOPath(this Transform target, Vector3[] path, float duration, PathType pathType = PathType.Linear, PathMode pathMode = PathMode.Full3D, int resolution = 10, Color? gizmoColor = null)
@@ -158,58 +158,48 @@ namespace DG.Tweening
     }
 
     #region Tweeners
-    sealed class VectorTweener : Tweener
+    // A tween of one value from its start to its end, by the value type's interpolation.
+    sealed class ValueTweener<T> : Tweener
     {
-        readonly Func<Vector3> m_Getter;
-        readonly Action<Vector3> m_Setter;
-        readonly Vector3 m_EndValue;
-        readonly bool m_Snapping;
-        Vector3 m_StartValue;
+        readonly Func<T> m_Getter;
+        readonly Action<T> m_Setter;
+        readonly T m_EndValue;
+        readonly Func<T, T, float, T> m_Interpolate;
+        T m_StartValue;
 
-        public VectorTweener(object target, float duration, Func<Vector3> getter, Action<Vector3> setter, Vector3 endValue, bool snapping)
+        public ValueTweener(object target, float duration, Func<T> getter, Action<T> setter, T endValue, Func<T, T, float, T> interpolate)
         {
             m_Target = target;
             m_Duration = duration;
             m_Getter = getter;
             m_Setter = setter;
             m_EndValue = endValue;
-            m_Snapping = snapping;
+            m_Interpolate = interpolate;
         }
 
         internal override void Startup() { m_StartValue = m_Getter(); }
 
-        internal override void Apply(float easedPosition)
-        {
-            Vector3 v = m_StartValue + (m_EndValue - m_StartValue) * easedPosition;
-            if (m_Snapping) v = new Vector3(Mathf.Round(v.x), Mathf.Round(v.y), Mathf.Round(v.z));
-            m_Setter(v);
-        }
+        internal override void Apply(float easedPosition) { m_Setter(m_Interpolate(m_StartValue, m_EndValue, easedPosition)); }
     }
 
-    sealed class FloatTweener : Tweener
+    static class Interpolation
     {
-        readonly Func<float> m_Getter;
-        readonly Action<float> m_Setter;
-        readonly float m_EndValue;
-        readonly bool m_Snapping;
-        float m_StartValue;
-
-        public FloatTweener(object target, float duration, Func<float> getter, Action<float> setter, float endValue, bool snapping)
+        public static Func<Vector3, Vector3, float, Vector3> Vector(bool snapping)
         {
-            m_Target = target;
-            m_Duration = duration;
-            m_Getter = getter;
-            m_Setter = setter;
-            m_EndValue = endValue;
-            m_Snapping = snapping;
+            return (from, to, t) =>
+            {
+                Vector3 v = from + (to - from) * t;
+                return snapping ? new Vector3(Mathf.Round(v.x), Mathf.Round(v.y), Mathf.Round(v.z)) : v;
+            };
         }
 
-        internal override void Startup() { m_StartValue = m_Getter(); }
-
-        internal override void Apply(float easedPosition)
+        public static Func<float, float, float, float> Float(bool snapping)
         {
-            float v = m_StartValue + (m_EndValue - m_StartValue) * easedPosition;
-            m_Setter(m_Snapping ? Mathf.Round(v) : v);
+            return (from, to, t) =>
+            {
+                float v = from + (to - from) * t;
+                return snapping ? Mathf.Round(v) : v;
+            };
         }
     }
 
