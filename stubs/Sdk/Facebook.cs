@@ -7,8 +7,8 @@
 //   FB_INVITABLE_FRIENDS      friends who don't play yet, same form (default: none)
 // Graph queries answer from that user, as JSON in the Graph API's shape: /me, /me/friends,
 // /me/invitable_friends and /{id}/picture (a blank silhouette, written as a PNG file under the
-// temporary folder and given as a file:// url). Invites, app requests, shares and purchase logs are
-// sent nowhere. Answers come at once, in the calling frame. The
+// temporary folder and given as a file:// url). Invites, app requests and shares are logged; they and
+// purchase logs are sent nowhere. Answers come at once, in the calling frame. The
 // session lasts as long as the process, as the SDK keeps it on the device across app starts.
 using System;
 using System.Collections.Generic;
@@ -156,6 +156,7 @@ namespace Facebook.Unity
 
         public static void ShareLink(Uri contentURL = null, string contentTitle = "", string contentDescription = "", Uri photoURL = null, FacebookDelegate<IShareResult> callback = null)
         {
+            UnityEngine.Debug.Log("FB.ShareLink " + contentURL + " \"" + contentTitle + "\"");
             if (callback != null)
             {
                 callback(FacebookStandIn.postResult());
@@ -164,6 +165,7 @@ namespace Facebook.Unity
 
         public static void FeedShare(string toId = "", Uri link = null, string linkName = "", string linkCaption = "", string linkDescription = "", Uri picture = null, string mediaSource = "", FacebookDelegate<IShareResult> callback = null)
         {
+            UnityEngine.Debug.Log("FB.FeedShare " + link + " \"" + linkName + "\"");
             if (callback != null)
             {
                 callback(FacebookStandIn.postResult());
@@ -173,6 +175,7 @@ namespace Facebook.Unity
         public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
         {
             List<string> recipients = new List<string>(to ?? new string[0]);
+            UnityEngine.Debug.Log("FB.AppRequest to " + string.Join(",", recipients) + ": \"" + message + "\"");
             if (callback != null)
             {
                 callback(new StandInResult(new Dictionary<string, object>
@@ -191,6 +194,7 @@ namespace Facebook.Unity
         {
             public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl = null, FacebookDelegate<IAppInviteResult> callback = null)
             {
+                UnityEngine.Debug.Log("FB.Mobile.AppInvite " + appLinkUrl);
                 if (callback != null)
                 {
                     callback(new StandInResult(new Dictionary<string, object> { { "didComplete", true } }));

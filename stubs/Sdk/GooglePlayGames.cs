@@ -1,7 +1,7 @@
 // Stand-in for Google Play Games for Unity (GooglePlayGames, GooglePlayGames.BasicApi) and Unity's
 // social API (UnityEngine.Social, UnityEngine.SocialPlatforms): the members the game calls. Sign-in
 // is local and always succeeds; achievement reports and the achievement and leaderboard screens are
-// recorded in PlayGamesStandIn and sent nowhere. Before a platform is activated, Social.Active is
+// recorded in PlayGamesStandIn, logged and sent nowhere. Before a platform is activated, Social.Active is
 // Unity's own local platform, whose screens do nothing. Answers come at once, in the calling frame.
 using System;
 using System.Collections.Generic;
@@ -176,6 +176,7 @@ namespace GooglePlayGames
                 return;
             }
             PlayGamesStandIn.ReportedAchievements.Add((achievementID, progress));
+            Debug.Log("PlayGamesPlatform.ReportProgress " + achievementID + " " + progress);
             if (callback != null)
             {
                 callback(true);
@@ -185,11 +186,13 @@ namespace GooglePlayGames
         public void ShowAchievementsUI()
         {
             PlayGamesStandIn.ScreensShown.Add("achievements");
+            Debug.Log("PlayGamesPlatform.ShowAchievementsUI");
         }
 
         public void ShowLeaderboardUI()
         {
             PlayGamesStandIn.ScreensShown.Add("leaderboards");
+            Debug.Log("PlayGamesPlatform.ShowLeaderboardUI");
         }
 
         private class PlayGamesLocalUser : ILocalUser

@@ -1,5 +1,5 @@
 // Stand-in for the game's local-notification plug-in (LocalNotification, the platform code behind
-// BPNotificationManager): the members the game calls. Calls are recorded in Calls and nothing is
+// BPNotificationManager): the members the game calls. Calls are recorded in Calls and logged; nothing is
 // scheduled. The meaning of two of SendNotification's arguments is not known from the callers
 // (called with 0 and ""); they are recorded as given.
 using System.Collections.Generic;
@@ -16,10 +16,12 @@ public static class LocalNotification
     public static void SendNotification(int id, int delaySeconds, int number, string title, string message, string extra, string smallIcon)
     {
         Calls.Add(("SendNotification", id, delaySeconds, number, title, message, extra, smallIcon));
+        UnityEngine.Debug.Log("LocalNotification.SendNotification " + id + " in " + delaySeconds + " s: \"" + title + "\", \"" + message + "\"");
     }
 
     public static void CancelAllNotifications()
     {
         Calls.Add(("CancelAllNotifications", 0, 0, 0, null, null, null, null));
+        UnityEngine.Debug.Log("LocalNotification.CancelAllNotifications");
     }
 }
