@@ -26,7 +26,9 @@ public static class Program
         }
         if (server == null)
         {
-            server = GameServer.Server.Start(0, root).Url;
+            GameServer.Server started = GameServer.Server.Start(0, root);
+            started.SetStatus(args);
+            server = started.Url;
         }
         Environment.SetEnvironmentVariable("GAME_SERVER_STATUS_URL", server + "status/");
 

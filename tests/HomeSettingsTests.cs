@@ -145,6 +145,29 @@ public class HomeSettingsTests
     }
 
     [Fact]
+    public void ACouponPaysOnceAndItsReuseAndAWrongCodeGetTheirOwnErrors()
+    {
+        GameRun.BootToMap();
+        int cash = ClientDataManager.Instance.Cash;
+        // The server's answers, as the network layer hands them on.
+        System.Collections.Generic.List<RequestErrorType> errors = new System.Collections.Generic.List<RequestErrorType>();
+        System.Action<RequestErrorType, System.Action<RequestErrorType>> show = NetworkManager.Instance.ShowOnFailedErrorType;
+        NetworkManager.Instance.ShowOnFailedErrorType = (error, failed) => { errors.Add(error); show(error, failed); };
+        GameRun.Send("UI Root/Canvas/UIMainState", "OnClickSetting");
+        foreach (string code in new[] { "WELCOME100", "WELCOME100", "NOSUCHKEY" })
+        {
+            GameRun.Send(Settings, "OnClickCoupon");
+            Host.Find(Settings + "/m_couponInputField").GetComponent<UnityEngine.UI.InputField>().text = code;
+            GameRun.Send(Settings, "OnClickCouponSend");
+            Assert.True(GameRun.RunUntil(() => !Host.Find("UI Root/TopmostCanvas/UINetworkWait").activeSelf, 10f));
+        }
+
+        Assert.Equal(new[] { RequestErrorType.COUPON_USE_EXCEED_USE_LIMIT_COUNT_FAIL, RequestErrorType.COUPON_USE_NON_EXISTING_COUPON_KEY_FAIL }, errors);
+        Assert.Equal(cash + 100, ClientDataManager.Instance.Cash);
+        Assert.Equal(cash + 100, GameRun.Record().Cash);
+    }
+
+    [Fact]
     public void SupportMailCarriesTheUserAndTheAchievementsOpenOnThePlayServices()
     {
         GameRun.BootToMap();

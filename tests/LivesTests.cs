@@ -103,4 +103,23 @@ public class LivesTests
         Assert.True(GameRun.RunPaced(() => Host.Find("UI Root/Canvas/UICurrency/m_unlimitedImageGo").activeSelf));
         Assert.Equal("02", GameRun.Text("UI Root/Canvas/UICurrency/m_textMinute"));
     }
+
+    [Fact]
+    public void UnlimitedLifeBoughtThroughTheNoHeartsPopupRunsThreeHoursOnBothSides()
+    {
+        EnterGame(true);
+        GameRun.Send("UI Root/Canvas/UICurrency", "OnClickLife");
+        GameRun.Send(kNoHeartLeft, "OnBuyUnlimitedHeart");
+        // The shop opens on the gem tab; the unlimited lives, a stock for gems, are among the packages.
+        GameRun.Send("UI Root/CanvasPopUp/UIShopPopup", "OnPackageTabToggled", true);
+        GameRun.Send("UI Root/CanvasPopUp/UIShopPopup/m_packageScrollView/m_packageScrollViewContents/Stock96", "BuyPackage");
+        GameRun.Send("UI Root/CanvasPopUp/UIMessagePopUp", "OnClickOk");
+        ClientDataManager data = ClientDataManager.Instance;
+        Assert.True(GameRun.RunUntil(() => data.Cash == 70, 10f));
+
+        DateTime end = DateTime.UtcNow.AddHours(3);
+        Assert.InRange(data.UnlimitedLife, end.AddMinutes(-1), end);
+        Assert.InRange(GameRun.Record().UnlimitedLife, end.AddMinutes(-1), end);
+        Assert.Equal(70, GameRun.Record().Cash);
+    }
 }

@@ -147,7 +147,7 @@ namespace GameServer
             case MessageType.StoreStockBuy: return storeStockBuy(user, read<StoreStockBuyRequestMessage>(payload));
             case MessageType.IAPReady: return iapReady(user, read<IAPReadyRequest>(payload));
             case MessageType.IAPValidation: return iapValidation(user, read<IAPValidationRequest>(payload));
-            case MessageType.CouponUse: throw refuse(RequestErrorType.COUPON_USE_NON_EXISTING_COUPON_KEY_FAIL); // the data has no coupon table
+            case MessageType.CouponUse: return couponUse(user, read<CouponUseRequest>(payload));
             case MessageType.CharacterGachaBuy: return gacha(user, read<CharacterGachaBuyRequest>(payload));
             case MessageType.CharacterCombine: return combine(user, read<CharacterCombineRequest>(payload));
             case MessageType.CharacterCollectionComplete: return collectionComplete(user, read<CharacterCollectionCompleteRequest>(payload));
@@ -165,9 +165,13 @@ namespace GameServer
         }
 
         #region Record changes
+        /// <summary>The tables' rewardType of hours of unlimited life, which the protocol's RewardType has no name for.</summary>
+        private const int kUnlimitedLifeReward = 11;
+
         /// <summary>
         /// Gives one reward as a table row names it (rewardType, rewardID, amount) and adds it to result.
-        /// kCurrency names the currency by its id (CurrencyType); kHeart is lives.
+        /// kCurrency names the currency by its id (CurrencyType); kHeart is lives. Unlimited life runs amount
+        /// hours more from its end, or from now when it has ended (as the client's GiveReward counts it).
         /// </summary>
         private RewardResultInfo give(UserRecord user, int rewardType, int rewardId, int amount, RewardResultInfo result)
         {
@@ -180,6 +184,10 @@ namespace GameServer
             case RewardType.kGold: user.Gold += amount; result.Gold += amount; break;
             case RewardType.kCash: user.Cash += amount; result.Cash += amount; break;
             case RewardType.kLife: refreshLives(user); user.LifeInfo.Value += amount; result.Life += amount; break;
+            case (RewardType)kUnlimitedLifeReward:
+                user.UnlimitedLife = (user.UnlimitedLife > DateTime.UtcNow ? user.UnlimitedLife : DateTime.UtcNow).AddHours(amount);
+                result.UnlimitedLife += amount;
+                break;
             case RewardType.kItem:
                 addItem(user.ItemInfos, rewardId, amount);
                 addItem(result.ItemInfos, rewardId, amount);

@@ -5,6 +5,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 
@@ -23,6 +24,21 @@ namespace GameServer
         public int State = 1;
         public string Notice = string.Empty;
         public string MinClientVersion = "0.0.1";
+
+        /// <summary>
+        /// The status from command-line options, each followed by its value: --state (1 live, 2 closed,
+        /// 3 maintenance), --notice (the text the login shows), --min-client-version (e.g. 9.0.0: an update is
+        /// asked for).
+        /// </summary>
+        public void SetStatus(string[] args)
+        {
+            for (int i = 0; i + 1 < args.Length; i++)
+            {
+                if (args[i] == "--state") State = int.Parse(args[i + 1]);
+                else if (args[i] == "--notice") Notice = args[i + 1];
+                else if (args[i] == "--min-client-version") MinClientVersion = args[i + 1];
+            }
+        }
 
         public static Server Start(int port, string projectRoot)
         {
@@ -125,7 +141,10 @@ namespace GameServer
             return null;
         }
 
-        /// <summary>An asset bundle as the engine downloads one: the zip of its folder under src/BundleFiles.</summary>
+        /// <summary>
+        /// An asset bundle as the engine downloads one: the zip of its folder under src/BundleFiles. The bundle
+        /// manifest in it gets the hash of each bundle it lists.
+        /// </summary>
         private byte[] Bundle(string name)
         {
             string folder = Path.Combine(ProjectRoot, "src", "BundleFiles", name);
@@ -139,11 +158,51 @@ namespace GameServer
                 {
                     foreach (string file in Directory.GetFiles(folder))
                     {
-                        archive.CreateEntryFromFile(file, Path.GetFileName(file));
+                        if (Path.GetFileName(file) == "AssetBundleManifest")
+                        {
+                            using (StreamWriter writer = new StreamWriter(archive.CreateEntry("AssetBundleManifest").Open()))
+                            {
+                                writer.Write(Manifest(file));
+                            }
+                        }
+                        else
+                        {
+                            archive.CreateEntryFromFile(file, Path.GetFileName(file));
+                        }
                     }
                 }
                 return zip.ToArray();
             }
+        }
+
+        /// <summary>
+        /// The manifest's bundles (a name a line; each a folder beside the manifest's), each with the MD5 of its
+        /// files' names and bytes as its hash: a device that cached a bundle downloads it again once a file of it
+        /// changes (the stage editor's save).
+        /// </summary>
+        private static string Manifest(string file)
+        {
+            StringBuilder text = new StringBuilder();
+            foreach (string line in File.ReadAllLines(file))
+            {
+                string bundle = line.Trim().Split(' ', '\t')[0];
+                if (bundle.Length == 0)
+                {
+                    continue;
+                }
+                string[] files = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(file)), bundle));
+                Array.Sort(files, StringComparer.Ordinal);
+                using (IncrementalHash hash = IncrementalHash.CreateHash(HashAlgorithmName.MD5))
+                {
+                    foreach (string part in files)
+                    {
+                        hash.AppendData(Encoding.UTF8.GetBytes(Path.GetFileName(part)));
+                        hash.AppendData(File.ReadAllBytes(part));
+                    }
+                    text.Append(bundle + " " + Convert.ToHexString(hash.GetHashAndReset()).ToLowerInvariant() + "\n");
+                }
+            }
+            return text.ToString();
         }
 
         /// <summary>

@@ -77,6 +77,29 @@ namespace GameServer
             m_validatedOrders.Add(orderId);
             return new IAPValidationResult { RewardResult = give(user, (int)iap["rewardType"], (int)iap["rewardID"], (int)iap["amount"], new RewardResultInfo()) };
         }
+
+        /// <summary>
+        /// The reward of a coupon of the server's coupon table, by its code, once per user:
+        /// COUPON_USE_NON_EXISTING_COUPON_KEY_FAIL for a code not in the table, COUPON_USE_EXPIRED_COUPON_FAIL past
+        /// its expireDate, COUPON_USE_EXCEED_USE_LIMIT_COUNT_FAIL when this user used it before.
+        /// </summary>
+        private CouponUseResult couponUse(UserRecord user, CouponUseRequest request)
+        {
+            PList coupon = m_coupons[request.CouponKey ?? string.Empty] as PList;
+            if (coupon == null)
+            {
+                throw refuse(RequestErrorType.COUPON_USE_NON_EXISTING_COUPON_KEY_FAIL);
+            }
+            if (DateTime.UtcNow > date(coupon["expireDate"], DateTime.MaxValue))
+            {
+                throw refuse(RequestErrorType.COUPON_USE_EXPIRED_COUPON_FAIL);
+            }
+            if (!user.UsedCoupons.Add(request.CouponKey))
+            {
+                throw refuse(RequestErrorType.COUPON_USE_EXCEED_USE_LIMIT_COUNT_FAIL);
+            }
+            return new CouponUseResult { RewardResult = give(user, (int)coupon["rewardType"], (int)coupon["rewardID"], (int)coupon["amount"], new RewardResultInfo()) };
+        }
         #endregion
 
         #region Characters

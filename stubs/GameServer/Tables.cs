@@ -1,5 +1,6 @@
 // Stand-in for the game server: the game's data tables it answers from. They are the plists the client
-// ships (src/Resources/LogicData) and the stage files of the local bundle folder (for the star scores).
+// ships (src/Resources/LogicData), the stage files of the local bundle folder (for the star scores) and the
+// server's own coupon table (Coupons.xml beside this file).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -28,6 +29,8 @@ namespace GameServer
         private PList m_achievements;
         private PList m_bonusStages;
         private PList m_socialConfig;
+        /// <summary>The server's own coupon table (Coupons.xml beside this file), by coupon code.</summary>
+        private PList m_coupons;
 
         /// <summary>Star1Score..Star3Score of each stage, by play type and stage number.</summary>
         private readonly Dictionary<BPProtocol.PlayType, Dictionary<int, int[]>> m_stageStars = new Dictionary<BPProtocol.PlayType, Dictionary<int, int[]>>();
@@ -52,16 +55,18 @@ namespace GameServer
             m_achievements = loadTable("AchievementTable");
             m_bonusStages = loadTable("BonusStageData");
             m_socialConfig = row(loadTable("SocialConfig"), 1);
+            m_coupons = loadTable("Coupons", Path.Combine("stubs", "GameServer"));
 
             string stageFolder = Path.Combine(ProjectRoot, "src", "BundleFiles", "Android", "stagedata");
             m_stageStars[BPProtocol.PlayType.StageTypeNormal] = loadStars<StageStarsFile>(Path.Combine(stageFolder, "StageData.bytes"));
             m_stageStars[BPProtocol.PlayType.StageTypeBonus] = loadStars<BonusStageStarsFile>(Path.Combine(stageFolder, "BonusStageData.bytes"));
         }
 
-        private PList loadTable(string name)
+        /// <summary>A plist table of the project: the game's (src/Resources/LogicData) or, by its folder, the server's.</summary>
+        private PList loadTable(string name, string folder = null)
         {
             XmlReaderSettings settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
-            using (XmlReader reader = XmlReader.Create(Path.Combine(ProjectRoot, "src", "Resources", "LogicData", name + ".xml"), settings))
+            using (XmlReader reader = XmlReader.Create(Path.Combine(ProjectRoot, folder ?? Path.Combine("src", "Resources", "LogicData"), name + ".xml"), settings))
             {
                 return new PList(reader);
             }
@@ -178,8 +183,8 @@ namespace GameServer
         private static bool onSale(PList stock)
         {
             DateTime now = DateTime.UtcNow;
-            DateTime start = (string)stock["startDate"] == "0" ? DateTime.MinValue : DateTime.ParseExact((string)stock["startDate"], "yyyyMMddHHmm", CultureInfo.InvariantCulture);
-            DateTime expire = (string)stock["expireDate"] == "0" ? DateTime.MaxValue : DateTime.ParseExact((string)stock["expireDate"], "yyyyMMddHHmm", CultureInfo.InvariantCulture);
+            DateTime start = date(stock["startDate"], DateTime.MinValue);
+            DateTime expire = date(stock["expireDate"], DateTime.MaxValue);
             if (now < start || now > expire)
             {
                 return false;
@@ -192,6 +197,12 @@ namespace GameServer
             TimeSpan duration = span((string)stock["duration"]);
             long passed = (long)((now - start).TotalSeconds / period.TotalSeconds);
             return now <= start.AddSeconds(period.TotalSeconds * passed) + duration;
+        }
+
+        /// <summary>A table date ("yyyyMMddHHmm", UTC), or none for "0".</summary>
+        private static DateTime date(object yyyyMMddHHmm, DateTime none)
+        {
+            return (string)yyyyMMddHHmm == "0" ? none : DateTime.ParseExact((string)yyyyMMddHHmm, "yyyyMMddHHmm", CultureInfo.InvariantCulture);
         }
 
         private static TimeSpan span(string ddHHmm)

@@ -53,6 +53,8 @@ namespace GameServer
         public List<PostInfo> Posts = new List<PostInfo>();
         /// <summary>Developer payloads given by IAP ready and not yet validated, with their IAP row.</summary>
         public Dictionary<string, int> IapPayloads = new Dictionary<string, int>();
+        /// <summary>The coupon codes this user has used (each once).</summary>
+        public HashSet<string> UsedCoupons = new HashSet<string>();
         #endregion
     }
 }
