@@ -1,12 +1,13 @@
 using UnityEngine;
 
 /// <summary>
-/// Turns its object off m_time seconds after it is turned on. ParticleNova sets m_time to its own
-/// interpolation time, so the effect ends when the interpolation does.
+/// Turns its object off m_time seconds after it is turned on, or at once when it gets
+/// SendMessage("Disable"). ParticleNova sets m_time to its own interpolation time, so the effect
+/// ends when the interpolation does.
 /// </summary>
 public class DisableAfterTime : MonoBehaviour
 {
-    public float m_time = 1f;
+    public float m_time = 2f;
 
     private float m_elapsedTime;
 
@@ -22,5 +23,10 @@ public class DisableAfterTime : MonoBehaviour
         {
             gameObject.SetActive(false);
         }
+    }
+
+    public void Disable()
+    {
+        gameObject.SetActive(false);
     }
 }

@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// Shows pooled effects. Each EffectType has its own pool of instances of the prefab
-/// "Prefabs/Effect/{type}"; an instance is free again once it is inactive (see EffectObject).
+/// "Prefabs/Effect/{type}"; an instance is free again once it is inactive (see DisableAfterTime).
 /// The instances live under this manager, so they survive scene loads.
 /// </summary>
 public class EffectManager : TMonoSingleton<EffectManager>
@@ -74,9 +74,9 @@ public class EffectManager : TMonoSingleton<EffectManager>
 		GameObject effect = (GameObject)Object.Instantiate(prefab);
 		effect.name = type.ToString();
 		effect.transform.SetParent(transform, false);
-		if (effect.GetComponent<EffectObject>() == null)
+		if (effect.GetComponent<DisableAfterTime>() == null)
 		{
-			effect.AddComponent<EffectObject>();
+			effect.AddComponent<DisableAfterTime>();
 		}
 		effect.SetActive(false);
 		return effect;
