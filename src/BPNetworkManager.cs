@@ -84,8 +84,8 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 		IsLoggedIn = false;
 	}
 	/// <summary>
-	/// Turns a request failure into UI. Account, database, transaction and purchase validation
-	/// errors go back to the caller's OnFailed so it can react. An invalid session, or any error not listed, shows a
+	/// Turns a request failure into UI. Account, database, transaction, purchase validation,
+	/// stage, coupon and store errors go back to the caller's OnFailed so it can react. An invalid session, or any error not listed, shows a
 	/// popup that returns to login. The overlay is hidden first on every path.
 	/// </summary>
 	public void ShowOnFailedErrorType(RequestErrorType errorType, Action<RequestErrorType> OnFailed)
@@ -120,6 +120,24 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 		case RequestErrorType.IAP_ERROR_INVALIDATE_ALREADY_VALIDATED:
 		case RequestErrorType.IAP_VALIDATION_STARTUP:
 		case RequestErrorType.IAP_ERROR_INVALIDATE_FORGED:
+		// Errors the callers handle themselves: stage, coupon and store results.
+		case RequestErrorType.StageCheckResultInvalidUnkown:
+		case RequestErrorType.FIRST_ENTER_STAGE_ITEM_INFO_VALIDATION:
+		case RequestErrorType.FriendStageBuyException:
+		case RequestErrorType.CharacterCollectCompleted:
+		case RequestErrorType.COUPON_USE_NON_EXISTING_USE_CASE_FAIL:
+		case RequestErrorType.COUPON_USE_EXCEED_USE_LIMIT_COUNT_FAIL:
+		case RequestErrorType.COUPON_USE_NON_EXISTING_COUPON_CHANNEL_FAIL:
+		case RequestErrorType.COUPON_USE_INVALID_COUPON_KEY_FAIL:
+		case RequestErrorType.COUPON_USE_NON_EXISTING_COUPON_KEY_FAIL:
+		case RequestErrorType.COUPON_USE_EXPIRED_COUPON_FAIL:
+		case RequestErrorType.E_PURCHASE_NO:
+		case RequestErrorType.E_INVALID_MALFORMED:
+		case RequestErrorType.E_INVALID_INVALID:
+		case RequestErrorType.E_INVALID_SOFTERR:
+		case RequestErrorType.E_INVALID_RETRY:
+		case RequestErrorType.E_INVALID_FRAUD:
+		case RequestErrorType.E_INVALID_RECURVE:
 		// Only these errors reach the caller's handler. Any error added to RequestErrorType falls
 		// to the default case, which sends the player to login.
 		OnFailed(errorType);
@@ -1284,6 +1302,7 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 	{
 		DecoBuyRequest decoBuyReqeust = new DecoBuyRequest();
 		decoBuyReqeust.DecoID = dData.DecoID;
+		decoBuyReqeust.IsUnlocked = isUnlocked;
 
 		TMonoSingleton<UIManager>.Instance.OnLoadingActive(true);
 

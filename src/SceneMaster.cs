@@ -325,6 +325,7 @@ public class SceneMaster : MonoBehaviour
 			TMonoSingleton<GameManager>.Instance.SetCharacter(characterPrefab);
 		}
 		TMonoSingleton<UIManager>.Instance.Open(UIType.kGame, 0);
+		((UICurrency)TMonoSingleton<UIManager>.Instance.GetUI(UIType.kCurrency)).UpdateCurrency();
 		UIResultPopUp uiResult = (UIResultPopUp)TMonoSingleton<UIManager>.Instance.GetUI(UIType.kPopUpResult);
 		UIStagePopUp uistagePopup = (UIStagePopUp)TMonoSingleton<UIManager>.Instance.GetUI(UIType.kStagePopup);
 		// The result and stage popups are turned on for 0.1 s and then off again.
@@ -348,6 +349,7 @@ public class SceneMaster : MonoBehaviour
 	public void CharacterSceneInitialize(Action<bool, float> taskDone)
 	{
 		TMonoSingleton<UIManager>.Instance.Open(UIType.kCharacterSelect, 0);
+		((UICurrency)TMonoSingleton<UIManager>.Instance.GetUI(UIType.kCurrency)).UpdateCurrency();
 		taskDone(true, 1f);
 	}
 

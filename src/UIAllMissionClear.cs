@@ -31,7 +31,7 @@ public class UIAllMissionClear : MonoBehaviour
 
         var column = MissionManager.Instance.AllClearMission;
 
-        m_textCurrentMissionDescription.text = LogicDataManager.Instance.StringBagStorage.GetString(column.MissionData.desc);
+        m_textCurrentMissionDescription.text = column.GetDescriptionString();
         m_textCurrentMissionProgress.text = column.CurrentMissionProgress.ToString();
         m_textMaxMissionProgress.text = column.MissionData.goalCount.ToString();
 

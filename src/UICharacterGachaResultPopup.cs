@@ -83,12 +83,12 @@ public class UICharacterGachaResultPopup : MonoBehaviour
 			m_textSkillValue.text = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("ui.skill.none").ToUpper();
 		}
 		m_newImageGo.SetActive(isNewCharacter);
-		// The character prefab must have an Animator in its children. Play restarts Hello from
-		// time 0.
+		// Shown before the Animator lookup, which finds only active components. The character
+		// prefab must have an Animator in its children. Play restarts Hello from time 0.
+		base.gameObject.SetActive(value: true);
 		Animator componentInChildren = m_charcterGo.GetComponentInChildren<Animator>();
 		componentInChildren.Play(AnimatorHash.Hello, -1, 0f);
 		(TMonoSingleton<UIManager>.Instance.GetUI(UIType.kCurrency) as UICurrency).UpdateCurrency(isInit: false);
-		base.gameObject.SetActive(value: true);
 	}
 
 	public void OnClikcOk()

@@ -80,6 +80,7 @@ public class UILogin : UIBase
             if (string.IsNullOrEmpty(error))
             {
                 TMonoSingleton<IAPManager>.Instance.ClearValidationRequestMessage(userUid);
+                ClientDataManager.Instance.GiveReward(result);
             }
             else
             {

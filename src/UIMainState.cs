@@ -1017,6 +1017,9 @@ public class UIMainState : UIBase {
         TMonoSingleton<SoundManager>.Instance.PlayFX(SoundType.UIButtonTouched, false);
         if (TMonoSingleton<SPASSNSManager>.Instance.IsLogin)
         {
+            UIHeart heart = (UIHeart)TMonoSingleton<UIManager>.Instance.Open(UIType.kHeart);
+            if (heart != null)
+                heart.SetInfo(true);
         }
     }
 
@@ -1026,6 +1029,9 @@ public class UIMainState : UIBase {
 
         if(!TMonoSingleton<BPNetworkManager>.Instance.IsNoneServer)
         {
+            UIHeart heart = (UIHeart)TMonoSingleton<UIManager>.Instance.Open(UIType.kHeart);
+            if (heart != null)
+                heart.SetInfo(false);
         }
     }
 

@@ -84,6 +84,26 @@ public class HomeSettingsTests
     }
 
     [Fact]
+    public void UnlockedDecorationPaidWithGemsChargesGemsAndTheNextLoginAgrees()
+    {
+        string device = GameRun.BootToMap();
+        GameServer.UserRecord user = GameRun.Record();
+        int gold = user.Gold, cash = user.Cash;
+        ToMyHome();
+        GameRun.Send(Tabs + "UIDecoItemToggle (2)", "OnChangedToggle", true);
+        // The clock needs no stars: 300 gold or 3 gems; the gems are chosen.
+        Buy(3, false);
+        Assert.Equal(cash - 3, user.Cash);
+        Assert.Equal(gold, user.Gold);
+        Assert.Equal(user.Cash, ClientDataManager.Instance.Cash);
+
+        GameRun.BootToLoginScreen(device);
+        Assert.Equal(cash - 3, ClientDataManager.Instance.Cash);
+        Assert.Equal(gold, ClientDataManager.Instance.Gold);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
     public void VisitedNpcHomeShowsTheNpcsRoomAndCharacters()
     {
         GameRun.BootToMap();
@@ -128,7 +148,7 @@ public class HomeSettingsTests
     }
 
     [Fact]
-    public void UnknownCouponIsRefusedWithAPopupWhoseOkGoesBackToLogin()
+    public void UnknownCouponIsRefusedWithTheCouponMessageAndTheGameStaysOnTheMap()
     {
         GameRun.BootToMap();
         GameServer.UserRecord user = GameRun.Record();
@@ -138,10 +158,12 @@ public class HomeSettingsTests
         ((UnityEngine.UI.InputField)Host.Find(Settings + "/m_couponInputField").GetComponent<UnityEngine.UI.InputField>()).text = "NOSUCHKEY";
         GameRun.Send(Settings, "OnClickCouponSend");
         Assert.True(GameRun.RunUntil(() => Host.Find(Message).activeInHierarchy, 10f));
+        Assert.Equal("This coupon code is not valid.", GameRun.Text(Message + "/MessageBack/Text"));
         Assert.Equal(gold, user.Gold);
         Assert.Equal(cash, user.Cash);
         GameRun.Send(Message, "OnClickOk");
-        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kLogin), 30f));
+        Host.RunSeconds(2f);
+        Assert.True(GameRun.InScene(SceneType.kMain));
     }
 
     [Fact]

@@ -94,13 +94,20 @@ public class SocialTests
         Assert.Contains(ClientDataManager.Instance.LifeSendInfo.LifeSendFriendInfos, x => x.UID == friendUid);
     }
 
-    /// <summary>A friend: another user of the server who linked a new Facebook id. Returns the friend's uid.</summary>
-    private static string NewFriend(out string friendFb)
+    /// <summary>
+    /// A friend: another user of the server who cleared the first stages and linked a new Facebook id. Returns the
+    /// friend's uid.
+    /// </summary>
+    private static string NewFriend(out string friendFb, int clearedStages = 0)
     {
         friendFb = NewFacebookId();
         FacebookUser(friendFb);
         GameRun.BootToLoginScreen();
         string friendUid = ClientDataManager.Instance.UserUID;
+        for (int stage = 1; stage <= clearedStages; stage++)
+        {
+            GameRun.ReportStage(stage);
+        }
         TMonoSingleton<BPNetworkManager>.Instance.FacebookJoin();
         string fb = friendFb;
         Assert.True(GameRun.RunUntil(() => GameRun.Server.UserByUid(friendUid).FacebookID == fb, 10f));
@@ -111,10 +118,10 @@ public class SocialTests
     /// A friend (another user who linked a new Facebook id), then the map of a user who linked their own Facebook
     /// account with that friend. Returns the friend's uid.
     /// </summary>
-    private static string BootToMapWithFriend(int clearedStages = 1)
+    private static string BootToMapWithFriend(int clearedStages = 1, int friendClearedStages = 0)
     {
         string friendFb;
-        string friendUid = NewFriend(out friendFb);
+        string friendUid = NewFriend(out friendFb, friendClearedStages);
 
         FacebookUser(NewFacebookId(), friendFb + ":Friend");
         string device = GameRun.BootToLoginScreen();
@@ -175,5 +182,41 @@ public class SocialTests
             rows.Add(row.transform.Find("m_textUserName").GetComponent<UnityEngine.UI.Text>().text + ":" + row.transform.Find("m_textMedalCount").GetComponent<TMPro.TextMeshProUGUI>().text);
         }
         Assert.Equal(new[] { GameRun.Localized("ui.me") + ":6", "Friend:0" }, rows);
+    }
+
+    [Fact]
+    public void NormalStageClearPassingAFriendsLevelOpensTheBeatLevelPanel()
+    {
+        // The friend's last cleared stage is 1; the user clears stage 2.
+        BootToMapWithFriend(1, 1);
+        StageMapManager.Instance.OpenStagePopup(2);
+        GameRun.Send("UI Root/CanvasPopUp/UIStagePopUp", "OnClickPlay");
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame)));
+        GameRun.StartStage(GameState.Playing);
+
+        // The goals are taken as met and one move is left: the next group played clears the stage.
+        GameManager game = GameManager.Instance;
+        game.m_clearConditionChecker.m_clearCondition.m_clearConditionDictionary.Clear();
+        game.m_clearConditionChecker.m_remainMoves = 1;
+        TileBoard board = game.m_tileBoard;
+        Predicate<Tile> free = t => board.GetTileWrapperAt(t.m_row, t.m_column) == null;
+        board.FindMatchTiles();
+        List<Tile> group = board.MatchedList.Find(g => g[0].m_kind == TileKind.normal && g.FindAll(free).Count >= 2);
+        GameRun.Tap(group.Find(free).m_linkedGameObject.transform);
+        GameObject result = Host.Find("UI Root/CanvasPopUp/UIResultPopUp");
+        Assert.True(GameRun.RunPaced(() => result.activeInHierarchy, 30f));
+        Assert.True(ClientDataManager.Instance.IsBeatLevel);
+
+        // The result's OK opens the ranking window. When the stage also raised the user's rank, that panel shows
+        // first and its close turns to the beat-level panel.
+        const string ranking = "UI Root/CanvasPopUp/UIRankingUp";
+        GameRun.Send("UI Root/CanvasPopUp/UIResultPopUp", "OnClickOk");
+        if (Host.Find(ranking + "/m_rankingUpPanelGo").activeSelf)
+        {
+            GameRun.Send(ranking, "Close");
+        }
+        Assert.True(Host.Find(ranking + "/m_BeatLevelPanelGo").activeInHierarchy);
+        Assert.Equal("Friend", Host.Find(ranking + "/m_textBeatLevelFriendName").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.Empty(Host.Errors);
     }
 }

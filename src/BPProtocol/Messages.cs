@@ -478,6 +478,8 @@ namespace BPProtocol.ServiceModel.Requests
 	public class DecoBuyRequest : MessageBase
 	{
 		[ProtoMember(1)] public int DecoID;
+		// The price paid: the Unlock pair (gold) when true, the Original pair (gems) when false.
+		[ProtoMember(2)] public bool IsUnlocked;
 
 		public override MessageType MessageType { get { return MessageType.DecoBuy; } }
 	}

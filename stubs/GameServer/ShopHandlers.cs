@@ -241,8 +241,9 @@ namespace GameServer
 
         #region Decorations
         /// <summary>
-        /// A decoration from DecorationData, owned unplaced (Index -1). Its price is the Unlock pair (gold, the
-        /// list's gold price) once the user's stars reach UnlockStar, the Original pair (cash) before.
+        /// A decoration from DecorationData, owned unplaced (Index -1). Its price is the pair the user chose: the
+        /// Unlock pair (gold, the list's gold price), only once the user's stars reach UnlockStar, or the Original
+        /// pair (cash).
         /// </summary>
         private DecoBuyResult decoBuy(UserRecord user, DecoBuyRequest request)
         {
@@ -251,7 +252,11 @@ namespace GameServer
             {
                 throw refuse(RequestErrorType.invalidMessageFormatError);
             }
-            string pair = starScore(user) >= (int)deco["UnlockStar"] ? "Unlock" : "Original";
+            if (request.IsUnlocked && starScore(user) < (int)deco["UnlockStar"])
+            {
+                throw refuse(RequestErrorType.verifyProcessError);
+            }
+            string pair = request.IsUnlocked ? "Unlock" : "Original";
             pay(user, (int)deco["CurrencyType" + pair], (int)deco["CurrencyValue" + pair]);
             user.DecoList.Add(new DecoInfo { DecoID = request.DecoID, Index = -1 });
             return new DecoBuyResult();
