@@ -180,6 +180,7 @@ namespace BPProtocol
 		kParrot = 8,
 		kPeacock = 9,
 		kResetLucky = 10,
+		kUnlimitedLife = 11,
 	}
 
 	/// <summary>

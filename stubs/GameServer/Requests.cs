@@ -165,9 +165,6 @@ namespace GameServer
         }
 
         #region Record changes
-        /// <summary>The tables' rewardType of hours of unlimited life, which the protocol's RewardType has no name for.</summary>
-        private const int kUnlimitedLifeReward = 11;
-
         /// <summary>
         /// Gives one reward as a table row names it (rewardType, rewardID, amount) and adds it to result.
         /// kCurrency names the currency by its id (CurrencyType); kHeart is lives. Unlimited life runs amount
@@ -184,7 +181,7 @@ namespace GameServer
             case RewardType.kGold: user.Gold += amount; result.Gold += amount; break;
             case RewardType.kCash: user.Cash += amount; result.Cash += amount; break;
             case RewardType.kLife: refreshLives(user); user.LifeInfo.Value += amount; result.Life += amount; break;
-            case (RewardType)kUnlimitedLifeReward:
+            case RewardType.kUnlimitedLife:
                 user.UnlimitedLife = (user.UnlimitedLife > DateTime.UtcNow ? user.UnlimitedLife : DateTime.UtcNow).AddHours(amount);
                 result.UnlimitedLife += amount;
                 break;
