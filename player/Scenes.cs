@@ -52,8 +52,10 @@ internal static class Scenes
             GameObject pivot = GameObject.Find("TileBoardPivot");
             pivot.tag = "TileBoardPivot";
             pivot.AddComponent<Animator>();
-            GameObject.Find("TouchManager").AddComponent<TouchManager>();
+            Held<TouchManager>();
         }
+        Clips(scene);
+        Raycasts(scene);
         // Last: the scene's other content above may still find its popups by name (GameObject.Find sees active
         // objects only).
         Popups(scene);
@@ -140,6 +142,61 @@ internal static class Scenes
             {
                 GameObject.Find("UI Root/" + ui.Value).SetActive(false);
             }
+        }
+    }
+
+    /// <summary>
+    /// The clips of the prefabs' animators that end in something: a popup's open clip (PopUp_Drop) ends in
+    /// OpenAnimationEnd and its close clip (CloseTrigger) in aniEventDisableObject; but the goal popup's close only
+    /// flies its goals (the popup hides itself after their flight). A cover's Destroy clip ends in the state whose
+    /// PopUpDsiableState hides it.
+    /// </summary>
+    private static void Clips(string scene)
+    {
+        foreach (System.Collections.Generic.KeyValuePair<UIType, string> ui in UIList(scene))
+        {
+            if (ui.Value.StartsWith("CanvasPopUp/") && ui.Key != UIType.kStartGoalPopUp)
+            {
+                Animator popup = GameObject.Find("UI Root/" + ui.Value).GetComponent<Animator>();
+                Host.AddClip(popup, "PopUp_Drop", 0.3f, "OpenAnimationEnd");
+                Host.AddClip(popup, "CloseTrigger", 0.3f, "aniEventDisableObject");
+            }
+        }
+        if (scene == "GameScene" || scene == "EditorGameScene")
+        {
+            GameObject cover = GameObject.Find("TileWrapperBoardView").GetComponent<TileWrapperBoardView>().m_tileWrapperPrefab;
+            Host.AddClip(cover.GetComponent<Animator>(), "Destroy", 0.3f, null, new PopUpDsiableState());
+        }
+    }
+
+    /// <summary>
+    /// What catches taps on the UI (a placeholder's graphic catches none): the canvases of the UI root with their
+    /// raycasters, and the touch blockers that cover the screen, hidden until the code shows them: the dim behind the
+    /// popups, UIManager's TouchDisable blocker, and the tutorial's dim and blocker.
+    /// </summary>
+    private static void Raycasts(string scene)
+    {
+        if (UIList(scene).Count == 0)
+        {
+            return;
+        }
+        foreach (string canvas in new[] { "Canvas", "CanvasPopUp", "CanvasOverUI", "TopmostCanvas" })
+        {
+            GameObject.Find("UI Root/" + canvas).AddComponent<UnityEngine.UI.GraphicRaycaster>();
+        }
+        foreach (string blocker in new[] { "CanvasPopUp/PopUpTouchDisableBackground", "CanvasOverUI/AlphaTouchDisabled", "CanvasOverUI/UITutorial/PopUpTouchDisableBackground", "CanvasOverUI/UITutorial/AlphaTouchDisabled" })
+        {
+            UnityEngine.UI.Image image = GameObject.Find("UI Root/" + blocker).GetComponent<UnityEngine.UI.Image>();
+            image.raycastTarget = true;
+            // It fills the panel it is in, which fills its canvas.
+            for (Transform t = image.transform; t.GetComponents<Canvas>().Length == 0; t = t.parent)
+            {
+                RectTransform rect = (RectTransform)t;
+                rect.anchorMin = Vector2.zero;
+                rect.anchorMax = Vector2.one;
+                rect.sizeDelta = Vector2.zero;
+            }
+            image.gameObject.SetActive(false);
         }
     }
 

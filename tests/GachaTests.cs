@@ -57,6 +57,20 @@ public class GachaTests
         Assert.True(Host.Find(kGacha + "/m_normalPanel/m_gachaButton").activeSelf);
     }
 
+    /// <summary>The currency bar shows over the popup while it is open and goes back under its canvas on the close.</summary>
+    [Fact]
+    public void TheCurrencyBarGoesBackUnderItsCanvasWhenThePopupCloses()
+    {
+        GameRun.BootToMap();
+        GameRun.Send("UI Root/Canvas/UIMainState", "OnClickGacha");
+        Host.RunFrames(1);
+        Assert.NotNull(Host.Find("UI Root/CanvasPopUp/UICurrency"));
+
+        GameRun.Send(kGacha, "Close");
+
+        Assert.NotNull(Host.Find("UI Root/Canvas/UICurrency"));
+    }
+
     [Fact]
     public void TooFewGemsOpenTheShopOnTheGemTab()
     {

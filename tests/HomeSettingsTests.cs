@@ -174,6 +174,17 @@ public class HomeSettingsTests
         Assert.False(Host.Find(GameRun.EventPopup).activeSelf);
     }
 
+    /// <summary>A popup's open animation gives the touch back at its end; its close animation hides it.</summary>
+    [Fact]
+    public void AClosedPopupHidesAtTheEndOfItsCloseAnimation()
+    {
+        // BootToMap saw the day's event popup open and closed it.
+        GameRun.BootToMap();
+
+        Assert.False(Host.Find(GameRun.EventPopup).activeSelf);
+        Assert.False(UIManager.Instance.IsTouchDisabled());
+    }
+
     private static void LoginToMap(string device)
     {
         GameRun.BootToLoginScreen(device);

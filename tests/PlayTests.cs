@@ -214,6 +214,44 @@ public class PlayTests
     }
 
     [Fact]
+    public void ATapOutsideTheTutorialsSpotlightSpendsNothing()
+    {
+        GameRun.BootToGame();
+        GameRun.StartStage(GameState.Tutorial);
+        Host.RunSeconds(4f);
+        int moves = Game.RemainMoves;
+        // A group the tutorial did not lift to its layer.
+        List<Tile> group = Groups(g => g.All(t => t.m_linkedGameObject.layer != TutorialMananger.KtutorialLayerNumber), g => -g.Count);
+
+        Tap(group[0].m_row, group[0].m_column);
+        Host.RunSeconds(1f);
+
+        Assert.Equal(moves, Game.RemainMoves);
+        Assert.Same(group[0], Game.m_tileBoard.GetTileAt(group[0].m_row, group[0].m_column));
+        Assert.Equal(GameState.Tutorial, Game.GameState);
+    }
+
+    [Fact]
+    public void AStageOpenedAgainFromTheMapTakesTaps()
+    {
+        PlayStageFromMap(2);
+        TMonoSingleton<SceneManager>.Instance.ChangeScene(SceneType.kMain);
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain)));
+        StageMapManager.Instance.OpenStagePopup(2);
+        GameRun.Send("UI Root/CanvasPopUp/UIStagePopUp", "OnClickPlay");
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame)));
+        GameRun.StartStage(GameState.Playing);
+        Assert.True(Settle());
+        int moves = Game.RemainMoves;
+        List<Tile> group = Groups(g => true, g => -g.Count);
+
+        Tap(group[0].m_row, group[0].m_column);
+        Assert.True(Settle());
+
+        Assert.Equal(moves - 1, Game.RemainMoves);
+    }
+
+    [Fact]
     public void HammerBoosterBreaksTheTappedTileAndTakesOneFromStock()
     {
         GameRun.PlayTutorialStage();

@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): Animator (keeps its parameters and the current state
-// per layer; no state graph runs), AnimatorStateInfo, StateMachineBehaviour, Animation and
-// ParticleSystem (values kept, nothing simulated).
+// per layer; no state graph runs, but the clips the host gives it end in their events),
+// AnimatorStateInfo, StateMachineBehaviour, Animation and ParticleSystem (values kept, nothing
+// simulated).
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,8 +11,23 @@ namespace UnityEngine
     {
         static readonly Dictionary<int, string> s_Names = new Dictionary<int, string>();
 
+        static readonly List<Animator> s_Playing = new List<Animator>();
+
         readonly Dictionary<int, object> m_Parameters = new Dictionary<int, object>();
         readonly Dictionary<int, int> m_States = new Dictionary<int, int>();
+        // The controller's clips that end in something, by the state or trigger name that plays them.
+        internal readonly Dictionary<int, Clip> m_Clips = new Dictionary<int, Clip>();
+        [NonSerialized] Clip m_Clip;
+        [NonSerialized] float m_ClipEnd;
+        [NonSerialized] Clip m_NextClip;
+
+        internal class Clip
+        {
+            public int Name;
+            public float Length;
+            public string EndEvent;
+            public StateMachineBehaviour[] NextState;
+        }
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
@@ -36,8 +53,21 @@ namespace UnityEngine
 
         #region Parameters
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-        public void SetTrigger(int id) { m_Parameters[id] = true; }
-        public void ResetTrigger(int id) { m_Parameters[id] = false; }
+        public void SetTrigger(int id)
+        {
+            m_Parameters[id] = true;
+            Clip clip;
+            if (!m_Clips.TryGetValue(id, out clip)) return;
+            // The transition waits for the playing clip's end (its exit time).
+            if (m_Clip != null) m_NextClip = clip;
+            else StartClip(clip);
+        }
+
+        public void ResetTrigger(int id)
+        {
+            m_Parameters[id] = false;
+            if (m_NextClip != null && m_NextClip.Name == id) m_NextClip = null;
+        }
 
         public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
         public void SetBool(int id, bool value) { m_Parameters[id] = value; }
@@ -54,6 +84,12 @@ namespace UnityEngine
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
             m_States[layer < 0 ? 0 : layer] = stateNameHash;
+            Clip clip;
+            if (m_Clips.TryGetValue(stateNameHash, out clip))
+            {
+                m_NextClip = null;
+                StartClip(clip);
+            }
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -64,6 +100,53 @@ namespace UnityEngine
         }
 
         #endregion
+
+        #region Clips
+        void StartClip(Clip clip)
+        {
+            m_Clip = clip;
+            m_ClipEnd = Time.unscaledTime + clip.Length;
+            if (!s_Playing.Contains(this)) s_Playing.Add(this);
+        }
+
+        // Once a frame after the Updates: the clips that reached their end call their end event on the
+        // animator's object and enter the state after them; a trigger's clip that waited starts. An
+        // animator whose object was turned off meanwhile plays nothing more.
+        internal static void AdvanceClips()
+        {
+            if (s_Playing.Count == 0) return;
+            foreach (Animator animator in s_Playing.ToArray())
+            {
+                Clip clip = animator.m_Clip;
+                if (clip != null && Time.unscaledTime < animator.m_ClipEnd && animator.isActiveAndEnabled) continue;
+                s_Playing.Remove(animator);
+                animator.m_Clip = null;
+                Clip next = animator.m_NextClip;
+                animator.m_NextClip = null;
+                if (clip == null || !animator.isActiveAndEnabled) continue;
+                if (next != null) animator.StartClip(next);
+                if (clip.EndEvent != null) animator.gameObject.SendMessage(clip.EndEvent, SendMessageOptions.DontRequireReceiver);
+                foreach (StateMachineBehaviour behaviour in clip.NextState) behaviour.OnStateEnter(animator, new AnimatorStateInfo(0), 0);
+            }
+        }
+
+        internal static void ResetClips() { s_Playing.Clear(); }
+        #endregion
+    }
+
+    public static partial class Host
+    {
+        /// <summary>
+        /// A clip of the animator's controller, as the prefab held it (the project holds no clips): Play of
+        /// the state or SetTrigger of the trigger of that name plays it for its length (unscaled time: the
+        /// popups animate through a pause); at its end its animation event is sent to the animator's object
+        /// and the state after it is entered, whose behaviours get OnStateEnter.
+        /// </summary>
+        public static void AddClip(Animator animator, string name, float length, string endEvent, params StateMachineBehaviour[] nextState)
+        {
+            int hash = Animator.StringToHash(name);
+            animator.m_Clips[hash] = new Animator.Clip { Name = hash, Length = length, EndEvent = endEvent, NextState = nextState };
+        }
     }
 
     public partial struct AnimatorStateInfo

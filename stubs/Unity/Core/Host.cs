@@ -47,6 +47,7 @@ namespace UnityEngine
             s_MouseTarget = null;
             Time.Reset();
             Input.Reset();
+            Animator.ResetClips();
             Camera.s_Main = null;
             ResourcesPath = resourcesPath;
             string dataPath = Path.Combine(Path.GetDirectoryName((resourcesPath ?? streamingAssetsPath ?? "").TrimEnd('/', '\\')) ?? "", "Assets");
@@ -84,6 +85,7 @@ namespace UnityEngine
             {
                 if (b.m_Started && b.isActiveAndEnabled) CallLifecycle(b, "Update");
             }
+            Animator.AdvanceClips();
             Frame?.Invoke();
             foreach (Coroutine c in s_Coroutines.ToArray())
             {

@@ -112,14 +112,22 @@ namespace UnityEngine
         static GameObject MakePlaceholder(string name, Transform parent)
         {
             GameObject go = new GameObject(name, parent != null && parent.gameObject.m_IsAsset);
-            go.m_IsPlaceholder = true;
+            MarkPlaceholder(go);
             if (parent != null)
             {
-                if (parent is RectTransform) ReplaceTransform(go, typeof(RectTransform));
                 go.m_PlaceholderDepth = parent.gameObject.m_PlaceholderDepth;
                 go.transform.SetParent(parent, false);
             }
             return go;
+        }
+
+        // A placeholder may stand for UI, whose objects hold a RectTransform from the start: it gets one before
+        // anything holds its transform, so that transform stays the object's one (a later swap would leave
+        // the references kept to the first one destroyed).
+        internal static void MarkPlaceholder(GameObject go)
+        {
+            go.m_IsPlaceholder = true;
+            ReplaceTransform(go, typeof(RectTransform));
         }
 
         static void ReplaceTransform(GameObject go, Type type)
@@ -238,9 +246,8 @@ namespace UnityEngine
                 object value = f.GetValue(mb);
                 if (value != null && !value.Equals(null)) continue;
                 GameObject child = new GameObject(f.Name, go.m_IsAsset);
-                child.m_IsPlaceholder = true;
+                MarkPlaceholder(child);
                 child.m_PlaceholderDepth = go.m_PlaceholderDepth + 1;
-                if (go.transform is RectTransform) ReplaceTransform(child, typeof(RectTransform));
                 child.transform.SetParent(go.transform, false);
                 f.SetValue(mb, isGameObject ? (object)child : child.GetComponent(ft));
             }

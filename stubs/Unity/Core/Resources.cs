@@ -72,7 +72,7 @@ namespace UnityEngine
                 try
                 {
                     GameObject go = new GameObject(name);
-                    go.m_IsPlaceholder = true;
+                    Host.MarkPlaceholder(go);
                     return go;
                 }
                 finally

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine): WWW and WWWForm (http(s) through HttpClient, done
-// at once; file:// and jar:file://...!/assets/ read from disk), AssetBundle (a folder per bundle; a
+// Stand-in for the Unity engine (UnityEngine): WWW and WWWForm (http(s) through HttpClient in the
+// background; file:// and jar:file://...!/assets/ read from disk), AssetBundle (a folder per bundle; a
 // downloaded bundle is a zip of that folder), AssetBundleManifest, Caching and Hash128.
 using System;
 using System.Collections.Generic;
@@ -8,6 +8,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -21,8 +22,12 @@ namespace UnityEngine
         string m_LocalPath;
         AssetBundle m_AssetBundle;
         Hash128? m_CacheHash;
-        // The request is made at once, but as in Unity it reports done no earlier than the next frame.
+        // An http request runs in the background; as in Unity, a request reports done no earlier than the
+        // next frame.
+        Task m_Fetch;
         readonly int m_Frame = Time.frameCount;
+        readonly float m_StartTime = Time.unscaledTime;
+        readonly System.Diagnostics.Stopwatch m_Clock = System.Diagnostics.Stopwatch.StartNew();
 
         public WWW(string url) : this(url, null, null) { }
 
@@ -53,6 +58,11 @@ namespace UnityEngine
                 else m_Error = "Couldn't open file " + path;
                 return;
             }
+            m_Fetch = Task.Run(() => FetchHttp(postData, headers));
+        }
+
+        void FetchHttp(byte[] postData, Dictionary<string, string> headers)
+        {
             try
             {
                 HttpRequestMessage request = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, m_Url);
@@ -101,9 +111,23 @@ namespace UnityEngine
 
         public override bool keepWaiting { get { return !isDone; } }
 
-        public bool isDone { get { return Time.frameCount > m_Frame; } }
+        public bool isDone
+        {
+            get
+            {
+                if (m_Fetch != null && !m_Fetch.IsCompleted)
+                {
+                    // The host runs game time faster than the wall clock: while the answer is out, the
+                    // game time since the request is no more than the time the server had.
+                    double ahead = Time.unscaledTime - m_StartTime - m_Clock.Elapsed.TotalSeconds;
+                    if (ahead > 0) m_Fetch.Wait(TimeSpan.FromSeconds(ahead));
+                }
+                return (m_Fetch == null || m_Fetch.IsCompleted) && Time.frameCount > m_Frame;
+            }
+        }
+
         public float progress { get { return isDone ? 1f : 0f; } }
-        public string error { get { return m_Error; } }
+        public string error { get { return isDone ? m_Error : null; } }
 
         public string text
         {
@@ -128,7 +152,10 @@ namespace UnityEngine
         {
             get
             {
-                if (m_AssetBundle == null && m_Error == null) m_AssetBundle = AssetBundle.Open(m_Url, m_LocalPath, m_Bytes, m_CacheHash);
+                if (m_AssetBundle != null || (m_Fetch != null && !m_Fetch.IsCompleted) || m_Error != null) return m_AssetBundle;
+                m_AssetBundle = AssetBundle.Open(m_Url, m_LocalPath, m_Bytes, m_CacheHash);
+                // A downloaded version is kept in the cache.
+                if (m_AssetBundle != null && m_CacheHash.HasValue && !Caching.IsVersionCached(m_Url, m_CacheHash.Value)) Caching.MarkCached(m_Url, m_CacheHash.Value);
                 return m_AssetBundle;
             }
         }
@@ -149,10 +176,7 @@ namespace UnityEngine
         // A cached bundle opens from the cache folder; otherwise it is downloaded and kept there.
         public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc)
         {
-            bool cached = Caching.IsVersionCached(url, hash);
-            WWW www = new WWW(url, hash, cached);
-            if (!cached && www.m_Error == null && www.assetBundle != null) Caching.MarkCached(url, hash);
-            return www;
+            return new WWW(url, hash, Caching.IsVersionCached(url, hash));
         }
     }
 

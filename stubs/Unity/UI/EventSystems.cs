@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.EventSystems: UIBehaviour, EventSystem (current, selection, drag
 // threshold, RaycastAll over the enabled raycasters), the event data and the handler interfaces.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.EventSystems
 {
@@ -58,11 +59,19 @@ namespace UnityEngine.EventSystems
         {
             raycastResults.Clear();
             DropStale(BaseRaycaster.s_Raycasters);
-            foreach (BaseRaycaster raycaster in BaseRaycaster.s_Raycasters.ToArray())
+            // Canvases of one sorting order are drawn in hierarchy order: the later one is in front.
+            foreach (BaseRaycaster raycaster in BaseRaycaster.s_Raycasters.OrderByDescending(r => HierarchyKey(r.transform), System.StringComparer.Ordinal).ToArray())
             {
                 if (raycaster == null || !raycaster.IsActive()) continue;
                 raycaster.Raycast(eventData, raycastResults);
             }
+        }
+
+        static string HierarchyKey(Transform t)
+        {
+            string key = string.Empty;
+            for (; t != null; t = t.parent) key = t.GetSiblingIndex().ToString("D6") + "/" + key;
+            return key;
         }
 
         // Host.Reset forgets the objects of the engine before it without disabling them: theirs go too.
@@ -144,4 +153,5 @@ namespace UnityEngine.EventSystems
     {
         void OnPointerUp(PointerEventData eventData);
     }
+
 }

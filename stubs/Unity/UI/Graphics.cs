@@ -1,6 +1,8 @@
-// Stand-in for Unity's UnityEngine.UI graphics: Graphic, MaskableGraphic, Image, RawImage and Text.
-// Nothing is drawn; the values the code sets are kept and read back.
+// Stand-in for Unity's UnityEngine.UI graphics: Graphic, MaskableGraphic, Image, RawImage and Text,
+// and the GraphicRaycaster of a canvas. Nothing is drawn; the values the code sets are kept and read
+// back.
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -12,7 +14,21 @@ namespace UnityEngine.UI
 
         Color m_Color = Color.white;
         Material m_Material;
+        bool m_RaycastTarget = true;
         [System.NonSerialized] Coroutine m_AlphaFade;
+
+        // A placeholder's graphic is blank art whose place on the screen is unknown: it catches no taps
+        // unless the scene gives it its place and makes it a raycast target.
+        internal override void OnAdded()
+        {
+            if (gameObject.m_IsPlaceholder) m_RaycastTarget = false;
+        }
+
+        public bool raycastTarget
+        {
+            get { return m_RaycastTarget; }
+            set { m_RaycastTarget = value; }
+        }
 
         public virtual Color color
         {
@@ -76,6 +92,38 @@ namespace UnityEngine.UI
 
         public virtual void SetNativeSize()
         {
+        }
+
+        // The screen point (an overlay canvas's units are pixels) is inside the graphic's rectangle.
+        internal bool Contains(Vector2 screenPoint)
+        {
+            RectTransform rt = rectTransform;
+            return rt != null && rt.rect.Contains(rt.InverseTransformPoint(new Vector3(screenPoint.x, screenPoint.y, rt.position.z)));
+        }
+    }
+
+    /// <summary>
+    /// A canvas's raycaster: the active, enabled raycast-target graphics under the canvas whose rectangle
+    /// holds the point, front first (later in the hierarchy is drawn in front).
+    /// </summary>
+    [RequireComponent(typeof(Canvas))]
+    public partial class GraphicRaycaster : BaseRaycaster
+    {
+        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+        {
+            List<Graphic> hits = new List<Graphic>();
+            Collect(transform, eventData.position, hits);
+            for (int i = hits.Count - 1; i >= 0; i--) resultAppendList.Add(new RaycastResult { gameObject = hits[i].gameObject });
+        }
+
+        static void Collect(Transform t, Vector2 point, List<Graphic> hits)
+        {
+            if (!t.gameObject.activeSelf) return;
+            foreach (Graphic graphic in t.GetComponents<Graphic>())
+            {
+                if (graphic.enabled && graphic.raycastTarget && graphic.Contains(point)) hits.Add(graphic);
+            }
+            for (int i = 0; i < t.childCount; i++) Collect(t.GetChild(i), point, hits);
         }
     }
 
