@@ -1,7 +1,8 @@
 // The player: the host's part that Unity's player would be. It points the engine stand-in at the project's
 // data, starts the stand-in game server (or takes an address), puts ApplicationMain on the first scene, runs
 // frames in game time and takes commands from standard input:
-//   wait <seconds> | tap <x> <y> | send <object path> <method> [argument] | show <object path> | quit
+//   wait <seconds> | tap <x> <y> | drag <x1> <y1> <x2> <y2> [seconds] | send <object path> <method> [argument]
+//   | show <object path> | quit
 using System;
 using System.Globalization;
 using System.IO;
@@ -81,6 +82,15 @@ public static class Program
                 Host.Tap(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
                 Host.RunFrames(3);
                 break;
+            case "drag":
+                // From x1 y1 to x2 y2, in 0.25 s unless the time is given.
+                float[] drag = { 0f, 0f, 0f, 0f, 0.25f };
+                for (int i = 1; i < words.Length && i <= drag.Length; i++)
+                {
+                    drag[i - 1] = float.Parse(words[i], CultureInfo.InvariantCulture);
+                }
+                Host.RunFrames(Host.Drag(drag[0], drag[1], drag[2], drag[3], drag[4]) + 1);
+                break;
             case "send":
                 // Paths may hold spaces ("UI Root/..."): the longest leading words that name an object are the path.
                 for (int n = words.Length - 2; n >= 1; n--)
@@ -104,7 +114,7 @@ public static class Program
             case "quit":
                 return false;
             default:
-                Console.WriteLine("commands: wait <seconds> | tap <x> <y> | send <path> <method> [argument] | show <path> | quit");
+                Console.WriteLine("commands: wait <seconds> | tap <x> <y> | drag <x1> <y1> <x2> <y2> [seconds] | send <path> <method> [argument] | show <path> | quit");
                 break;
         }
         return !Host.QuitRequested;

@@ -384,7 +384,10 @@ internal static class Scenes
         {
             return;
         }
-        GameObject.Find("Main Camera").tag = "MainCamera";
+        // The camera stands before the map, as a scene's camera does (the drag finds the finger on the map's plane).
+        GameObject camera = GameObject.Find("Main Camera");
+        camera.tag = "MainCamera";
+        camera.transform.position = new Vector3(0f, 0f, -10f);
         GameObject stageIcon = Resources.Load<GameObject>("Prefabs/StageMap/StageIcon");
         GameObject collider = stageIcon.transform.Find("Colider").gameObject;
         collider.tag = "Stage";
@@ -506,6 +509,14 @@ internal static class Scenes
             int n = type - DecorationType.kWallpaper;
             SetField(toggles.Find(n == 0 ? "UIDecoItemToggle" : "UIDecoItemToggle (" + n + ")").gameObject.AddComponent<UIDecoItemToggle>(), "m_decoType", type);
         }
+        // The item being placed takes the drag that moves it: its event trigger hands the drag to the home screen.
+        UnityEngine.UI.Image placing = home.transform.Find("SelectPanel/CurrentItemPack/CurrentItem").GetComponent<UnityEngine.UI.Image>();
+        placing.raycastTarget = true;
+        UnityEngine.EventSystems.EventTrigger.Entry beginDrag = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = UnityEngine.EventSystems.EventTriggerType.BeginDrag };
+        beginDrag.callback.AddListener(home.OnBeginDrag);
+        UnityEngine.EventSystems.EventTrigger.Entry drag = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = UnityEngine.EventSystems.EventTriggerType.Drag };
+        drag.callback.AddListener(home.OnDrag);
+        placing.gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>().triggers.AddRange(new[] { beginDrag, drag });
         home.transform.Find("SelectPanel/CurrentItemPack").gameObject.SetActive(false);
         home.transform.Find("SelectPanel/WallPaperGrid").gameObject.SetActive(false);
         home.transform.Find("SelectPanel/FlooringGrid").gameObject.SetActive(false);

@@ -53,6 +53,29 @@ public class HomeSettingsTests
     }
 
     [Fact]
+    public void ADragMovesTheItemBeingPlacedByACell()
+    {
+        GameRun.BootToMap();
+        ToMyHome();
+        GameRun.Send(Tabs + "UIDecoItemToggle (2)", "OnChangedToggle", true);
+        Buy(3, true);
+        GameRun.Send(Decorations + "DecoItem3", "OnClickPlaceDecoration");
+        // The dim behind the buy's popup fades out first.
+        Host.RunSeconds(1f);
+        Vector3 item = Host.Find(Home + "/SelectPanel/CurrentItemPack/CurrentItem").transform.position;
+
+        // Past the event system's drag threshold (64 px here), short of two 35 px cells to the right.
+        Host.RunFrames(Host.Drag(item.x, item.y, item.x + 66f, item.y, 0.5f) + 1);
+        GameRun.Send(Home, "OnClickPlaceDecoItem");
+        GameRun.Send(Home, "Close");
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain), 30f));
+
+        Assert.Equal(11, GameRun.Record().DecoList.Find(x => x.DecoID == 3).Index);
+        ToMyHome();
+        Assert.Equal(new Vector3(385f, 0f, 0f), Host.Find("DecorationPrefab/WallDecorationGrid/deco_3").transform.localPosition);
+    }
+
+    [Fact]
     public void LockedDecorationCostsGemsAndAnOccupiedSpotTakesNothingUntilReleased()
     {
         GameRun.BootToMap();

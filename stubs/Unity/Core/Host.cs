@@ -124,7 +124,20 @@ namespace UnityEngine
         // A touch at screen coordinates (750x1334): down in the next frame, up in the one after.
         public static void Tap(float x, float y)
         {
-            Input.QueueTap(new Vector2(x, y));
+            Input.QueueTouch(new[] { new Vector2(x, y) });
+        }
+
+        // A touch that moves from the first point to the second over that much time, a point a frame (at
+        // least two), and ends there; returns the frames it takes, its end included.
+        public static int Drag(float x1, float y1, float x2, float y2, float seconds)
+        {
+            int frames = Math.Max(2, (int)Math.Round(seconds / FrameTime));
+            Vector2 start = new Vector2(x1, y1);
+            Vector2 move = new Vector2(x2, y2) - start;
+            Vector2[] path = new Vector2[frames];
+            for (int i = 0; i < frames; i++) path[i] = start + move * (i / (frames - 1f));
+            Input.QueueTouch(path);
+            return frames + 1;
         }
 
         // An object by path from the roots ("UI Root/Login"), inactive ones too; null when none.

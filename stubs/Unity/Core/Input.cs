@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine): Input, fed by Host.Tap (one touch and the mouse); no
-// key is ever down.
+// Stand-in for the Unity engine (UnityEngine): Input, fed by Host.Tap and Host.Drag (one touch and
+// the mouse); no key is ever down.
 using System;
 using System.Collections.Generic;
 
@@ -8,6 +8,7 @@ namespace UnityEngine
     public enum TouchPhase
     {
         Began = 0,
+        Moved = 1,
         Ended = 3,
         Canceled = 4
     }
@@ -20,7 +21,9 @@ namespace UnityEngine
 
     public static partial class Input
     {
-        static readonly Queue<Vector2> s_Taps = new Queue<Vector2>();
+        // The touches to come: each the finger's position in the frames it is down.
+        static readonly Queue<Vector2[]> s_Touches = new Queue<Vector2[]>();
+        static Vector2[] s_Path;
         static bool s_Touching;
         static int s_TouchAge;
         static Touch s_Touch;
@@ -31,33 +34,44 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            s_Taps.Clear();
+            s_Touches.Clear();
             s_Touching = false;
             s_TouchAge = 0;
             s_MousePosition = Vector3.zero;
             multiTouchEnabled = true;
         }
 
-        internal static void QueueTap(Vector2 position) { s_Taps.Enqueue(position); }
+        internal static void QueueTouch(Vector2[] path) { s_Touches.Enqueue(path); }
 
-        // Called at the start of each frame: a tap is down for one frame and up the next.
+        // Called at the start of each frame: a touch is down at its path's points, one a frame (Began,
+        // then Moved), and up at the last one in the frame after.
         internal static void NextFrame()
         {
             if (s_Touching)
             {
                 s_TouchAge++;
-                if (s_TouchAge == 2)
+                if (s_TouchAge <= s_Path.Length)
+                {
+                    Move(s_Path[s_TouchAge - 1], TouchPhase.Moved);
+                    return;
+                }
+                if (s_TouchAge == s_Path.Length + 1)
                 {
                     s_Touch.phase = TouchPhase.Ended;
                     return;
                 }
                 s_Touching = false;
             }
-            if (s_Taps.Count == 0) return;
-            Vector2 p = s_Taps.Dequeue();
+            if (s_Touches.Count == 0) return;
+            s_Path = s_Touches.Dequeue();
             s_Touching = true;
             s_TouchAge = 1;
-            s_Touch = new Touch { position = p, phase = TouchPhase.Began };
+            Move(s_Path[0], TouchPhase.Began);
+        }
+
+        static void Move(Vector2 p, TouchPhase phase)
+        {
+            s_Touch = new Touch { position = p, phase = phase };
             s_MousePosition = new Vector3(p.x, p.y, 0f);
         }
 
@@ -72,7 +86,7 @@ namespace UnityEngine
         public static Vector3 mousePosition { get { return s_MousePosition; } }
 
         public static bool GetMouseButtonDown(int button) { return button == 0 && s_Touching && s_Touch.phase == TouchPhase.Began; }
-        public static bool GetMouseButton(int button) { return button == 0 && s_Touching && s_Touch.phase == TouchPhase.Began; }
+        public static bool GetMouseButton(int button) { return button == 0 && s_Touching && s_Touch.phase != TouchPhase.Ended; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && s_Touching && s_Touch.phase == TouchPhase.Ended; }
 
         public static bool GetKeyDown(KeyCode key) { return false; }
