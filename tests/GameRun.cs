@@ -143,13 +143,16 @@ public static class GameRun
         return device;
     }
 
-    /// <summary>The goal popup of a stage opens, a tap closes it, the stage runs until that state.</summary>
+    /// <summary>
+    /// The goal popup of a stage opens, a tap closes it, the stage runs until that state and the popup (whose dim
+    /// takes taps) is gone.
+    /// </summary>
     public static void StartStage(GameState state)
     {
         GameObject goal = Host.Find("UI Root/CanvasPopUp/UIStartGoalPopUp");
         Assert.True(RunPaced(() => goal.activeInHierarchy));
         Send("UI Root/CanvasPopUp/UIStartGoalPopUp", "OnClickScreen");
-        Assert.True(RunPaced(() => GameManager.Instance.GameState == state));
+        Assert.True(RunPaced(() => GameManager.Instance.GameState == state && !goal.activeInHierarchy));
     }
 
     /// <summary>
