@@ -48,7 +48,7 @@ public static class Program
     {
         Host.Reset(Path.Combine(root, "src", "Resources"), Path.Combine(root, "src", "StreamingAssets"), persistentDataPath);
         Scenes.Supply();
-        new GameObject("ApplicationMain").AddComponent<ApplicationMain>();
+        Scenes.Splash(new GameObject("ApplicationMain").AddComponent<ApplicationMain>());
         Host.Step();
     }
 

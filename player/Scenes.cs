@@ -23,6 +23,14 @@ internal static class Scenes
         Host.SceneLoaded += OnSceneLoaded;
     }
 
+    /// <summary>The first scene's splash: ApplicationMain fades in and out the logo on the scene's canvas.</summary>
+    public static void Splash(ApplicationMain main)
+    {
+        UnityEngine.UI.Image logo = GameObject.Find("Canvas/Logo").AddComponent<UnityEngine.UI.Image>();
+        logo.sprite = Resources.Load<Sprite>("Sprites/UI/Logo");
+        main.m_logos = new[] { logo };
+    }
+
     private static void OnSceneLoaded(string scene)
     {
         // Every scene holds the SceneMaster whose methods SceneData's initializeMethods name.
@@ -32,13 +40,15 @@ internal static class Scenes
         GameObject eventSystem = GameObject.Find("EventSystem");
         eventSystem.AddComponent<UnityEngine.EventSystems.EventSystem>();
         eventSystem.AddComponent<EventSystemTouchSensitivity>();
-        ShopUIs(scene);
+        // The stage editor's test play (EditorGameScene) holds the game scene's content.
+        string content = scene == "EditorGameScene" ? "GameScene" : scene;
+        ShopUIs(content);
         Editor(scene);
-        Lists(scene);
-        Map(scene);
-        Home(scene);
-        Settings(scene);
-        if (scene == "GameScene" || scene == "EditorGameScene")
+        Lists(content);
+        Map(content);
+        Home(content);
+        Settings(content);
+        if (content == "GameScene")
         {
             // The game scene holds the board views, the board pivot (found by tag) and the touch input.
             TileBoardView board = GameObject.Find("TileBoardView").AddComponent<TileBoardView>();
@@ -53,10 +63,16 @@ internal static class Scenes
             pivot.tag = "TileBoardPivot";
             pivot.AddComponent<Animator>();
             GameObject.Find("TouchManager").AddComponent<TouchManager>();
+            // The item bar's row and column clear buttons (items 9 and 10, beside UIGame's five toggles) send to
+            // their IngameItemButtonAction.
+            foreach (string button in new[] { "HorizontalClearButton", "VerticalClearButton" })
+            {
+                GameObject.Find("UI Root/Canvas/UIGame/Bottom/ItemLayOut/" + button).AddComponent<IngameItemButtonAction>();
+            }
         }
         // Last: the scene's other content above may still find its popups by name (GameObject.Find sees active
         // objects only).
-        Popups(scene);
+        Popups(content);
     }
 
     /// <summary>
@@ -161,10 +177,10 @@ internal static class Scenes
     }
 
     /// <summary>
-    /// The stage editor's scenes boot themselves (the editor plays them directly). StageEditor held the game
-    /// managers the editor and its test play read (logic tables loaded, the stage data bundle, the user's data
-    /// the editor's way), the editor's managers, the prefab box and the values below; its canvas is found by
-    /// name. Test play (EditorGameScene) holds the game scene and EditorGameMain.
+    /// The stage editor's scenes boot themselves (the editor plays them directly; StageEditorMain is the
+    /// editor's start). StageEditor held the game managers the editor and its test play read, the editor's
+    /// managers, the prefab box and the values below; its canvas is found by name. Test play (EditorGameScene)
+    /// holds the game scene's content, its camera, the managers its play reads and EditorGameMain.
     /// </summary>
     private static void Editor(string scene)
     {
@@ -174,22 +190,23 @@ internal static class Scenes
             GameObject.Find("Canvas").AddComponent<Canvas>();
             GameObject.Find("PopUpCanvas").AddComponent<Canvas>();
             Held<LocalizationManager>();
-            Held<LogicDataManager>().LoadLogicData();
-            Held<TileSpriteManager>();
-            Held<AssetBundleDownLoader>().m_bundleStorage["stagedata"] = AssetBundle.LoadFromFile(Application.dataPath.Replace("Assets", string.Empty) + "BundleFiles/Android/stagedata");
             Held<SoundManager>();
             Held<BPNetworkManager>();
+            // The editor's start wakes after the managers the user's data reads, before those that read the
+            // logic tables.
+            GameObject.Find("StageEditorMain").AddComponent<StageEditorMain>();
+            Held<TileSpriteManager>();
             Held<UserManager>();
             Held<TutorialMananger>();
             Held<TileAnimatorManager>();
-            ClientDataManager.Instance.InitPropertiesForEditor();
             // The tile button prefab and the current tile hold the game's tile view on a kinematic body.
             GameObject tileButton = GameObject.Find("EditorPrefabBox/TileButton");
             KinematicBody(tileButton.AddComponent<TileButton>().m_tileView);
             KinematicBody(GameObject.Find("Canvas/CurrentBlockPanel/Back/Tile").AddComponent<DefaultTileView>());
             GameObject.Find("EditorPrefabBox").AddComponent<EditorPrefabBox>().TileButton = tileButton;
             // The stage lists scroll with their scrollbars; the type panel's first child is its grid; the count
-            // buttons are images and the count field starts at 0; the buttons send to the canvas's CanvasEvents.
+            // buttons are images that set the current tile's count and the count field starts at 0; the buttons
+            // send to the canvas's CanvasEvents.
             foreach (string list in new[] { "StageScrollView", "BonusStagePanel", "EventStagePanel" })
             {
                 GameObject.Find("Canvas/" + list).AddComponent<UnityEngine.UI.ScrollRect>().verticalScrollbar = GameObject.Find("Canvas/" + list + "/Scrollbar Vertical").AddComponent<UnityEngine.UI.Scrollbar>();
@@ -197,8 +214,12 @@ internal static class Scenes
             GameObject.Find("Canvas/TypePanel/MainPanel");
             for (int i = 0; i < 27; i++)
             {
-                GameObject.Find("Canvas/CountPanel/MainPanel/Scroll View/Viewport/Content/Layout/CountToggle (" + i + ")").AddComponent<UnityEngine.UI.Image>();
+                byte count = (byte)i;
+                GameObject button = GameObject.Find("Canvas/CountPanel/MainPanel/Scroll View/Viewport/Content/Layout/CountToggle (" + i + ")");
+                button.AddComponent<UnityEngine.UI.Image>();
+                button.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(() => PelbeLor.Library.TMonoSingleton<StageEditorManager>.Instance.SetCurrentTileCount(count));
             }
+            Colors();
             GameObject.Find("Canvas/CountPanel/MainPanel/InputField").AddComponent<TMPro.TMP_InputField>().text = "0";
             GameObject.Find("Canvas").AddComponent<CanvasEvents>();
             // Saving captures the stage into the editor's LevelImages/<type> folder, under the working folder.
@@ -212,7 +233,33 @@ internal static class Scenes
         }
         else if (scene == "EditorGameScene")
         {
+            // Its camera is the game scene's, at the size ScreenManager gives the game scene (test play sets the
+            // scene type only after it asks ScreenManager for the camera).
+            GameObject camera = GameObject.Find("Main Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>().orthographicSize = 677f;
+            Held<EffectManager>();
+            Held<MissionManager>();
             GameObject.Find("EditorGameMain").AddComponent<EditorGameMain>();
+        }
+    }
+
+    /// <summary>
+    /// The editor's colour panel held a toggle per tile colour (Toggle0 to Toggle7, by TileColorInfo) in its
+    /// toggle group, wired to set the current tile's colour, as the count buttons set its count.
+    /// </summary>
+    private static void Colors()
+    {
+        UnityEngine.UI.ToggleGroup colors = GameObject.Find("Canvas/ColorPanel/MainPanel").AddComponent<UnityEngine.UI.ToggleGroup>();
+        for (int i = 0; i < 8; i++)
+        {
+            TileColorInfo color = (TileColorInfo)i;
+            UnityEngine.UI.Toggle toggle = GameObject.Find("Canvas/ColorPanel/MainPanel/Toggle" + i).AddComponent<UnityEngine.UI.Toggle>();
+            toggle.group = colors;
+            toggle.onValueChanged.AddListener(isOn =>
+            {
+                if (isOn) PelbeLor.Library.TMonoSingleton<StageEditorManager>.Instance.SetCurrentTileColor(color);
+            });
         }
     }
 
@@ -231,7 +278,8 @@ internal static class Scenes
     /// daily reward wheel's eight slots and the medal rank row's backs (the top three ranks and the rest).
     /// Character scene: the three cells of a character row (prefab UICharacterItem; a cell sits right under its
     /// row, as it finds its list four parents up), the four cells of a collection row (prefab
-    /// UICharacterCollectionItem), the character lists' grade backs (one per grade, up to legend) and the combine
+    /// UICharacterCollectionItem), the character lists' grade backs (one per grade, up to legend), the sort menu
+    /// (an entry per CharacterSortType with its check mark and label, opened by the sort toggle) and the combine
     /// popup's three material slots, which point back at the popup. Every character prefab held its animated
     /// model on a child (the result popups play it).
     /// </summary>
@@ -276,6 +324,12 @@ internal static class Scenes
             }
             UICharacterSelect select = GameObject.Find("UI Root/Canvas/UICharacterSelect").AddComponent<UICharacterSelect>();
             ((UICharacterList)GetField(select, "m_uiCharacterList")).GradeBackSprites = gradeBacks;
+            Transform sortGroup = ((GameObject)GetField(select, "m_sortGroupGo")).transform;
+            SetField(select, "m_sortCheckGos", new[] { sortGroup.Find("Collected/Check").gameObject, sortGroup.Find("Grade/Check").gameObject, sortGroup.Find("Type/Check").gameObject });
+            SortLabel(select, "m_textSortColleted", sortGroup.Find("Collected"), "character.ui.sort.collected");
+            SortLabel(select, "m_textSortGrade", sortGroup.Find("Grade"), "character.ui.sort.grade");
+            SortLabel(select, "m_textSortType", sortGroup.Find("Type"), "character.ui.sort.type");
+            ((UnityEngine.UI.Toggle)GetField(select, "m_characterSortToggle")).onValueChanged.AddListener(select.OnChangeGradeToggle);
             UICharacterCombine combine = GameObject.Find("UI Root/CanvasPopUp/UICharacterCombine").AddComponent<UICharacterCombine>();
             ((UICharacterList)GetField(combine, "m_uiCharacterList")).GradeBackSprites = gradeBacks;
             System.Collections.Generic.List<UICombineSeletedItem> materials = new System.Collections.Generic.List<UICombineSeletedItem>();
@@ -397,10 +451,10 @@ internal static class Scenes
     /// <summary>
     /// The home room (DecorationPrefab, in the home and game scenes) held its default wallpaper and flooring and
     /// its decoration box: a sprite per decoration, named by the table's SpriteID. The home screen (UserHomeScene)
-    /// held the list items' state backs and name colours, the sort check marks, a tab toggle per decoration type
-    /// (the code finds the wallpaper one by the prefab's name; Unity numbers the copies), the placing pack and the
-    /// grids hidden until an item is placed, and 35-unit grid cells. The list item prefab held one state object
-    /// per DecorationCurrentStatType.
+    /// held the list items' state backs and name colours, the sort menus' check marks and labels, a tab toggle per
+    /// decoration type (the code finds the wallpaper one by the prefab's name; Unity numbers the copies), the
+    /// placing pack and the grids hidden until an item is placed, and 35-unit grid cells. The list item prefab
+    /// held one state object per DecorationCurrentStatType.
     /// </summary>
     private static void Home(string scene)
     {
@@ -437,8 +491,12 @@ internal static class Scenes
         ((UICharacterList)GetField(home, "m_uiCharacterList")).GradeBackSprites = CharacterRows();
         GameObject sortGroup = ((GameObject)GetField(home, "m_sortGroupGo"));
         SetField(home, "m_sortCheckGos", new[] { sortGroup.transform.Find("Collected/Check").gameObject, sortGroup.transform.Find("Character/Check").gameObject });
+        SortLabel(home, "m_textSortColleted", sortGroup.transform.Find("Collected"), "character.ui.sort.collected");
+        SortLabel(home, "m_textCharacterType", sortGroup.transform.Find("Character"), "character.ui.sort.type");
         GameObject friendSortGroup = ((GameObject)GetField(home, "m_sortFriendGroupGo"));
         SetField(home, "m_sortFriendCheckGos", new[] { friendSortGroup.transform.Find("Grade/Check").gameObject, friendSortGroup.transform.Find("Type/Check").gameObject });
+        SortLabel(home, "m_textFriendSortGrade", friendSortGroup.transform.Find("Grade"), "character.ui.sort.grade");
+        SortLabel(home, "m_textFriendSortType", friendSortGroup.transform.Find("Type"), "character.ui.sort.type");
         // The character on/off buttons sit in their own group, which the friend's home hides.
         Transform characterButtons = home.transform.Find("CharacterButtons");
         ((GameObject)GetField(home, "m_buttonOnCharacter")).transform.SetParent(characterButtons, false);
@@ -463,6 +521,17 @@ internal static class Scenes
                 grid.Find("CellRound (" + i + ")").GetComponent<RectTransform>().sizeDelta = new Vector2(35f, 35f);
             }
         }
+    }
+
+    /// <summary>
+    /// A sort menu's entry label: a localized label (StringBagElement) of that key, in its entry beside the
+    /// entry's check mark.
+    /// </summary>
+    private static void SortLabel(object ui, string field, Transform entry, string key)
+    {
+        Transform label = ((Component)GetField(ui, field)).transform;
+        label.SetParent(entry, false);
+        SetField(label.gameObject.AddComponent<StringBagElement>(), "m_key", key);
     }
 
     private static object GetField(object target, string name)

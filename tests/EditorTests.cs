@@ -17,24 +17,53 @@ public class EditorTests
         string root = BootEditor();
         Assert.Equal(15, Host.Find("Canvas/StageScrollView/Viewport/Content").transform.childCount);
 
-        field("Canvas/MovePanel/MainPanel/InputField").text = "31";
+        field("Canvas/MovePanel/MainPanel/InputField").text = "1";
         GameRun.Send("Canvas/TypePanel/MainPanel/Ice", "set_isOn", true);
         GameRun.Send("Canvas/StagePanel/MainGrid/TileButton0_0", "OnClick");
         field("Canvas/ClearConditionPanel/TextPanel/InputField0").text = "27";
+        // A red tile beside stage 1's red one, and a second goal of blue tiles (the goal slots share a name).
+        GameRun.Send("Canvas/TypePanel/MainPanel/normal", "set_isOn", true);
+        GameRun.Send("Canvas/ColorPanel/MainPanel/Toggle" + (int)TileColorInfo.Red, "set_isOn", true);
+        GameRun.Send("Canvas/StagePanel/MainGrid/TileButton0_2", "OnClick");
+        GameRun.Send("Canvas/ColorPanel/MainPanel/Toggle" + (int)TileColorInfo.Blue, "set_isOn", true);
+        GameRun.Send("Canvas/ClearConditionPanel/MainPanel/TileButton(Clone)#2", "OnClick");
+        field("Canvas/ClearConditionPanel/TextPanel/InputField1").text = "5";
         GameRun.Send("Canvas", "OnClickSaveButton");
         Assert.Equal("Save Success", popUpText());
 
         // A fresh start reads the saved file.
         Program.BootScene(root, GameRun.NewDevice(), "StageEditor");
         GameRun.RunUntil(() => TMonoSingleton<StageEditorManager>.Instance.CurrentStageSpec != null, 5f);
-        Assert.Equal("31", field("Canvas/MovePanel/MainPanel/InputField").text);
+        Assert.Equal("1", field("Canvas/MovePanel/MainPanel/InputField").text);
         Assert.Equal("27", field("Canvas/ClearConditionPanel/TextPanel/InputField0").text);
         Assert.Equal((int)TileKind.Ice, TMonoSingleton<StageEditorManager>.Instance.StageMain.MainTileButtonList[0].m_tileInfo.kind);
+        Assert.Equal((int)TileColorInfo.Red, Host.Find("Canvas/StagePanel/MainGrid/TileButton0_2").GetComponent<TileButton>().m_tileInfo.color);
+        Assert.Equal((int)TileColorInfo.Blue, Host.Find("Canvas/ClearConditionPanel/MainPanel/TileButton(Clone)#2").GetComponent<TileButton>().m_tileInfo.color);
+        Assert.Equal("5", field("Canvas/ClearConditionPanel/TextPanel/InputField1").text);
 
         GameRun.Send("Canvas", "OnClickPlayButton");
         Assert.True(GameRun.RunUntil(() => TMonoSingleton<GameManager>.Instance != null && TMonoSingleton<GameManager>.Instance.m_tileBoard != null, 5f));
-        Assert.Equal(31, TMonoSingleton<GameManager>.Instance.CurrentStage.MoveLimit);
-        Assert.Equal(TileKind.Ice, TMonoSingleton<GameManager>.Instance.m_tileBoard.GetTileAt(0, 0).m_kind);
+        GameManager game = TMonoSingleton<GameManager>.Instance;
+        Assert.Equal(1, game.CurrentStage.MoveLimit);
+        Assert.Equal(TileKind.Ice, game.m_tileBoard.GetTileAt(0, 0).m_kind);
+
+        // The one move (in stage 1's tutorial, as on a new device), on the red pair, counts for the goal; out of
+        // moves, the fail result leads back to the editor.
+        GameRun.StartStage(GameState.Tutorial);
+        GameObject result = Host.Find("UI Root/CanvasPopUp/UIResultPopUp");
+        Assert.False(result.activeSelf);
+        Transform pair = game.m_tileBoard.GetTileAt(0, 1).m_linkedGameObject.transform;
+        Assert.InRange(Camera.main.WorldToScreenPoint(pair.position).x, 0f, Screen.width);
+        GameRun.Tap(pair);
+        Assert.True(GameRun.RunUntil(() => game.GameState == GameState.GameOver, 30f));
+        Assert.True(game.m_clearConditionChecker.m_clearCondition.m_clearConditionDictionary[ProtoBufClientData.ClearCondition.GetKey((int)TileKind.normal, (int)TileColorInfo.Red)] <= 25);
+        GameRun.Send("UI Root/CanvasPopUp/UIAddMovePopUp", "Close");
+        Assert.True(GameRun.RunPaced(() => result.activeInHierarchy));
+        Assert.True(result.transform.Find("Fail").gameObject.activeSelf);
+        StageEditorManager editor = TMonoSingleton<StageEditorManager>.Instance;
+        GameRun.Send("UI Root/CanvasPopUp/UIResultPopUp", "OnClickOk");
+        Assert.True(GameRun.RunUntil(() => TMonoSingleton<StageEditorManager>.Instance != editor && TMonoSingleton<StageEditorManager>.Instance.CurrentStageSpec != null, 5f));
+        Assert.Equal("1", field("Canvas/MovePanel/MainPanel/InputField").text);
         Assert.Empty(Host.Errors);
     }
 

@@ -83,6 +83,31 @@ public class MetaTests
     }
 
     [Fact]
+    public void CharacterSortMenuOpensWithItsLabelsAndSortsByGrade()
+    {
+        GameRun.BootToMap();
+        GameRun.Send("UI Root/Canvas/UIMainState", "OnClickCharacterScene");
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kCharacter), 30f));
+        const string select = "UI Root/Canvas/UICharacterSelect";
+
+        GameRun.Send(select + "/m_characterSortToggle", "set_isOn", true);
+        Assert.True(Host.Find(select + "/m_sortGroupGo/Collected/Check").activeInHierarchy);
+        Assert.Equal("Grade", GameRun.Text(select + "/m_sortGroupGo/Grade/m_textSortGrade"));
+        GameRun.Send(select, "OnClickSortItem", (int)CharacterSortType.kGrade);
+
+        // The menu closes; the highest grade comes first, under the sort's label.
+        Assert.False(Host.Find(select + "/m_sortGroupGo").activeSelf);
+        Assert.Equal("Grade", GameRun.Text(select + "/m_textCurrentSortType"));
+        int top = 0;
+        foreach (ElneFen.Logic.CharacterData character in TMonoSingleton<LogicDataManager>.Instance.CharacterDataStorage.CharacterDataDict.Values)
+        {
+            top = Math.Max(top, character.grade);
+        }
+        Assert.Equal(top, Host.Find(select + "/m_uiCharacterList/Viewport/Content/UICharacterItem(Clone)/Cell0").GetComponent<UICharacterCell>().CharacterData.grade);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
     public void RouletteGivesAFreeSpinThenAPaidOne()
     {
         GameRun.BootToMap();

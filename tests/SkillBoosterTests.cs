@@ -195,6 +195,35 @@ public class SkillBoosterTests
     }
 
     [Fact]
+    public void RowAndColumnClearsAreUsedFromTheirButtons()
+    {
+        OpenStage(6, user =>
+        {
+            foreach (IngameItemType item in new[] { IngameItemType.horizontalClear, IngameItemType.verticalClear })
+            {
+                user.ItemInfos.RemoveAll(x => x.ItemID == (int)item);
+                user.ItemInfos.Add(new ItemInfo { ItemID = (int)item, Count = 1 });
+            }
+        });
+        Play();
+        int moves = Game.RemainMoves;
+
+        // The item bar's buttons arm the booster; a tap on a tile clears its row or column.
+        foreach (string line in new[] { "Horizontal", "Vertical" })
+        {
+            List<Tile> tiles = line == "Horizontal" ? Board.GetHorizontalTiles(3) : Board.GetVerticalTiles(3);
+            GameRun.Send("UI Root/Canvas/UIGame/Bottom/ItemLayOut/" + line + "ClearButton", "UseIngameItem" + line + "Clear");
+            Tap(Board.GetTileAt(3, 3));
+            Assert.True(Settle());
+            Assert.All(tiles, t => Assert.DoesNotContain(t, Board.m_tiles));
+        }
+        Assert.Equal(0, Stock(IngameItemType.horizontalClear));
+        Assert.Equal(0, Stock(IngameItemType.verticalClear));
+        Assert.Equal(moves, Game.RemainMoves);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
     public void MirrorBallShufflesTheBoard()
     {
         OpenStage(6, null);

@@ -125,18 +125,34 @@ namespace UnityEngine
             Input.QueueTap(new Vector2(x, y));
         }
 
-        // An object by path from the roots ("UI Root/Login"), inactive ones too; null when none.
+        // An object by path from the roots ("UI Root/Login"), inactive ones too; null when none. A name "name#n"
+        // is the n-th (from 1) of the objects named "name" at its level, where none has the whole name
+        // ("Canvas/ClearConditionPanel/MainPanel/TileButton(Clone)#2").
         public static GameObject Find(string path)
         {
             string[] parts = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) return null;
-            foreach (Transform root in s_Roots.ToArray())
+            foreach (Transform root in Numbered(s_Roots.FindAll(r => !r.m_Destroyed), parts[0]))
             {
-                if (root.m_Destroyed || root.gameObject.name != parts[0]) continue;
-                Transform t = root.FindExisting(string.Join("/", parts.Skip(1)));
+                Transform t = root;
+                for (int i = 1; i < parts.Length && t != null; i++)
+                {
+                    t = Numbered(t.m_Children, parts[i]).FirstOrDefault();
+                }
                 if (t != null) return t.gameObject;
             }
             return null;
+        }
+
+        // The objects of that name among these, or the n-th of them for "name#n".
+        static List<Transform> Numbered(List<Transform> level, string part)
+        {
+            List<Transform> named = level.FindAll(t => t.gameObject.name == part);
+            int hash = part.LastIndexOf('#');
+            int n;
+            if (named.Count > 0 || hash < 0 || !int.TryParse(part.Substring(hash + 1), out n)) return named;
+            named = level.FindAll(t => t.gameObject.name == part.Substring(0, hash));
+            return n >= 1 && n <= named.Count ? named.GetRange(n - 1, 1) : new List<Transform>();
         }
     }
 }

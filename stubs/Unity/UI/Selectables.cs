@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.UI controls: Selectable, Button, Toggle, ToggleGroup, InputField
 // and ScrollRect. Their values are kept; Toggle and ToggleGroup keep Unity's on/off rules and
-// callbacks. No pointer input reaches them here: the host drives the code through its own calls.
+// callbacks; a Button calls its onClick listeners when clicked. No pointer input reaches them here: the
+// host drives the code through its own calls (a click is the host's OnPointerClick message).
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -39,6 +40,18 @@ namespace UnityEngine.UI
 
     public partial class Button : Selectable
     {
+        public partial class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
+
+        // A click: the host sends OnPointerClick to the button, without event data.
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (!IsActive() || !interactable) return;
+            onClick.Invoke();
+        }
     }
 
     public partial class Toggle : Selectable
