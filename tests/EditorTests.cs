@@ -54,6 +54,7 @@ public class EditorTests
         Assert.False(result.activeSelf);
         Transform pair = game.m_tileBoard.GetTileAt(0, 1).m_linkedGameObject.transform;
         Assert.InRange(Camera.main.WorldToScreenPoint(pair.position).x, 0f, Screen.width);
+        Host.RunSeconds(4f);
         GameRun.Tap(pair);
         Assert.True(GameRun.RunUntil(() => game.GameState == GameState.GameOver, 30f));
         Assert.True(game.m_clearConditionChecker.m_clearCondition.m_clearConditionDictionary[ProtoBufClientData.ClearCondition.GetKey((int)TileKind.normal, (int)TileColorInfo.Red)] <= 25);
