@@ -144,15 +144,16 @@ public static class GameRun
     }
 
     /// <summary>
-    /// The goal popup of a stage opens, a tap closes it, the stage runs until that state and the popup (whose dim
-    /// takes taps) is gone.
+    /// The goal popup of a stage opens, a tap closes it, the stage runs until that state and the popups' dim, which
+    /// takes taps, is gone.
     /// </summary>
     public static void StartStage(GameState state)
     {
         GameObject goal = Host.Find("UI Root/CanvasPopUp/UIStartGoalPopUp");
         Assert.True(RunPaced(() => goal.activeInHierarchy));
         Send("UI Root/CanvasPopUp/UIStartGoalPopUp", "OnClickScreen");
-        Assert.True(RunPaced(() => GameManager.Instance.GameState == state && !goal.activeInHierarchy));
+        GameObject dim = Host.Find("UI Root/CanvasPopUp/PopUpTouchDisableBackground");
+        Assert.True(RunPaced(() => GameManager.Instance.GameState == state && !dim.activeSelf));
     }
 
     /// <summary>
