@@ -163,9 +163,9 @@ internal static class Scenes
 
     /// <summary>
     /// The clips of the prefabs' animators that end in something: a popup's open clip (PopUp_Drop) ends in
-    /// OpenAnimationEnd and its close clip (CloseTrigger) in aniEventDisableObject; but the goal popup's close only
-    /// flies its goals (the popup hides itself after their flight). A cover's Destroy clip ends in the state whose
-    /// PopUpDsiableState hides it.
+    /// OpenAnimationEnd and its close clip (CloseTrigger, or the daily reward's Close) in aniEventDisableObject; but
+    /// the goal popup's close only flies its goals (the popup hides itself after their flight). A cover's Destroy
+    /// clip ends in the state whose PopUpDsiableState hides it.
     /// </summary>
     private static void Clips(string scene)
     {
@@ -176,6 +176,7 @@ internal static class Scenes
                 Animator popup = GameObject.Find("UI Root/" + ui.Value).GetComponent<Animator>();
                 Host.AddClip(popup, "PopUp_Drop", 0.3f, "OpenAnimationEnd");
                 Host.AddClip(popup, "CloseTrigger", 0.3f, "aniEventDisableObject");
+                Host.AddClip(popup, "Close", 0.3f, "aniEventDisableObject");
             }
         }
         if (scene == "GameScene")
@@ -360,6 +361,8 @@ internal static class Scenes
                 slots.Add(wheel.transform.Find("RouletteBoard/Slot" + i).gameObject.AddComponent<UIDailyRewardItem>());
             }
             SetField(wheel, "m_dailyRewardItems", slots);
+            // Its animator is the popup's own, whose close clip ends in its aniEventDisableObject (Clips).
+            SetField(wheel, "m_animator", wheel.GetComponent<Animator>());
             Sprite[] rankBacks = new Sprite[4];
             for (int i = 0; i < rankBacks.Length; i++)
             {
