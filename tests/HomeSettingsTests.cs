@@ -171,45 +171,30 @@ public class HomeSettingsTests
     }
 
     [Fact]
-    public void UnknownCouponIsRefusedWithTheCouponMessageAndTheGameStaysOnTheMap()
-    {
-        GameRun.BootToMap();
-        GameServer.UserRecord user = GameRun.Record();
-        int gold = user.Gold, cash = user.Cash;
-        GameRun.Send("UI Root/Canvas/UIMainState", "OnClickSetting");
-        GameRun.Send(Settings, "OnClickCoupon");
-        ((UnityEngine.UI.InputField)Host.Find(Settings + "/m_couponInputField").GetComponent<UnityEngine.UI.InputField>()).text = "NOSUCHKEY";
-        GameRun.Send(Settings, "OnClickCouponSend");
-        Assert.True(GameRun.RunUntil(() => Host.Find(Message).activeInHierarchy, 10f));
-        Assert.Equal("This coupon code is not valid.", GameRun.Text(Message + "/MessageBack/Text"));
-        Assert.Equal(gold, user.Gold);
-        Assert.Equal(cash, user.Cash);
-        GameRun.Send(Message, "OnClickOk");
-        Host.RunSeconds(2f);
-        Assert.True(GameRun.InScene(SceneType.kMain));
-    }
-
-    [Fact]
-    public void ACouponPaysOnceAndItsReuseAndAWrongCodeGetTheirOwnErrors()
+    public void ACouponPaysOnceAndItsReuseAndAWrongCodeGetTheirOwnMessagesOnTheMap()
     {
         GameRun.BootToMap();
         int cash = ClientDataManager.Instance.Cash;
-        // The server's answers, as the network layer hands them on.
-        System.Collections.Generic.List<RequestErrorType> errors = new System.Collections.Generic.List<RequestErrorType>();
-        System.Action<RequestErrorType, System.Action<RequestErrorType>> show = NetworkManager.Instance.ShowOnFailedErrorType;
-        NetworkManager.Instance.ShowOnFailedErrorType = (error, failed) => { errors.Add(error); show(error, failed); };
         GameRun.Send("UI Root/Canvas/UIMainState", "OnClickSetting");
-        foreach (string code in new[] { "WELCOME100", "WELCOME100", "NOSUCHKEY" })
+        string[] codes = { "WELCOME100", "WELCOME100", "NOSUCHKEY" };
+        string[] messages = { null, GameRun.Localized("message_coupon_is_used_number"), GameRun.Localized("message_coupon_is_wrong") };
+        for (int i = 0; i < codes.Length; i++)
         {
             GameRun.Send(Settings, "OnClickCoupon");
-            Host.Find(Settings + "/m_couponInputField").GetComponent<UnityEngine.UI.InputField>().text = code;
+            Host.Find(Settings + "/m_couponInputField").GetComponent<UnityEngine.UI.InputField>().text = codes[i];
             GameRun.Send(Settings, "OnClickCouponSend");
             Assert.True(GameRun.RunUntil(() => !Host.Find("UI Root/TopmostCanvas/UINetworkWait").activeSelf, 10f));
+            if (messages[i] != null)
+            {
+                Assert.Equal(messages[i], GameRun.Text(Message + "/MessageBack/Text"));
+                GameRun.Send(Message, "OnClickOk");
+                Host.RunSeconds(1f);
+            }
         }
 
-        Assert.Equal(new[] { RequestErrorType.COUPON_USE_EXCEED_USE_LIMIT_COUNT_FAIL, RequestErrorType.COUPON_USE_NON_EXISTING_COUPON_KEY_FAIL }, errors);
         Assert.Equal(cash + 100, ClientDataManager.Instance.Cash);
         Assert.Equal(cash + 100, GameRun.Record().Cash);
+        Assert.True(GameRun.InScene(SceneType.kMain));
     }
 
     [Fact]
