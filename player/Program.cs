@@ -1,8 +1,8 @@
 // The player: the host's part that Unity's player would be. It points the engine stand-in at the project's
 // data, starts the stand-in game server (or takes an address), puts ApplicationMain on the first scene, runs
 // frames in game time and takes commands from standard input:
-//   wait <seconds> | tap <x> <y> | drag <x1> <y1> <x2> <y2> [seconds] | send <object path> <method> [argument]
-//   | show <object path> | quit
+//   wait <seconds> | tap <x> <y> | drag <x1> <y1> <x2> <y2> [seconds] | key <name> [shift]
+//   | send <object path> <method> [argument] | show <object path> | quit
 using System;
 using System.Globalization;
 using System.IO;
@@ -93,6 +93,11 @@ public static class Program
                 }
                 Host.RunFrames(Host.Drag(drag[0], drag[1], drag[2], drag[3], drag[4]) + 1);
                 break;
+            case "key":
+                // A key the code reads (Escape, Tab, W, A, S, D, F), down for a frame, Shift held with it when asked.
+                Host.Key((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), words.Length > 2 && words[2] == "shift");
+                Host.RunFrames(2);
+                break;
             case "send":
                 // Paths may hold spaces ("UI Root/..."): the longest leading words that name an object are the path.
                 for (int n = words.Length - 2; n >= 1; n--)
@@ -116,7 +121,7 @@ public static class Program
             case "quit":
                 return false;
             default:
-                Console.WriteLine("commands: wait <seconds> | tap <x> <y> | drag <x1> <y1> <x2> <y2> [seconds] | send <path> <method> [argument] | show <path> | quit");
+                Console.WriteLine("commands: wait <seconds> | tap <x> <y> | drag <x1> <y1> <x2> <y2> [seconds] | key <name> [shift] | send <path> <method> [argument] | show <path> | quit");
                 break;
         }
         return !Host.QuitRequested;

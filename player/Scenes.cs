@@ -69,6 +69,8 @@ internal static class Scenes
             {
                 GameObject.Find("UI Root/Canvas/UIGame/Bottom/ItemLayOut/" + button).AddComponent<IngameItemButtonAction>();
             }
+            // The item bar's dim, shown while a booster is chosen (the back key then cancels the choice), was held inactive.
+            GameObject.Find("UI Root/Canvas/UIGame/Bottom/ItemLayOut/ItemDisablePanel").SetActive(false);
         }
         Clips(content);
         Raycasts(content);

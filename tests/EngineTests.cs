@@ -49,4 +49,18 @@ public class EngineTests
         Host.RunSeconds(1.5f);
         Assert.InRange(counter.WaitedUntil, 2f, 2.1f);
     }
+
+    [Fact]
+    public void BackKeyInPlayOpensThePausePopupAndThenClosesIt()
+    {
+        GameRun.PlayTutorialStage();
+        GameObject pause = Host.Find("UI Root/CanvasPopUp/UIPausePopUp");
+        Host.Key(KeyCode.Escape, false);
+        Host.RunFrames(2);
+        Assert.True(pause.activeSelf);
+
+        // The newest popup takes the next press.
+        Host.Key(KeyCode.Escape, false);
+        Assert.True(GameRun.RunUntil(() => !pause.activeSelf, 2f));
+    }
 }

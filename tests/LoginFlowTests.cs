@@ -1,7 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using BPProtocol;
 using PelbeLor.Library;
 using UnityEngine;
@@ -203,6 +206,61 @@ public class LoginFlowTests
         GameRun.Send(kMessagePopup, "OnClickOk");
         Assert.True(GameRun.RunUntil(() => bought, 10f));
         Assert.Equal(item + 1, ClientDataManager.Instance.GetItemCount(IngameItemType.hammer));
+    }
+
+    [Fact]
+    public void ABuyWhoseAnswerWasLostIsChargedOnceWhenRetried()
+    {
+        GameRun.BootToGame();
+        int cash = ClientDataManager.Instance.Cash;
+        int gold = ClientDataManager.Instance.Gold;
+        // Between the game and the server, a proxy that loses the first answer: the buy is done, the game sees a
+        // failed request.
+        string url = NetworkConfig.RequestUrl;
+        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        string proxyUrl = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+        free.Stop();
+        HttpListener proxy = new HttpListener();
+        proxy.Prefixes.Add(proxyUrl);
+        proxy.Start();
+        int answers = 0;
+        Task.Run(async () =>
+        {
+            HttpClient server = new HttpClient();
+            while (proxy.IsListening)
+            {
+                HttpListenerContext context = await proxy.GetContextAsync();
+                ByteArrayContent form = new ByteArrayContent(new BinaryReader(context.Request.InputStream).ReadBytes((int)context.Request.ContentLength64));
+                form.Headers.TryAddWithoutValidation("Content-Type", context.Request.ContentType);
+                byte[] answer = await (await server.PostAsync(url, form)).Content.ReadAsByteArrayAsync();
+                if (answers++ == 0)
+                {
+                    context.Response.StatusCode = 502;
+                    answer = new byte[0];
+                }
+                context.Response.OutputStream.Write(answer, 0, answer.Length);
+                context.Response.Close();
+            }
+        });
+        NetworkConfig.RequestUrl = proxyUrl + "request";
+        try
+        {
+            // The shop's 1000 gold for 10 gems, confirmed; the lost answer offers a Retry.
+            GameRun.Send("UI Root/Canvas/UICurrency", "OnClickBuyCoin");
+            GameRun.Send("UI Root/CanvasPopUp/UIShopPopup/m_coinScrollView/m_coinScrollViewContents/Stock92", "Temp_Purchase");
+            GameRun.Send(kMessagePopup, "OnClickOk");
+            Assert.True(GameRun.RunUntil(() => PopupMessage() == GameRun.Localized("error.message.network1"), 10f));
+            GameRun.Send(kMessagePopup, "OnClickOk");
+            Assert.True(GameRun.RunUntil(() => PopupMessage() == GameRun.Localized("uimessage.purchase.success"), 10f));
+        }
+        finally
+        {
+            NetworkConfig.RequestUrl = url;
+            proxy.Stop();
+        }
+        Assert.Equal(new[] { cash - 10, gold + 1000 }, new[] { GameRun.Record().Cash, GameRun.Record().Gold });
+        Assert.Equal(new[] { cash - 10, gold + 1000 }, new[] { ClientDataManager.Instance.Cash, ClientDataManager.Instance.Gold });
     }
 
     private static string PopupMessage()

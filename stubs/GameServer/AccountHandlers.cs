@@ -63,6 +63,7 @@ namespace GameServer
             UserRecord user = account(request.ID, request.Password);
             user.SessionKey = Guid.NewGuid().ToString("N");
             user.LastRequestNum = 0;
+            user.LastAnswer = null;
             takeItems(user, request.ItemUse, false);
             refreshLives(user);
             dailyResets(user);
@@ -109,6 +110,7 @@ namespace GameServer
             }
             user.SessionKey = Guid.NewGuid().ToString("N");
             user.LastRequestNum = 0;
+            user.LastAnswer = null;
             return new UserReloginResultMessage { SessionKey = user.SessionKey };
         }
 

@@ -56,6 +56,7 @@ namespace GameServer
             MessageType type = MessageType.None;
             ResultPacket result = new ResultPacket { ErrorType = RequestErrorType.Success };
             m_update = new UpdateInfo();
+            UserRecord user = null;
             try
             {
                 RequestPacket packet = ProtobufUtility.Deserialize<RequestPacket>(HttpBinaryEncodingUtility.FromBase64UrlString(formField(form, RequestPacket.kDataFields)));
@@ -65,7 +66,12 @@ namespace GameServer
                 }
                 type = packet.RequestMessage.MessageType;
                 byte[] payload = packet.RequestMessage.Payload ?? new byte[0];
-                UserRecord user = (type == MessageType.UserJoin || type == MessageType.UserLogin || type == MessageType.RequestSpecialNotification) ? null : session(packet);
+                user = (type == MessageType.UserJoin || type == MessageType.UserLogin || type == MessageType.RequestSpecialNotification) ? null : session(packet);
+                if (user != null && user.LastAnswer != null)
+                {
+                    // The last request again, its answer lost on the way: it was carried out, its answer goes again.
+                    return user.LastAnswer;
+                }
                 MessageBase message = dispatch(type, payload, user);
                 result.ResultMessage = message != null ? MessagePacket.PackMessage(message) : null;
             }
@@ -80,7 +86,12 @@ namespace GameServer
             }
             result.ResultMessage = result.ResultMessage ?? new MessagePacket { MessageType = type, Payload = new byte[0] };
             result.UpdateInfo = m_update;
-            return HttpBinaryEncodingUtility.ToBase64UrlString(result.Encode());
+            string answer = HttpBinaryEncodingUtility.ToBase64UrlString(result.Encode());
+            if (user != null)
+            {
+                user.LastAnswer = answer;
+            }
+            return answer;
         }
 
         private static string formField(string form, string name)
@@ -98,7 +109,8 @@ namespace GameServer
 
         /// <summary>
         /// The user a signed request comes from. An unknown UID or another session key is InvalidSessionKey; a
-        /// RequestNum already seen in this session is InvalidChecksum (a resend; the client relogs in on it).
+        /// RequestNum below the last one of this session is InvalidChecksum (the client relogs in on it); the last
+        /// one again is a resend, whose user keeps the answer it was given (LastAnswer).
         /// </summary>
         private UserRecord session(RequestPacket packet)
         {
@@ -112,11 +124,16 @@ namespace GameServer
             {
                 throw refuse(RequestErrorType.InvalidSessionKey);
             }
+            if (info.RequestNum == user.LastRequestNum && user.LastAnswer != null)
+            {
+                return user;
+            }
             if (info.RequestNum <= user.LastRequestNum)
             {
                 throw refuse(RequestErrorType.InvalidChecksum);
             }
             user.LastRequestNum = info.RequestNum;
+            user.LastAnswer = null;
             return user;
         }
 

@@ -13,8 +13,10 @@ namespace GameServer
         public string Password;
         public string UID;
         public string SessionKey;
-        /// <summary>The highest RequestNum seen in this session; a number not above it is a resend.</summary>
+        /// <summary>The highest RequestNum seen in this session; a number below it is refused.</summary>
         public int LastRequestNum;
+        /// <summary>The answer given to LastRequestNum (null before one), given again when that request is resent.</summary>
+        public string LastAnswer;
         /// <summary>The Facebook id linked by a platform join, or null for a guest.</summary>
         public string FacebookID;
         #endregion

@@ -9,7 +9,8 @@
 // /me/invitable_friends and /{id}/picture (a blank silhouette, written as a PNG file under the
 // temporary folder and given as a file:// url). Invites, app requests and shares are logged; they and
 // purchase logs are sent nowhere. Answers come at once, in the calling frame. The
-// session lasts as long as the process, as the SDK keeps it on the device across app starts.
+// session is kept with the device's data (a file under persistentDataPath) until logout, as the
+// SDK keeps it on the device across app starts: Init finds it again.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -112,6 +113,7 @@ namespace Facebook.Unity
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
             FacebookStandIn.load();
+            AccessToken.CurrentAccessToken = FacebookStandIn.savedSession();
             IsInitialized = true;
             if (onInitComplete != null)
             {
@@ -126,6 +128,7 @@ namespace Facebook.Unity
         {
             FacebookStandIn.load();
             AccessToken.CurrentAccessToken = new AccessToken(Guid.NewGuid().ToString("N"), new List<string>(permissions ?? new string[0]));
+            File.WriteAllLines(FacebookStandIn.SessionFile, new[] { AccessToken.CurrentAccessToken.TokenString, string.Join(",", AccessToken.CurrentAccessToken.Permissions) });
             StandInResult result = new StandInResult(new Dictionary<string, object>
             {
                 { "user_id", FacebookStandIn.UserId },
@@ -142,6 +145,7 @@ namespace Facebook.Unity
         public static void LogOut()
         {
             AccessToken.CurrentAccessToken = null;
+            File.Delete(FacebookStandIn.SessionFile);
         }
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
@@ -231,6 +235,22 @@ namespace Facebook.Unity
             load();
             AccessToken.CurrentAccessToken = null;
             FB.IsInitialized = false;
+        }
+
+        /// <summary>The device's saved session: its token, then its permissions.</summary>
+        internal static string SessionFile
+        {
+            get { return Path.Combine(UnityEngine.Application.persistentDataPath, "facebook-session.txt"); }
+        }
+
+        internal static AccessToken savedSession()
+        {
+            if (!File.Exists(SessionFile))
+            {
+                return null;
+            }
+            string[] lines = File.ReadAllLines(SessionFile);
+            return new AccessToken(lines[0], lines[1].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
         }
 
         internal static void load()

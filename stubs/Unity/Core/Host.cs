@@ -127,6 +127,12 @@ namespace UnityEngine
             Input.QueueTouch(new[] { new Vector2(x, y) });
         }
 
+        // A key down in the next frame (with Shift held), up in the one after.
+        public static void Key(KeyCode key, bool shift)
+        {
+            Input.QueueKey(key, shift);
+        }
+
         // A touch that moves from the first point to the second over that much time, a point a frame (at
         // least two), and ends there; returns the frames it takes, its end included.
         public static int Drag(float x1, float y1, float x2, float y2, float seconds)

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): Input, fed by Host.Tap and Host.Drag (one touch and
-// the mouse); no key is ever down.
+// the mouse) and Host.Key (a key down for one frame, Shift held with it or not).
 using System;
 using System.Collections.Generic;
 
@@ -28,9 +28,13 @@ namespace UnityEngine
         static int s_TouchAge;
         static Touch s_Touch;
         static Vector3 s_MousePosition;
+        // The keys to come (with Shift held or not), and the one down in this frame.
+        static readonly Queue<KeyValuePair<KeyCode, bool>> s_Keys = new Queue<KeyValuePair<KeyCode, bool>>();
+        static KeyCode? s_Key;
+        static bool s_Shift;
 
         public static bool multiTouchEnabled { get; set; }
-        public static bool anyKeyDown { get { return s_Touching && s_TouchAge == 1; } }
+        public static bool anyKeyDown { get { return (s_Touching && s_TouchAge == 1) || s_Key != null; } }
 
         internal static void Reset()
         {
@@ -38,15 +42,26 @@ namespace UnityEngine
             s_Touching = false;
             s_TouchAge = 0;
             s_MousePosition = Vector3.zero;
+            s_Keys.Clear();
+            s_Key = null;
             multiTouchEnabled = true;
         }
 
         internal static void QueueTouch(Vector2[] path) { s_Touches.Enqueue(path); }
 
+        internal static void QueueKey(KeyCode key, bool shift) { s_Keys.Enqueue(new KeyValuePair<KeyCode, bool>(key, shift)); }
+
         // Called at the start of each frame: a touch is down at its path's points, one a frame (Began,
-        // then Moved), and up at the last one in the frame after.
+        // then Moved), and up at the last one in the frame after. A key is down for one frame.
         internal static void NextFrame()
         {
+            s_Key = null;
+            if (s_Keys.Count > 0)
+            {
+                KeyValuePair<KeyCode, bool> key = s_Keys.Dequeue();
+                s_Key = key.Key;
+                s_Shift = key.Value;
+            }
             if (s_Touching)
             {
                 s_TouchAge++;
@@ -89,8 +104,8 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) { return button == 0 && s_Touching && s_Touch.phase != TouchPhase.Ended; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && s_Touching && s_Touch.phase == TouchPhase.Ended; }
 
-        public static bool GetKeyDown(KeyCode key) { return false; }
-        public static bool GetKey(KeyCode key) { return false; }
+        public static bool GetKeyDown(KeyCode key) { return key == s_Key; }
+        public static bool GetKey(KeyCode key) { return key == s_Key || (s_Key != null && s_Shift && key == KeyCode.LeftShift); }
     }
 
     public enum KeyCode
