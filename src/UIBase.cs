@@ -8,9 +8,10 @@ using UnityEngine;
 public abstract class UIBase : MonoBehaviour, IUI
 {
 	/// <summary>
-	/// Static, so a handler gets closes from every UI and stays subscribed until it removes itself.
+	/// Static, so a handler gets closes from every UI, each with the UI that closed, and stays subscribed until it
+	/// removes itself.
 	/// </summary>
-	public static event Action ClosedEvent;
+	public static event Action<IUI> ClosedEvent;
 
 	protected bool m_isInitialized = false;
 
@@ -30,7 +31,7 @@ public abstract class UIBase : MonoBehaviour, IUI
 	{
 		if( ClosedEvent != null )
 		{
-			ClosedEvent();
+			ClosedEvent(this);
 		}
 	}
 

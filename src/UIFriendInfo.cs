@@ -183,10 +183,14 @@ public class UIFriendInfo : UIPopupBase
     /// </summary>
     public void OnClickSendHeart()
     {
-        ClosePopUp(m_animator, true);
+        ClosePopUp(m_animator);
         UIMessagePopUp messagePopup = (UIMessagePopUp)TMonoSingleton<UIManager>.Instance.Open(UIType.kMessagePopUp);
         if (messagePopup != null)
         {
+            messagePopup.SetMassegePopUp(BPMessageType.kOk,
+                TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("uiheart.title.1"),
+                TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("uimessage.sendheart.success"),
+                TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.ui.ok"));
             List<string> testIDs = new List<string>();
             testIDs.Add(m_UID);
 

@@ -268,15 +268,16 @@ public class UIManager : TMonoSingleton<UIManager>{
     /// <summary>
     /// UIのClose callback
     /// </summary>
-    private void closedEvent(){
-        // Runs whenever a popup closes: drops the newest entry, then redisplays the one below it
-        // with its saved screen type. A popup opened without Open has no entry of its own, so the
-        // history may already be short; nothing is dropped from an empty one or redisplayed then.
-        if(m_uiHistoris.Count == 0){
+    private void closedEvent(IUI ui){
+        // Runs whenever a UI closes: drops its entries; when it was the newest, redisplays the one
+        // below it with its saved screen type. A UI opened without Open, or closed again, has no
+        // entry; one closed under a newer one (popups opened together) leaves the newer one shown.
+        if(m_uiHistoris.Count == 0 || m_uiHistoris[m_uiHistoris.GetLastIndex()].ui != ui){
+            m_uiHistoris.RemoveAll(x => x.ui == ui);
             return;
         }
 
-        m_uiHistoris.RemoveAt(m_uiHistoris.GetLastIndex());
+        m_uiHistoris.RemoveAll(x => x.ui == ui);
 
         if(m_uiHistoris.Count == 0){
             return;

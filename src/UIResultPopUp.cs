@@ -66,6 +66,21 @@ public class UIResultPopUp : UIPopupBase
 	}
 
 	/// <summary>
+	/// The clear tutorial of the stage shows over the result of a clear once it is up, as the start
+	/// tutorial shows once the goal popup is gone.
+	/// </summary>
+	public override void OpenAnimationEnd()
+	{
+		base.OpenAnimationEnd();
+
+		if (TMonoSingleton<GameManager>.Instance.GameState == GameState.Clear &&
+			TutorialMananger.Instance.CheckTutorial(TMonoSingleton<StageManager>.Instance.CurrentStageNum, Tutorial.CheckType.kGameClear))
+		{
+			TutorialMananger.Instance.ShowTutorial(false);
+		}
+	}
+
+	/// <summary>
 	/// Back works as Ok while the popup is shown.
 	/// </summary>
 	public override bool OnBackPressed()

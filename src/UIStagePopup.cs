@@ -392,7 +392,7 @@ public class UIStagePopUp : UIPopupBase
 			else
 			{
 				// The cached map is cleared and the scene changed only after the server accepts
-				// the entry; on failure the popup goes back on the popup list, and map input is
+				// the entry; on failure the popup stays closed, and map input is
 				// turned back on only after the error dialog, which is skipped for
 				// FriendStageBuyException.
 				BPNetworkManager.Instance.SendStageEnter(StageManager.Instance.CurrentStageNum, StageManager.Instance.CurrentStageType, sendItemList, ()=>{
@@ -404,7 +404,6 @@ public class UIStagePopUp : UIPopupBase
 					(resultMessage, errorType)=> {
 			
 
-						UIManager.Instance.AddPopupList(this);
 						if( errorType.Equals(RequestErrorType.FriendStageBuyException.ToString()) == false )
 						{
 							UIManager.Instance.OpenErrorMessage(resultMessage, errorType, string.Empty, ()=>{

@@ -39,6 +39,8 @@ public class UITutorial : UIBase
 	public override void Close()
 	{
 		gameObject.SetActive(false);
+		// UIManager drops the entry Open gave each step from its history.
+		SendClosedEvent();
 	}
 
 	public override void Open()

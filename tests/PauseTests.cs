@@ -1,3 +1,4 @@
+using System;
 using PelbeLor.Library;
 using UnityEngine;
 using Xunit;
@@ -64,5 +65,38 @@ public class PauseTests
         Assert.Equal(SceneType.kGame, TMonoSingleton<SceneManager>.Instance.CurrentScene);
         Assert.Equal(4, ClientDataManager.Instance.LifeInfo.Value);
         Assert.Equal(4, GameRun.Record().LifeInfo.Value);
+    }
+
+    /// <summary>
+    /// Issue 22 item 1: once the first game's tutorial is done, the pause popup's resume, and its retry with the
+    /// stage popup's play, leave the board taking taps (the tutorial does not come back).
+    /// </summary>
+    [Fact]
+    public void AfterTheTutorialResumeAndRetryLeaveTheBoardTakingTaps()
+    {
+        GameRun.PlayTutorialStage();
+        GameManager game = GameManager.Instance;
+        Action tapSpendsAMove = () =>
+        {
+            int moves = game.RemainMoves;
+            game.m_tileBoard.FindMatchTiles();
+            GameRun.Tap(game.m_tileBoard.MatchedList.Find(g => g[0].m_kind == TileKind.normal)[0].m_linkedGameObject.transform);
+            Assert.True(GameRun.RunUntil(() => game.RemainMoves == moves - 1, 5f));
+            Assert.True(GameRun.RunUntil(() => game.Inputable, 30f));
+        };
+
+        GameRun.Send("UI Root/Canvas/UIGame", "OnClickExit");
+        GameRun.Send(kPause, "OnClickPlayOn");
+        Host.RunSeconds(1f);
+        Assert.False(Host.Find("UI Root/CanvasOverUI/UITutorial").activeSelf);
+        tapSpendsAMove();
+
+        GameRun.Send("UI Root/Canvas/UIGame", "OnClickExit");
+        GameRun.Send(kPause, "OnClickRetry");
+        GameObject stagePopup = Host.Find("UI Root/CanvasPopUp/UIStagePopUp");
+        Assert.True(GameRun.RunPaced(() => stagePopup.activeSelf));
+        GameRun.Send("UI Root/CanvasPopUp/UIStagePopUp", "OnClickPlay");
+        GameRun.StartStage(GameState.Playing);
+        tapSpendsAMove();
     }
 }

@@ -273,5 +273,62 @@ public class PlayTests
         Assert.Empty(Host.Errors);
     }
 
+    /// <summary>
+    /// Issue 22 item 3: a stage entry the server refuses (stage 5, not open yet) shows the stage popup's error; after
+    /// its OK the map takes taps again: a stage icon opens its popup.
+    /// </summary>
+    [Fact]
+    public void ARefusedStageEntryLeavesTheMapTakingTapsAfterItsError()
+    {
+        const string stage = "UI Root/CanvasPopUp/UIStagePopUp";
+        GameRun.BootToMap(1);
+        StageMapManager.Instance.OpenStagePopup(5);
+        GameRun.Send(stage, "OnClickPlay");
+        GameObject message = Host.Find("UI Root/CanvasPopUp/UIMessagePopUp");
+        Assert.True(GameRun.RunUntil(() => message.activeSelf, 10f));
+
+        GameRun.Send("UI Root/CanvasPopUp/UIMessagePopUp", "OnClickOk");
+        Host.RunSeconds(1f);
+        Assert.False(Host.Find("UI Root/CanvasPopUp/PopUpTouchDisableBackground").activeSelf);
+        GameRun.Tap(Host.Find("StageMapPivot/StageMap0/StageIcons/Stage2").transform);
+
+        Assert.True(Host.Find(stage).activeSelf);
+        Assert.Equal("Level 2", GameRun.Text(stage + "/m_textStageLevel"));
+        Assert.True(GameRun.InScene(SceneType.kMain));
+    }
+
+    /// <summary>
+    /// Issue 23 item 3: the first clear of stage 1 shows the clear tutorial over the result; the next clear of stage 1
+    /// (the result's Retry, then Play) does not.
+    /// </summary>
+    [Fact]
+    public void TheFirstClearOfStageOneShowsTheClearTutorialOnce()
+    {
+        GameRun.PlayTutorialStage();
+        GameObject tutorial = Host.Find("UI Root/CanvasOverUI/UITutorial");
+        GameObject result = Host.Find("UI Root/CanvasPopUp/UIResultPopUp");
+        // The goals are taken as met and one move is left: the next group played clears the stage.
+        Action clear = () =>
+        {
+            Game.m_clearConditionChecker.m_clearCondition.m_clearConditionDictionary.Clear();
+            Game.m_clearConditionChecker.m_remainMoves = 1;
+            List<Tile> group = Groups(g => true, g => -g.Count);
+            Tap(group[0].m_row, group[0].m_column);
+            Assert.True(GameRun.RunPaced(() => result.activeInHierarchy, 30f));
+        };
+
+        clear();
+        Assert.True(GameRun.RunPaced(() => tutorial.activeSelf, 2f));
+        Assert.Equal(GameRun.Localized("tutorial.description.3"), GameRun.Text("UI Root/CanvasOverUI/UITutorial/TextPanel/PanelBack/BgGroup/Text"));
+        Assert.True(GameRun.RunPaced(() => !tutorial.activeSelf, 5f));
+
+        GameRun.Send("UI Root/CanvasPopUp/UIResultPopUp", "OnClickRetry");
+        Assert.True(GameRun.RunPaced(() => Host.Find("UI Root/CanvasPopUp/UIStagePopUp").activeSelf));
+        GameRun.Send("UI Root/CanvasPopUp/UIStagePopUp", "OnClickPlay");
+        GameRun.StartStage(GameState.Playing);
+        clear();
+        Assert.False(GameRun.RunPaced(() => tutorial.activeSelf, 2f));
+    }
+
     #endregion
 }

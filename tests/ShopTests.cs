@@ -128,4 +128,36 @@ public class ShopTests
         Assert.Equal(10, GameRun.Record().Cash);
         Assert.Equal(15000, GameRun.Record().Gold);
     }
+
+    /// <summary>
+    /// Issue 22 item 2: a starter the user has none of, picked on the stage popup, opens its buy popup; bought with
+    /// gold, the purchase message's OK leaves the stage popup (showing the one bought) and the buy popup closed for
+    /// good, and the stage popup's close leaves no popup open.
+    /// </summary>
+    [Fact]
+    public void AStarterBoughtFromTheStagePopupLeavesItsBuyPopupClosed()
+    {
+        const string stage = "UI Root/CanvasPopUp/UIStagePopUp";
+        const string buy = "UI Root/CanvasPopUp/UIBuyItemPopUp";
+        GameRun.BootToMap(1, user => user.ItemInfos.RemoveAll(x => x.ItemID == 6));
+        StageMapManager.Instance.OpenStagePopup(2);
+        Host.RunSeconds(1f);
+        GameRun.Send(stage, "OnClickToggleButton", 0);
+        Host.RunSeconds(1f);
+        GameRun.Send(buy, "OnClickBuytem", 1);
+        Assert.True(GameRun.RunUntil(() => Host.Find(kMessage).activeSelf && MessageText() == GameRun.Localized("uimessage.purchase.success"), 10f));
+        Host.RunSeconds(1f);
+
+        GameRun.Send(kMessage, "OnClickOk");
+        Host.RunSeconds(1f);
+        Assert.False(Host.Find(buy).activeSelf);
+        Assert.True(Host.Find(stage).activeSelf);
+        Assert.Equal("1", GameRun.Text(stage + "/BoostItem/BoostItem0/Text"));
+
+        GameRun.Send(stage, "OnClickClose");
+        Host.RunSeconds(1f);
+        Assert.False(Host.Find(stage).activeSelf);
+        Assert.False(Host.Find(buy).activeSelf);
+        Assert.False(TMonoSingleton<UIManager>.Instance.IsPopupOpened());
+    }
 }
