@@ -1613,11 +1613,13 @@ public class ClientDataManager
             StageClearInfos.Add(stageClearInfo);
 
             // The first clear of a normal stage opens the next one, as the server records it; the map
-            // walks the icon on when it sees the last cleared stage grow.
+            // walks the icon on when it sees the last cleared stage grow, and a friend whose last
+            // cleared stage was the one before is beaten.
             if (stageType == PlayType.StageTypeNormal && stageNum > LastClearedStage)
             {
                 LastClearedStage = stageNum;
                 MaxPlayAbleStage = stageNum + 1;
+                CheckBeatLevel(stageNum - 1);
             }
 
             if (TMonoSingleton<StageMapManager>.Instance != null)

@@ -38,6 +38,8 @@ public partial class GameManager : TMonoSingleton<GameManager>
         m_itemCreateUseCount = 0;
         m_currentUsedMoveCountForServer = 0;
         m_currentSkillUseCountForServer = 0;
+        // Only this play's clear, reaching a new last stage, may show the beat-level panel.
+        ClientDataManager.Instance.IsBeatLevel = false;
 
         if (m_tileBoard != null)
         {

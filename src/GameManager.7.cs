@@ -258,7 +258,6 @@ public partial class GameManager : PelbeLor.Library.TMonoSingleton<GameManager>
 				ClientDataManager.Instance.SetStageScoreList(1, false);
 			}
 			ClientDataManager.Instance.UpdateClearedMyScore( PelbeLor.Library.TMonoSingleton<StageManager>.Instance.CurrentStageNum );
-			ClientDataManager.Instance.CheckBeatLevel( PelbeLor.Library.TMonoSingleton<StageManager>.Instance.CurrentStageNum - 1 );
 		}
 
 		// The result popup opens only from the success callback, after the server has accepted the

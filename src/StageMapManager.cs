@@ -345,6 +345,8 @@ public class StageMapManager : PelbeLor.Library.TMonoSingleton<StageMapManager>
             {
                 m_isOpenBonusStageNow = false;
                 StartCoroutine(OpenBonusStageAlert());
+                // The alert keeps touch off until its popup opens, so the map takes no tap meanwhile.
+                return;
             }
             else
             {

@@ -339,9 +339,9 @@ public class UIStagePopUp : UIPopupBase
 
     public void OnClickPlay()
     {
-		// With fewer than one life the stage is not entered; the popup hides without closing its
-		// companion panels and the no-heart popup opens.
-		if( ClientDataManager.Instance.LifeInfo.Value < 1 )
+		// With fewer than one life and no unlimited life running the stage is not entered; the popup
+		// hides without closing its companion panels and the no-heart popup opens.
+		if( ClientDataManager.Instance.LifeInfo.Value < 1 && ClientDataManager.Instance.UnlimitedLife < System.DateTime.UtcNow )
 		{
 			SoundManager.Instance.PlayFX(SoundType.UIEnergyLack, false);
             ClosePopUp(m_animator, true, false);

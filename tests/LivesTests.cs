@@ -122,4 +122,20 @@ public class LivesTests
         Assert.InRange(GameRun.Record().UnlimitedLife, end.AddMinutes(-1), end);
         Assert.Equal(70, GameRun.Record().Cash);
     }
+
+    [Fact]
+    public void UnlimitedLifeLetsAPlayerWithNoLivesPlay()
+    {
+        GameRun.BootToMap(1, record =>
+        {
+            record.LifeInfo = new RefreshableInfo { Value = 0, LastRefreshTime = DateTime.UtcNow };
+            record.UnlimitedLife = DateTime.UtcNow.AddHours(3);
+        });
+        GameRun.Tap(Host.Find("StageMapPivot/StageMap0/StageIcons/Stage2").transform);
+
+        GameRun.Send("UI Root/CanvasPopUp/UIStagePopUp", "OnClickPlay");
+
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame), 30f));
+        Assert.Equal(0, ClientDataManager.Instance.LifeInfo.Value);
+    }
 }

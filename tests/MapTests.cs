@@ -73,7 +73,7 @@ public class MapTests
     /// <summary>
     /// Back on the map after clearing the next stage, my icon walks on to the stage after it; the bonus stage
     /// of the section opens (its icon plays Open and its popup shows) only when the clear brings the section's
-    /// stars to the bonus stage's need (9: three stages at three stars), otherwise the next stage's popup shows.
+    /// stars to the bonus stage's need (9: its three stages at three stars), otherwise the next stage's popup shows.
     /// </summary>
     [Theory]
     [InlineData(3, true)]
@@ -92,15 +92,38 @@ public class MapTests
 
         TMonoSingleton<SceneManager>.Instance.ChangeScene(SceneType.kMain);
         Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain), 30f));
-        // The map waits a second of wall-clock time before the walk.
+        GameObject events = Host.Find(GameRun.EventPopup);
+        Assert.True(GameRun.RunUntil(() => events.activeSelf, 5f));
+        GameRun.Send(GameRun.EventPopup, "OnClickCancel");
+        // The map waits a second of wall-clock time before the walk. A tap on the next stage as my icon gets there
+        // is not taken while the bonus stage's alert scrolls to its icon.
+        Transform next = Host.Find(Map + "StageIcons/Stage4").transform;
+        Assert.True(GameRun.RunPaced(() => (Vector2)Host.Find("StageMapPivot/MYIconPivot").transform.position == (Vector2)next.position));
+        GameRun.Tap(next);
         GameObject popup = Host.Find(Popup);
         Assert.True(GameRun.RunPaced(() => popup.activeSelf));
+        Assert.Equal(bonusOpens ? "Bonus Level 1" : "Level 4", GameRun.Text(Popup + "/m_textStageLevel"));
 
         Assert.Equal((Vector2)Host.Find(Map + "StageIcons/Stage4").transform.position, (Vector2)Host.Find("StageMapPivot/MYIconPivot").transform.position);
         Assert.Equal(bonusOpens ? PlayType.StageTypeBonus : PlayType.StageTypeNormal, TMonoSingleton<StageManager>.Instance.CurrentStageType);
         Assert.Equal(bonusOpens ? 1 : 4, TMonoSingleton<StageManager>.Instance.CurrentStageNum);
         Assert.True(Host.Find(Map + "BonusStages/BonusStageIcon(Clone)").GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName(bonusOpens ? "Open" : "Close"));
         Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void TheBonusStageIconIsOpenOnceItsStagesAreClearedWithAllStarsAndATapOpensItsPopup()
+    {
+        // Bonus stage 1 needs the nine stars of stages 1 to 3.
+        GameRun.BootToMap(3);
+        GameObject icon = Host.Find(Map + "BonusStages/BonusStageIcon(Clone)");
+        Assert.Equal("9/9", GameRun.Text(Map + "BonusStages/BonusStageIcon(Clone)/TextStar"));
+        Assert.True(icon.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Idle"));
+
+        GameRun.Tap(icon.transform);
+
+        Assert.True(Host.Find(Popup).activeSelf);
+        Assert.Equal((PlayType.StageTypeBonus, 1), (TMonoSingleton<StageManager>.Instance.CurrentStageType, TMonoSingleton<StageManager>.Instance.CurrentStageNum));
     }
 
     [Fact]

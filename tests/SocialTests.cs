@@ -184,12 +184,9 @@ public class SocialTests
         Assert.Equal(new[] { GameRun.Localized("ui.me") + ":6", "Friend:0" }, rows);
     }
 
-    [Fact]
-    public void NormalStageClearPassingAFriendsLevelOpensTheBeatLevelPanel()
+    /// <summary>Plays the stage of the open stage popup and clears it with the next group played; the result shows.</summary>
+    private static void PlayAndClear()
     {
-        // The friend's last cleared stage is 1; the user clears stage 2.
-        BootToMapWithFriend(1, 1);
-        StageMapManager.Instance.OpenStagePopup(2);
         GameRun.Send("UI Root/CanvasPopUp/UIStagePopUp", "OnClickPlay");
         Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kGame)));
         GameRun.StartStage(GameState.Playing);
@@ -205,6 +202,15 @@ public class SocialTests
         GameRun.Tap(group.Find(free).m_linkedGameObject.transform);
         GameObject result = Host.Find("UI Root/CanvasPopUp/UIResultPopUp");
         Assert.True(GameRun.RunPaced(() => result.activeInHierarchy, 30f));
+    }
+
+    [Fact]
+    public void FirstClearPassingAFriendsLevelOpensTheBeatLevelPanelAndAReplayDoesNot()
+    {
+        // The friend's last cleared stage is 1; the user clears stage 2.
+        BootToMapWithFriend(1, 1);
+        StageMapManager.Instance.OpenStagePopup(2);
+        PlayAndClear();
         Assert.True(ClientDataManager.Instance.IsBeatLevel);
 
         // The result's OK opens the ranking window. When the stage also raised the user's rank, that panel shows
@@ -217,6 +223,15 @@ public class SocialTests
         }
         Assert.True(Host.Find(ranking + "/m_BeatLevelPanelGo").activeInHierarchy);
         Assert.Equal("Friend", Host.Find(ranking + "/m_textBeatLevelFriendName").GetComponent<UnityEngine.UI.Text>().text);
+
+        // Back on the map (which opens the next stage's popup), a replay of stage 2 reaches no new last stage.
+        GameRun.Send(ranking, "Close");
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain), 30f));
+        GameObject popup = Host.Find("UI Root/CanvasPopUp/UIStagePopUp");
+        Assert.True(GameRun.RunPaced(() => popup.activeSelf));
+        StageMapManager.Instance.OpenStagePopup(2);
+        PlayAndClear();
+        Assert.False(ClientDataManager.Instance.IsBeatLevel);
         Assert.Empty(Host.Errors);
     }
 }
