@@ -272,14 +272,10 @@ public class UIManager : TMonoSingleton<UIManager>{
         // Runs whenever a UI closes: drops its entries; when it was the newest, redisplays the one
         // below it with its saved screen type. A UI opened without Open, or closed again, has no
         // entry; one closed under a newer one (popups opened together) leaves the newer one shown.
-        if(m_uiHistoris.Count == 0 || m_uiHistoris[m_uiHistoris.GetLastIndex()].ui != ui){
-            m_uiHistoris.RemoveAll(x => x.ui == ui);
-            return;
-        }
-
+        bool newest = m_uiHistoris.Count > 0 && m_uiHistoris[m_uiHistoris.GetLastIndex()].ui == ui;
         m_uiHistoris.RemoveAll(x => x.ui == ui);
 
-        if(m_uiHistoris.Count == 0){
+        if(!newest || m_uiHistoris.Count == 0){
             return;
         }
 
