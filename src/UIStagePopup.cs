@@ -437,8 +437,9 @@ public class UIStagePopUp : UIPopupBase
                     GameManager.Instance.RestartStage();
                 }, (requestType, message)=>{
 
+                    // The popup stays on the list under the error, whose close reopens nothing: its Ok opens it again.
                     UIManager.Instance.AddPopupList(this);
-                    UIManager.Instance.OpenErrorMessage(requestType, message);
+                    UIManager.Instance.OpenErrorMessage(requestType, message, string.Empty, Open);
                     
                 });
             }

@@ -99,4 +99,32 @@ public class PauseTests
         GameRun.StartStage(GameState.Playing);
         tapSpendsAMove();
     }
+
+    /// <summary>
+    /// Issue 28: a retry whose stage entry the server refuses (it has no life left for the user) shows the stage popup
+    /// again after the error's Ok, and its close leaves the stage for the map.
+    /// </summary>
+    [Fact]
+    public void ARefusedRetryShowsTheStagePopupAgainAfterItsError()
+    {
+        const string stage = "UI Root/CanvasPopUp/UIStagePopUp";
+        GameRun.PlayTutorialStage();
+        GameRun.Send("UI Root/Canvas/UIGame", "OnClickExit");
+        GameRun.Send(kPause, "OnClickRetry");
+        GameObject stagePopup = Host.Find(stage);
+        Assert.True(GameRun.RunPaced(() => stagePopup.activeSelf));
+
+        GameRun.Record().LifeInfo.Value = 0;
+        GameRun.Send(stage, "OnClickPlay");
+        GameObject message = Host.Find("UI Root/CanvasPopUp/UIMessagePopUp");
+        Assert.True(GameRun.RunUntil(() => message.activeSelf, 10f));
+        Host.RunSeconds(1f);
+        Assert.False(stagePopup.activeSelf);
+        GameRun.Send("UI Root/CanvasPopUp/UIMessagePopUp", "OnClickOk");
+        Host.RunSeconds(1f);
+        Assert.True(stagePopup.activeSelf);
+
+        GameRun.Send(stage, "OnClickClose");
+        Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain)));
+    }
 }
