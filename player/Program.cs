@@ -147,7 +147,7 @@ public static class Program
         }
     }
 
-    /// <summary>The headless screen: the active objects under a transform, with the texts they show.</summary>
+    /// <summary>The headless screen: the active objects under a transform, with the texts they show, the selected one marked.</summary>
     public static string Show(Transform transform, int depth)
     {
         if (!transform.gameObject.activeInHierarchy)
@@ -155,6 +155,12 @@ public static class Program
             return string.Empty;
         }
         StringBuilder text = new StringBuilder(new string(' ', depth * 2) + transform.name);
+        // The EventSystem's selection (the field Tab selects) is marked after its name.
+        UnityEngine.EventSystems.EventSystem events = UnityEngine.EventSystems.EventSystem.current;
+        if (events != null && events.currentSelectedGameObject == transform.gameObject)
+        {
+            text.Append(" *");
+        }
         foreach (TMPro.TMP_Text label in transform.GetComponents<TMPro.TMP_Text>())
         {
             text.Append(" \"" + label.text + "\"");

@@ -71,6 +71,16 @@ internal static class Scenes
             }
             // The item bar's dim, shown while a booster is chosen (the back key then cancels the choice), was held inactive.
             GameObject.Find("UI Root/Canvas/UIGame/Bottom/ItemLayOut/ItemDisablePanel").SetActive(false);
+            // The item bar's five booster toggles send their value change to UIGame: the toggle's index to
+            // OnChangeInGameItem (choose, or buy at 0 stock) and the value to OnChangeToggles (off cancels the choice).
+            UIGame game = GameObject.Find("UI Root/Canvas/UIGame").AddComponent<UIGame>();
+            for (int i = 0; i < 5; i++)
+            {
+                int index = i;
+                UnityEngine.UI.Toggle toggle = GameObject.Find("UI Root/Canvas/UIGame/Bottom/ItemLayOut/ItemToggle" + i).AddComponent<UnityEngine.UI.Toggle>();
+                toggle.onValueChanged.AddListener(isOn => game.OnChangeInGameItem(index));
+                toggle.onValueChanged.AddListener(game.OnChangeToggles);
+            }
         }
         Clips(content);
         Raycasts(content);
@@ -122,13 +132,19 @@ internal static class Scenes
     /// (IAPID) or a stock priced in game currency by its StoreStock row (TEMPSTOCKID). A tile stands for each
     /// row: gem products on the gem tab, gold products and gold stocks on the coin tab, the other stocks
     /// (boosters, a heart) as packages. Tiles are named by their row: IAP1, Stock92. Each tab's contents sit in
-    /// its scroll view, which the tabs turn on and off.
+    /// its scroll view, which the tabs turn on and off: the package tab was on and only its list shown (the tab
+    /// OpenOrderToggle picks when no currency is named). The row templates are prefabs, not shown in the shop.
     /// </summary>
     private static void Shop(UIShopPopup shop, LogicDataManager data)
     {
         shop.m_packageScrollViewContents.SetParent(shop.m_packageScrollView, false);
         shop.m_gemScrollViewContents.SetParent(shop.m_gemScrollView, false);
         shop.m_coinScrollViewContents.SetParent(shop.m_coinScrollView, false);
+        ((UnityEngine.UI.Toggle)GetField(shop, "m_togglePackage")).isOn = true;
+        foreach (Component hidden in new Component[] { shop.m_gemScrollView, shop.m_coinScrollView, shop.m_coinStockPrefab, shop.m_gemStockPrefab, shop.m_packageStockPrefab })
+        {
+            hidden.gameObject.SetActive(false);
+        }
         foreach (System.Collections.Generic.KeyValuePair<int, ElneFen.Logic.IAPData> iap in data.IAPDataStorage.IAPDataDict)
         {
             Transform list = iap.Value.reward.RewardType == (int)BPProtocol.RewardType.kGold ? shop.m_coinScrollViewContents : shop.m_gemScrollViewContents;
@@ -249,6 +265,9 @@ internal static class Scenes
             // Its canvases are canvases: what is under them is laid out in rect transforms.
             GameObject.Find("Canvas").AddComponent<Canvas>();
             GameObject.Find("PopUpCanvas").AddComponent<Canvas>();
+            // Its message popup was held hidden: the editor only opens it (SetMassegePopUp). The other popups of
+            // PopUpCanvas hide themselves when the editor starts.
+            GameObject.Find("PopUpCanvas/EditorPopUp").SetActive(false);
             Held<LocalizationManager>();
             Held<SoundManager>();
             Held<BPNetworkManager>();
@@ -264,14 +283,14 @@ internal static class Scenes
             KinematicBody(tileButton.AddComponent<TileButton>().m_tileView);
             KinematicBody(GameObject.Find("Canvas/CurrentBlockPanel/Back/Tile").AddComponent<DefaultTileView>());
             GameObject.Find("EditorPrefabBox").AddComponent<EditorPrefabBox>().TileButton = tileButton;
-            // The stage lists scroll with their scrollbars; the type panel's first child is its grid; the count
-            // buttons are images that set the current tile's count and the count field starts at 0; the buttons
-            // send to the canvas's CanvasEvents.
+            // The stage lists scroll with their scrollbars; the type panel's first child is its grid, nine kinds a
+            // row (the rows the editor's keys wrap on); the count buttons are images that set the current tile's
+            // count and the count field starts at 0; the buttons send to the canvas's CanvasEvents.
             foreach (string list in new[] { "StageScrollView", "BonusStagePanel", "EventStagePanel" })
             {
                 GameObject.Find("Canvas/" + list).AddComponent<UnityEngine.UI.ScrollRect>().verticalScrollbar = GameObject.Find("Canvas/" + list + "/Scrollbar Vertical").AddComponent<UnityEngine.UI.Scrollbar>();
             }
-            GameObject.Find("Canvas/TypePanel/MainPanel");
+            GameObject.Find("Canvas/TypePanel/MainPanel").AddComponent<UnityEngine.UI.GridLayoutGroup>().constraintCount = 9;
             for (int i = 0; i < 27; i++)
             {
                 byte count = (byte)i;

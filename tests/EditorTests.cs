@@ -121,6 +121,33 @@ public class EditorTests
         Assert.Equal(new[] { "In 0 0", "Out 2 1" }, System.Array.ConvertAll(portals, x => x.PortalType + " " + x.Row + " " + x.Column));
     }
 
+    /// <summary>
+    /// Issue 27 item 3: W and S move the kind toggle a row of nine kinds; with Shift they move the colour toggle,
+    /// without an exception.
+    /// </summary>
+    [Fact]
+    public void KeysWAndSMoveTheKindToggleOneRowAndWithShiftTheColour()
+    {
+        BootEditor();
+        StageEditorManager editor = TMonoSingleton<StageEditorManager>.Instance;
+        GameRun.Send("Canvas/TypePanel/MainPanel/normal", "set_isOn", true);
+        GameRun.Send("Canvas/ColorPanel/MainPanel/Toggle" + (int)TileColorInfo.Red, "set_isOn", true);
+
+        Host.Key(KeyCode.S, false);
+        Host.RunFrames(2);
+        Assert.Equal((int)TileKind.normal + 9, editor.CurrrentTileInfo.kind);
+        Host.Key(KeyCode.W, false);
+        Host.RunFrames(2);
+        Assert.Equal((int)TileKind.normal, editor.CurrrentTileInfo.kind);
+        Host.Key(KeyCode.S, true);
+        Host.RunFrames(2);
+        Host.Key(KeyCode.W, true);
+        Host.RunFrames(2);
+
+        Assert.Equal((int)TileColorInfo.Red, editor.CurrrentTileInfo.color);
+        Assert.Empty(Host.Errors);
+    }
+
     /// <summary>Starts the editor on a copy of the project's data and runs until it shows its first stage.</summary>
     private static string BootEditor()
     {

@@ -261,7 +261,6 @@ public class PlayTests
 
         // The hammer toggle (the first of UIGame's booster toggles) arms the hammer; the next tap uses it.
         Host.Find("UI Root/Canvas/UIGame/Bottom/ItemLayOut/ItemToggle0").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
-        GameRun.Send("UI Root/Canvas/UIGame", "OnChangeInGameItem", 0);
         Assert.Equal(GameState.UseItem, Game.GameState);
         Tap(3, 3);
         Assert.True(Settle());

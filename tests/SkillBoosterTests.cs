@@ -68,7 +68,6 @@ public class SkillBoosterTests
     {
         int index = (int)item - 1;
         Host.Find("UI Root/Canvas/UIGame/Bottom/ItemLayOut/ItemToggle" + index).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
-        GameRun.Send("UI Root/Canvas/UIGame", "OnChangeInGameItem", index);
     }
 
     private static int Stock(IngameItemType item)
@@ -260,6 +259,25 @@ public class SkillBoosterTests
             Assert.Equal(0, ServerStock(item));
         }
         Assert.Empty(Host.Errors);
+    }
+
+    /// <summary>Issue 27 item 1: a booster used from its toggle takes the item bar's dim down, so Back then pauses.</summary>
+    [Fact]
+    public void AUsedBoosterLeavesNoDimAndBackThenPauses()
+    {
+        OpenStage(6, null);
+        Play();
+        GameObject dim = Host.Find("UI Root/Canvas/UIGame/Bottom/ItemLayOut/ItemDisablePanel");
+
+        Arm(IngameItemType.hammer);
+        Assert.True(dim.activeSelf);
+        Tap(Board.m_tiles.First(t => t.m_kind == TileKind.normal));
+        Assert.True(Settle());
+
+        Assert.False(dim.activeSelf);
+        Host.Key(KeyCode.Escape, false);
+        Host.RunFrames(2);
+        Assert.True(Host.Find("UI Root/CanvasPopUp/UIPausePopUp").activeSelf);
     }
 
     [Fact]
