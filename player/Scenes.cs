@@ -140,6 +140,14 @@ internal static class Scenes
         shop.m_packageScrollViewContents.SetParent(shop.m_packageScrollView, false);
         shop.m_gemScrollViewContents.SetParent(shop.m_gemScrollView, false);
         shop.m_coinScrollViewContents.SetParent(shop.m_coinScrollView, false);
+        // The three tab toggles were in one toggle group, each sending its value change to its tab's handler.
+        UnityEngine.UI.ToggleGroup tabs = shop.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
+        foreach (System.Collections.Generic.KeyValuePair<string, UnityEngine.Events.UnityAction<bool>> tab in new System.Collections.Generic.Dictionary<string, UnityEngine.Events.UnityAction<bool>> { { "m_togglePackage", shop.OnPackageTabToggled }, { "m_toggleGem", shop.OnGemTabToggled }, { "m_toggleCoin", shop.OnCoinTabToggled } })
+        {
+            UnityEngine.UI.Toggle toggle = (UnityEngine.UI.Toggle)GetField(shop, tab.Key);
+            toggle.group = tabs;
+            toggle.onValueChanged.AddListener(tab.Value);
+        }
         ((UnityEngine.UI.Toggle)GetField(shop, "m_togglePackage")).isOn = true;
         foreach (Component hidden in new Component[] { shop.m_gemScrollView, shop.m_coinScrollView, shop.m_coinStockPrefab, shop.m_gemStockPrefab, shop.m_packageStockPrefab })
         {

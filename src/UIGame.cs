@@ -536,7 +536,7 @@ public class UIGame : UIBase
 
     public override bool OnBackPressed()
     {
-        if (TMonoSingleton<GameManager>.Instance.GameState != GameState.Playing)
+        if (TMonoSingleton<GameManager>.Instance.GameState != GameState.Playing && !m_itemDisablePanel.gameObject.activeSelf)
         {
             return true;
         }

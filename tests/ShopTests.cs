@@ -54,8 +54,12 @@ public class ShopTests
         Assert.Equal(6000, data.Gold);
         Assert.Equal(GameRun.Localized("uimessage.purchase.success"), MessageText());
 
+        // The tab toggles switch the list shown.
+        GameRun.Send(kShop + "/m_toggleGem", "set_isOn", true);
+        Assert.Equal("m_gemScrollView", ShownTab());
         // Package tab: five of booster 1 (three given at join) for 40 gems.
-        GameRun.Send(kShop, "OnPackageTabToggled", true);
+        GameRun.Send(kShop + "/m_togglePackage", "set_isOn", true);
+        Assert.Equal("m_packageScrollView", ShownTab());
         GameRun.Send(kPackageTab + "Stock15", "BuyPackage");
         GameRun.Send(kMessage, "OnClickOk");
         Assert.True(GameRun.RunUntil(() => data.Cash == 50, 10f));

@@ -268,6 +268,16 @@ public class SkillBoosterTests
         OpenStage(6, null);
         Play();
         GameObject dim = Host.Find("UI Root/Canvas/UIGame/Bottom/ItemLayOut/ItemDisablePanel");
+        int stock = Stock(IngameItemType.hammer);
+
+        // Back with a booster chosen cancels the choice and keeps the stock.
+        Arm(IngameItemType.hammer);
+        Host.Key(KeyCode.Escape, false);
+        Host.RunFrames(2);
+        Assert.False(dim.activeSelf);
+        Assert.Equal(GameState.Playing, Game.GameState);
+        Assert.Equal(stock, Stock(IngameItemType.hammer));
+        Assert.False(Host.Find("UI Root/CanvasPopUp/UIPausePopUp").activeSelf);
 
         Arm(IngameItemType.hammer);
         Assert.True(dim.activeSelf);
