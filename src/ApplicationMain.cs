@@ -79,7 +79,10 @@ public class ApplicationMain : MonoBehaviour
             // Every logo turns transparent first, so none shows before its own fade.
             for (int i = 0; i < m_logos.Length; i++)
             {
-                m_logos[i].color = new Color(1.0f, 1.0f, 1.0f, 0);
+                if (m_logos[i] != null)
+                {
+                    m_logos[i].color = new Color(1.0f, 1.0f, 1.0f, 0);
+                }
             }
 
             for (int i = 0; i < m_logos.Length; i++)
