@@ -82,7 +82,8 @@ public class AssetBundleDownLoader : TMonoSingleton<AssetBundleDownLoader>
             if (timeout < 0.0f)
             {
                 // On a timeout or an error the check switches mirror and restarts in a new
-                // coroutine. This one ends, so result is called only by the attempt that succeeds.
+                // coroutine. This one ends, so result is called once, by the attempt that succeeds
+                // or with false when the tries run out.
                 retryOtherURLCheckVersion(result);
                 yield break;
             }
@@ -94,6 +95,7 @@ public class AssetBundleDownLoader : TMonoSingleton<AssetBundleDownLoader>
             yield break;
         }
 
+        m_currentNumberOfTryOn = 0;
         m_serverBundle = www.assetBundle;
 
         UseAssetBundle = true;
@@ -127,6 +129,12 @@ public class AssetBundleDownLoader : TMonoSingleton<AssetBundleDownLoader>
     {
         // Moves from the first mirror to the second, and from anything else back to the first.
         m_url = m_url == m_firsturl ? m_secondurl : m_firsturl;
+        if (++m_currentNumberOfTryOn > m_maxNumberOfTryOn)
+        {
+            m_currentNumberOfTryOn = 0;
+            result(false);
+            return;
+        }
         StartCoroutine(CheckNewVersion(result));
     }
 
@@ -237,12 +245,18 @@ public class AssetBundleDownLoader : TMonoSingleton<AssetBundleDownLoader>
 
                 progress(info);
 
-                // On error every stored bundle is released and the whole download restarts.
+                // On error every stored bundle is released and the whole download restarts, up
+                // to m_maxNumberOfTryOn times; after that the download ends.
                 // Bundles already cached load again without a new download. This coroutine waits
                 // for the restart to finish, then ends.
                 if (!string.IsNullOrEmpty(www.error))
                 {
                     yield return null;
+                    if (++m_currentNumberOfTryOn > m_maxNumberOfTryOn)
+                    {
+                        m_currentNumberOfTryOn = 0;
+                        yield break;
+                    }
                     UnloadAllBundles();
                     yield return StartCoroutine(Download(progress));
                     yield break;
@@ -268,6 +282,7 @@ public class AssetBundleDownLoader : TMonoSingleton<AssetBundleDownLoader>
             info.currentProgress = 1.0f;
             progress(info);
         }
+        m_currentNumberOfTryOn = 0;
     }
 
     // ReourceManager 쪽에서 사용할 메소드
