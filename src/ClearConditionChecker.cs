@@ -305,8 +305,8 @@ public class ClearConditionChecker {
 	}
 
 	/// <summary>
-	/// Cleared only when every goal is exactly 0. Goals taken below zero by bulk subtraction keep
-	/// this false. An empty goal set counts as cleared.
+	/// Cleared only when every goal is exactly 0. A goal below zero would keep this false; bulk
+	/// subtraction clamps at 0. An empty goal set counts as cleared.
 	/// </summary>
 	public bool IsCleared()
 	{
@@ -468,13 +468,13 @@ public class ClearConditionChecker {
 		{
 			return;
 		}
-		// Subtracts the whole count, so the goal can go negative, e.g. 2 left minus 3 gives -1,
-		// which IsCleared then treats as not cleared.
+		// Subtracts the whole count and clamps at 0, e.g. 2 left minus 3 gives 0.
 		if( m_clearCondition.m_clearConditionDictionary[key] <= 0 )
 		{
 			return;
 		}
 		m_clearCondition.m_clearConditionDictionary[key] -= count;
+		if( m_clearCondition.m_clearConditionDictionary[key] < 0 ) m_clearCondition.m_clearConditionDictionary[key] = 0;
 	}
 
 	public void AddBowlingPinCount(Tile bowlingPinTile, int count )
@@ -490,6 +490,7 @@ public class ClearConditionChecker {
 			return;
 		}
 		m_clearCondition.m_clearConditionDictionary[key] -= count;
+		if( m_clearCondition.m_clearConditionDictionary[key] < 0 ) m_clearCondition.m_clearConditionDictionary[key] = 0;
 	}
 
 	public void AddMatchedTile(TileKind kind, TileColorInfo color, int count )
@@ -504,8 +505,9 @@ public class ClearConditionChecker {
 		{
 			return;
 		}
-		// Same as above: no clamp, so the value can drop below zero.
+		// Same as above: clamped, so the value never drops below zero.
 		m_clearCondition.m_clearConditionDictionary[key] -= count;
+		if( m_clearCondition.m_clearConditionDictionary[key] < 0 ) m_clearCondition.m_clearConditionDictionary[key] = 0;
 	}
 
 	public bool AddUnderlayCount( TileKind underlay)
