@@ -1082,17 +1082,19 @@ public class ClientDataManager
         FBUserInfos userInfos;
         Texture2D texture = TMonoSingleton<SpriteManager>.Instance.DefaultUserTexture;
 
-        if (TMonoSingleton<SPASSNSManager>.Instance.IsLogin && friendInfo != null)
+        if (TMonoSingleton<SPASSNSManager>.Instance.IsLogin && friendInfo != null && string.IsNullOrEmpty(friendInfo.PlatformUID) == false)
         {
+            bool found;
             if (!isInviteAble)
             {
-                TMonoSingleton<SPASSNSManager>.Instance.FriendsInfoDict.TryGetValue(friendInfo.PlatformUID, out userInfos);
+                found = TMonoSingleton<SPASSNSManager>.Instance.FriendsInfoDict.TryGetValue(friendInfo.PlatformUID, out userInfos);
             }
             else
             {
-                TMonoSingleton<SPASSNSManager>.Instance.InviteAbleFriendsInfoDict.TryGetValue(friendInfo.PlatformUID, out userInfos);
+                found = TMonoSingleton<SPASSNSManager>.Instance.InviteAbleFriendsInfoDict.TryGetValue(friendInfo.PlatformUID, out userInfos);
             }
-            texture = userInfos.texture;
+            if (found)
+                texture = userInfos.texture;
         }
 
         return texture;
@@ -1110,12 +1112,12 @@ public class ClientDataManager
 
         if (TMonoSingleton<SPASSNSManager>.Instance.IsLogin)
         {
-            var fInfo = this.m_friendsInfoList.Find(x => x.UID == uid);
+            var fInfo = GetFriendsInfoList().Find(x => x.UID == uid);
 
             if (fInfo != null)
             {
-                TMonoSingleton<SPASSNSManager>.Instance.FriendsInfoDict.TryGetValue(fInfo.PlatformUID, out userInfos);
-                texture = userInfos.texture;
+                if (TMonoSingleton<SPASSNSManager>.Instance.FriendsInfoDict.TryGetValue(fInfo.PlatformUID, out userInfos))
+                    texture = userInfos.texture;
             }
         }
 
@@ -1182,11 +1184,11 @@ public class ClientDataManager
             string friendName = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.game.title");   // 기본 닉네임은 게임 이름
             if (TMonoSingleton<SPASSNSManager>.Instance.IsLogin)
             {
-                var fInfo = this.m_friendsInfoList.Find(x => x.UID == uid);
+                var fInfo = GetFriendsInfoList().Find(x => x.UID == uid);
                 if (fInfo != null)
                 {
-                    TMonoSingleton<SPASSNSManager>.Instance.FriendsInfoDict.TryGetValue(fInfo.PlatformUID, out userInfos);
-                    friendName = userInfos.UserName;
+                    if (TMonoSingleton<SPASSNSManager>.Instance.FriendsInfoDict.TryGetValue(fInfo.PlatformUID, out userInfos))
+                        friendName = userInfos.UserName;
                 }
             }
             return friendName;
