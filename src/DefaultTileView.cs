@@ -163,12 +163,13 @@ public class DefaultTileView : TileView
 
     /// <summary>
     /// Only the last branch switches both effects off. A special kind turns on the missile effect
-    /// and leaves the ring effect in its previous state.
+    /// and switches the ring effect off; a drop object does the reverse.
     /// </summary>
     private void AdditionalChildGameObjectSetting(Tile tile)
     {
         if (tile.m_kind == TileKind.DropObject)
         {
+            if (m_bombmissileParticleEffect != null) m_bombmissileParticleEffect.SetActive(false);
             if (m_ringIdleEffect != null)
             {
                 m_ringIdleEffect.SetActive(true);
@@ -178,6 +179,7 @@ public class DefaultTileView : TileView
         }
         else if (tile.m_kind == TileKind.special_horizontal)
         {
+            if (m_ringIdleEffect != null) m_ringIdleEffect.SetActive(false);
             if (m_bombmissileParticleEffect != null)
             {
                 m_bombmissileParticleEffect.SetActive(true);
@@ -187,6 +189,7 @@ public class DefaultTileView : TileView
         }
         else if (tile.m_kind == TileKind.special_vertical)
         {
+            if (m_ringIdleEffect != null) m_ringIdleEffect.SetActive(false);
             if (m_bombmissileParticleEffect != null)
             {
                 m_bombmissileParticleEffect.SetActive(true);
@@ -195,6 +198,7 @@ public class DefaultTileView : TileView
         }
         else if (tile.m_kind == TileKind.special_bomb)
         {
+            if (m_ringIdleEffect != null) m_ringIdleEffect.SetActive(false);
             if (m_bombmissileParticleEffect != null)
             {
                 m_bombmissileParticleEffect.SetActive(true);
