@@ -44,8 +44,11 @@ public class EditorCaptureScreenMananger :TMonoSingleton<EditorCaptureScreenMana
 
         m_captureCamera.targetTexture = null;
         RenderTexture.active = null;
+        rt.Release();
+        UnityEngine.Object.Destroy(rt);
 
         byte[] bytes = screenShot.EncodeToPNG();
+        UnityEngine.Object.Destroy(screenShot);
 
         // Writes to LevelImages/<type>/<type><level>.png with the level padded to four digits, for
         // example level 7 becomes 0007. The folder must already exist, or the write throws.

@@ -113,5 +113,7 @@ namespace UnityEngine
         }
 
         public static RenderTexture active { get; set; }
+
+        public void Release() { }
     }
 }
