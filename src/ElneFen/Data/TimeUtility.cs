@@ -49,7 +49,7 @@ namespace ElneFen.Data
         /// <summary>
         /// A positive resetDay must exist in the reference month. If resetDay is negative, -1 in a
         /// 30-day month gives the 30th and -2 gives the 29th. Stepping back uses AddMonths, which
-        /// clamps the day to the shorter month.
+        /// clamps a positive resetDay to the shorter month; a negative one counts from that month's end.
         /// </summary>
         public static DateTime CalculateLastMonthDayResetTime(DateTime referenceTime, int resetDay, int resetHourInDay = 0)
         {
@@ -67,7 +67,11 @@ namespace ElneFen.Data
             }
 
             if (resetTime > referenceTime)
+            {
                 resetTime = resetTime.AddMonths(-1);
+                if (resetDay <= 0)
+                    resetTime = new DateTime(resetTime.Year, resetTime.Month, DateTime.DaysInMonth(resetTime.Year, resetTime.Month) + resetDay + 1, resetHourInDay, 0, 0, DateTimeKind.Utc);
+            }
 
             return resetTime;
         }
