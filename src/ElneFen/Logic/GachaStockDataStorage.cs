@@ -66,11 +66,10 @@ namespace ElneFen.Logic
 				m_gachaStockPool[gachaStockData.gachaType].Add(gachaStockData);
 			}
 			
-			// The comparer returns only 0 or 1, so the order after sorting is not a well-defined
-			// date order.
+			// Each pool is sorted by start date, latest first.
 			foreach(List<GachaStockData> list in m_gachaStockPool.Values)
 			{
-				list.Sort((x, y) => x.startDate > y.startDate ? 0 : 1 );
+				list.Sort((x, y) => y.startDate.CompareTo(x.startDate));
 			}
 		}
 
