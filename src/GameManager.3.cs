@@ -978,6 +978,13 @@ public partial class GameManager : TMonoSingleton<GameManager>
         }
 
         // 스테이지 시작시 포탈 초기화
+        for (int i = 0; i < m_portalList.Count; i++)
+        {
+            if (m_portalList[i] != null)
+            {
+                Destroy(m_portalList[i]);
+            }
+        }
         m_portalList.Clear();
 
         if (!CurrentStage.HasPortal())
