@@ -45,6 +45,7 @@ public partial class GameManager : PelbeLor.Library.TMonoSingleton<GameManager>
 			if ( tile.m_kind == TileKind.special_horizontal ||
                 tile.m_kind == TileKind.special_vertical ||
                 tile.m_kind == TileKind.special_bomb ||
+                tile.m_kind == TileKind.special_cross ||
                 tile.m_kind == TileKind.special_colorcube )
 			{
 				generatedItemTiles.Add(tile);
@@ -174,6 +175,7 @@ public partial class GameManager : PelbeLor.Library.TMonoSingleton<GameManager>
 				if ( tile.m_kind == TileKind.special_horizontal ||
 				     tile.m_kind == TileKind.special_vertical ||
 				     tile.m_kind == TileKind.special_bomb ||
+				     tile.m_kind == TileKind.special_cross ||
 				     tile.m_kind == TileKind.special_colorcube )
 				{
 					generatedItemTiles.Add(tile);
