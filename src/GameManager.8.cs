@@ -460,24 +460,27 @@ public partial class GameManager : TMonoSingleton<GameManager>
 
             TileColorInfo newColor;
             bool result;
+            int tries = 0;
             do
             {
                 // This loop only repeats while a color was found and it equals the current color.
-                // If the stage offers a single spawnable color, it would keep matching and never
-                // exit.
+                // It is capped at 1001 tries so a single spawnable color cannot loop forever.
+                tries++;
                 result = CurrentStage.GetRandomColorBasedOnSpawnableInfo(TileKind.normal_colorchanger, out newColor);
             }
-            while (result && newColor == tile.m_colorInfo);
+            while (result && newColor == tile.m_colorInfo && tries <= 1000);
 
             // If there are no color-changer-specific colors, the normal tile spawn colors are used
             // instead.
             if (!result)
             {
+                tries = 0;
                 do
                 {
+                    tries++;
                     result = CurrentStage.GetRandomColorBasedOnSpawnableInfo(TileKind.normal, out newColor);
                 }
-                while (result && newColor == tile.m_colorInfo);
+                while (result && newColor == tile.m_colorInfo && tries <= 1000);
             }
 
             tile.m_colorInfo = newColor;
