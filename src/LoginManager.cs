@@ -78,11 +78,13 @@ public class LoginManager : PelbeLor.Library.TMonoSingleton<LoginManager>
 						BPNetworkManager.Instance.GetPlatformFriendsInfo(platformFriendIDList, () => {
 							// 다 받아 오면 업데이트 
 							openLoginUI();
+							UIManager.Instance.OnLoadingActive(false);
 						});
 					}
 					else
 					{
 						openLoginUI();
+						UIManager.Instance.OnLoadingActive(false);
 					}
 				});
 
