@@ -180,7 +180,10 @@ public class MultiTile
             Vector3 randomWaypoint = TileUtility.GetRandomWaypoint(m_linkedGameObject.transform.position, targetPosition);
 
             // set direction
-            flyToast.transform.rotation = Quaternion.Euler(0.0f, 0.0f, (float)(Count - 8) * 45);
+            if (flyToast != null)
+            {
+                flyToast.transform.rotation = Quaternion.Euler(0.0f, 0.0f, (float)(Count - 8) * 45);
+            }
 
             // Sound
             SoundManager.Instance.PlayFX(SoundType.BlockPizza, false);
