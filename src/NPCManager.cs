@@ -187,7 +187,7 @@ public class NPCManager : TMonoSingleton<NPCManager> {
 					score = stageSpec.Star2Score;
 					break;
 				case CharacterType.Melody:
-					score = stageSpec.Star1Score
+					score = stageSpec.Star2Score
 						+ (stageSpec.Star3Score - stageSpec.Star2Score) / 2;
 					break;
 				case CharacterType.Kitty:
