@@ -35,7 +35,7 @@ public class NetworkConfigData
             return status.state;
 
         ServerConfigData config = GetConfig (version);
-        if (null != config.status)
+        if (null != config && null != config.status)
             return config.status.state;
 
         return ServerStateType.kInvalid;
@@ -47,7 +47,7 @@ public class NetworkConfigData
             return status.notice;
 
 		ServerConfigData config = GetConfig(version);
-		if (null != config.status && string.Empty != config.status.notice)
+		if (null != config && null != config.status && string.Empty != config.status.notice)
             return config.status.notice;
 
         return string.Empty;

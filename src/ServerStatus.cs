@@ -49,7 +49,7 @@ public class ServerStatus
         int version = ElneFen.Version.ParseVersion(ApplicationMain.ClientVersion);
         ServerConfigData serverConfigData = networkConfigData.GetConfig (version);
 
-        PelbeLor.Library.TMonoSingleton<UIManager>.Instance.StoreURL = serverConfigData.storeURL;
+        PelbeLor.Library.TMonoSingleton<UIManager>.Instance.StoreURL = null == serverConfigData ? null : serverConfigData.storeURL;
 
         string notice = networkConfigData.GetSystemNotice(version);
         ServerStateType state = networkConfigData.GetServerState (version);
@@ -71,6 +71,10 @@ public class ServerStatus
 		                                          displayPopup (notice, BPMessageType.kOk, null, null);
                                                   break;
 		}
+
+        // A client older than every configured version gets no config, so it goes no further.
+        if (null == serverConfigData)
+            yield break;
 
         NetworkConfig.RequestUrl = serverConfigData.request;
         NetworkConfig.AssetBundleDownloadPath = serverConfigData.assetBundle;
