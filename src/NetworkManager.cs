@@ -285,7 +285,7 @@ public class NetworkManager : TMonoSingleton<NetworkManager> {
 	}
 
 	private void onRequestMessageReceiveSuccessed(ResultPacket result, Action OnSuccessed, Action<RequestErrorType> OnFailed) {
-		if ((int)result.ErrorType == (int)RequestErrorType.Success || (int)result.ErrorType == (int)RequestErrorType.InvalidChecksum) {
+		if ((int)result.ErrorType == (int)RequestErrorType.Success) {
 			OnSuccessed();
 			if(OnRequestMessageReceiveSuccessed != null)
 				OnRequestMessageReceiveSuccessed(result);
