@@ -30,7 +30,10 @@ namespace PelbeLor.Library
 			{
 				if (enumerator.Current.Value.isDone)
 				{
-					addPool(enumerator.Current.Key, enumerator.Current.Value.asset);
+					if (!m_cachePool.ContainsKey(enumerator.Current.Key))
+					{
+						addPool(enumerator.Current.Key, enumerator.Current.Value.asset);
+					}
 					list = list ?? new List<int>();
 					list.Add(enumerator.Current.Key);
 				}
