@@ -74,11 +74,10 @@ namespace PelbeLor.Library
             switch (sortingType)
             {
                 case SortingType.kZ:
-                    // This comparer returns only -1 or 0, so it is not a consistent ordering and
-                    // List.Sort may leave equal-looking renderers in any order.
+                    // Descending by z, so renderers farther away come first.
                     foundInfo.Second.Sort((x, y) =>
                     {
-                        return x.First.transform.position.z > y.First.transform.position.z ? -1 : 0;
+                        return y.First.transform.position.z.CompareTo(x.First.transform.position.z);
                     });
                     break;
 
@@ -121,8 +120,14 @@ namespace PelbeLor.Library
             }
 
             // Numbering starts at the first renderer's saved order and rises by one across all
-            // objects in list order; the first entry must hold at least one renderer.
-            int softOrder = m_list[0].Second[0].Second;
+            // objects in list order; entries without renderers are skipped.
+            var firstInfo = m_list.Find(x => x.Second.Count > 0);
+            if (firstInfo == null)
+            {
+                return;
+            }
+
+            int softOrder = firstInfo.Second[0].Second;
             foreach (var value in m_list)
             {
                 foreach (var sprite in value.Second)
