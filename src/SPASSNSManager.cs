@@ -42,6 +42,8 @@ public class SPASSNSManager : PelbeLor.Library.TMonoSingleton<SPASSNSManager>
 
 	private int m_responseCount;
 
+	private Action m_initCallback;
+
 	public string AccessToken;
 
     private string m_myUserId;
@@ -74,12 +76,17 @@ public class SPASSNSManager : PelbeLor.Library.TMonoSingleton<SPASSNSManager>
 
 	private void CallFBInit(Action callBack = null)
 	{
-		// The init and visibility callbacks are empty, so nothing here waits for initialisation to
-		// finish.
-		FB.Init(() => { }, isGameShown => { }, null);
-        // The callback runs straight after FB.Init returns, not when initialisation completes, so
-        // Login may find FB.IsInitialized still false and retry.
-        if (callBack != null) callBack();
+		// The callback is queued and runs from the init-complete callback, once initialisation
+		// has finished.
+		if (callBack != null) m_initCallback += callBack;
+		FB.Init(onInitComplete, isGameShown => { }, null);
+	}
+
+	private void onInitComplete()
+	{
+		Action callBack = m_initCallback;
+		m_initCallback = null;
+		if (callBack != null) callBack();
 	}
 
     public void Login(Action resultCallBack = null, Action FailCallBack = null)
@@ -178,24 +185,28 @@ public class SPASSNSManager : PelbeLor.Library.TMonoSingleton<SPASSNSManager>
             }
             if (result.Error != null)
             {
-                // An error result must carry an "error" object with a "type" string; only an
-                // OAuthException (an invalid token) logs out, wipes client data and reports
-                // failure. Any other error calls neither callback.
-                Dictionary<string, object> errorObj = (Dictionary<string, object>)result.ResultDictionary["error"];
-                string type = (string)errorObj["type"];
-                if (type.Equals("OAuthException"))
+                // An error result may carry an "error" object with a "type" string; only an
+                // OAuthException (an invalid token) logs out and wipes client data. Every error
+                // reports failure.
+                object errorValue = null;
+                object typeValue = null;
+                var errorObj = result.ResultDictionary != null && result.ResultDictionary.TryGetValue("error", out errorValue)
+                    ? errorValue as Dictionary<string, object> : null;
+                string type = errorObj != null && errorObj.TryGetValue("type", out typeValue) ? typeValue as string : null;
+                if ("OAuthException".Equals(type))
                 {                  
                         LogOut();
                         ClientDataManager.Instance.DeleteClientData();               
                         failCallBack();
                 }
+                else failCallBack();
             }
             else
             {               
                 m_myUserId = (string)result.ResultDictionary["id"];
                 m_myName = (string)result.ResultDictionary["name"];
-                // The picture loads asynchronously; IsLoginDataLoaded turns true only once it
-                // arrives, which friend queries wait for.
+                // The picture loads asynchronously; IsLoginDataLoaded turns true once the load
+                // finishes, which friend queries wait for.
                 loadMyPicture();
                 resultCallBack();
             }
@@ -264,7 +275,7 @@ public class SPASSNSManager : PelbeLor.Library.TMonoSingleton<SPASSNSManager>
     }
     /// <summary>
     /// Waits every frame until the player's own picture has loaded, so friend queries never start
-    /// before login data is ready; if that picture never loads this never ends.
+    /// before login data is ready; a failed picture load also ends the wait.
     /// </summary>
     private IEnumerator getUserFriendsInfo(Action resultCallBack = null, bool isIviteFriend = false)
     {
@@ -297,12 +308,12 @@ public class SPASSNSManager : PelbeLor.Library.TMonoSingleton<SPASSNSManager>
 		{
 			LoadPictureAPI(SPASSNSManager.GetPictureURL(MyUserId, 77, 77), delegate(Texture2D pictureTexture)
 			{
-				// A null texture leaves IsLoginDataLoaded false, so friend queries keep waiting.
+				// A null texture still marks login data loaded, so friend queries do not wait forever.
 				if (pictureTexture != null)
 				{
 					m_myPicture = pictureTexture;
-					m_isLoginDataLoaded = true;
 				}
+				m_isLoginDataLoaded = true;
 			});
 		}
         else m_isLoginDataLoaded = true;
@@ -353,7 +364,11 @@ public class SPASSNSManager : PelbeLor.Library.TMonoSingleton<SPASSNSManager>
                 {
                     // The picture request returns only the image URL, and the download then runs
                     // through the same coroutine as invitable friends.
-                    LoadPictureAPI(pictureURL, pictureTexture => { }, imageURL =>
+                    LoadPictureAPI(pictureURL, pictureTexture =>
+                    {
+                        m_firendReusltCount++;
+                        if (m_firendReusltCount == userList.Count && m_updateQueryCallback != null) m_updateQueryCallback();
+                    }, imageURL =>
                         StartCoroutine(LoadPictureEnumerator(userList, userInfoDict, userId, imageURL, user)));
                 }
                 else
@@ -364,8 +379,6 @@ public class SPASSNSManager : PelbeLor.Library.TMonoSingleton<SPASSNSManager>
 			else
             {
 				m_firendReusltCount++;				
-				// If any picture request fails, the count never reaches the list size and the
-				// callback never fires.
 				if(m_firendReusltCount == userList.Count && m_updateQueryCallback != null) m_updateQueryCallback();
 			}					
 		}				
@@ -416,14 +429,14 @@ public class SPASSNSManager : PelbeLor.Library.TMonoSingleton<SPASSNSManager>
 		{
 			if (result.Error != null) 
 			{
-				// A failed URL lookup drops the request silently, so callers waiting on the
-				// callback are not notified.
+				// A failed URL lookup reports a null texture to the callback.
+				callback(null);
 				return;
 			}
 
 			string photoPath = SPASSNSManager.DeserializePictureURLString(result.RawResult);
-			// When returnImageFunc is given, callback is ignored and the caller downloads the
-			// image itself.
+			// When returnImageFunc is given, callback is used only on failure and the caller
+			// downloads the image itself.
 			if (returnImageFunc != null) returnImageFunc(photoPath);
 			else StartCoroutine(LoadPictureEnumerator(photoPath, callback));			
 		});
