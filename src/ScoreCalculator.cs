@@ -41,7 +41,7 @@ public class ScoreCalculator : PelbeLor.Library.TMonoSingleton< ScoreCalculator>
             // 1부서지면 30점
             score = valByCount;
         }
-        else
+        else if (count > 1)
         {
             // (( 연결된갯수 )*30 + (( 연결된갯수 ) - 2 ) * 2 * 30
             score = count * valByCount + (count - 2) * 2 * 30;
