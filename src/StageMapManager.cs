@@ -580,6 +580,12 @@ public class StageMapManager : PelbeLor.Library.TMonoSingleton<StageMapManager>
             m_mapUserCharIconDict.Add(info.LastClearStage, mapUserCharIcon);
             m_friendMapUserIconList.Add(mapUserCharIcon);
         }
+        else
+        {
+            characterInfo = info.CharacterInfos.Find(x => x.UID == info.CurrentCharacter);
+            if (!m_friendMapUserIconList.Contains(mapUserCharIcon))
+                m_friendMapUserIconList.Add(mapUserCharIcon);
+        }
 
         Texture2D texture = null;
 
@@ -594,7 +600,7 @@ public class StageMapManager : PelbeLor.Library.TMonoSingleton<StageMapManager>
             texture = PelbeLor.Library.TMonoSingleton<SpriteManager>.Instance.GetNPCProfileTexture(info.CurrentCharacter);
         }
 
-        // When an existing icon is reused, characterInfo stays null and the value falls back to 0.
+        // When no matching character is found for a reused icon, the value falls back to 0.
         int characterLvel = (characterInfo != null) ? characterInfo.DataID : 0;
         mapUserCharIcon.SetUsercharIcon(characterLvel, info, texture);
     }
