@@ -85,7 +85,7 @@ public class TileBoardView : MonoBehaviour
 						// With 9 columns, columns 4 to 8 are mirrored.
 						if(c < GameManager.Instance.CurrentStageColumn / 2)
 						{
-
+							tileObject.transform.localScale = Vector3.one;
 						}
 						else
 						{
@@ -125,6 +125,15 @@ public class TileBoardView : MonoBehaviour
                     tileObject.transform.localPosition = TileUtility.RowColumnToPosition(GameManager.Instance.CurrentStageRow, GameManager.Instance.CurrentStageColumn, 
 						GameManager.Instance.CurrentStageWidth, GameManager.Instance.CurrentStageHeight, r, c);
 			}
+		}
+
+		for (int i = cannonCount; i < m_cannonTiles.transform.childCount; i++)
+		{
+			m_cannonTiles.transform.GetChild(i).gameObject.SetActive(false);
+		}
+		for (int i = bubbleMakerCount; i < m_bubbleMakerTiles.transform.childCount; i++)
+		{
+			m_bubbleMakerTiles.transform.GetChild(i).gameObject.SetActive(false);
 		}
 
 		// Pop hands out only inactive children, so these hidden leftovers are what it reuses.
@@ -327,14 +336,14 @@ public class TileBoardView : MonoBehaviour
 			if(tileBoard.HasFixingWrapper(currentTile))
 				continue;
 
-			Vector3 currentSpritePosition = currentTile.m_linkedGameObject.transform.position;
+			Vector3 currentSpritePosition = currentTile.m_linkedGameObject.transform.localPosition;
 			Vector3 targetPosition = TileUtility.RowColumnToPosition (GameManager.Instance.CurrentStageRow, GameManager.Instance.CurrentStageColumn, 
 				GameManager.Instance.CurrentStageWidth, GameManager.Instance.CurrentStageHeight, currentTile.m_row, currentTile.m_column);
 
 			if(currentSpritePosition.Equals(targetPosition) == false)
 			{
 				currentTile.m_linkedGameObject.transform
-					.DOPath(new Vector3[]
+					.DOLocalPath(new Vector3[]
 						{
 							currentSpritePosition, 
 							targetPosition

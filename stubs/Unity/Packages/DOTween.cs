@@ -148,7 +148,12 @@ namespace DG.Tweening
 
         public static Tweener DOPath(this Transform target, Vector3[] path, float duration, PathType pathType = PathType.Linear, PathMode pathMode = PathMode.Full3D, int resolution = 10, Color? gizmoColor = null)
         {
-            return TweenManager.Add(new PathTweener(target, duration, path, pathType, resolution));
+            return TweenManager.Add(new PathTweener(target, duration, path, pathType, resolution, false));
+        }
+
+        public static Tweener DOLocalPath(this Transform target, Vector3[] path, float duration, PathType pathType = PathType.Linear, PathMode pathMode = PathMode.Full3D, int resolution = 10, Color? gizmoColor = null)
+        {
+            return TweenManager.Add(new PathTweener(target, duration, path, pathType, resolution, true));
         }
 
         public static int DOKill(this Component target, bool complete = false)
@@ -213,12 +218,14 @@ namespace DG.Tweening
         readonly Vector3[] m_Waypoints;
         readonly PathType m_PathType;
         readonly int m_Resolution;
+        readonly bool m_Local;
         Vector3[] m_Points;
         float[] m_SegmentLengths;
         float m_Length;
 
-        public PathTweener(Transform target, float duration, Vector3[] waypoints, PathType pathType, int resolution)
+        public PathTweener(Transform target, float duration, Vector3[] waypoints, PathType pathType, int resolution, bool local)
         {
+            m_Local = local;
             m_Target = target;
             m_Transform = target;
             m_Duration = duration;
@@ -230,7 +237,7 @@ namespace DG.Tweening
         internal override void Startup()
         {
             m_Points = new Vector3[m_Waypoints.Length + 1];
-            m_Points[0] = m_Transform.position;
+            m_Points[0] = m_Local ? m_Transform.localPosition : m_Transform.position;
             Array.Copy(m_Waypoints, 0, m_Points, 1, m_Waypoints.Length);
             m_SegmentLengths = new float[m_Points.Length - 1];
             m_Length = 0f;
@@ -269,7 +276,8 @@ namespace DG.Tweening
                 if (distance <= m_SegmentLengths[i] || last)
                 {
                     float t = m_SegmentLengths[i] > 0f ? distance / m_SegmentLengths[i] : 1f;
-                    m_Transform.position = PointOnSegment(i, t);
+                    if (m_Local) m_Transform.localPosition = PointOnSegment(i, t);
+                    else m_Transform.position = PointOnSegment(i, t);
                     return;
                 }
                 distance -= m_SegmentLengths[i];
