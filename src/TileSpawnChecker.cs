@@ -162,9 +162,9 @@ public class TileSpawnChecker
             m_countInStage[key]++;
         if (m_limitInBoard.ContainsKey(key))
             m_countInBoard[key]++;
-        if (m_limitInStage.ContainsKey(randomKey))
+        if (key != randomKey && m_limitInStage.ContainsKey(randomKey))
             m_countInStage[randomKey]++;
-        if (m_limitInBoard.ContainsKey(randomKey))
+        if (key != randomKey && m_limitInBoard.ContainsKey(randomKey))
             m_countInBoard[randomKey]++;
     }
 
@@ -193,7 +193,7 @@ public class TileSpawnChecker
                 m_countInBoard[key] = 0;
         }
 
-        if (m_limitInBoard.ContainsKey(randomKey))
+        if (key != randomKey && m_limitInBoard.ContainsKey(randomKey))
         {
             m_countInBoard[randomKey]--;
             if (m_countInBoard[randomKey] < 0)  
