@@ -58,6 +58,7 @@ public class TileUnderlayView : MonoBehaviour
         }
 
         //벨트에서 방향 돌리면 애니메이션 돌린다.
+        m_animator.gameObject.transform.localScale = Vector3.one;
         if (underlay.m_kind == TileKind.ConveyorBelt)
         {
             //Right
@@ -68,8 +69,8 @@ public class TileUnderlayView : MonoBehaviour
             //Left
             else if (underlay.m_count == 5 || underlay.m_count == 9)
             {
-                // A left belt mirrors the animator object horizontally. Right (4 or 8) leaves the
-                // scale as it is.
+                // A left belt mirrors the animator object horizontally. Right (4 or 8) keeps the
+                // default scale.
                 m_animator.gameObject.transform.localScale = new Vector3(-1, 1, 1);
             }
             //Up
