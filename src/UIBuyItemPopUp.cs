@@ -86,14 +86,7 @@ public class UIBuyItemPopUp : UIPopupBase {
 		m_currentStockData = LogicDataManager.Instance.StoreStockDataStorage.StoreStockDataDict.FirstOrDefault
 		( x => x.Value.reward.RewardType == ( int )rType && x.Value.reward.RewardId == rewardId && x.Value.amount == ( rType == RewardType.kGold ? 99 : 1 ) ).Value;
 
-		// Gold stops after finding the single entry, leaving all labels and the multiple entry
-		// unset.
-		if( rType == RewardType.kGold )
-			return;
-
-		// The multiple offer is the entry with amount 5 for the same reward.
-		m_currentMultipleStockData = LogicDataManager.Instance.StoreStockDataStorage.StoreStockDataDict.FirstOrDefault
-		( x => x.Value.reward.RewardType == ( int )rType && x.Value.reward.RewardId == rewardId && x.Value.amount == 5 ).Value;
+		m_closedOpenUI = uType;
 
 		m_textAItemName.text = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString( m_currentStockData.name );
 		m_textDescription.text = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString( m_currentStockData.description );
@@ -106,11 +99,20 @@ public class UIBuyItemPopUp : UIPopupBase {
 		int priceValue = m_currentStockData.priceValue;
 
 		m_textSingleStockPrice.text = priceValue.ToString();
+		m_textSingleStockCount.text = string.Format( TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString( "main.ui.buyitem.stockcountformat" ), m_currentStockData.amount );
+
+		// Gold stops after the single entry's labels, leaving the multiple entry unset.
+		if( rType == RewardType.kGold )
+			return;
+
+		// The multiple offer is the entry with amount 5 for the same reward.
+		m_currentMultipleStockData = LogicDataManager.Instance.StoreStockDataStorage.StoreStockDataDict.FirstOrDefault
+		( x => x.Value.reward.RewardType == ( int )rType && x.Value.reward.RewardId == rewardId && x.Value.amount == 5 ).Value;
+
 		m_textMultipleStockPrice.text = m_currentMultipleStockData.priceValue.ToString();
 		// The pre-sale price is five single prices; a single price of 120 shows 600.
 		m_textMultipleStockPriceBeforeSale.text = ( priceValue * 5 ).ToString();
 
-		m_textSingleStockCount.text = string.Format( TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString( "main.ui.buyitem.stockcountformat" ), m_currentStockData.amount );
 		m_textMultipleStockCount.text = string.Format( TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString( "main.ui.buyitem.stockcountformat" ), m_currentMultipleStockData.amount );
 
 		if( rType == RewardType.kItem )
@@ -118,8 +120,6 @@ public class UIBuyItemPopUp : UIPopupBase {
 			// Item일 경우에만
 			m_imageItem.sprite = TMonoSingleton<SpriteManager>.Instance.GetItemSprite( ( IngameItemType )m_currentStockData.reward.RewardId );
 		}
-
-		m_closedOpenUI = uType;
 	}
 
 	//value 값이 1이면 1개 구매 2이면 5개 구매
