@@ -156,9 +156,10 @@ public class UICurrency : UIBase
     /// </summary>
     public void ReturnPreSetting()
     {
+        bool isPreActive = m_isPreActive;
         SetPanelInfo(m_isPreDouble);
         transform.SetParent(m_preTransformParent);
-        gameObject.SetActive(m_isPreActive);
+        gameObject.SetActive(isPreActive);
         transform.SetSiblingIndex(m_PreSiblingIndex);
     }
 
