@@ -63,7 +63,9 @@ public class UIEventPopup : UIPopupBase
         {
             // The texture is loaded from the bundle under the URL's file name, e.g. ".../promo"
             // gives "promo".
-            m_contentImage.texture = www.assetBundle.LoadAsset<Texture>(assetName);
+            var bundle = www.assetBundle;
+            m_contentImage.texture = bundle.LoadAsset<Texture>(assetName);
+            bundle.Unload(false);
         }
 
         www.Dispose();
