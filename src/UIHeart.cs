@@ -198,6 +198,8 @@ public class UIHeart : UIPopupBase
 			// here.
 			allData = this.m_requestFriendToggle.isOn ? this.m_requestFriendDataList : this.m_requestInviteAbleFriendList;
 			uiList = this.m_requestScrollHeartList;
+			if ( allData == null )
+				return;
 		}
 		else
 		{
@@ -242,6 +244,8 @@ public class UIHeart : UIPopupBase
 		{
 			allData = this.m_sendHeartFriendDataList;
 		}
+		if ( allData == null )
+			return;
 		List<string> uidList = new List<string> ();
 		List<string> fUIDList = new List<string> ();
         List<UIHeartData> sendHeartList = new List<UIHeartData>();
