@@ -48,6 +48,7 @@ public class UIHeartItem : PooledScrollRectElement< UIHeartData >
         
         this.m_heartToggle.isOn = allData[placement].IsToogleOn;
         this.m_heartToggle.interactable = true;
+        this.m_sendDisableButton.SetActive ( false );
 		
 		if ( this.m_currentData.IsRequest == false && this.m_currentData.isInviteFriend == false )
 		{
