@@ -197,6 +197,11 @@ public class UIRank : UIBase
 				m_currentRankList[i].gameObject.SetActive(true);
 			}
 
+			for (int i = scoreList.Count; i < m_currentRankList.Count; ++i)
+			{
+				m_currentRankList[i].gameObject.SetActive(false);
+			}
+
 
 			// Set position.
 			float scrollValue = scoreList.Count > 1 ? (float)scrollRectCurrentPosition / (float)(scoreList.Count - 1) : 0.0f;
