@@ -282,9 +282,10 @@ public class UIRankingUp : UIBase
         if(isRankingUp)
         {
             m_textTitle.text = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("game.ui.rankup.title");
-            // GetComponentInChildren needs a character under the pivot, so the matching Set method
-            // must have run first.
-            m_rankingUpFriendCharacterPivot.GetComponentInChildren<Animator>().Play(AnimatorHash.Worry);
+            // When no character is under the pivot, the animation is skipped.
+            var friendAnimator = m_rankingUpFriendCharacterPivot.GetComponentInChildren<Animator>();
+            if (friendAnimator != null)
+                friendAnimator.Play(AnimatorHash.Worry);
             m_textshareRewardValue.text = string.Format("+{0}", TMonoSingleton<LogicDataManager>.Instance.GameConstantsDataStorage.GameConstantsData.ShareRewardGold);
         }
         else
