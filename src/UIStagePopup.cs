@@ -176,12 +176,15 @@ public class UIStagePopUp : UIPopupBase
         Character currChar = ClientDataManager.Instance.GetCurrentCharacter();
         CharacterData currCharData = LogicDataManager.Instance.CharacterDataStorage.GetCharacterData(currChar.m_id);
         SkillData currData = LogicDataManager.Instance.SkillDataStorage.GetSkillData(currCharData);
-        // With no skill data the whole skill area is hidden; nothing here turns it back on for a
-        // later character that has a skill.
+        // With no skill data the whole skill area is hidden; it is shown again for a later
+        // character that has a skill.
         if (currData == null)
             m_skillBack.SetActive(false);
         else
+        {
+            m_skillBack.SetActive(true);
             m_skillIcon.sprite = SpriteManager.Instance.GetSkillSprite(currData.skillIcon);
+        }
     
 	
 		if( StageManager.Instance.CurrentStageType == PlayType.StageTypeNormal)
