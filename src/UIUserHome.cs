@@ -866,8 +866,8 @@ public class UIUserHome : UIBase
         int deltaX = (int)((float)moveDeltaValue.x / m_sellSizeX);
         int deltaY = (int)((float)moveDeltaValue.y / m_sellSizeY);
 
-        // Rugs may use 4 rows; furniture and wall items are limited to 3.
-        int limitHeight = m_currentPlaceDecorationData.Type == (int)DecorationType.kRug ? 4 : 3;
+        // Wall items may use 4 rows; furniture and rugs are limited to 3.
+        int limitHeight = m_currentPlaceDecorationData.Type == (int)DecorationType.kWallDecoration ? 4 : 3;
         if (deltaY * 20 + m_movingPlaceItemIndex < 0)
         {
             deltaY = m_preDeltaY;
@@ -891,13 +891,13 @@ public class UIUserHome : UIBase
         m_preDeltaX = deltaX;
         m_preDeltaY = deltaY;
 
-        m_currentPlaceitemIndex = m_movingPlaceItemIndex + deltaX + deltaY * 20;
-        // A last bounds check on the list, since the row limit can exceed the cells this grid
-        // holds.
-        if (m_currentPlaceitemIndex < 0 || m_currentPlaceitemIndex >= m_currentTypeGridCellList.Count)
+        int newPlaceItemIndex = m_movingPlaceItemIndex + deltaX + deltaY * 20;
+        // A last bounds check on the list before the new index is kept.
+        if (newPlaceItemIndex < 0 || newPlaceItemIndex >= m_currentTypeGridCellList.Count)
         {
             return;
         }
+        m_currentPlaceitemIndex = newPlaceItemIndex;
 
         movePlaceDecorationItem();
         CheckPlaceAble();
