@@ -52,8 +52,11 @@ public class HomeSettingsTests
         Assert.Empty(Host.Errors);
     }
 
-    [Fact]
-    public void ADragMovesTheItemBeingPlacedByACell()
+    /// <summary>
+    /// A bought wall item (decoration 3, placed at first in cell 10) dragged by that much from where it stands, then
+    /// placed; back on the map.
+    /// </summary>
+    private static void PlaceAWallItemDraggedBy(float x, float y)
     {
         GameRun.BootToMap();
         ToMyHome();
@@ -64,15 +67,30 @@ public class HomeSettingsTests
         Host.RunSeconds(1f);
         Vector3 item = Host.Find(Home + "/SelectPanel/CurrentItemPack/CurrentItem").transform.position;
 
-        // Past the event system's drag threshold (64 px here), short of two 35 px cells to the right.
-        Host.RunFrames(Host.Drag(item.x, item.y, item.x + 66f, item.y, 0.5f) + 1);
+        Host.RunFrames(Host.Drag(item.x, item.y, item.x + x, item.y + y, 0.5f) + 1);
         GameRun.Send(Home, "OnClickPlaceDecoItem");
         GameRun.Send(Home, "Close");
         Assert.True(GameRun.RunUntil(() => GameRun.InScene(SceneType.kMain), 30f));
+    }
+
+    [Fact]
+    public void ADragMovesTheItemBeingPlacedByACell()
+    {
+        // Past the event system's drag threshold (64 px here), short of two 35 px cells to the right.
+        PlaceAWallItemDraggedBy(66f, 0f);
 
         Assert.Equal(11, GameRun.Record().DecoList.Find(x => x.DecoID == 3).Index);
         ToMyHome();
         Assert.Equal(new Vector3(385f, 0f, 0f), Host.Find("DecorationPrefab/WallDecorationGrid/deco_3").transform.localPosition);
+    }
+
+    [Fact]
+    public void AWallItemIsPlacedOnTheFourthRowOfItsGrid()
+    {
+        // Three 35 px cells up, from the first row to the fourth of the wall's 80 cells.
+        PlaceAWallItemDraggedBy(0f, 110f);
+
+        Assert.Equal(70, GameRun.Record().DecoList.Find(x => x.DecoID == 3).Index);
     }
 
     [Fact]

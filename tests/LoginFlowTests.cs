@@ -165,6 +165,35 @@ public class LoginFlowTests
         Assert.Contains(result.RewardResult.ItemInfos, i => i.ItemID == 1);
         Assert.NotEqual(key, ClientDataManager.Instance.LastSessionKey);
         Assert.False(TMonoSingleton<UIManager>.Instance.IsPopupOpened());
+
+        // The number of a request before the server's last is refused as InvalidChecksum: a request without an
+        // answer counts only once the relogin has resent it.
+        key = ClientDataManager.Instance.LastSessionKey;
+        TMonoSingleton<NetworkManager>.Instance.SetSessionData(new AuthenticationSessionInfo { UID = uid, SessionKey = key, RequestNum = GameRun.Record().LastRequestNum - 2 });
+        bool changed = false;
+        TMonoSingleton<NetworkManager>.Instance.RequestMessage(
+            new BPProtocol.ServiceModel.Requests.CharacterChangeRequest { UID = ClientDataManager.Instance.CurrentCharacter.m_uid }, () => changed = true, e => Assert.Fail(e.ToString()));
+
+        Assert.True(GameRun.RunUntil(() => changed, 10f));
+        Assert.NotEqual(key, ClientDataManager.Instance.LastSessionKey);
+    }
+
+    [Fact]
+    public void ABundleServerThatStaysDownEndsTheVersionCheckWithNoNewVersion()
+    {
+        GameRun.BootToLoginScreen();
+        TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+        closed.Start();
+        string url = "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port + "/";
+        closed.Stop();
+        AssetBundleDownLoader downloader = TMonoSingleton<AssetBundleDownLoader>.Instance;
+        downloader.SetURL(url, url);
+        bool? isNewVersion = null;
+
+        downloader.StartCoroutine(downloader.CheckNewVersion(r => isNewVersion = r));
+
+        Assert.True(GameRun.RunUntil(() => isNewVersion != null, 60f));
+        Assert.False(isNewVersion.Value);
     }
 
     [Fact]
