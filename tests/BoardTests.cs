@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The board rules the play jobs rest on (issue 6), on a TileBoard built from a stage written here, on a fresh
+/// The board rules the play jobs rest on, on a TileBoard built from a stage written here, on a fresh
 /// engine with no game running (no spawn checker, no portal manager).
 /// </summary>
 public class BoardTests

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The stage editor (job 24), started as the player starts it (--scene StageEditor: its scene boots itself),
+/// The stage editor, started as the player starts it (--scene StageEditor: its scene boots itself),
 /// on a copy of the project's data, since saving writes the stage data files.
 /// </summary>
 public class EditorTests
@@ -122,7 +122,7 @@ public class EditorTests
     }
 
     /// <summary>
-    /// Issue 27 item 3: W and S move the kind toggle a row of nine kinds; with Shift they move the colour toggle,
+    /// W and S move the kind toggle a row of nine kinds; with Shift they move the colour toggle,
     /// without an exception.
     /// </summary>
     [Fact]

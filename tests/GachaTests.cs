@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 14: the gacha popup of the map (UIMainState's gacha button), its draw panels and the server's draw.
+/// The gacha popup of the map (UIMainState's gacha button), its draw panels and the server's draw.
 /// </summary>
 public class GachaTests
 {

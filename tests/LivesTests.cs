@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 12: lives. A new device's first login lands in the tutorial stage; leaving it (GameManager.GameQuit, what
+/// Lives. A new device's first login lands in the tutorial stage; leaving it (GameManager.GameQuit, what
 /// the pause popup's quit calls) costs a life.
 /// </summary>
 public class LivesTests

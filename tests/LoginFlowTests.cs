@@ -11,7 +11,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Boot, scene changes, the login scene and screen, and the network layer's error paths (jobs 1 to 4 and 25).
+/// Boot, scene changes, the login scene and screen, and the network layer's error paths.
 /// </summary>
 public class LoginFlowTests
 {

@@ -5,7 +5,7 @@ using PelbeLor.Library;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Characters, the daily roulette, missions and achievements, mail (jobs 15-18).</summary>
+/// <summary>Characters, the daily roulette, missions and achievements, mail.</summary>
 public class MetaTests
 {
     private const string kMailRows = "UI Root/Canvas/UIMainState/SidePanel/SidePanelObject/SidePanelPivot/BackPanel/MailPanel/Scroll View/Viewport/Content/UIMailItem(Clone)";

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 11: the pause popup of the game scene (UIGame's exit button opens it). Played in the tutorial stage, where
+/// The pause popup of the game scene (UIGame's exit button opens it). Played in the tutorial stage, where
 /// a new device's first login lands.
 /// </summary>
 public class PauseTests
@@ -68,7 +68,7 @@ public class PauseTests
     }
 
     /// <summary>
-    /// Issue 22 item 1: once the first game's tutorial is done, the pause popup's resume, and its retry with the
+    /// Once the first game's tutorial is done, the pause popup's resume, and its retry with the
     /// stage popup's play, leave the board taking taps (the tutorial does not come back).
     /// </summary>
     [Fact]
@@ -101,7 +101,7 @@ public class PauseTests
     }
 
     /// <summary>
-    /// Issue 28: a retry whose stage entry the server refuses (it has no life left for the user) shows the stage popup
+    /// A retry whose stage entry the server refuses (it has no life left for the user) shows the stage popup
     /// again after the error's Ok, and its close leaves the stage for the map.
     /// </summary>
     [Fact]

@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Playing a stage (jobs 7-10): the first login's tutorial stage (stage 1: clear 10 red in 20 moves) or a
+/// Playing a stage: the first login's tutorial stage (stage 1: clear 10 red in 20 moves) or a
 /// stage entered from the map, played by taps at screen coordinates through TouchManager.
 /// </summary>
 public class PlayTests
@@ -273,7 +273,7 @@ public class PlayTests
     }
 
     /// <summary>
-    /// Issue 22 item 3: a stage entry the server refuses (stage 5, not open yet) shows the stage popup's error; after
+    /// A stage entry the server refuses (stage 5, not open yet) shows the stage popup's error; after
     /// its OK the map takes taps again: a stage icon opens its popup.
     /// </summary>
     [Fact]
@@ -297,7 +297,7 @@ public class PlayTests
     }
 
     /// <summary>
-    /// Issue 23 item 3: the first clear of stage 1 shows the clear tutorial over the result; the next clear of stage 1
+    /// The first clear of stage 1 shows the clear tutorial over the result; the next clear of stage 1
     /// (the result's Retry, then Play) does not.
     /// </summary>
     [Fact]

@@ -4,7 +4,7 @@ using UnityEngine.Purchasing;
 using Xunit;
 
 /// <summary>
-/// Job 13: the shop's tiles (stock items for gems, real-money products through the billing stand-in).
+/// The shop's tiles (stock items for gems, real-money products through the billing stand-in).
 /// The shop is opened from the currency bar of the game scene, where a new device's first login lands.
 /// </summary>
 public class ShopTests
@@ -134,7 +134,7 @@ public class ShopTests
     }
 
     /// <summary>
-    /// Issue 22 item 2: a starter the user has none of, picked on the stage popup, opens its buy popup; bought with
+    /// A starter the user has none of, picked on the stage popup, opens its buy popup; bought with
     /// gold, the purchase message's OK leaves the stage popup (showing the one bought) and the buy popup closed for
     /// good, and the stage popup's close leaves no popup open.
     /// </summary>

@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The character's skill in play (job 10) and the boosters and starter items (job 9), on stages entered from the
+/// The character's skill in play and the boosters and starter items, on stages entered from the
 /// map by a user whose server record the test sets up first.
 /// </summary>
 public class SkillBoosterTests
@@ -88,7 +88,7 @@ public class SkillBoosterTests
 
     #endregion
 
-    #region Skill (job 10)
+    #region Skill
 
     [Fact]
     public void TheSkillChargesByMatchingAndTheSkillButtonFiresIt()
@@ -168,7 +168,7 @@ public class SkillBoosterTests
 
     #endregion
 
-    #region Boosters and starter items (job 9)
+    #region Boosters and starter items
 
     [Fact]
     public void MagicHatPaintsTheTappedTileInTheChosenColour()
@@ -261,7 +261,7 @@ public class SkillBoosterTests
         Assert.Empty(Host.Errors);
     }
 
-    /// <summary>Issue 27 item 1: a booster used from its toggle takes the item bar's dim down, so Back then pauses.</summary>
+    /// <summary>A booster used from its toggle takes the item bar's dim down, so Back then pauses.</summary>
     [Fact]
     public void AUsedBoosterLeavesNoDimAndBackThenPauses()
     {
