@@ -50,8 +50,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 		bool result = false;
 		// The count is lowered before HasMultiLife is checked, so a tile with a count of 2
 		// survives this hit and a tile with a count of 1 is destroyed.
-		int num = multiLifeTile.m_count;
-		multiLifeTile.m_count = num - 1;
+		multiLifeTile.m_count--;
 		if (multiLifeTile.m_linkedGameObject != null)
 		{
 			TileView component = multiLifeTile.m_linkedGameObject.GetComponent<TileView>();
@@ -80,10 +79,9 @@ public partial class GameManager : TMonoSingleton<GameManager>
 		// The spawn checker is told the old kind is gone before the kind changes, and is told
 		// about the new kind after. This keeps its on-board counts balanced.
 		this.TileSpawnChecker.RemoveOnBoard(magicBoxTile.m_kind, magicBoxTile.m_colorInfo);
-		bool flag = this.m_clearConditionChecker.AddMagicBoxCount(magicBoxTile);
 		// The goal trail is skipped for SuperOrb destroys even when the box counts toward the
 		// goal.
-		if (flag && destroyBY != DestroyBy.SuperOrb)
+		if (this.m_clearConditionChecker.AddMagicBoxCount(magicBoxTile) && destroyBY != DestroyBy.SuperOrb)
 		{
 			GameObject effect = EffectManager.Instance.ShowEffect(EffectType.TrailParticle, magicBoxTile.m_linkedGameObject.transform);
 			UIGame uiGame = (UIGame)UIManager.Instance.GetUI(UIType.kGame);
@@ -248,8 +246,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 				}
 				if (t.IsGenerator())
 				{
-					bool flag = this.GeneratorTileMatchProcess(t);
-					if (flag)
+					if (this.GeneratorTileMatchProcess(t))
 					{
 						ScoreCalculator.Instance.AddBrokenBlock(t.m_kind);
 					}
@@ -276,8 +273,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 						{
 							if (t.IsMultiTile())
 							{
-								bool flag2 = this.BowlingPinProcess(t, ref matchedTiles, ref removeList);
-								if (flag2)
+								if (this.BowlingPinProcess(t, ref matchedTiles, ref removeList))
 								{
 									if (removeList == null)
 									{
@@ -288,8 +284,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 							}
 							else
 							{
-								bool flag3 = this.DetectMultiLifeTileAndProcess(t, ref matchedTiles, DestroyBy.ItemCreation);
-								if (flag3)
+								if (this.DetectMultiLifeTileAndProcess(t, ref matchedTiles, DestroyBy.ItemCreation))
 								{
 									if (removeList == null)
 									{
@@ -397,8 +392,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 					}
 					else if (t.IsGenerator())
 					{
-						bool flag = this.GeneratorTileMatchProcess(t);
-						if (!flag)
+						if (!this.GeneratorTileMatchProcess(t))
 						{
 							// A generator that is not used up is nulled here, so this wave's
 							// character progress and score skip it.
@@ -483,8 +477,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 						{
 							if (t.IsMultiTile())
 							{
-								bool flag2 = this.BowlingPinProcess(t, ref matchedTiles, ref removeList);
-								if (flag2)
+								if (this.BowlingPinProcess(t, ref matchedTiles, ref removeList))
 								{
 									if (removeList == null)
 									{
@@ -495,8 +488,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 							}
 							else
 							{
-								bool flag3 = this.DetectMultiLifeTileAndProcess(t, ref matchedTiles, DestroyBy.Default);
-								if (flag3)
+								if (this.DetectMultiLifeTileAndProcess(t, ref matchedTiles, DestroyBy.Default))
 								{
 									if (removeList == null)
 									{
