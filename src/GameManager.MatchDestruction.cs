@@ -22,7 +22,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 		{
 			while (enumerator.MoveNext())
 			{
-				if (!(enumerator.Current.m_linkedGameObject == null))
+				if (enumerator.Current.m_linkedGameObject != null)
 				{
 					enumerator.Current.m_linkedGameObject.GetComponent<Animator>().Play(AnimatorHash.Idle);
 				}
@@ -85,7 +85,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 		{
 			GameObject effect = EffectManager.Instance.ShowEffect(EffectType.TrailParticle, magicBoxTile.m_linkedGameObject.transform);
 			UIGame uiGame = (UIGame)UIManager.Instance.GetUI(UIType.kGame);
-			Vector3 targetPosition = (!(uiGame == null)) ? uiGame.GetGoalImagePosition(magicBoxTile) : Vector3.zero;
+			Vector3 targetPosition = (uiGame != null) ? uiGame.GetGoalImagePosition(magicBoxTile) : Vector3.zero;
 			Vector3 randomWaypoint = TileUtility.GetRandomWaypoint(magicBoxTile.m_linkedGameObject.transform.position, targetPosition);
 			effect.transform.DOPath(new Vector3[]
 			{
@@ -173,7 +173,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 			for (int j = 0; j < list.Count; j++)
 			{
 				Tile tile2 = list[j];
-				if (!(tile2 == selectedTile))
+				if (tile2 != selectedTile)
 				{
 					if (!tile2.touchedByOtherItem)
 					{
@@ -339,7 +339,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 		if (this.m_clearConditionChecker.NeedThisTile(selectedTile))
 		{
 			UIGame uiGame = (UIGame)UIManager.Instance.GetUI(UIType.kGame);
-			Vector3 targetPosition = (!(uiGame == null)) ? uiGame.GetGoalImagePosition(selectedTile.m_kind, selectedTile.m_colorInfo) : Vector3.zero;
+			Vector3 targetPosition = (uiGame != null) ? uiGame.GetGoalImagePosition(selectedTile.m_kind, selectedTile.m_colorInfo) : Vector3.zero;
 			GameObject effect = EffectManager.Instance.ShowEffect(EffectType.TrailParticleAfterBlackhole, selectedTile.m_linkedGameObject.transform);
 			Vector3 randomPos = TileUtility.GetRandomWaypoint(selectedTile.m_linkedGameObject.transform.position, targetPosition);
 			effect.transform.DOPath(new Vector3[]
@@ -375,7 +375,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 			for (int i = 0; i < currentDestroyTiles.Count; i++)
 			{
 				Tile t = currentDestroyTiles[i];
-				if (!(t == null))
+				if (t != null)
 				{
 					if (this.HasFixingWrapper(t.m_row, t.m_column))
 					{
@@ -571,7 +571,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 			while (enumerator.MoveNext())
 			{
 				Tile tile = enumerator.Current;
-				if (!(cubeTile == tile))
+				if (cubeTile != tile)
 				{
 					if (tile.destroyByCube)
 					{
