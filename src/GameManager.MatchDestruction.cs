@@ -53,9 +53,9 @@ public partial class GameManager : TMonoSingleton<GameManager>
 		multiLifeTile.m_count--;
 		if (multiLifeTile.m_linkedGameObject != null)
 		{
-			TileView component = multiLifeTile.m_linkedGameObject.GetComponent<TileView>();
+			TileView tileView = multiLifeTile.m_linkedGameObject.GetComponent<TileView>();
 			// The sprite is refreshed after the decrement, so it shows the remaining hit count.
-			component.SetSpriteFor(multiLifeTile);
+			tileView.SetSpriteFor(multiLifeTile);
 		}
 		if (multiLifeTile.HasMultiLife())
 		{
@@ -117,10 +117,10 @@ public partial class GameManager : TMonoSingleton<GameManager>
 		this.TileSpawnChecker.AddSpawn(magicBoxTile.m_kind, magicBoxTile.m_colorInfo);
 		if (magicBoxTile.m_linkedGameObject != null)
 		{
-			TileView component = magicBoxTile.m_linkedGameObject.GetComponent<TileView>();
-			component.SetSpriteFor(magicBoxTile);
-			component.kind = magicBoxTile.m_kind;
-			component.colorinfo = magicBoxTile.m_colorInfo;
+			TileView tileView = magicBoxTile.m_linkedGameObject.GetComponent<TileView>();
+			tileView.SetSpriteFor(magicBoxTile);
+			tileView.kind = magicBoxTile.m_kind;
+			tileView.colorinfo = magicBoxTile.m_colorInfo;
 			SoundManager.Instance.PlayFX(SoundType.BlockMagicBox, false);
 			EffectManager.Instance.ShowEffect(EffectType.MagicBoxExplosion, magicBoxTile.m_linkedGameObject.transform);
 		}
@@ -157,11 +157,11 @@ public partial class GameManager : TMonoSingleton<GameManager>
 		{
 			// A snapshot is taken because the Use* calls below add tiles to totalMatchedTiles
 			// through the ref. Only the tiles present at entry fire their effects here.
-			List<Tile> list = new List<Tile>();
+			List<Tile> entryTiles = new List<Tile>();
 			for (int i = 0; i < totalMatchedTiles.Count; i++)
 			{
 				Tile tile = totalMatchedTiles[i];
-				list.Add(tile);
+				entryTiles.Add(tile);
 				// Tiles that are already marked keep their earlier sequence, so a tile hit twice
 				// is destroyed in its first wave.
 				if (!tile.waitForDestroy)
@@ -170,32 +170,32 @@ public partial class GameManager : TMonoSingleton<GameManager>
 					tile.destroySequence = destroySequence;
 				}
 			}
-			for (int j = 0; j < list.Count; j++)
+			for (int j = 0; j < entryTiles.Count; j++)
 			{
-				Tile tile2 = list[j];
-				if (tile2 != selectedTile)
+				Tile entryTile = entryTiles[j];
+				if (entryTile != selectedTile)
 				{
-					if (!tile2.touchedByOtherItem)
+					if (!entryTile.touchedByOtherItem)
 					{
-						if (!this.HasFixingWrapper(tile2.m_row, tile2.m_column))
+						if (!this.HasFixingWrapper(entryTile.m_row, entryTile.m_column))
 						{
-							if (tile2.m_kind == TileKind.special_bomb)
+							if (entryTile.m_kind == TileKind.special_bomb)
 							{
 								// The special's sequence moves one wave later, so its own blast
 								// runs after the match that set it off. Tiles it pulls in use that
 								// later sequence.
-								tile2.destroySequence++;
-								this.m_tileBoard.UseSpecialBomb(tile2, ref totalMatchedTiles, tile2.destroySequence);
+								entryTile.destroySequence++;
+								this.m_tileBoard.UseSpecialBomb(entryTile, ref totalMatchedTiles, entryTile.destroySequence);
 							}
-							else if (tile2.m_kind == TileKind.special_vertical || tile2.m_kind == TileKind.special_horizontal)
+							else if (entryTile.m_kind == TileKind.special_vertical || entryTile.m_kind == TileKind.special_horizontal)
 							{
-								tile2.destroySequence++;
-								this.m_tileBoard.UseSpecialMissile(tile2, ref totalMatchedTiles, tile2.destroySequence);
+								entryTile.destroySequence++;
+								this.m_tileBoard.UseSpecialMissile(entryTile, ref totalMatchedTiles, entryTile.destroySequence);
 							}
-							else if (tile2.m_kind == TileKind.special_colorcube)
+							else if (entryTile.m_kind == TileKind.special_colorcube)
 							{
-								tile2.destroySequence++;
-								this.m_tileBoard.UseColorCube(tile2, ref totalMatchedTiles, tile2.destroySequence);
+								entryTile.destroySequence++;
+								this.m_tileBoard.UseColorCube(entryTile, ref totalMatchedTiles, entryTile.destroySequence);
 							}
 						}
 					}
@@ -565,7 +565,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 	/// </summary>
 	protected List<Tile> DetectDestroyedByCube(Tile cubeTile, List<Tile> tileList)
 	{
-		List<Tile> list = new List<Tile>();
+		List<Tile> destroyedTiles = new List<Tile>();
 		using (List<Tile>.Enumerator enumerator = tileList.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
@@ -577,13 +577,13 @@ public partial class GameManager : TMonoSingleton<GameManager>
 					{
 						if (tile.cubeSequenceNum == cubeTile.destroySequence)
 						{
-							list.Add(tile);
+							destroyedTiles.Add(tile);
 						}
 					}
 				}
 			}
 		}
-		return list;
+		return destroyedTiles;
 	}
 
 	/// <summary>
@@ -709,25 +709,25 @@ public partial class GameManager : TMonoSingleton<GameManager>
 		{
 			return;
 		}
-		GameObject gameObject = EffectManager.Instance.ShowEffect(EffectType.Icemoke2, tile.m_linkedGameObject.transform);
-		if (gameObject != null)
+		GameObject iceEffect = EffectManager.Instance.ShowEffect(EffectType.Icemoke2, tile.m_linkedGameObject.transform);
+		if (iceEffect != null)
 		{
-			gameObject.transform.localScale = new Vector3(1.5f, 1.5f, 1f);
+			iceEffect.transform.localScale = new Vector3(1.5f, 1.5f, 1f);
 			if (tile.m_row > row)
 			{
-				gameObject.transform.rotation = Quaternion.Euler(0f, 0f, 0f);
+				iceEffect.transform.rotation = Quaternion.Euler(0f, 0f, 0f);
 			}
 			else if (tile.m_row < row)
 			{
-				gameObject.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
+				iceEffect.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
 			}
 			else if (tile.m_column > column)
 			{
-				gameObject.transform.rotation = Quaternion.Euler(0f, 0f, 90f);
+				iceEffect.transform.rotation = Quaternion.Euler(0f, 0f, 90f);
 			}
 			else if (tile.m_column < column)
 			{
-				gameObject.transform.rotation = Quaternion.Euler(0f, 0f, -90f);
+				iceEffect.transform.rotation = Quaternion.Euler(0f, 0f, -90f);
 			}
 		}
 	}
