@@ -99,9 +99,9 @@ public partial class GameManager : TMonoSingleton<GameManager>
 			});
 		}
 		TileInfo randomTileInfoCreatedByMagicHat = this.CurrentStage.GetRandomTileInfoCreatedByMagicHat();
-		// For kind 11 the flag makes the next IceGenerateProcess skip its spread and only clear
-		// the flag, and the goal's ice count is raised.
-		if (randomTileInfoCreatedByMagicHat.kind == 11)
+		// For an ice tile the flag makes the next IceGenerateProcess skip its spread and only
+		// clear the flag, and the goal's ice count is raised.
+		if (randomTileInfoCreatedByMagicHat.kind == (int)TileKind.Ice)
 		{
 			this.m_iceTileCreatedByMagicHat = true;
 			this.m_clearConditionChecker.IncreaseIceCount();
