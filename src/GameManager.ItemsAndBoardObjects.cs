@@ -85,12 +85,12 @@ public partial class GameManager : TMonoSingleton<GameManager>
             // spawned and moved tile has landed.
             while (spawnedTiles.Count != 0 || movedTiles.Count != 0)
             {
-                settedTile = spawnedTiles.FindAll(t => { bool a = true; return t.m_linkedGameObject.GetComponent<Rigidbody2D>().isKinematic == a; });
+                settedTile = spawnedTiles.FindAll(t => { return t.m_linkedGameObject.GetComponent<Rigidbody2D>().isKinematic == true; });
                 if(settedTile != null)
                 {
                     spawnedTiles.RemoveAll(t => { return settedTile.Contains(t); });
                 }
-                moveCompleteTile = movedTiles.FindAll(t => { bool a = true; return t.m_linkedGameObject.GetComponent<Rigidbody2D>().isKinematic == a; });
+                moveCompleteTile = movedTiles.FindAll(t => { return t.m_linkedGameObject.GetComponent<Rigidbody2D>().isKinematic == true; });
                 if(moveCompleteTile != null)
                 {
                     movedTiles.RemoveAll(t => { return moveCompleteTile.Contains(t); });
@@ -984,12 +984,8 @@ public partial class GameManager : TMonoSingleton<GameManager>
 
             TileSpawnChecker.AddSpawn(newTile.m_kind, newTile.m_colorInfo);
 
-            List<RowColumn> temp = dropLine;
-            int orow = generatorTile.m_row;
-            int ocol = generatorTile.m_column;
-
             tileView.SetDestinationPosition();
-            tileView.FindNextPortal(orow, ocol, newTile.m_row, newTile.m_column, temp);
+            tileView.FindNextPortal(generatorTile.m_row, generatorTile.m_column, newTile.m_row, newTile.m_column, dropLine);
 
             Rigidbody2D rigidbody = newTile.m_linkedGameObject.GetComponent<Rigidbody2D>();
 
