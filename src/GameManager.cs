@@ -815,7 +815,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
             if (tileUnderlay == inPortal)
                 continue;
 
-            if ((int)tileUnderlay.m_count / 10 != portalIndex)
+            if (tileUnderlay.m_count / 10 != portalIndex)
                 continue;
 
             return tileUnderlay;
