@@ -61,9 +61,9 @@ public partial class GameManager : PelbeLor.Library.TMonoSingleton<GameManager>
             {
                 // The decoration manager is looked up again for every target, which scans the
                 // scene each time.
-                DecorationManager obj = GameObject.FindObjectOfType<DecorationManager>();
+                DecorationManager decorationManager = GameObject.FindObjectOfType<DecorationManager>();
                 GameObject effect = PelbeLor.Library.TMonoSingleton<EffectManager>.Instance.ShowEffect(
-                    EffectType.SkillTrailEffect, obj.CharacterTransform);
+                    EffectType.SkillTrailEffect, decorationManager.CharacterTransform);
 
                 effect.transform.DOMove(tile.m_linkedGameObject.transform.position, 0.5f)
                     .OnComplete(() =>
@@ -79,9 +79,9 @@ public partial class GameManager : PelbeLor.Library.TMonoSingleton<GameManager>
         {
             foreach (var wrapper in wrapperTiles)
             {
-                DecorationManager obj = GameObject.FindObjectOfType<DecorationManager>();
+                DecorationManager decorationManager = GameObject.FindObjectOfType<DecorationManager>();
                 GameObject effect = PelbeLor.Library.TMonoSingleton<EffectManager>.Instance.ShowEffect(
-                    EffectType.SkillTrailEffect, obj.CharacterTransform);
+                    EffectType.SkillTrailEffect, decorationManager.CharacterTransform);
 
                 effect.transform.DOMove(wrapper.m_linkedGameObject.transform.position, 0.5f)
                     .OnComplete(() =>
@@ -95,9 +95,9 @@ public partial class GameManager : PelbeLor.Library.TMonoSingleton<GameManager>
         {
             foreach (var underlay in underlayTiles)
             {
-                DecorationManager obj = GameObject.FindObjectOfType<DecorationManager>();
+                DecorationManager decorationManager = GameObject.FindObjectOfType<DecorationManager>();
                 GameObject effect = PelbeLor.Library.TMonoSingleton<EffectManager>.Instance.ShowEffect(
-                    EffectType.SkillTrailEffect, obj.CharacterTransform);
+                    EffectType.SkillTrailEffect, decorationManager.CharacterTransform);
 
                 effect.transform.DOMove(underlay.m_linkedGameObject.transform.position, 0.5f)
                     .OnComplete(() =>
