@@ -22,7 +22,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 		{
 			while (enumerator.MoveNext())
 			{
-				if (!(enumerator.Current.m_linkedGameObject == null))
+				if (enumerator.Current.m_linkedGameObject != null)
 				{
 					enumerator.Current.m_linkedGameObject.GetComponent<Animator>().Play(AnimatorHash.Idle);
 				}
@@ -50,13 +50,12 @@ public partial class GameManager : TMonoSingleton<GameManager>
 		bool result = false;
 		// The count is lowered before HasMultiLife is checked, so a tile with a count of 2
 		// survives this hit and a tile with a count of 1 is destroyed.
-		int num = multiLifeTile.m_count;
-		multiLifeTile.m_count = num - 1;
+		multiLifeTile.m_count--;
 		if (multiLifeTile.m_linkedGameObject != null)
 		{
-			TileView component = multiLifeTile.m_linkedGameObject.GetComponent<TileView>();
+			TileView tileView = multiLifeTile.m_linkedGameObject.GetComponent<TileView>();
 			// The sprite is refreshed after the decrement, so it shows the remaining hit count.
-			component.SetSpriteFor(multiLifeTile);
+			tileView.SetSpriteFor(multiLifeTile);
 		}
 		if (multiLifeTile.HasMultiLife())
 		{
@@ -80,14 +79,13 @@ public partial class GameManager : TMonoSingleton<GameManager>
 		// The spawn checker is told the old kind is gone before the kind changes, and is told
 		// about the new kind after. This keeps its on-board counts balanced.
 		this.TileSpawnChecker.RemoveOnBoard(magicBoxTile.m_kind, magicBoxTile.m_colorInfo);
-		bool flag = this.m_clearConditionChecker.AddMagicBoxCount(magicBoxTile);
 		// The goal trail is skipped for SuperOrb destroys even when the box counts toward the
 		// goal.
-		if (flag && destroyBY != DestroyBy.SuperOrb)
+		if (this.m_clearConditionChecker.AddMagicBoxCount(magicBoxTile) && destroyBY != DestroyBy.SuperOrb)
 		{
 			GameObject effect = EffectManager.Instance.ShowEffect(EffectType.TrailParticle, magicBoxTile.m_linkedGameObject.transform);
 			UIGame uiGame = (UIGame)UIManager.Instance.GetUI(UIType.kGame);
-			Vector3 targetPosition = (!(uiGame == null)) ? uiGame.GetGoalImagePosition(magicBoxTile) : Vector3.zero;
+			Vector3 targetPosition = (uiGame != null) ? uiGame.GetGoalImagePosition(magicBoxTile) : Vector3.zero;
 			Vector3 randomWaypoint = TileUtility.GetRandomWaypoint(magicBoxTile.m_linkedGameObject.transform.position, targetPosition);
 			effect.transform.DOPath(new Vector3[]
 			{
@@ -101,9 +99,9 @@ public partial class GameManager : TMonoSingleton<GameManager>
 			});
 		}
 		TileInfo randomTileInfoCreatedByMagicHat = this.CurrentStage.GetRandomTileInfoCreatedByMagicHat();
-		// For kind 11 the flag makes the next IceGenerateProcess skip its spread and only clear
-		// the flag, and the goal's ice count is raised.
-		if (randomTileInfoCreatedByMagicHat.kind == 11)
+		// For an ice tile the flag makes the next IceGenerateProcess skip its spread and only
+		// clear the flag, and the goal's ice count is raised.
+		if (randomTileInfoCreatedByMagicHat.kind == (int)TileKind.Ice)
 		{
 			this.m_iceTileCreatedByMagicHat = true;
 			this.m_clearConditionChecker.IncreaseIceCount();
@@ -119,10 +117,10 @@ public partial class GameManager : TMonoSingleton<GameManager>
 		this.TileSpawnChecker.AddSpawn(magicBoxTile.m_kind, magicBoxTile.m_colorInfo);
 		if (magicBoxTile.m_linkedGameObject != null)
 		{
-			TileView component = magicBoxTile.m_linkedGameObject.GetComponent<TileView>();
-			component.SetSpriteFor(magicBoxTile);
-			component.kind = magicBoxTile.m_kind;
-			component.colorinfo = magicBoxTile.m_colorInfo;
+			TileView tileView = magicBoxTile.m_linkedGameObject.GetComponent<TileView>();
+			tileView.SetSpriteFor(magicBoxTile);
+			tileView.kind = magicBoxTile.m_kind;
+			tileView.colorinfo = magicBoxTile.m_colorInfo;
 			SoundManager.Instance.PlayFX(SoundType.BlockMagicBox, false);
 			EffectManager.Instance.ShowEffect(EffectType.MagicBoxExplosion, magicBoxTile.m_linkedGameObject.transform);
 		}
@@ -159,11 +157,11 @@ public partial class GameManager : TMonoSingleton<GameManager>
 		{
 			// A snapshot is taken because the Use* calls below add tiles to totalMatchedTiles
 			// through the ref. Only the tiles present at entry fire their effects here.
-			List<Tile> list = new List<Tile>();
+			List<Tile> entryTiles = new List<Tile>();
 			for (int i = 0; i < totalMatchedTiles.Count; i++)
 			{
 				Tile tile = totalMatchedTiles[i];
-				list.Add(tile);
+				entryTiles.Add(tile);
 				// Tiles that are already marked keep their earlier sequence, so a tile hit twice
 				// is destroyed in its first wave.
 				if (!tile.waitForDestroy)
@@ -172,32 +170,32 @@ public partial class GameManager : TMonoSingleton<GameManager>
 					tile.destroySequence = destroySequence;
 				}
 			}
-			for (int j = 0; j < list.Count; j++)
+			for (int j = 0; j < entryTiles.Count; j++)
 			{
-				Tile tile2 = list[j];
-				if (!(tile2 == selectedTile))
+				Tile entryTile = entryTiles[j];
+				if (entryTile != selectedTile)
 				{
-					if (!tile2.touchedByOtherItem)
+					if (!entryTile.touchedByOtherItem)
 					{
-						if (!this.HasFixingWrapper(tile2.m_row, tile2.m_column))
+						if (!this.HasFixingWrapper(entryTile.m_row, entryTile.m_column))
 						{
-							if (tile2.m_kind == TileKind.special_bomb)
+							if (entryTile.m_kind == TileKind.special_bomb)
 							{
 								// The special's sequence moves one wave later, so its own blast
 								// runs after the match that set it off. Tiles it pulls in use that
 								// later sequence.
-								tile2.destroySequence++;
-								this.m_tileBoard.UseSpecialBomb(tile2, ref totalMatchedTiles, tile2.destroySequence);
+								entryTile.destroySequence++;
+								this.m_tileBoard.UseSpecialBomb(entryTile, ref totalMatchedTiles, entryTile.destroySequence);
 							}
-							else if (tile2.m_kind == TileKind.special_vertical || tile2.m_kind == TileKind.special_horizontal)
+							else if (entryTile.m_kind == TileKind.special_vertical || entryTile.m_kind == TileKind.special_horizontal)
 							{
-								tile2.destroySequence++;
-								this.m_tileBoard.UseSpecialMissile(tile2, ref totalMatchedTiles, tile2.destroySequence);
+								entryTile.destroySequence++;
+								this.m_tileBoard.UseSpecialMissile(entryTile, ref totalMatchedTiles, entryTile.destroySequence);
 							}
-							else if (tile2.m_kind == TileKind.special_colorcube)
+							else if (entryTile.m_kind == TileKind.special_colorcube)
 							{
-								tile2.destroySequence++;
-								this.m_tileBoard.UseColorCube(tile2, ref totalMatchedTiles, tile2.destroySequence);
+								entryTile.destroySequence++;
+								this.m_tileBoard.UseColorCube(entryTile, ref totalMatchedTiles, entryTile.destroySequence);
 							}
 						}
 					}
@@ -248,8 +246,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 				}
 				if (t.IsGenerator())
 				{
-					bool flag = this.GeneratorTileMatchProcess(t);
-					if (flag)
+					if (this.GeneratorTileMatchProcess(t))
 					{
 						ScoreCalculator.Instance.AddBrokenBlock(t.m_kind);
 					}
@@ -276,8 +273,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 						{
 							if (t.IsMultiTile())
 							{
-								bool flag2 = this.BowlingPinProcess(t, ref matchedTiles, ref removeList);
-								if (flag2)
+								if (this.BowlingPinProcess(t, ref matchedTiles, ref removeList))
 								{
 									if (removeList == null)
 									{
@@ -288,8 +284,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 							}
 							else
 							{
-								bool flag3 = this.DetectMultiLifeTileAndProcess(t, ref matchedTiles, DestroyBy.ItemCreation);
-								if (flag3)
+								if (this.DetectMultiLifeTileAndProcess(t, ref matchedTiles, DestroyBy.ItemCreation))
 								{
 									if (removeList == null)
 									{
@@ -344,7 +339,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 		if (this.m_clearConditionChecker.NeedThisTile(selectedTile))
 		{
 			UIGame uiGame = (UIGame)UIManager.Instance.GetUI(UIType.kGame);
-			Vector3 targetPosition = (!(uiGame == null)) ? uiGame.GetGoalImagePosition(selectedTile.m_kind, selectedTile.m_colorInfo) : Vector3.zero;
+			Vector3 targetPosition = (uiGame != null) ? uiGame.GetGoalImagePosition(selectedTile.m_kind, selectedTile.m_colorInfo) : Vector3.zero;
 			GameObject effect = EffectManager.Instance.ShowEffect(EffectType.TrailParticleAfterBlackhole, selectedTile.m_linkedGameObject.transform);
 			Vector3 randomPos = TileUtility.GetRandomWaypoint(selectedTile.m_linkedGameObject.transform.position, targetPosition);
 			effect.transform.DOPath(new Vector3[]
@@ -380,7 +375,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 			for (int i = 0; i < currentDestroyTiles.Count; i++)
 			{
 				Tile t = currentDestroyTiles[i];
-				if (!(t == null))
+				if (t != null)
 				{
 					if (this.HasFixingWrapper(t.m_row, t.m_column))
 					{
@@ -397,8 +392,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 					}
 					else if (t.IsGenerator())
 					{
-						bool flag = this.GeneratorTileMatchProcess(t);
-						if (!flag)
+						if (!this.GeneratorTileMatchProcess(t))
 						{
 							// A generator that is not used up is nulled here, so this wave's
 							// character progress and score skip it.
@@ -483,8 +477,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 						{
 							if (t.IsMultiTile())
 							{
-								bool flag2 = this.BowlingPinProcess(t, ref matchedTiles, ref removeList);
-								if (flag2)
+								if (this.BowlingPinProcess(t, ref matchedTiles, ref removeList))
 								{
 									if (removeList == null)
 									{
@@ -495,8 +488,7 @@ public partial class GameManager : TMonoSingleton<GameManager>
 							}
 							else
 							{
-								bool flag3 = this.DetectMultiLifeTileAndProcess(t, ref matchedTiles, DestroyBy.Default);
-								if (flag3)
+								if (this.DetectMultiLifeTileAndProcess(t, ref matchedTiles, DestroyBy.Default))
 								{
 									if (removeList == null)
 									{
@@ -573,25 +565,25 @@ public partial class GameManager : TMonoSingleton<GameManager>
 	/// </summary>
 	protected List<Tile> DetectDestroyedByCube(Tile cubeTile, List<Tile> tileList)
 	{
-		List<Tile> list = new List<Tile>();
+		List<Tile> destroyedTiles = new List<Tile>();
 		using (List<Tile>.Enumerator enumerator = tileList.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
 				Tile tile = enumerator.Current;
-				if (!(cubeTile == tile))
+				if (cubeTile != tile)
 				{
 					if (tile.destroyByCube)
 					{
 						if (tile.cubeSequenceNum == cubeTile.destroySequence)
 						{
-							list.Add(tile);
+							destroyedTiles.Add(tile);
 						}
 					}
 				}
 			}
 		}
-		return list;
+		return destroyedTiles;
 	}
 
 	/// <summary>
@@ -717,25 +709,25 @@ public partial class GameManager : TMonoSingleton<GameManager>
 		{
 			return;
 		}
-		GameObject gameObject = EffectManager.Instance.ShowEffect(EffectType.Icemoke2, tile.m_linkedGameObject.transform);
-		if (gameObject != null)
+		GameObject iceEffect = EffectManager.Instance.ShowEffect(EffectType.Icemoke2, tile.m_linkedGameObject.transform);
+		if (iceEffect != null)
 		{
-			gameObject.transform.localScale = new Vector3(1.5f, 1.5f, 1f);
+			iceEffect.transform.localScale = new Vector3(1.5f, 1.5f, 1f);
 			if (tile.m_row > row)
 			{
-				gameObject.transform.rotation = Quaternion.Euler(0f, 0f, 0f);
+				iceEffect.transform.rotation = Quaternion.Euler(0f, 0f, 0f);
 			}
 			else if (tile.m_row < row)
 			{
-				gameObject.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
+				iceEffect.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
 			}
 			else if (tile.m_column > column)
 			{
-				gameObject.transform.rotation = Quaternion.Euler(0f, 0f, 90f);
+				iceEffect.transform.rotation = Quaternion.Euler(0f, 0f, 90f);
 			}
 			else if (tile.m_column < column)
 			{
-				gameObject.transform.rotation = Quaternion.Euler(0f, 0f, -90f);
+				iceEffect.transform.rotation = Quaternion.Euler(0f, 0f, -90f);
 			}
 		}
 	}
