@@ -228,7 +228,7 @@ public class NetworkManager : TMonoSingleton<NetworkManager> {
 
 	private void onRequestMessageReceiveSuccessed<U>(ResultPacket result, Action<U> OnSuccessed, Action<RequestErrorType> OnFailed) 
 				where U:class, IMessage, new() {
-		if ((int)result.ErrorType == (int)RequestErrorType.InvalidSessionKey || (int)result.ErrorType == (int)RequestErrorType.InvalidChecksum) {
+		if (result.ErrorType == RequestErrorType.InvalidSessionKey || result.ErrorType == RequestErrorType.InvalidChecksum) {
 			SendReloginRequestMessage(() => {
 				sendPacket<RequestPacket, ResultPacket>(
 					NetworkConfig.RequestUrl, 
@@ -285,19 +285,19 @@ public class NetworkManager : TMonoSingleton<NetworkManager> {
 	}
 
 	private void onRequestMessageReceiveSuccessed(ResultPacket result, Action OnSuccessed, Action<RequestErrorType> OnFailed) {
-		if ((int)result.ErrorType == (int)RequestErrorType.Success) {
+		if (result.ErrorType == RequestErrorType.Success) {
 			OnSuccessed();
 			if(OnRequestMessageReceiveSuccessed != null)
 				OnRequestMessageReceiveSuccessed(result);
 		}
-		else if ((int)result.ErrorType == (int)RequestErrorType.InvalidSessionKey || (int)result.ErrorType == (int)RequestErrorType.InvalidChecksum) {
+		else if (result.ErrorType == RequestErrorType.InvalidSessionKey || result.ErrorType == RequestErrorType.InvalidChecksum) {
 			SendReloginRequestMessage(() => {
 
 				sendPacket<RequestPacket, ResultPacket>(
 					NetworkConfig.RequestUrl, 
 					createRequest (m_lastRequestMessagePacket), 
 					(requestResult) => {
-						if ((int)requestResult.ErrorType == (int)RequestErrorType.Success) {	// 1000001 is success error type
+						if (requestResult.ErrorType == RequestErrorType.Success) {	// 1000001 is success error type
 							OnSuccessed();
 							if(OnRequestMessageReceiveSuccessed != null)
 								OnRequestMessageReceiveSuccessed(requestResult);
@@ -310,7 +310,7 @@ public class NetworkManager : TMonoSingleton<NetworkManager> {
 					}
 				);
 			});
-		} else if ((int)result.ErrorType == (int)RequestErrorType.DuplicateLogin) {
+		} else if (result.ErrorType == RequestErrorType.DuplicateLogin) {
 			SessionKeyInvalidRecieved(result.ErrorType);
 		} else { // 나머지는 다 에러 코드 뱉어냄
 			ShowOnFailedErrorType(result.ErrorType, OnFailed);
