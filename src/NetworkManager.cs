@@ -234,7 +234,7 @@ public class NetworkManager : TMonoSingleton<NetworkManager> {
 					NetworkConfig.RequestUrl, 
 					createRequest (m_lastRequestMessagePacket), 
 					(requestResult) => {
-						if ((int)requestResult.ErrorType == 1000001) {	// 1000001 is success error type
+						if (requestResult.ErrorType == RequestErrorType.Success) {
 							if (TMonoSingleton<MissionManager>.Instance != null
 								&& requestResult.UpdateInfo != null) {
 								if (requestResult.UpdateInfo.MissionList != null) {
@@ -297,7 +297,7 @@ public class NetworkManager : TMonoSingleton<NetworkManager> {
 					NetworkConfig.RequestUrl, 
 					createRequest (m_lastRequestMessagePacket), 
 					(requestResult) => {
-						if (requestResult.ErrorType == RequestErrorType.Success) {	// 1000001 is success error type
+						if (requestResult.ErrorType == RequestErrorType.Success) {
 							OnSuccessed();
 							if(OnRequestMessageReceiveSuccessed != null)
 								OnRequestMessageReceiveSuccessed(requestResult);
