@@ -66,11 +66,11 @@ public class ClearConditionChecker {
 
 	public void AddMatchedItemResult( int bombCount, int missileCount, int cubeCount )
 	{
-		// Item goals use fixed kind codes 7, 6 and 8 with color 0. Each count is subtracted and
+		// Item goals use the bomb, missile and cube kinds with color none. Each count is subtracted and
 		// clamped at 0, e.g. goal 2 and 5 bombs gives 0.
-		int bombClearConditionKey = ClearCondition.GetKey(7, 0);
-		int missileClearConditionKey = ClearCondition.GetKey(6, 0);
-		int cubeClearConditionKey = ClearCondition.GetKey(8, 0);
+		int bombClearConditionKey = ClearCondition.GetKey((int)TileKind.special_bomb, (int)TileColorInfo.none);
+		int missileClearConditionKey = ClearCondition.GetKey((int)TileKind.etc_missile, (int)TileColorInfo.none);
+		int cubeClearConditionKey = ClearCondition.GetKey((int)TileKind.special_colorcube, (int)TileColorInfo.none);
 
 		if (m_clearCondition.m_clearConditionDictionary.ContainsKey(bombClearConditionKey)) {
 			if (m_clearCondition.m_clearConditionDictionary [bombClearConditionKey] >= bombCount) {
