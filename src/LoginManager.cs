@@ -120,7 +120,7 @@ public class LoginManager : PelbeLor.Library.TMonoSingleton<LoginManager>
 		
 		if(BPNetworkManager.Instance.IsGuestFacebookLogin)
 		{
-			//DE1411193-이전사용자 Auto 로그인, SNS(F)로그아웃/백키로그아웃/로딩중일때 Loading 처리(Skip버튼 OFF)
+			//이전사용자 Auto 로그인, SNS(F)로그아웃/백키로그아웃/로딩중일때 Loading 처리(Skip버튼 OFF)
 			time = 0;
 			// A session that does not end still moves on after 5 s, so the flow cannot hang here.
 			while(SPASSNSManager.Instance.IsLogin)
