@@ -154,14 +154,14 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 			break;
 		case RequestErrorType.unknownError:
 		default:
-			string textTitle2 = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.stage.bonus.notice");
-			string textMessage2 = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("error.message.network2");
-			string buttonOK2 = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.ui.ok");
-			UIMessagePopUp uiMessagePopup2 = (UIMessagePopUp)TMonoSingleton<UIManager>.Instance.Open(UIType.kMessagePopUp);
-			Action okAction2 = delegate {
+			string unknownErrorTitle = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.stage.bonus.notice");
+			string unknownErrorMessage = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("error.message.network2");
+			string unknownErrorButtonOK = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.ui.ok");
+			UIMessagePopUp unknownErrorPopup = (UIMessagePopUp)TMonoSingleton<UIManager>.Instance.Open(UIType.kMessagePopUp);
+			Action unknownErrorOkAction = delegate {
 				TMonoSingleton<SceneManager>.Instance.ChangeScene(SceneType.kLogin);
 			};
-			uiMessagePopup2.SetMassegePopUp(BPMessageType.kOk, textTitle2, textMessage2, buttonOK2, "Cancel", "No", true, okAction2, null, null, MessageXButtonType.kOk, false, null);
+			unknownErrorPopup.SetMassegePopUp(BPMessageType.kOk, unknownErrorTitle, unknownErrorMessage, unknownErrorButtonOK, "Cancel", "No", true, unknownErrorOkAction, null, null, MessageXButtonType.kOk, false, null);
 			break;
 		}
 		return;
@@ -471,17 +471,17 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 			{
 				// Each entry is created through MissionManager.CreateMission. The managers are not
 				// reset here; TryGetNewDailyMission is the one that calls ResetAll first.
-				foreach(MissionInfo info2 in loginResultMessage.MissionList)
+				foreach(MissionInfo missionInfo in loginResultMessage.MissionList)
 				{
-					TMonoSingleton<MissionManager>.Instance.CreateMission(info2.MissionID, info2.Count, info2.IsClear);
+					TMonoSingleton<MissionManager>.Instance.CreateMission(missionInfo.MissionID, missionInfo.Count, missionInfo.IsClear);
 				}
 			}
 
 			if(loginResultMessage.AchievementList != null)
 			{
-				foreach(AchievementInfo info2 in loginResultMessage.AchievementList)
+				foreach(AchievementInfo achievementInfo in loginResultMessage.AchievementList)
 				{
-					TMonoSingleton<AchievementManager>.Instance.CreateAchievement(info2.AchievementID, info2.Count, info2.IsClear);
+					TMonoSingleton<AchievementManager>.Instance.CreateAchievement(achievementInfo.AchievementID, achievementInfo.Count, achievementInfo.IsClear);
 				}
 			}
 
@@ -1413,13 +1413,13 @@ public class BPNetworkManager : TMonoSingleton<BPNetworkManager>
 			return;
 		}
 
-		AchievementRewardRequest missionRewardRequest = new AchievementRewardRequest();
-		missionRewardRequest.AchievementID = achievementID;
+		AchievementRewardRequest achievementRewardRequest = new AchievementRewardRequest();
+		achievementRewardRequest.AchievementID = achievementID;
 
 		TMonoSingleton<UIManager>.Instance.OnLoadingActive(true);
 		m_waitForServer = true;
 
-		TMonoSingleton<NetworkManager>.Instance.RequestMessageAsync<AchievementRewardRequest, AchievementRewardResult>(missionRewardRequest, delegate(AchievementRewardResult achievementRewardResult)
+		TMonoSingleton<NetworkManager>.Instance.RequestMessageAsync<AchievementRewardRequest, AchievementRewardResult>(achievementRewardRequest, delegate(AchievementRewardResult achievementRewardResult)
 		{
 			UIMainState uiMainState = TMonoSingleton<UIManager>.Instance.GetUI(UIType.kMainState) as UIMainState;
 			if(uiMainState != null)
