@@ -1656,8 +1656,7 @@ public class ClientDataManager
     public bool IsClearedStage(PlayType stageType, int stageNum)
     {
         StageClearInfo stageClearInfo = StageClearInfos.Find(x => x.PlayType == stageType && x.Stage == stageNum);
-        bool clear = (stageClearInfo == null) ? false : true;
-        return clear;
+        return stageClearInfo != null;
     }
 
     /// <summary>
@@ -2123,7 +2122,7 @@ public class ClientDataManager
     private void LoadRatingDay()
     {
         m_lastRatingDay = PlayerPrefs.GetInt("LastRatingDay", 0);
-        m_alreadyRated = PlayerPrefs.GetInt("AlreadyRated", 0) == 1 ? true : false;
+        m_alreadyRated = PlayerPrefs.GetInt("AlreadyRated", 0) == 1;
     }
 
     /// <summary>

@@ -56,7 +56,7 @@ namespace BPClient.Logic
 			
 			data.RepeatType = (Tutorial.RepeatType)((int)plist["RepeatType"]);
 			// Only the value 1 enables skipping; any other number means disabled.
-			data.SkipEnable = (int)plist["SkipEnable"] == 1 ? true : false;
+			data.SkipEnable = (int)plist["SkipEnable"] == 1;
 			data.DisableTouchTime = (float)plist["DisableTouchTime"];
 			
 			data.DescriptionID = stringCheck((string)plist["DescriptionID"]);
