@@ -2021,7 +2021,7 @@ public class ClientDataManager
     /// <returns></returns>
     public int GetItemCount(IngameItemType itemType)
     {
-        ItemInfo item = ItemInfos.Find(item2 => item2.ItemID == (int)itemType);
+        ItemInfo item = ItemInfos.Find(x => x.ItemID == (int)itemType);
         if (item == null) return 0;
 
         return item.Count;
