@@ -17,8 +17,8 @@ public class EditorPortalItem : MonoBehaviour
 
     public void Initialize()
     {
-        m_imgIn = this.transform.FindChild("In").GetComponent<SpriteRenderer>() as SpriteRenderer;
-        m_imgOut = this.transform.FindChild("Out").GetComponent<SpriteRenderer>() as SpriteRenderer;
+        m_imgIn = this.transform.FindChild("In").GetComponent<SpriteRenderer>();
+        m_imgOut = this.transform.FindChild("Out").GetComponent<SpriteRenderer>();
         m_imgIn.gameObject.SetActive(false);
         m_imgOut.gameObject.SetActive(false);
         m_InId = -1;

@@ -53,7 +53,7 @@ namespace BPClient.Logic
             // throw, and a non-numeric key throws FormatException.
             foreach (KeyValuePair<string, object> keyValue in plist)
             {
-                int key = int.Parse((string)keyValue.Key);
+                int key = int.Parse(keyValue.Key);
                 PList value = (PList)keyValue.Value;
 
                 StageMapData stageMapData = StageMapData.LoadFromPlist(value);

@@ -47,7 +47,7 @@ namespace BPClient.Logic
 			foreach(KeyValuePair<string, object> keyValue in plist)
 			{
 				// Keys are tutorial IDs; they must be unique integers, or Add or Parse throws.
-				int key = int.Parse((string)keyValue.Key);
+				int key = int.Parse(keyValue.Key);
 				PList value = (PList)keyValue.Value;
 				
 				TutorialData itemData = TutorialData.LoadFromPlist(value);
