@@ -43,7 +43,7 @@ public class EditorNextBlockPanel : MonoBehaviour
         {
             // Buttons are recreated from the prefab each time the panel is initialised, so the old
             // ones are destroyed first by deleteNextTiles.
-            GameObject button = GameObject.Instantiate(GameObject.FindObjectOfType<EditorPrefabBox>().TileButton) as GameObject;
+            GameObject button = GameObject.Instantiate(GameObject.FindObjectOfType<EditorPrefabBox>().TileButton);
             button.transform.SetParent(m_nextBlockGrid, false);//set parent without changing local scale
 			button.transform.localScale = new Vector3(0.385f, 0.385f, 1.0f);
             m_nextBlockList.Add(button.GetComponent<TileButton>());

@@ -71,7 +71,7 @@ public class EffectManager : TMonoSingleton<EffectManager>
 
 	private GameObject createEffect(GameObject prefab, EffectType type)
 	{
-		GameObject effect = (GameObject)Object.Instantiate(prefab);
+		GameObject effect = Object.Instantiate(prefab);
 		effect.name = type.ToString();
 		effect.transform.SetParent(transform, false);
 		if (effect.GetComponent<DisableAfterTime>() == null)
