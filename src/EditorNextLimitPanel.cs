@@ -116,11 +116,7 @@ public class EditorNextLimitPanel : MonoBehaviour
                 maxinstage = byte.Parse(m_inputMaxInStageList[i].text);
 
                 // A tile with both caps at 0 writes no limit entry.
-                if (maxinboard == 0 && maxinstage == 0)
-                {
-
-                }
-                else
+                if (maxinboard != 0 || maxinstage != 0)
                 {
                     // The list is replaced with a fresh one on the first limit saved, so old
                     // limits are dropped.
