@@ -50,8 +50,7 @@ public class NoticeManager : TMonoSingleton<NoticeManager>
             return;
         }
         this.m_alreadyShowingNotice.Add(key, true);
-        Notice item = new Notice(sprite, message, description);
-        this.m_noticeQueue.Enqueue(item);
+        this.m_noticeQueue.Enqueue(new Notice(sprite, message, description));
         // Only starts a cycle when idle. While a notice is showing, Update reaches the new item
         // after the current Disappear.
         if (this.m_state == NoticeManager.State.None)
