@@ -136,12 +136,12 @@ public class NoticeManager : TMonoSingleton<NoticeManager>
         else if (this.m_state == NoticeManager.State.Disappear)
         {
             this.m_remainTime = NoticeManager.disappearTime;
-            UINotice uinotice2 = (UINotice)TMonoSingleton<UIManager>.Instance.GetUI(UIType.kNotice);
-            if (uinotice2 == null)
+            UINotice uinotice = (UINotice)TMonoSingleton<UIManager>.Instance.GetUI(UIType.kNotice);
+            if (uinotice == null)
             {
                 return;
             }
-            uinotice2.Close();
+            uinotice.Close();
             if (this.m_noticeQueue.Count == 0)
             {
                 this.StopShow();
