@@ -32,7 +32,6 @@ public class RandomValueGeneratorForStateMachine : StateMachineBehaviour
 		{
 			return;
 		}
-		int value = UnityEngine.Random.Range(0, this.m_maxRandomValueNotIncluded);
-		animator.SetInteger(this.TargetParameterHash, value);
+		animator.SetInteger(this.TargetParameterHash, UnityEngine.Random.Range(0, this.m_maxRandomValueNotIncluded));
 	}
 }
