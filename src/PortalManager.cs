@@ -100,7 +100,7 @@ public class PortalManager
             }
 
             // block maker
-            if (kind == 44)
+            if (kind == (int)TileKind.etc_tileSpawner)
             {
                 if (continueWhenFindBlockMaker == false)
                 {
