@@ -39,9 +39,9 @@ namespace ElneFen.Logic
 				// Keys must parse as integers; a duplicate key throws.
 				var key = int.Parse(item.Key);
 
-				ItemInfoData decoData = ItemInfoData.LoadFromPlist((PList)item.Value);
+				ItemInfoData itemInfoData = ItemInfoData.LoadFromPlist((PList)item.Value);
 				
-				m_ItemInfoDataPack.Add(key, decoData);
+				m_ItemInfoDataPack.Add(key, itemInfoData);
 			}		
 		}
 	}
