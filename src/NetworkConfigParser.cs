@@ -10,19 +10,19 @@ public class NetworkConfigData
     {
         int minVersion = 0;
         ServerConfigData ret = null;
-        foreach (var obj in serverConfigDict)
+        foreach (var pair in serverConfigDict)
         {
-            if (null == ret && obj.Key <= version)
+            if (null == ret && pair.Key <= version)
             {
-                ret = obj.Value;
-                minVersion = obj.Key;
+                ret = pair.Value;
+                minVersion = pair.Key;
                 continue;
             }
 
-            if (minVersion < obj.Key && obj.Key <= version)
+            if (minVersion < pair.Key && pair.Key <= version)
             {
-                ret = obj.Value;
-                minVersion = obj.Key;
+                ret = pair.Value;
+                minVersion = pair.Key;
             }
         }
 
@@ -62,10 +62,10 @@ public class NetworkConfigData
             ret.status = ServerStatusData.LoadFromPlist ((PList)plist["status"]);
 
         PList listPlist = (PList)plist["server"];
-        foreach (KeyValuePair<string, object> obj in listPlist)
+        foreach (KeyValuePair<string, object> pair in listPlist)
         {
-            int versionKey = ElneFen.Version.ParseVersion(obj.Key);
-            ret.serverConfigDict.Add(versionKey, ServerConfigData.LoadFromPlist((PList)obj.Value));
+            int versionKey = ElneFen.Version.ParseVersion(pair.Key);
+            ret.serverConfigDict.Add(versionKey, ServerConfigData.LoadFromPlist((PList)pair.Value));
         }
 
         return ret;
