@@ -156,17 +156,9 @@ public class SceneMaster : MonoBehaviour
 	{
 		TMonoSingleton<UIManager>.Instance.OnLoadingActive(false, false);
 		UIMessagePopUp uimessagePopUp = TMonoSingleton<UIManager>.Instance.Open(UIType.kMessagePopUp, 0) as UIMessagePopUp;
-		UIMessagePopUp uimessagePopUp2 = uimessagePopUp;
-		BPMessageType messageType = data.messageType;
 		string title = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.stage.bonus.notice");
-		string message = data.message;
-		string okayButtonString = data.okayButtonString;
-		string cancelButton = data.cancelButtonString;
 		// The no button reuses the cancel text.
-		string noButton = data.cancelButtonString;
-		bool iscountdown = false;
-		Action okButton2 = data.okayButtonAction;
-		uimessagePopUp2.SetMassegePopUp(messageType, title, message, okayButtonString, cancelButton, noButton, iscountdown, okButton2, data.cancelButtonAction, null, MessageXButtonType.kCancel, false, null);
+		uimessagePopUp.SetMassegePopUp(data.messageType, title, data.message, data.okayButtonString, data.cancelButtonString, data.cancelButtonString, false, data.okayButtonAction, data.cancelButtonAction, null, MessageXButtonType.kCancel, false, null);
 	}
 
 	private void generateIAPManager()
@@ -253,13 +245,13 @@ public class SceneMaster : MonoBehaviour
 	{
 		Dictionary<int, EventPopupData> eventPopupData = TMonoSingleton<LogicDataManager>.Instance.EventPopupDataStorage.EventPopupData;
 		List<EventPopupData> list = new List<EventPopupData>();
-		foreach (EventPopupData eventPopupData2 in eventPopupData.Values)
+		foreach (EventPopupData popupData in eventPopupData.Values)
 		{
 			// The start and end times are compared with UTC, but the stored next-available time is
 			// compared with local time.
-			if (DateTime.UtcNow >= eventPopupData2.start_time && DateTime.UtcNow < eventPopupData2.end_time && this.isEventPopupAvailabled(eventPopupData2))
+			if (DateTime.UtcNow >= popupData.start_time && DateTime.UtcNow < popupData.end_time && this.isEventPopupAvailabled(popupData))
 			{
-				list.Add(eventPopupData2);
+				list.Add(popupData);
 			}
 		}
 		// Sorts in descending priority order.
@@ -288,15 +280,15 @@ public class SceneMaster : MonoBehaviour
 	private DateTime getEventPopupAvailableTime(EventPopupData data)
 	{
 		string key = string.Format("hudeventpopup_{0}_{1}", data.resource, ClientDataManager.Instance.UserUID);
-		string @string = PlayerPrefs.GetString(key, string.Empty);
-		long result;
+		string storedTimestamp = PlayerPrefs.GetString(key, string.Empty);
+		long timestamp;
 		// No record, or one that does not parse, gives a time two days in the past, so the popup
 		// is available.
-		if (string.IsNullOrEmpty(@string) || !long.TryParse(@string, out result))
+		if (string.IsNullOrEmpty(storedTimestamp) || !long.TryParse(storedTimestamp, out timestamp))
 		{
 			return DateTime.UtcNow.AddDays(-2.0);
 		}
-		return TimeUtility.GetTimeFromTimestamp(result);
+		return TimeUtility.GetTimeFromTimestamp(timestamp);
 	}
 
 	public void GameSceneInitialize(Action<bool, float> taskDone)
@@ -315,13 +307,13 @@ public class SceneMaster : MonoBehaviour
 		TMonoSingleton<SoundManager>.Instance.PlayBGM(SoundType.BGMIngame1, true);
 		TMonoSingleton<SoundManager>.Instance.ChangeBGMVolume(SoundVolumeStandard.Normal);
 		TMonoSingleton<GameManager>.Instance.LoadStartStage();
-		DecorationManager component = GameObject.Find("DecorationPrefab").GetComponent<DecorationManager>();
-		component.Initialize();
-		component.InitDecorationRoom(ClientDataManager.Instance.DecoInfoList);
+		DecorationManager decorationManager = GameObject.Find("DecorationPrefab").GetComponent<DecorationManager>();
+		decorationManager.Initialize();
+		decorationManager.InitDecorationRoom(ClientDataManager.Instance.DecoInfoList);
 		GameObject characterPrefab = TMonoSingleton<SpriteManager>.Instance.GetCharacterPrefab(ClientDataManager.Instance.CurrentCharacter.m_id);
-		if (characterPrefab != null && component != null)
+		if (characterPrefab != null && decorationManager != null)
 		{
-			characterPrefab.transform.SetParent(component.CharacterTransform, false);
+			characterPrefab.transform.SetParent(decorationManager.CharacterTransform, false);
 			TMonoSingleton<GameManager>.Instance.SetCharacter(characterPrefab);
 		}
 		TMonoSingleton<UIManager>.Instance.Open(UIType.kGame, 0);
