@@ -153,8 +153,8 @@ public class SceneManager : TMonoSingleton<SceneManager>
 	{
 		// The prefab name ends in the enum name, so each transition type needs a matching prefab
 		// under Prefabs/SceneTransition.
-		GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(TMonoSingleton<ResourceManager>.Instance.Load<GameObject>(string.Format("Prefabs/SceneTransition/UISceneTransition_{0}", type.ToString())));
-		return gameObject.GetComponent<SceneTransition>();
+		GameObject transitionObject = UnityEngine.Object.Instantiate(TMonoSingleton<ResourceManager>.Instance.Load<GameObject>(string.Format("Prefabs/SceneTransition/UISceneTransition_{0}", type.ToString())));
+		return transitionObject.GetComponent<SceneTransition>();
 	}
 
 	private AsyncOperation loadLevel(string sceneName)
