@@ -176,7 +176,7 @@ public class SpriteManager : TMonoSingleton<SpriteManager>
 		{
 			return null;
 		}
-		return (GameObject)Object.Instantiate(prefab);
+		return Object.Instantiate(prefab);
 	}
 
 	/// <summary>
