@@ -47,7 +47,7 @@ public class TileBoardView : MonoBehaviour
 		int gridCount = (tileBoard.Columns + 1) * (tileBoard.Rows + 1);
 		while (m_defaultTiles.transform.childCount < gridCount)
 		{
-			GameObject newGameObject = Instantiate(m_tilePrefab) as GameObject;
+			GameObject newGameObject = Instantiate(m_tilePrefab);
 			newGameObject.transform.SetParent(m_defaultTiles.transform);
 		}
 		// One enumerator runs through the pool across both loops, so each plain tile takes the
@@ -76,7 +76,7 @@ public class TileBoardView : MonoBehaviour
                         }
                         else
                         {
-                            tileObject = Instantiate(m_cannonPrefab) as GameObject;
+                            tileObject = Instantiate(m_cannonPrefab);
                             tileObject.transform.SetParent(m_cannonTiles.transform);
                         }
 						cannonCount++;
@@ -100,7 +100,7 @@ public class TileBoardView : MonoBehaviour
                         }
                         else
                         {
-                            tileObject = Instantiate(m_bubbleMakerPrefab) as GameObject;
+                            tileObject = Instantiate(m_bubbleMakerPrefab);
                             tileObject.transform.SetParent(m_bubbleMakerTiles.transform);
                         }
 						bubbleMakerCount++;
@@ -212,11 +212,11 @@ public class TileBoardView : MonoBehaviour
 	public void SpawnTiles(List<Tile> spawnedTiles)
 	{
 		IEnumerator spawnedTileIter = spawnedTiles.GetEnumerator();
-		// temp1 holds the entrance column of the drop line in use, and temp2 the next off-board
-		// row in it. A new column resets the stack, so tiles in one line start at rows -3, -4, -5
-		// and so on.
-		int temp1 = -1;
-	    int temp2 = -1;
+		// lineColumn holds the entrance column of the drop line in use, and offBoardRow the next
+		// off-board row in it. A new column resets the stack, so tiles in one line start at rows -3,
+		// -4, -5 and so on.
+		int lineColumn = -1;
+	    int offBoardRow = -1;
 
 		while (spawnedTileIter.MoveNext()) {
 			Tile tile = spawnedTileIter.Current as Tile;
@@ -246,17 +246,17 @@ public class TileBoardView : MonoBehaviour
 				});
 
                 int portalOrder = 0;
-                if (temp1 != portalEntrances[0].column)
+                if (lineColumn != portalEntrances[0].column)
                 {
-                    temp1 = portalEntrances[0].column;
+                    lineColumn = portalEntrances[0].column;
                     portalOrder = index + 1;
-                    temp2 = -3;
+                    offBoardRow = -3;
                 }
 			
 
-			    destRow = temp2;
+			    destRow = offBoardRow;
 			    destColumn = portalEntrances[0].column;
-                temp2--;
+                offBoardRow--;
 				tileView.SetDestinationPosition();
 				tileView.FindNextPortal(destRow, destColumn, tile.m_row, tile.m_column, portalEntrances);
 
@@ -312,7 +312,7 @@ public class TileBoardView : MonoBehaviour
 			}
 		}
 
-		GameObject newTile = Instantiate(m_tilePrefab) as GameObject;
+		GameObject newTile = Instantiate(m_tilePrefab);
 		newTile.transform.SetParent(m_defaultTiles.transform);
 		return newTile;
 	}
