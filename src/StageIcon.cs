@@ -56,7 +56,7 @@ public class StageIcon : MonoBehaviour
         int starTier = 0;
 
         // Stages up to MaxPlayAbleStage are tappable and drawn with the enabled sprite.
-        bool isEnabled = this.StageNumber <= ClientDataManager.Instance.MaxPlayAbleStage ? true : false;
+        bool isEnabled = this.StageNumber <= ClientDataManager.Instance.MaxPlayAbleStage;
 
         this.m_stageCollider.enabled = isEnabled;
         this.m_stageSpriteRender.sprite = isEnabled ? this.m_enableIcon : this.m_disableIcon;

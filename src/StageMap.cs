@@ -226,11 +226,11 @@ public class StageMap : MonoBehaviour
 
         if (isClear == false)
         {
-            isActive = this.m_stageList[0].StageNumber <= ClientDataManager.Instance.MaxPlayAbleStage ? false : true;
+            isActive = this.m_stageList[0].StageNumber > ClientDataManager.Instance.MaxPlayAbleStage;
         }
         else
         {
-            isActive = this.m_stageList[0].StageNumber < ClientDataManager.Instance.MaxPlayAbleStage ? false : true;
+            isActive = this.m_stageList[0].StageNumber >= ClientDataManager.Instance.MaxPlayAbleStage;
         }
 
         this.m_clouds.SetActive(isActive);

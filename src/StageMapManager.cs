@@ -638,7 +638,7 @@ public class StageMapManager : PelbeLor.Library.TMonoSingleton<StageMapManager>
             totalStageNum += character.Value.StagePositionXList.Count;
             if (totalStageNum <= stageNum)
             {
-                m_isActiveMapOpenAni = (stageNum == totalStageNum) ? true : false;
+                m_isActiveMapOpenAni = (stageNum == totalStageNum);
                 if (m_isActiveMapOpenAni)
                 {
                     m_openCloudMapIndex = character.Key + 1;

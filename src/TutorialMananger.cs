@@ -121,7 +121,7 @@ public class TutorialMananger : TMonoSingleton<TutorialMananger> {
 
         m_skipTutorial = false;
 
-        bool isChecked = (m_currentTutorialData == null) ? false : true;
+        bool isChecked = m_currentTutorialData != null;
 
         if (isChecked == true)
         {
