@@ -53,7 +53,7 @@ public class TileSpawnChecker
         {
             m_isActivated = true;
 
-            var tileLimit = iter.Current as ProtoBufClientData.TileLimit;
+            var tileLimit = iter.Current;
             // Entries are rewritten in place, so the spec keeps the folded values afterwards.
             if (tileLimit.kind == 4 || tileLimit.kind == 5)
             {

@@ -345,7 +345,7 @@ public class TutorialMananger : TMonoSingleton<TutorialMananger> {
 
             if (m_currentTutorialData.NextTutorialID != 0)
             {
-                int nextKey = (int)m_currentTutorialData.NextTutorialID;
+                int nextKey = m_currentTutorialData.NextTutorialID;
                 BPClient.Logic.TutorialData data = null;
                 LogicDataManager.Instance.TutorialDataStorage.TutorialDataPack.TryGetValue(nextKey, out data);
 
