@@ -55,14 +55,14 @@ public class TileSpawnChecker
 
             var tileLimit = iter.Current;
             // Entries are rewritten in place, so the spec keeps the folded values afterwards.
-            if (tileLimit.kind == 4 || tileLimit.kind == 5)
+            if (tileLimit.kind == (int)TileKind.special_horizontal || tileLimit.kind == (int)TileKind.special_vertical)
             {
-                tileLimit.kind = 6;
-                tileLimit.color = 0;
+                tileLimit.kind = (int)TileKind.etc_missile;
+                tileLimit.color = (int)TileColorInfo.none;
             }
-            else if (tileLimit.kind == 8)
+            else if (tileLimit.kind == (int)TileKind.special_colorcube)
             {
-                tileLimit.color = 1;
+                tileLimit.color = (int)TileColorInfo.random;
             }
 
             int key = GetKey((TileKind)tileLimit.kind, (TileColorInfo)tileLimit.color);
