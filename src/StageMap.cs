@@ -211,7 +211,7 @@ public class StageMap : MonoBehaviour
             }
 
             // Position
-            transform.LocalPositionSetY(stageMapIndex * 2048f);
+            transform.LocalPositionSetY(stageMapIndex * StageMapManager.kMapHeight);
         }
     }
 
