@@ -83,9 +83,9 @@ public class StageMapManager : PelbeLor.Library.TMonoSingleton<StageMapManager>
         m_mapUserCharIconDict = new Dictionary<int, MapUserCharIcon>();
         m_stageMapPool = new ObjectPool<StageMap>(m_stageMapPoolSize, x => !x.gameObject.activeSelf, () =>
         {
-                GameObject obj = GameObject.Instantiate(PelbeLor.Library.TMonoSingleton<ResourceManager>.Instance.Load<GameObject>(@"Prefabs/StageMap/StageMap"));
-                obj.transform.SetParent(m_mapContollerTrans);
-                StageMap stageMap = obj.GetComponent<StageMap>();
+                GameObject stageMapObject = GameObject.Instantiate(PelbeLor.Library.TMonoSingleton<ResourceManager>.Instance.Load<GameObject>(@"Prefabs/StageMap/StageMap"));
+                stageMapObject.transform.SetParent(m_mapContollerTrans);
+                StageMap stageMap = stageMapObject.GetComponent<StageMap>();
                 stageMap.Initialize();
                 return stageMap;
         },
@@ -446,12 +446,12 @@ public class StageMapManager : PelbeLor.Library.TMonoSingleton<StageMapManager>
     {
         int MapIndex          = 0;
         int totalStageCount = 0;
-        foreach (var character in PelbeLor.Library.TMonoSingleton<LogicDataManager>.Instance.StageMapDataStorage.StageMapDataPack)
+        foreach (var stageMapPair in PelbeLor.Library.TMonoSingleton<LogicDataManager>.Instance.StageMapDataStorage.StageMapDataPack)
         {
-            totalStageCount += character.Value.StagePositionXList.Count;
+            totalStageCount += stageMapPair.Value.StagePositionXList.Count;
             if (stageNum <= totalStageCount)
             {
-                totalStageCount -= character.Value.StagePositionXList.Count;
+                totalStageCount -= stageMapPair.Value.StagePositionXList.Count;
                 break;
             }
             ++MapIndex;
@@ -633,15 +633,15 @@ public class StageMapManager : PelbeLor.Library.TMonoSingleton<StageMapManager>
         int[] indexInfo = GetStageMapIndex(stageNum);
         int totalStageNum = 0;
         m_openCloudMapIndex = 0;
-        foreach(var character in PelbeLor.Library.TMonoSingleton<LogicDataManager>.Instance.StageMapDataStorage.StageMapDataPack)
+        foreach(var stageMapPair in PelbeLor.Library.TMonoSingleton<LogicDataManager>.Instance.StageMapDataStorage.StageMapDataPack)
         {
-            totalStageNum += character.Value.StagePositionXList.Count;
+            totalStageNum += stageMapPair.Value.StagePositionXList.Count;
             if (totalStageNum <= stageNum)
             {
                 m_isActiveMapOpenAni = (stageNum == totalStageNum);
                 if (m_isActiveMapOpenAni)
                 {
-                    m_openCloudMapIndex = character.Key + 1;
+                    m_openCloudMapIndex = stageMapPair.Key + 1;
                 }
             }
             else
