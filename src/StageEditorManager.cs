@@ -428,27 +428,27 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
 
         // Only these kinds, and multi tiles, keep a colour; every other kind is forced to colour
         // 0.
-        if (currentKind == 1 || currentKind == 2 || currentKind == 3 || currentKind == 10 || currentKind == 14 ||
-            currentKind == 8 || currentKind == 12 || currentKind == 16 || Tile.IsMultiTile((TileKind)currentKind) ||
-            currentKind == 35 || currentKind == 43 || currentKind == 45 || currentKind == 46)
+        if (currentKind == (int)TileKind.normal || currentKind == (int)TileKind.normal_colorchanger || currentKind == (int)TileKind.normal_timebomb || currentKind == (int)TileKind.MultilayeredHeavyObject || currentKind == (int)TileKind.SinglelayeredHeavyObject ||
+            currentKind == (int)TileKind.special_colorcube || currentKind == (int)TileKind.ColorLightObject || currentKind == (int)TileKind.normal_locationChanger || Tile.IsMultiTile((TileKind)currentKind) ||
+            currentKind == (int)TileKind.UnderlayerObject || currentKind == 43 || currentKind == 45 || currentKind == 46)
         {
             m_currentTileInfo.color = tInfo.color;
         }
         else
         {
-            m_currentTileInfo.color = 0;
+            m_currentTileInfo.color = (int)TileColorInfo.none;
         }
 
         // A nonzero count shows an overlay only for the kinds listed. Other kinds have the count
         // dropped to 0 here, and that zero is written back at the end of the method.
         if (tInfo.count != 0)
         {
-            if (tInfo.kind == 3 || tInfo.kind == 10 || tInfo.kind == 13 || tInfo.kind == 15 || tInfo.kind == 17 || tInfo.kind == 20 ||
-                tInfo.kind == 22 || tInfo.kind == 23 || tInfo.kind == 36 || tInfo.kind == 41 || tInfo.kind == 46)
+            if (tInfo.kind == (int)TileKind.normal_timebomb || tInfo.kind == (int)TileKind.MultilayeredHeavyObject || tInfo.kind == (int)TileKind.MultilayeredLightObject || tInfo.kind == (int)TileKind.DurableLightObject || tInfo.kind == (int)TileKind.MergeObject || tInfo.kind == (int)TileKind.UpperlayerWrap ||
+                tInfo.kind == (int)TileKind.ConveyorBelt || tInfo.kind == (int)TileKind.ConveyorBeltPortal || tInfo.kind == (int)TileKind.BigMultilayeredObject || tInfo.kind == (int)TileKind.ItemMaker || tInfo.kind == 46)
             {
                 m_currentTileView.SetOverlay(TileSpriteManager.Instance.GetOverlaySprite((TileKind)tInfo.kind, (TileColorInfo)tInfo.color, tInfo.count));
             }
-            else if (tInfo.kind == 35)
+            else if (tInfo.kind == (int)TileKind.UnderlayerObject)
             {
                 m_currentTileView.SetOverlay(TileSpriteManager.Instance.GetUnderlayObjectSprite(tInfo.color, tInfo.count));
             }
@@ -466,11 +466,11 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
         }
 
         // Kind 22 gets no base sprite, so the previous sprite stays in the view.
-        if (tInfo.kind != 22)
+        if (tInfo.kind != (int)TileKind.ConveyorBelt)
         {
             m_currentTileView.SetSprite(TileSpriteManager.Instance.GetBaseSprite((TileKind)tInfo.kind, (TileColorInfo)m_currentTileInfo.color, tInfo.count));
 
-            if (tInfo.kind == 3)
+            if (tInfo.kind == (int)TileKind.normal_timebomb)
             {
                 // The countdown text for kind 3 is always drawn with the none colour, whatever
                 // colour the tile has.
