@@ -474,8 +474,7 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
             {
                 // The countdown text for kind 3 is always drawn with the none colour, whatever
                 // colour the tile has.
-                int typeBombColor = (int)TileColorInfo.none;
-                m_currentTileView.SetCountdownText((int)tInfo.count, (TileColorInfo)typeBombColor);
+                m_currentTileView.SetCountdownText((int)tInfo.count, TileColorInfo.none);
             }
         }
 
@@ -575,13 +574,13 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
         }
 
 
-        GameObject obj = Instantiate(FindObjectOfType<EditorPrefabBox>().StageToggle);
+        GameObject toggleObject = Instantiate(FindObjectOfType<EditorPrefabBox>().StageToggle);
 
-        obj.transform.SetParent(listContentTrans, false);
+        toggleObject.transform.SetParent(listContentTrans, false);
 
-        obj.transform.localScale = Vector3.one;
+        toggleObject.transform.localScale = Vector3.one;
 
-        StageEditorStageToggle toggle = obj.GetComponent<StageEditorStageToggle>();
+        StageEditorStageToggle toggle = toggleObject.GetComponent<StageEditorStageToggle>();
 
         toggleList.Add(toggle);
 
@@ -671,9 +670,9 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
         // Maps stage number to a scroll position, where 1 is the top of the list and 0 the bottom.
         // For example, value 5 in a list of 20 gives 1 - 6/20 = 0.7. The list is indexed value -
         // 1, so value must lie between 1 and the toggle count or the indexing throws.
-        float value2 = 1 - ((value + 1f) / m_currentToggleList.Count);
+        float scrollValue = 1 - ((value + 1f) / m_currentToggleList.Count);
 
-        StartCoroutine(toggleListUpdate(m_currentToggleList[value - 1].StageToggle, value2));
+        StartCoroutine(toggleListUpdate(m_currentToggleList[value - 1].StageToggle, scrollValue));
 
         m_nextBlockPanel.DisableMagicPanel();
         StageMain.DisableToggles();
@@ -945,13 +944,13 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
 
         if (!exist)
         {
-            GameObject obj = Instantiate(FindObjectOfType<EditorPrefabBox>().EditorPortalListItem);
+            GameObject itemObject = Instantiate(FindObjectOfType<EditorPrefabBox>().EditorPortalListItem);
 
-            obj.transform.SetParent(m_portalToggleGroup.transform, false);
+            itemObject.transform.SetParent(m_portalToggleGroup.transform, false);
 
-            obj.transform.localScale = Vector3.one;
+            itemObject.transform.localScale = Vector3.one;
 
-            EditorPortalListItem toggle = obj.GetComponent<EditorPortalListItem>();
+            EditorPortalListItem toggle = itemObject.GetComponent<EditorPortalListItem>();
 
             toggle.Initialize(id, m_portalToggleGroup);
 
@@ -1251,9 +1250,7 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
     /// </summary>
     public void OnClickExtendStageNameButton(bool isEventClick)
     {
-        bool stageValue_Bonus = true;
-
-        m_bonusStageScrollRect.gameObject.SetActive(stageValue_Bonus == isEventClick);
+        m_bonusStageScrollRect.gameObject.SetActive(isEventClick);
 
         m_eventStageScrollRect.gameObject.SetActive(!isEventClick);
 
@@ -1296,13 +1293,13 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
 
         if (!exist)
         {
-            GameObject obj = Instantiate(FindObjectOfType<EditorPrefabBox>().EditorConveyorPortalListItem);
+            GameObject itemObject = Instantiate(FindObjectOfType<EditorPrefabBox>().EditorConveyorPortalListItem);
 
-            obj.transform.SetParent(m_conveyorPortalToggleGroup.transform, false);
+            itemObject.transform.SetParent(m_conveyorPortalToggleGroup.transform, false);
 
-            obj.transform.localScale = Vector3.one;
+            itemObject.transform.localScale = Vector3.one;
 
-            EditorConveyorPortalListItem toggle = obj.GetComponent<EditorConveyorPortalListItem>();
+            EditorConveyorPortalListItem toggle = itemObject.GetComponent<EditorConveyorPortalListItem>();
 
             toggle.Initialize(id, m_conveyorPortalToggleGroup);
 
