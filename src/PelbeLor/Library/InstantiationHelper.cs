@@ -72,7 +72,7 @@ namespace PelbeLor.Library
 			go.layer = newLayer;
 			foreach (Transform item in go.transform)
 			{
-				if (!(null == item))
+				if (null != item)
 				{
 					SetLayerRecursively(item.gameObject, newLayer);
 				}
