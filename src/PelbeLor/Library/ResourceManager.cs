@@ -24,7 +24,7 @@ namespace PelbeLor.Library
 		/// </summary>
 		private void Update()
 		{
-			List<int> list = null;
+			List<int> finishedKeys = null;
 			Dictionary<int, ResourceRequest>.Enumerator enumerator = m_asyncPool.GetEnumerator();
 			while (enumerator.MoveNext())
 			{
@@ -34,13 +34,13 @@ namespace PelbeLor.Library
 					{
 						addPool(enumerator.Current.Key, enumerator.Current.Value.asset);
 					}
-					list = list ?? new List<int>();
-					list.Add(enumerator.Current.Key);
+					finishedKeys = finishedKeys ?? new List<int>();
+					finishedKeys.Add(enumerator.Current.Key);
 				}
 			}
-			if (list != null)
+			if (finishedKeys != null)
 			{
-				foreach (int item in list)
+				foreach (int item in finishedKeys)
 				{
 					m_asyncPool.Remove(item);
 				}
@@ -98,15 +98,15 @@ namespace PelbeLor.Library
 
 		private void addSecneResourceHashCode(int hashCode)
 		{
-			m_resourceHashDataDict.TryGetValue((int)TMonoSingleton<SceneManager>.Instance.CurrentScene, out var value);
-			if (value == null)
+			m_resourceHashDataDict.TryGetValue((int)TMonoSingleton<SceneManager>.Instance.CurrentScene, out var sceneHashCodes);
+			if (sceneHashCodes == null)
 			{
-				value = new List<int>();
-				m_resourceHashDataDict.Add((int)TMonoSingleton<SceneManager>.Instance.CurrentScene, value);
+				sceneHashCodes = new List<int>();
+				m_resourceHashDataDict.Add((int)TMonoSingleton<SceneManager>.Instance.CurrentScene, sceneHashCodes);
 			}
-			if (!value.Contains(hashCode))
+			if (!sceneHashCodes.Contains(hashCode))
 			{
-				value.Add(hashCode);
+				sceneHashCodes.Add(hashCode);
 			}
 		}
 
@@ -117,18 +117,18 @@ namespace PelbeLor.Library
 		public void ChangeSceneClearResources(SceneType nextScene)
 		{
 			saveResourceHashCodes();
-			m_resourceHashDataDict.TryGetValue((int)nextScene, out var value);
-			if (value != null)
+			m_resourceHashDataDict.TryGetValue((int)nextScene, out var sceneHashCodes);
+			if (sceneHashCodes != null)
 			{
-				List<int> list = new List<int>();
+				List<int> unusedKeys = new List<int>();
 				foreach (int key in m_cachePool.Keys)
 				{
-					if (!value.Contains(key))
+					if (!sceneHashCodes.Contains(key))
 					{
-						list.Add(key);
+						unusedKeys.Add(key);
 					}
 				}
-				foreach (int item in list)
+				foreach (int item in unusedKeys)
 				{
 					m_cachePool.Remove(item);
 				}
@@ -140,10 +140,10 @@ namespace PelbeLor.Library
 			addPool(path.GetHashCode(), Resources.Load<T>(path));
 		}
 
-		private void addPool(int hashCode, object obj)
+		private void addPool(int hashCode, object resource)
 		{
 			// Add throws if the hash is already cached, so callers check the cache first.
-			m_cachePool.Add(hashCode, obj);
+			m_cachePool.Add(hashCode, resource);
 		}
 
 		public ResourceRequest LoadAsync(string path)
