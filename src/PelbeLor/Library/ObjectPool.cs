@@ -39,9 +39,9 @@ namespace PelbeLor.Library
 
 		private T createPoolObject()
 		{
-			T val = m_creator();
-			m_objectPoolList.Add(val);
-			return val;
+			T newObject = m_creator();
+			m_objectPoolList.Add(newObject);
+			return newObject;
 		}
 
 		/// <summary>
@@ -50,17 +50,17 @@ namespace PelbeLor.Library
 		/// </summary>
 		public T PopObject()
 		{
-			foreach (T objectPool in m_objectPoolList)
+			foreach (T pooledObject in m_objectPoolList)
 			{
-				if (m_reuser(objectPool))
+				if (m_reuser(pooledObject))
 				{
-					m_initilizer(objectPool);
-					return objectPool;
+					m_initilizer(pooledObject);
+					return pooledObject;
 				}
 			}
-			T val = createPoolObject();
-			m_initilizer(val);
-			return val;
+			T newObject = createPoolObject();
+			m_initilizer(newObject);
+			return newObject;
 		}
 
 		/// <summary>
@@ -68,9 +68,9 @@ namespace PelbeLor.Library
 		/// </summary>
 		public void Clear()
 		{
-			foreach (T objectPool in m_objectPoolList)
+			foreach (T pooledObject in m_objectPoolList)
 			{
-				m_destroyer(objectPool);
+				m_destroyer(pooledObject);
 			}
 			m_objectPoolList.Clear();
 		}
