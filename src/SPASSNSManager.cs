@@ -514,9 +514,6 @@ public class SPASSNSManager : PelbeLor.Library.TMonoSingleton<SPASSNSManager>
     {
         UIManager.Instance.OnLoadingActive(true);
 
-        string titleStr = title;
-
-        string messageStr = message;
         var requestCallback = new FacebookDelegate<IAppRequestResult>(result => {
             if (result.Cancelled || !String.IsNullOrEmpty(result.Error))
             {
@@ -528,7 +525,7 @@ public class SPASSNSManager : PelbeLor.Library.TMonoSingleton<SPASSNSManager>
                 UIManager.Instance.OnLoadingActive(false);
             }
         });
-        FB.AppRequest(message, userIds, null, null, null, messageStr, titleStr, requestCallback);         
+        FB.AppRequest(message, userIds, null, null, null, message, title, requestCallback);         
     }		
 
 	public Texture2D GetFriendTexture(string fbID)
