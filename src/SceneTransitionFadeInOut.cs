@@ -27,9 +27,9 @@ public class SceneTransitionFadeInOut : SceneTransition
 
     public override void PlayAnimation()
     {
-        int num = UnityEngine.Random.Range(1, m_kLoadingTipMaxSize + 1);
-        m_descriptionImage.sprite = TMonoSingleton<PelbeLor.Library.ResourceManager>.Instance.Load<Sprite>(string.Format(m_kLoadingTipFilePath, num.ToString("00")));
-        m_textTipDescription.text = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString(string.Format("ui.loadingtip.description.{0}", num));
+        int tipNumber = UnityEngine.Random.Range(1, m_kLoadingTipMaxSize + 1);
+        m_descriptionImage.sprite = TMonoSingleton<PelbeLor.Library.ResourceManager>.Instance.Load<Sprite>(string.Format(m_kLoadingTipFilePath, tipNumber.ToString("00")));
+        m_textTipDescription.text = TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString(string.Format("ui.loadingtip.description.{0}", tipNumber));
         m_descriptionImage.SetNativeSize();
 
         StartCoroutine("FadeIn");
