@@ -200,8 +200,7 @@ public class SceneMaster : MonoBehaviour
 		}
 		TMonoSingleton<ScreenManager>.Instance.setCheckOrientation(true);
 		// The main UI stays hidden until the stage map has loaded.
-		UIMainState uimainState = (UIMainState)TMonoSingleton<UIManager>.Instance.GetUI(UIType.kMainState);
-		uimainState.gameObject.SetActive(false);
+		((UIMainState)TMonoSingleton<UIManager>.Instance.GetUI(UIType.kMainState)).gameObject.SetActive(false);
 		TMonoSingleton<UIManager>.Instance.OnLoadingActive(false, false);
 		TMonoSingleton<TutorialMananger>.Instance.InitTutorialCamera();
 		base.StartCoroutine(this.waitForLoadStageMapRoutine(taskDone));
