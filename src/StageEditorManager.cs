@@ -428,27 +428,27 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
 
         // Only these kinds, and multi tiles, keep a colour; every other kind is forced to colour
         // 0.
-        if (currentKind == 1 || currentKind == 2 || currentKind == 3 || currentKind == 10 || currentKind == 14 ||
-            currentKind == 8 || currentKind == 12 || currentKind == 16 || Tile.IsMultiTile((TileKind)currentKind) ||
-            currentKind == 35 || currentKind == 43 || currentKind == 45 || currentKind == 46)
+        if (currentKind == (int)TileKind.normal || currentKind == (int)TileKind.normal_colorchanger || currentKind == (int)TileKind.normal_timebomb || currentKind == (int)TileKind.MultilayeredHeavyObject || currentKind == (int)TileKind.SinglelayeredHeavyObject ||
+            currentKind == (int)TileKind.special_colorcube || currentKind == (int)TileKind.ColorLightObject || currentKind == (int)TileKind.normal_locationChanger || Tile.IsMultiTile((TileKind)currentKind) ||
+            currentKind == (int)TileKind.UnderlayerObject || currentKind == 43 || currentKind == 45 || currentKind == 46)
         {
             m_currentTileInfo.color = tInfo.color;
         }
         else
         {
-            m_currentTileInfo.color = 0;
+            m_currentTileInfo.color = (int)TileColorInfo.none;
         }
 
         // A nonzero count shows an overlay only for the kinds listed. Other kinds have the count
         // dropped to 0 here, and that zero is written back at the end of the method.
         if (tInfo.count != 0)
         {
-            if (tInfo.kind == 3 || tInfo.kind == 10 || tInfo.kind == 13 || tInfo.kind == 15 || tInfo.kind == 17 || tInfo.kind == 20 ||
-                tInfo.kind == 22 || tInfo.kind == 23 || tInfo.kind == 36 || tInfo.kind == 41 || tInfo.kind == 46)
+            if (tInfo.kind == (int)TileKind.normal_timebomb || tInfo.kind == (int)TileKind.MultilayeredHeavyObject || tInfo.kind == (int)TileKind.MultilayeredLightObject || tInfo.kind == (int)TileKind.DurableLightObject || tInfo.kind == (int)TileKind.MergeObject || tInfo.kind == (int)TileKind.UpperlayerWrap ||
+                tInfo.kind == (int)TileKind.ConveyorBelt || tInfo.kind == (int)TileKind.ConveyorBeltPortal || tInfo.kind == (int)TileKind.BigMultilayeredObject || tInfo.kind == (int)TileKind.ItemMaker || tInfo.kind == 46)
             {
                 m_currentTileView.SetOverlay(TileSpriteManager.Instance.GetOverlaySprite((TileKind)tInfo.kind, (TileColorInfo)tInfo.color, tInfo.count));
             }
-            else if (tInfo.kind == 35)
+            else if (tInfo.kind == (int)TileKind.UnderlayerObject)
             {
                 m_currentTileView.SetOverlay(TileSpriteManager.Instance.GetUnderlayObjectSprite(tInfo.color, tInfo.count));
             }
@@ -466,16 +466,15 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
         }
 
         // Kind 22 gets no base sprite, so the previous sprite stays in the view.
-        if (tInfo.kind != 22)
+        if (tInfo.kind != (int)TileKind.ConveyorBelt)
         {
             m_currentTileView.SetSprite(TileSpriteManager.Instance.GetBaseSprite((TileKind)tInfo.kind, (TileColorInfo)m_currentTileInfo.color, tInfo.count));
 
-            if (tInfo.kind == 3)
+            if (tInfo.kind == (int)TileKind.normal_timebomb)
             {
                 // The countdown text for kind 3 is always drawn with the none colour, whatever
                 // colour the tile has.
-                int typeBombColor = (int)TileColorInfo.none;
-                m_currentTileView.SetCountdownText((int)tInfo.count, (TileColorInfo)typeBombColor);
+                m_currentTileView.SetCountdownText((int)tInfo.count, TileColorInfo.none);
             }
         }
 
@@ -575,13 +574,13 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
         }
 
 
-        GameObject obj = Instantiate(FindObjectOfType<EditorPrefabBox>().StageToggle);
+        GameObject toggleObject = Instantiate(FindObjectOfType<EditorPrefabBox>().StageToggle);
 
-        obj.transform.SetParent(listContentTrans, false);
+        toggleObject.transform.SetParent(listContentTrans, false);
 
-        obj.transform.localScale = Vector3.one;
+        toggleObject.transform.localScale = Vector3.one;
 
-        StageEditorStageToggle toggle = obj.GetComponent<StageEditorStageToggle>();
+        StageEditorStageToggle toggle = toggleObject.GetComponent<StageEditorStageToggle>();
 
         toggleList.Add(toggle);
 
@@ -671,9 +670,9 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
         // Maps stage number to a scroll position, where 1 is the top of the list and 0 the bottom.
         // For example, value 5 in a list of 20 gives 1 - 6/20 = 0.7. The list is indexed value -
         // 1, so value must lie between 1 and the toggle count or the indexing throws.
-        float value2 = 1 - ((value + 1f) / m_currentToggleList.Count);
+        float scrollValue = 1 - ((value + 1f) / m_currentToggleList.Count);
 
-        StartCoroutine(toggleListUpdate(m_currentToggleList[value - 1].StageToggle, value2));
+        StartCoroutine(toggleListUpdate(m_currentToggleList[value - 1].StageToggle, scrollValue));
 
         m_nextBlockPanel.DisableMagicPanel();
         StageMain.DisableToggles();
@@ -945,13 +944,13 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
 
         if (!exist)
         {
-            GameObject obj = Instantiate(FindObjectOfType<EditorPrefabBox>().EditorPortalListItem);
+            GameObject itemObject = Instantiate(FindObjectOfType<EditorPrefabBox>().EditorPortalListItem);
 
-            obj.transform.SetParent(m_portalToggleGroup.transform, false);
+            itemObject.transform.SetParent(m_portalToggleGroup.transform, false);
 
-            obj.transform.localScale = Vector3.one;
+            itemObject.transform.localScale = Vector3.one;
 
-            EditorPortalListItem toggle = obj.GetComponent<EditorPortalListItem>();
+            EditorPortalListItem toggle = itemObject.GetComponent<EditorPortalListItem>();
 
             toggle.Initialize(id, m_portalToggleGroup);
 
@@ -1251,9 +1250,7 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
     /// </summary>
     public void OnClickExtendStageNameButton(bool isEventClick)
     {
-        bool stageValue_Bonus = true;
-
-        m_bonusStageScrollRect.gameObject.SetActive(stageValue_Bonus == isEventClick);
+        m_bonusStageScrollRect.gameObject.SetActive(isEventClick);
 
         m_eventStageScrollRect.gameObject.SetActive(!isEventClick);
 
@@ -1296,13 +1293,13 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
 
         if (!exist)
         {
-            GameObject obj = Instantiate(FindObjectOfType<EditorPrefabBox>().EditorConveyorPortalListItem);
+            GameObject itemObject = Instantiate(FindObjectOfType<EditorPrefabBox>().EditorConveyorPortalListItem);
 
-            obj.transform.SetParent(m_conveyorPortalToggleGroup.transform, false);
+            itemObject.transform.SetParent(m_conveyorPortalToggleGroup.transform, false);
 
-            obj.transform.localScale = Vector3.one;
+            itemObject.transform.localScale = Vector3.one;
 
-            EditorConveyorPortalListItem toggle = obj.GetComponent<EditorConveyorPortalListItem>();
+            EditorConveyorPortalListItem toggle = itemObject.GetComponent<EditorConveyorPortalListItem>();
 
             toggle.Initialize(id, m_conveyorPortalToggleGroup);
 

@@ -211,7 +211,7 @@ public class StageMap : MonoBehaviour
             }
 
             // Position
-            transform.LocalPositionSetY(stageMapIndex * 2048f);
+            transform.LocalPositionSetY(stageMapIndex * StageMapManager.kMapHeight);
         }
     }
 
@@ -226,11 +226,11 @@ public class StageMap : MonoBehaviour
 
         if (isClear == false)
         {
-            isActive = this.m_stageList[0].StageNumber <= ClientDataManager.Instance.MaxPlayAbleStage ? false : true;
+            isActive = this.m_stageList[0].StageNumber > ClientDataManager.Instance.MaxPlayAbleStage;
         }
         else
         {
-            isActive = this.m_stageList[0].StageNumber < ClientDataManager.Instance.MaxPlayAbleStage ? false : true;
+            isActive = this.m_stageList[0].StageNumber >= ClientDataManager.Instance.MaxPlayAbleStage;
         }
 
         this.m_clouds.SetActive(isActive);

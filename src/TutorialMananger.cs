@@ -121,7 +121,7 @@ public class TutorialMananger : TMonoSingleton<TutorialMananger> {
 
         m_skipTutorial = false;
 
-        bool isChecked = (m_currentTutorialData == null) ? false : true;
+        bool isChecked = m_currentTutorialData != null;
 
         if (isChecked == true)
         {
@@ -345,7 +345,7 @@ public class TutorialMananger : TMonoSingleton<TutorialMananger> {
 
             if (m_currentTutorialData.NextTutorialID != 0)
             {
-                int nextKey = (int)m_currentTutorialData.NextTutorialID;
+                int nextKey = m_currentTutorialData.NextTutorialID;
                 BPClient.Logic.TutorialData data = null;
                 LogicDataManager.Instance.TutorialDataStorage.TutorialDataPack.TryGetValue(nextKey, out data);
 
