@@ -100,26 +100,26 @@ public class UICharacterCombine : UIBase
 		}
 		m_chracterList.Sort(isCompareSortCharacterType);
 		// Rows of three, rounded up. For example, 7 characters give 3 rows.
-		int num = ((m_chracterList.Count % 3 != 0) ? (m_chracterList.Count / 3 + 1) : (m_chracterList.Count / 3));
-		int num2 = 0;
-		for (int i = 0; i < num; i++)
+		int rowCount = ((m_chracterList.Count % 3 != 0) ? (m_chracterList.Count / 3 + 1) : (m_chracterList.Count / 3));
+		int characterIndex = 0;
+		for (int i = 0; i < rowCount; i++)
 		{
-			List<CharacterData> list = new List<CharacterData>();
+			List<CharacterData> rowCharacters = new List<CharacterData>();
 			for (int j = 0; j < 3; j++)
 			{
-				num2 = i * 3 + j;
-				if (num2 < m_chracterList.Count)
+				characterIndex = i * 3 + j;
+				if (characterIndex < m_chracterList.Count)
 				{
-					list.Add(m_chracterList[num2]);
+					rowCharacters.Add(m_chracterList[characterIndex]);
 				}
 				else
 				{
 					// Pads the last row so every row has exactly three entries. The cell for a
 					// null entry gets null.
-					list.Add(null);
+					rowCharacters.Add(null);
 				}
 			}
-			m_uiCharacterDataList.Add(new UICharacterData(list, isToggle: true));
+			m_uiCharacterDataList.Add(new UICharacterData(rowCharacters, isToggle: true));
 		}
 		m_uiCharacterList.SetScrollListData(m_uiCharacterDataList);
 		m_uiCharacterList.UpdateCurrentMoved();
@@ -133,17 +133,17 @@ public class UICharacterCombine : UIBase
 	/// </summary>
 	private int isCompareSortCharacterType(CharacterData dataA, CharacterData dataB)
 	{
-		bool num = 1 == ((ClientDataManager.Instance.GetCharacterCount(dataA.ID) > 0) ? 1 : 0);
-		bool flag = 1 == ((ClientDataManager.Instance.GetCharacterCount(dataB.ID) > 0) ? 1 : 0);
-		if (num && !flag)
+		bool isOwnedA = ClientDataManager.Instance.GetCharacterCount(dataA.ID) > 0;
+		bool isOwnedB = ClientDataManager.Instance.GetCharacterCount(dataB.ID) > 0;
+		if (isOwnedA && !isOwnedB)
 		{
 			return -1;
 		}
-		if (!num && flag)
+		if (!isOwnedA && isOwnedB)
 		{
 			return 1;
 		}
-		if (num && flag)
+		if (isOwnedA && isOwnedB)
 		{
 			return (dataA.ID <= dataB.ID) ? 1 : (-1);
 		}
@@ -166,17 +166,17 @@ public class UICharacterCombine : UIBase
 		// Looks for the next empty slot after filling one. If none is left, the price is shown and
 		// the button is enabled.
 		int index = 0;
-		bool flag = true;
+		bool isAllSlotsFilled = true;
 		for (int j = 0; j < m_combineSeletedItemList.Count; j++)
 		{
 			if (!m_combineSeletedItemList[j].IsSelected)
 			{
-				flag = false;
+				isAllSlotsFilled = false;
 				index = j;
 				break;
 			}
 		}
-		if (flag)
+		if (isAllSlotsFilled)
 		{
 			setCombineCurreny(cData.grade);
 			return;
@@ -188,36 +188,36 @@ public class UICharacterCombine : UIBase
 	public void UnSelectCharcterItem(CharacterData cData, bool isSelectedItem = false)
 	{
 		// A character that is in no slot is ignored, and no sound plays.
-		UICombineSeletedItem uICombineSeletedItem = m_combineSeletedItemList.Find((UICombineSeletedItem x) => x.ChracterData == cData);
-		if (null != uICombineSeletedItem)
+		UICombineSeletedItem selectedItem = m_combineSeletedItemList.Find((UICombineSeletedItem x) => x.ChracterData == cData);
+		if (null != selectedItem)
 		{
-			uICombineSeletedItem.UnSelectItem();
+			selectedItem.UnSelectItem();
 		}
 		else
 		{
 			return;
 		}
 		int index = 0;
-		bool flag = true;
-		// Walks from the end so that index finishes on the lowest empty slot. flag stays true only
-		// if no slot is still filled.
-		for (int num = m_combineSeletedItemList.Count - 1; num >= 0; num--)
+		bool isAllSlotsEmpty = true;
+		// Walks from the end so that index finishes on the lowest empty slot. isAllSlotsEmpty stays
+		// true only if no slot is still filled.
+		for (int i = m_combineSeletedItemList.Count - 1; i >= 0; i--)
 		{
-			if (!m_combineSeletedItemList[num].IsSelected)
+			if (!m_combineSeletedItemList[i].IsSelected)
 			{
-				index = num;
+				index = i;
 				m_combineSeletedItemList[index].setActiveOffImage(isActive: true);
 			}
 			else
 			{
-				flag = false;
+				isAllSlotsEmpty = false;
 			}
 		}
 		TMonoSingleton<SoundManager>.Instance.PlayFX(SoundType.UICharacterCombineDeselected);
 		// Only the lowest empty slot, the next one to fill, has its off image hidden.
 		m_combineSeletedItemList[index].setActiveOffImage(isActive: false);
 		m_combineButton.SetActive(value: false);
-		if (flag)
+		if (isAllSlotsEmpty)
 		{
 			m_imageCombineGrade.sprite = TMonoSingleton<SpriteManager>.Instance.GetGradeIconSprite(0);
 		}
@@ -225,11 +225,11 @@ public class UICharacterCombine : UIBase
 		// unselected.
 		if (isSelectedItem)
 		{
-			UICharacterData uICharacterData = m_uiCharacterDataList.Find((UICharacterData x) => x.m_characterDataList.Contains(cData));
-			int num2 = uICharacterData.m_characterDataList.FindIndex((CharacterData x) => x == cData);
-			if (num2 >= 0)
+			UICharacterData rowData = m_uiCharacterDataList.Find((UICharacterData x) => x.m_characterDataList.Contains(cData));
+			int column = rowData.m_characterDataList.FindIndex((CharacterData x) => x == cData);
+			if (column >= 0)
 			{
-				uICharacterData.ToggleArray[num2] = false;
+				rowData.ToggleArray[column] = false;
 			}
 			m_uiCharacterList.UpdateSelect();
 		}
@@ -296,13 +296,13 @@ public class UICharacterCombine : UIBase
 	/// </summary>
 	public bool CheckGrade(CharacterData cData)
 	{
-		List<UICombineSeletedItem> list = m_combineSeletedItemList.FindAll((UICombineSeletedItem x) => !(x.ChracterData == null));
-		if (list.Count > 0 && list[0].ChracterData.grade != cData.grade)
+		List<UICombineSeletedItem> filledSlots = m_combineSeletedItemList.FindAll((UICombineSeletedItem x) => x.ChracterData != null);
+		if (filledSlots.Count > 0 && filledSlots[0].ChracterData.grade != cData.grade)
 		{
-			UIMessagePopUp uIMessagePopUp = TMonoSingleton<UIManager>.Instance.Open(UIType.kMessagePopUp) as UIMessagePopUp;
-			if (uIMessagePopUp != null)
+			UIMessagePopUp messagePopUp = TMonoSingleton<UIManager>.Instance.Open(UIType.kMessagePopUp) as UIMessagePopUp;
+			if (messagePopUp != null)
 			{
-				uIMessagePopUp.SetMassegePopUp(BPMessageType.kOk, TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.stage.bonus.notice"), TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("character.ui.combine.error1"), TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.ui.ok"), "Cancel", "No");
+				messagePopUp.SetMassegePopUp(BPMessageType.kOk, TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.stage.bonus.notice"), TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("character.ui.combine.error1"), TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.ui.ok"), "Cancel", "No");
 			}
 			return false;
 		}
@@ -314,8 +314,7 @@ public class UICharacterCombine : UIBase
 	/// </summary>
 	public bool CheckCount()
 	{
-		List<UICombineSeletedItem> list = m_combineSeletedItemList.FindAll((UICombineSeletedItem x) => !(x.ChracterData == null));
-		return list.Count < 3;
+		return m_combineSeletedItemList.FindAll((UICombineSeletedItem x) => x.ChracterData != null).Count < 3;
 	}
 
 	public void CombineResult(List<string> uidList, int resultCharacterID)
@@ -328,11 +327,11 @@ public class UICharacterCombine : UIBase
 		});
 		resetSelected();
 		updateCharacterDataList();
-		TMonoSingleton<LogicDataManager>.Instance.CharacterDataStorage.CharacterDataDict.TryGetValue(resultCharacterID, out CharacterData value);
+		TMonoSingleton<LogicDataManager>.Instance.CharacterDataStorage.CharacterDataDict.TryGetValue(resultCharacterID, out CharacterData resultData);
 		// The result popup opens only if the result ID exists in character storage.
-		if (value != null)
+		if (resultData != null)
 		{
-			m_resultPopup.SetInfo(value);
+			m_resultPopup.SetInfo(resultData);
 		}
 	}
 
