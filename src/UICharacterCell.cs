@@ -113,7 +113,7 @@ public class UICharacterCell : MonoBehaviour
             m_count = 1;
         }
 
-        m_isCollected = Convert.ToBoolean(m_count > 0 ? 1 : 0);
+        m_isCollected = m_count > 0;
 
         if (!m_isCollected)
         {
@@ -143,7 +143,7 @@ public class UICharacterCell : MonoBehaviour
            
         }
 
-        m_textCount.gameObject.SetActive(Convert.ToBoolean(m_count >= 2 ? 1 : 0));
+        m_textCount.gameObject.SetActive(m_count >= 2);
         m_skillImage.gameObject.SetActive(m_isCollected);
         m_skillBack.gameObject.SetActive(m_isCollected);
         m_collectCharacterBack.gameObject.SetActive(!m_isCollected);

@@ -51,7 +51,7 @@ public class UICharacterColletionCell : MonoBehaviour
         int count = ClientDataManager.Instance.GetCharacterCount(cData.ID);
 
         // Owned characters show the enabled image. Unowned characters show the disabled one.
-        m_isCollected = Convert.ToBoolean(count > 0 ? 1 : 0);
+        m_isCollected = count > 0;
 
         m_imageDisableCharacter.gameObject.SetActive(!m_isCollected);
         m_imageEnableCharacter.gameObject.SetActive(m_isCollected);
