@@ -285,8 +285,8 @@ public class UICharacterSelect : UIBase
                 // The label is rewritten on every comparison. With two or more characters this
                 // replaces the enum name set by Open and OnClickSortItem.
                 m_textCurrentSortType.text = m_textSortColleted.GetComponent<StringBagElement>().GetString();
-                bool isCollectA = ((ClientDataManager.Instance.GetCharacterCount(dataA.ID)) > 0) == true ? true : false;
-                bool isCollectB = ((ClientDataManager.Instance.GetCharacterCount(dataB.ID) > 0) == true ? true : false);
+                bool isCollectA = ClientDataManager.Instance.GetCharacterCount(dataA.ID) > 0;
+                bool isCollectB = ClientDataManager.Instance.GetCharacterCount(dataB.ID) > 0;
 
                 if ((isCollectA == true) && (isCollectB == false))
                 {

@@ -226,7 +226,7 @@ public class UICurrency : UIBase
 
         // Unlimited life shows days and hours when a day or more remains (e.g. "2d 5h"), otherwise
         // hours and minutes as "HH:MM"; each branch redraws only when its shown pair changes.
-        m_isMaxLife = totalSecond == -1 ? true : false;
+        m_isMaxLife = totalSecond == -1;
         // 무제한
         if (isUnlimited)
         {

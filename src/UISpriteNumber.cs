@@ -56,7 +56,7 @@ public class UISpriteNumber : MonoBehaviour
 		}
 		// For Center, a digit count that is even or odd decides whether the centre falls between
 		// two digits or on a middle digit.
-		bool isEven = ( currentNumberList.Count % 2 == 0 )? true : false;
+		bool isEven = ( currentNumberList.Count % 2 == 0 );
 
 		//init
 		for (int i = 0; i < this.transform.childCount; i++) 

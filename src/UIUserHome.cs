@@ -281,7 +281,7 @@ public class UIUserHome : UIBase
     public void SetUserHome(FriendInfo fInfo)
     {
         bool nOn = true;
-        m_isMyhome = fInfo == null ? true : false;
+        m_isMyhome = fInfo == null;
         m_collectionPanel.SetActive(m_isMyhome);
         m_friendPanel.SetActive(!m_isMyhome);
 
