@@ -33,7 +33,6 @@ public class UIHeartItem : PooledScrollRectElement< UIHeartData >
     public override void Setup(int placement, List<UIHeartData> allData)
     {
 
-        bool isToogleIntaractable = true;
         // Out-of-range placements leave the item unchanged, including its previous m_currentData.
         if (placement < 0 || placement >= allData.Count)
         {
@@ -53,8 +52,7 @@ public class UIHeartItem : PooledScrollRectElement< UIHeartData >
 		if ( this.m_currentData.IsRequest == false && this.m_currentData.isInviteFriend == false )
 		{
 			this.m_sendDisableButton.SetActive ( allData[placement].IsSendAble == false );
-            // Same as IsSendAble, because the flag being compared against is always true.
-            this.m_heartToggle.interactable = (isToogleIntaractable == allData[placement].IsSendAble);
+            this.m_heartToggle.interactable = allData[placement].IsSendAble;
 		}
 
         this.m_sendButtons.SetActive (!this.m_currentData.IsRequest);

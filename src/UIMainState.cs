@@ -231,9 +231,7 @@ public class UIMainState : UIBase {
     /// </summary>
     bool isCloseAbleSidePanel()
     {
-        var temp = true;
-
-        return temp == m_animator.GetCurrentAnimatorStateInfo(0).IsName(m_sideIdleAniStr);
+        return m_animator.GetCurrentAnimatorStateInfo(0).IsName(m_sideIdleAniStr);
     }
 
     /// <summary>

@@ -97,8 +97,6 @@ public class UINoHeartLeft : UIPopupBase
     /// </summary>
     private void setLifeInfoButtons()
     {
-        bool    clientDataHasInfo    = true;
-
         // The full state is shown only when lives equal the configured maximum exactly; then the
         // buy button is hidden and the disabled button shown.
         var isLifeFull    = ClientDataManager.Instance.LifeInfo.Value == TMonoSingleton<LogicDataManager>.Instance.GameConstantsDataStorage.GameConstantsData.MaxLife;
@@ -108,7 +106,7 @@ public class UINoHeartLeft : UIPopupBase
         m_buttonBuyItemGo.SetActive(!m_buttonDisableItemGo.activeSelf);
 
         // FBでリクェストを送るボタンの設定
-        m_buttonAskFriendGo.SetActive(clientDataHasInfo == TMonoSingleton<SPASSNSManager>.Instance.IsLogin);
+        m_buttonAskFriendGo.SetActive(TMonoSingleton<SPASSNSManager>.Instance.IsLogin);
 
         // FBでログインボタンの設定
         m_buttonFacebookLoginGo.SetActive(!TMonoSingleton<SPASSNSManager>.Instance.IsLogin);

@@ -71,8 +71,7 @@ public class UITutorial : UIBase
 
 	public override bool OnBackPressed()
 	{
-		var bRet = true;
-		if( bRet == gameObject.activeSelf )
+		if( gameObject.activeSelf )
 			return true;
 
 		return false;

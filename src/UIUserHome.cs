@@ -280,7 +280,6 @@ public class UIUserHome : UIBase
     //Common
     public void SetUserHome(FriendInfo fInfo)
     {
-        bool nOn = true;
         m_isMyhome = fInfo == null;
         m_collectionPanel.SetActive(m_isMyhome);
         m_friendPanel.SetActive(!m_isMyhome);
@@ -294,7 +293,7 @@ public class UIUserHome : UIBase
             initFriendsHome(fInfo);
         }
         // The character show/hide buttons appear only in the player's own home.
-        m_buttonOnCharacter.transform.parent.gameObject.SetActive(nOn == m_isMyhome);
+        m_buttonOnCharacter.transform.parent.gameObject.SetActive(m_isMyhome);
 
     }
 
