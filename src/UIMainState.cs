@@ -522,19 +522,19 @@ public class UIMainState : UIBase {
         if (m_isActiveFriendMail)
         {
             m_noMessagePanelGo.gameObject.SetActive(m_uiMailFriendDataList.Count == 0);
-            m_mailBottomPanelGo.gameObject.SetActive(!(m_uiMailFriendDataList.Count == 0));
+            m_mailBottomPanelGo.gameObject.SetActive(m_uiMailFriendDataList.Count != 0);
         }
         else
         {
             m_noMessagePanelGo.gameObject.SetActive(m_uiMailPresentDataList.Count == 0);
-            m_mailBottomPanelGo.gameObject.SetActive(!(m_uiMailPresentDataList.Count == 0));
+            m_mailBottomPanelGo.gameObject.SetActive(m_uiMailPresentDataList.Count != 0);
         }
 
 
         m_textNewFriend.text = m_uiMailFriendDataList.Count.ToString();
         m_textNewPresent.text = m_uiMailPresentDataList.Count.ToString();
-        m_textNewFriend.transform.parent.gameObject.SetActive(!(m_uiMailFriendDataList.Count == 0));
-        m_textNewPresent.transform.parent.gameObject.SetActive(!(m_uiMailPresentDataList.Count == 0));
+        m_textNewFriend.transform.parent.gameObject.SetActive(m_uiMailFriendDataList.Count != 0);
+        m_textNewPresent.transform.parent.gameObject.SetActive(m_uiMailPresentDataList.Count != 0);
 
 
 
