@@ -268,7 +268,7 @@ public class UICurrency : UIBase
         {
             // From one hour up only "nH" with whole hours is shown, e.g. 4000 s gives 66 min and
             // "1H"; below that it is "MM:SS".
-            currentMinute = (int)(totalSecond / 60);
+            currentMinute = totalSecond / 60;
             hourValue = currentMinute / 60;
             if (hourValue > 0)
             {

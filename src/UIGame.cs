@@ -1009,7 +1009,7 @@ public class UIGame : UIBase
                 , GameManager.Instance.m_colorChangerItemUseCount
                 , GameManager.Instance.m_shuffleItemUseCount
                 , GameManager.Instance.m_itemCreateUseCount
-                , (int)GameManager.Instance.CurrentStage.Number
+                , GameManager.Instance.CurrentStage.Number
                 , "의견"
                 , GameManager.Instance.m_remainMovesForAnalytics
                 , GameManager.Instance.CurrentScore

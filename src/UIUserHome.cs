@@ -862,8 +862,8 @@ public class UIUserHome : UIBase
         // when a move would push the item past the grid.
         Vector3 moveDeltaValue = ped.position - ped.pressPosition;
 
-        int deltaX = (int)((float)moveDeltaValue.x / m_sellSizeX);
-        int deltaY = (int)((float)moveDeltaValue.y / m_sellSizeY);
+        int deltaX = (int)(moveDeltaValue.x / m_sellSizeX);
+        int deltaY = (int)(moveDeltaValue.y / m_sellSizeY);
 
         // Wall items may use 4 rows; furniture and rugs are limited to 3.
         int limitHeight = m_currentPlaceDecorationData.Type == (int)DecorationType.kWallDecoration ? 4 : 3;
