@@ -86,8 +86,7 @@ public class UICharacterGachaResultPopup : MonoBehaviour
 		// Shown before the Animator lookup, which finds only active components. The character
 		// prefab must have an Animator in its children. Play restarts Hello from time 0.
 		base.gameObject.SetActive(value: true);
-		Animator componentInChildren = m_charcterGo.GetComponentInChildren<Animator>();
-		componentInChildren.Play(AnimatorHash.Hello, -1, 0f);
+		m_charcterGo.GetComponentInChildren<Animator>().Play(AnimatorHash.Hello, -1, 0f);
 		(TMonoSingleton<UIManager>.Instance.GetUI(UIType.kCurrency) as UICurrency).UpdateCurrency(isInit: false);
 	}
 
