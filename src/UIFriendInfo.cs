@@ -191,10 +191,10 @@ public class UIFriendInfo : UIPopupBase
                 TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("uiheart.title.1"),
                 TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("uimessage.sendheart.success"),
                 TMonoSingleton<LogicDataManager>.Instance.StringBagStorage.GetString("common.ui.ok"));
-            List<string> testIDs = new List<string>();
-            testIDs.Add(m_UID);
+            List<string> friendUIDs = new List<string>();
+            friendUIDs.Add(m_UID);
 
-            TMonoSingleton<BPNetworkManager>.Instance.SendPlatformLife(testIDs, () =>
+            TMonoSingleton<BPNetworkManager>.Instance.SendPlatformLife(friendUIDs, () =>
             {
                 if (messagePopup != null)
                 {

@@ -235,15 +235,15 @@ public class UISpriteNumber : MonoBehaviour
 			for( int j = 0; j < currentNumberList.Count; j++ )
 			{
 				this.transform.GetChild(j).gameObject.SetActive ( true );
-				Sprite sprite2 = m_numberSprites[currentNumberList[j]];
-				this.transform.GetChild(j).GetComponent<Image>().sprite = sprite2;
-				float spriteResize2 = sprite2.rect.width / sprite2.rect.height;
-				RectTransform rt2 = this.transform.GetChild(j).GetComponent<RectTransform>();
-				float spriteHeight2 = this.GetComponent<RectTransform>().sizeDelta.y;
-				rt2.sizeDelta = new Vector2(spriteResize2 * spriteHeight2, spriteHeight2);
-				rt2.anchoredPosition = new Vector2(pivot, 0);
+				Sprite sprite = m_numberSprites[currentNumberList[j]];
+				this.transform.GetChild(j).GetComponent<Image>().sprite = sprite;
+				float spriteResize = sprite.rect.width / sprite.rect.height;
+				RectTransform rt = this.transform.GetChild(j).GetComponent<RectTransform>();
+				float spriteHeight = this.GetComponent<RectTransform>().sizeDelta.y;
+				rt.sizeDelta = new Vector2(spriteResize * spriteHeight, spriteHeight);
+				rt.anchoredPosition = new Vector2(pivot, 0);
 
-				pivot += rt2.sizeDelta.x;
+				pivot += rt.sizeDelta.x;
 			}
 		}
 	}

@@ -985,15 +985,15 @@ public class UIUserHome : UIBase
             case SortDecoType.kCollected:
                 {
                     m_textCurrentSortType.text = m_textSortColleted.GetComponent<StringBagElement>().GetString();
-                    bool A = (null != ClientDataManager.Instance.DecoInfoList.Find(x => x.DecoID == dataA.DecoID));
-                    bool B = (null != ClientDataManager.Instance.DecoInfoList.Find(x => x.DecoID == dataB.DecoID));
+                    bool isOwnedA = (null != ClientDataManager.Instance.DecoInfoList.Find(x => x.DecoID == dataA.DecoID));
+                    bool isOwnedB = (null != ClientDataManager.Instance.DecoInfoList.Find(x => x.DecoID == dataB.DecoID));
 
-                    if (A == true && B == false)
+                    if (isOwnedA == true && isOwnedB == false)
                         return -1;
-                    if (A == false && B == true)
+                    if (isOwnedA == false && isOwnedB == true)
                         return 1;
 
-                    if (A == true && B == true)
+                    if (isOwnedA == true && isOwnedB == true)
                     {
                         // Equal DecoIDs give 1 rather than 0, so the order of equal keys is not
                         // kept.
