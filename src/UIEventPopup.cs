@@ -56,10 +56,7 @@ public class UIEventPopup : UIPopupBase
             yield return null;
         }
 
-        if (!string.IsNullOrEmpty(www.error))
-        {
-        }
-        else
+        if (string.IsNullOrEmpty(www.error))
         {
             // The texture is loaded from the bundle under the URL's file name, e.g. ".../promo"
             // gives "promo".
