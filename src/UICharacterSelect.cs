@@ -60,10 +60,10 @@ public class UICharacterSelect : UIBase
 
     public override void Initialize()
     {
-        // The sort type is kept in PlayerPrefs and is 1 when nothing is stored.
+        // The sort type is kept in PlayerPrefs and is kCollected when nothing is stored.
         // OnChangeGradeToggle indexes m_sortCheckGos with this value minus one, so stored values
         // must start at 1.
-        m_currentCharacterSortType = (CharacterSortType)PlayerPrefs.GetInt(m_kCharacterSelectSortTypeKey, 1);
+        m_currentCharacterSortType = (CharacterSortType)PlayerPrefs.GetInt(m_kCharacterSelectSortTypeKey, (int)CharacterSortType.kCollected);
         m_chracterList = new List<CharacterData>();
         m_uiCharacterDataList = new List<UICharacterData>();
         m_characterCollectionDataList = new List<CharacterCollectionData>();

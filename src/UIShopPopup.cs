@@ -100,8 +100,8 @@ public class UIShopPopup : UIPopupBase {
 		instanceShopGemStock.Initialize();
 		instanceShopGemStock.SetItemContainer( type, value );
 		instanceShopGemStock.SetBonusContainer( type2, value2 );
-		// Passing 0, 0 for the bonus time hides the timed bonus on entries made here.
-		instanceShopGemStock.SetBonusTimeContainer( 0, 0 );
+		// Passing kNone for the bonus time hides the timed bonus on entries made here.
+		instanceShopGemStock.SetBonusTimeContainer( BPProtocol.RewardType.kNone, 0 );
 
 	}
 
@@ -112,7 +112,7 @@ public class UIShopPopup : UIPopupBase {
 		instanceShopGemStock.Initialize();
 		instanceShopGemStock.SetItemContainer( type, value );
 		instanceShopGemStock.SetBonusContainer( type2, value2 );
-		instanceShopGemStock.SetBonusTimeContainer( 0, 0 );
+		instanceShopGemStock.SetBonusTimeContainer( BPProtocol.RewardType.kNone, 0 );
 
 	}
 
