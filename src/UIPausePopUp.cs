@@ -162,7 +162,7 @@ public class UIPausePopUp : UIPopupBase
             // effect plays and the next screen waits 2 seconds so the effect can be seen.
             if (ClientDataManager.Instance.UnlimitedLife < DateTime.UtcNow)
             {
-                GameObject animObject = EffectManager.Instance.ShowEffect(EffectType.AppleDecreaseEffect, new Vector3(0.0f, 160.0f, 0.0f));
+                EffectManager.Instance.ShowEffect(EffectType.AppleDecreaseEffect, new Vector3(0.0f, 160.0f, 0.0f));
                 delay = 2.0f;
             }
 
@@ -199,7 +199,7 @@ public class UIPausePopUp : UIPopupBase
                 if (ClientDataManager.Instance.UnlimitedLife < DateTime.UtcNow)
                 {
                     delay = 2.0f;
-                    GameObject animObject = EffectManager.Instance.ShowEffect(EffectType.AppleDecreaseEffect, new Vector3(0.0f, 160.0f, 0.0f));
+                    EffectManager.Instance.ShowEffect(EffectType.AppleDecreaseEffect, new Vector3(0.0f, 160.0f, 0.0f));
                 }
 
                 TMonoSingleton<GameManager>.Instance.StartCoroutine(BPUtillity.SleepEndEvent(() => { 
@@ -217,7 +217,7 @@ public class UIPausePopUp : UIPopupBase
             float delay = 0.0f;
             if (ClientDataManager.Instance.UnlimitedLife < DateTime.UtcNow)
             {
-                GameObject animObject = EffectManager.Instance.ShowEffect(EffectType.AppleDecreaseEffect, new Vector3(0.0f, 160.0f, 0.0f));
+                EffectManager.Instance.ShowEffect(EffectType.AppleDecreaseEffect, new Vector3(0.0f, 160.0f, 0.0f));
                 delay = 2.0f;
             }
 
