@@ -234,7 +234,7 @@ public class UIRank : UIBase
     void createRankUser()
     {
         // Create RankUserPrefab.
-        GameObject rankUserObj = GameObject.Instantiate(TMonoSingleton<ResourceManager>.Instance.Load<GameObject>("Prefabs/UI/UIRankUser")) as GameObject;
+        GameObject rankUserObj = GameObject.Instantiate(TMonoSingleton<ResourceManager>.Instance.Load<GameObject>("Prefabs/UI/UIRankUser"));
 
         // Setting parenting.
         rankUserObj.transform.SetParent(m_contentTrans, false);
