@@ -90,13 +90,13 @@ public class UIMedalRankItem : PooledScrollRectElement<UIMedalRankData>
 
             // True when the friend is absent from the sent list, meaning a heart can still be sent
             // today.
-            bool isSended =
+            bool canSendHeart =
                 (ClientDataManager.Instance.LifeSendInfo.LifeSendFriendInfos.Find(x => x.UID == m_fInfo.UID) ==
                  null);
 
             m_buttonUserHomeGo.SetActive(true);
-            m_buttonDisableHeartGo.SetActive(!isSended);
-            m_buttonSendHeartGo.SetActive(isSended);
+            m_buttonDisableHeartGo.SetActive(!canSendHeart);
+            m_buttonSendHeartGo.SetActive(canSendHeart);
 
             m_imageCharacter.sprite =
                 SpriteManager.Instance.GetCharacterSprite(info.DataID);

@@ -65,8 +65,8 @@ public class UISpriteNumber : MonoBehaviour
 		}
 
 		float pivot;
-		float value1 = 0;
-		float value2 = 0;
+		float leftWidth = 0;
+		float rightWidth = 0;
 		// The middle index is Count/2. For 4 digits, children 0-1 are the left half and 2-3 the
 		// right half.
 		int inputValueMiddle = currentNumberList.Count / 2;
@@ -76,14 +76,14 @@ public class UISpriteNumber : MonoBehaviour
 			{
 				for( int j = currentNumberList.Count - 1; j >= 0; j-- )
 				{
-					GameObject obj = this.transform.GetChild( j ).gameObject;
-					obj.SetActive ( true );
+					GameObject digitGo = this.transform.GetChild( j ).gameObject;
+					digitGo.SetActive ( true );
 					Sprite sprite = m_numberSprites[currentNumberList[j]];
-					obj.GetComponent<Image>().sprite = sprite;
+					digitGo.GetComponent<Image>().sprite = sprite;
 					// Each digit keeps its sprite's aspect ratio at this object's height. A 50x100
 					// sprite at height 40 gets width 20.
 					float spriteResize = sprite.rect.width / sprite.rect.height;
-					RectTransform rt = obj.GetComponent<RectTransform>();
+					RectTransform rt = digitGo.GetComponent<RectTransform>();
 					float spriteHeight = this.GetComponent<RectTransform>().sizeDelta.y;
 					rt.sizeDelta = new Vector2(spriteResize * spriteHeight, spriteHeight);
 				}
@@ -92,17 +92,17 @@ public class UISpriteNumber : MonoBehaviour
 
 				for(int i = 0; i < inputValueMiddle; i++)
 				{
-					value1 = value1 + this.transform.GetChild(i).GetComponent<RectTransform>().rect.width;
+					leftWidth = leftWidth + this.transform.GetChild(i).GetComponent<RectTransform>().rect.width;
 				}
 
 				for(int i = inputValueMiddle; i < currentNumberList.Count; i++)
 				{
-					value2 =  value2 + this.transform.GetChild(i).GetComponent<RectTransform>().rect.width;
+					rightWidth =  rightWidth + this.transform.GetChild(i).GetComponent<RectTransform>().rect.width;
 				}
 				// Placement runs from the rightmost digit leftwards, starting at the right half's
 				// total width. After the middle digit the pivot resets to 0, so it assumes
 				// right-edge pivots on the children.
-				pivot = value2;
+				pivot = rightWidth;
 
 				for(int j = currentNumberList.Count - 1; j >= 0; j--)
 				{
@@ -133,30 +133,30 @@ public class UISpriteNumber : MonoBehaviour
 			{
 				for( int j = currentNumberList.Count - 1; j >= 0; j-- )
 				{
-					GameObject obj = this.transform.GetChild( j ).gameObject;
-					obj.SetActive ( true );
+					GameObject digitGo = this.transform.GetChild( j ).gameObject;
+					digitGo.SetActive ( true );
 					Sprite sprite = m_numberSprites[currentNumberList[j]];
-					obj.GetComponent<Image>().sprite = sprite;
+					digitGo.GetComponent<Image>().sprite = sprite;
 					float spriteResize = sprite.rect.width / sprite.rect.height;
-					RectTransform rt = obj.GetComponent<RectTransform>();
+					RectTransform rt = digitGo.GetComponent<RectTransform>();
 					float spriteHeight = this.GetComponent<RectTransform>().sizeDelta.y;
 					rt.sizeDelta = new Vector2(spriteResize * spriteHeight, spriteHeight);
 				}
 
 				for(int i = 0; i < inputValueMiddle; i++)
 				{
-					value1 = value1 + this.transform.GetChild(i).GetComponent<RectTransform>().rect.width;
+					leftWidth = leftWidth + this.transform.GetChild(i).GetComponent<RectTransform>().rect.width;
 				}
 
 				// With an odd count the middle digit straddles the centre, so half of its width
 				// goes to each side. For widths 20,30,20 the start is 20+15=35.
-				value1 = value1 + this.transform.GetChild(inputValueMiddle).GetComponent<RectTransform>().rect.width/2;
+				leftWidth = leftWidth + this.transform.GetChild(inputValueMiddle).GetComponent<RectTransform>().rect.width/2;
 				for(int i = inputValueMiddle + 1; i < currentNumberList.Count; i++)
 				{
-					value2 =  value2 + this.transform.GetChild(i).GetComponent<RectTransform>().rect.width;
+					rightWidth =  rightWidth + this.transform.GetChild(i).GetComponent<RectTransform>().rect.width;
 				}
-				value2 = value2 + this.transform.GetChild(inputValueMiddle).GetComponent<RectTransform>().rect.width/2;
-				pivot = value2;
+				rightWidth = rightWidth + this.transform.GetChild(inputValueMiddle).GetComponent<RectTransform>().rect.width/2;
+				pivot = rightWidth;
 
 				for(int j = currentNumberList.Count - 1; j >= 0; j--)
 				{

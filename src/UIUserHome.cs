@@ -231,9 +231,9 @@ public class UIUserHome : UIBase
             m_decorationDict.Add((DecorationType)i, new List<DecorationData>());
         }
 
-        foreach (KeyValuePair<int, DecorationData> index in LogicDataManager.Instance.DecorationDataStorage.DecorationDataDict)
+        foreach (KeyValuePair<int, DecorationData> kv in LogicDataManager.Instance.DecorationDataStorage.DecorationDataDict)
         {
-            m_decorationDict[(DecorationType)index.Value.Type].Add(index.Value);
+            m_decorationDict[(DecorationType)kv.Value.Type].Add(kv.Value);
         }
 
         m_currentSortDecoType = (SortDecoType)PlayerPrefs.GetInt("m_currentDecoSortType", (int)SortDecoType.kCollected);
