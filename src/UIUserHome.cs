@@ -231,9 +231,9 @@ public class UIUserHome : UIBase
             m_decorationDict.Add((DecorationType)i, new List<DecorationData>());
         }
 
-        foreach (KeyValuePair<int, DecorationData> index in LogicDataManager.Instance.DecorationDataStorage.DecorationDataDict)
+        foreach (KeyValuePair<int, DecorationData> kv in LogicDataManager.Instance.DecorationDataStorage.DecorationDataDict)
         {
-            m_decorationDict[(DecorationType)index.Value.Type].Add(index.Value);
+            m_decorationDict[(DecorationType)kv.Value.Type].Add(kv.Value);
         }
 
         m_currentSortDecoType = (SortDecoType)PlayerPrefs.GetInt("m_currentDecoSortType", (int)SortDecoType.kCollected);
@@ -280,8 +280,7 @@ public class UIUserHome : UIBase
     //Common
     public void SetUserHome(FriendInfo fInfo)
     {
-        bool nOn = true;
-        m_isMyhome = fInfo == null ? true : false;
+        m_isMyhome = fInfo == null;
         m_collectionPanel.SetActive(m_isMyhome);
         m_friendPanel.SetActive(!m_isMyhome);
 
@@ -294,7 +293,7 @@ public class UIUserHome : UIBase
             initFriendsHome(fInfo);
         }
         // The character show/hide buttons appear only in the player's own home.
-        m_buttonOnCharacter.transform.parent.gameObject.SetActive(nOn == m_isMyhome);
+        m_buttonOnCharacter.transform.parent.gameObject.SetActive(m_isMyhome);
 
     }
 
@@ -863,8 +862,8 @@ public class UIUserHome : UIBase
         // when a move would push the item past the grid.
         Vector3 moveDeltaValue = ped.position - ped.pressPosition;
 
-        int deltaX = (int)((float)moveDeltaValue.x / m_sellSizeX);
-        int deltaY = (int)((float)moveDeltaValue.y / m_sellSizeY);
+        int deltaX = (int)(moveDeltaValue.x / m_sellSizeX);
+        int deltaY = (int)(moveDeltaValue.y / m_sellSizeY);
 
         // Wall items may use 4 rows; furniture and rugs are limited to 3.
         int limitHeight = m_currentPlaceDecorationData.Type == (int)DecorationType.kWallDecoration ? 4 : 3;
@@ -986,15 +985,15 @@ public class UIUserHome : UIBase
             case SortDecoType.kCollected:
                 {
                     m_textCurrentSortType.text = m_textSortColleted.GetComponent<StringBagElement>().GetString();
-                    bool A = (null != ClientDataManager.Instance.DecoInfoList.Find(x => x.DecoID == dataA.DecoID));
-                    bool B = (null != ClientDataManager.Instance.DecoInfoList.Find(x => x.DecoID == dataB.DecoID));
+                    bool isOwnedA = (null != ClientDataManager.Instance.DecoInfoList.Find(x => x.DecoID == dataA.DecoID));
+                    bool isOwnedB = (null != ClientDataManager.Instance.DecoInfoList.Find(x => x.DecoID == dataB.DecoID));
 
-                    if (A == true && B == false)
+                    if (isOwnedA == true && isOwnedB == false)
                         return -1;
-                    if (A == false && B == true)
+                    if (isOwnedA == false && isOwnedB == true)
                         return 1;
 
-                    if (A == true && B == true)
+                    if (isOwnedA == true && isOwnedB == true)
                     {
                         // Equal DecoIDs give 1 rather than 0, so the order of equal keys is not
                         // kept.
