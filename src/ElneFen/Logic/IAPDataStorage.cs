@@ -10,7 +10,7 @@ namespace ElneFen.Logic
 		/// Table name only; local loads prefix the caller's path.
 		/// </summary>
 		public const string m_kPlistFileName = "IAP";
-		private Dictionary<int, IAPData> m_dailyRewardData;
+		private Dictionary<int, IAPData> m_iapDataDict;
 		
 		public IAPDataStorage(string path, bool useLocalData = false)
 		{
@@ -28,18 +28,18 @@ namespace ElneFen.Logic
 		
 		public Dictionary<int, IAPData> IAPDataDict
 		{
-			get { return m_dailyRewardData; }
+			get { return m_iapDataDict; }
 		}
 		
 		public override void Load(PList plist)
 		{
-			m_dailyRewardData = new Dictionary<int, IAPData> ();
+			m_iapDataDict = new Dictionary<int, IAPData> ();
 			
 			foreach (var item in plist)
 			{
 				// Keys must parse as integers; a duplicate key throws.
 				var key = int.Parse(item.Key);
-				m_dailyRewardData.Add(key, IAPData.LoadFromPlist((PList)item.Value));
+				m_iapDataDict.Add(key, IAPData.LoadFromPlist((PList)item.Value));
 			}
 		}
 	}
