@@ -188,18 +188,16 @@ public class SPASSNSManager : PelbeLor.Library.TMonoSingleton<SPASSNSManager>
                 // An error result may carry an "error" object with a "type" string; only an
                 // OAuthException (an invalid token) logs out and wipes client data. Every error
                 // reports failure.
-                object errorValue = null;
-                object typeValue = null;
-                var errorObj = result.ResultDictionary != null && result.ResultDictionary.TryGetValue("error", out errorValue)
-                    ? errorValue as Dictionary<string, object> : null;
-                string type = errorObj != null && errorObj.TryGetValue("type", out typeValue) ? typeValue as string : null;
+                object errorObj = null;
+                object type = null;
+                if (result.ResultDictionary != null && result.ResultDictionary.TryGetValue("error", out errorObj) && errorObj is Dictionary<string, object>)
+                    ((Dictionary<string, object>)errorObj).TryGetValue("type", out type);
                 if ("OAuthException".Equals(type))
                 {                  
                         LogOut();
                         ClientDataManager.Instance.DeleteClientData();               
-                        failCallBack();
                 }
-                else failCallBack();
+                failCallBack();
             }
             else
             {               

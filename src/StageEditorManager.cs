@@ -465,14 +465,14 @@ public class StageEditorManager : TMonoSingleton<StageEditorManager>
             m_currentTileView.SetOverlay(null);
         }
 
-        // Kind 22 gets no base sprite, so the previous sprite stays in the view.
+        // A conveyor belt gets no base sprite, so the previous sprite stays in the view.
         if (tInfo.kind != (int)TileKind.ConveyorBelt)
         {
             m_currentTileView.SetSprite(TileSpriteManager.Instance.GetBaseSprite((TileKind)tInfo.kind, (TileColorInfo)m_currentTileInfo.color, tInfo.count));
 
             if (tInfo.kind == (int)TileKind.normal_timebomb)
             {
-                // The countdown text for kind 3 is always drawn with the none colour, whatever
+                // The countdown text for a time bomb is always drawn with the none colour, whatever
                 // colour the tile has.
                 m_currentTileView.SetCountdownText((int)tInfo.count, TileColorInfo.none);
             }
