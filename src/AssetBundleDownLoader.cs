@@ -53,9 +53,9 @@ public class AssetBundleDownLoader : TMonoSingleton<AssetBundleDownLoader>
     // 서버버전 체크용 
     public void SetURL(String url, string url2)
     {
-        // Both mirrors get the same "Android/" folder, and m_url starts on the first mirror.
-        url = url + "Android/";
-        url2 = url2 + "Android/";
+        // Both mirrors get the platform's folder, and m_url starts on the first mirror.
+        url = url + GetPlatformName() + "/";
+        url2 = url2 + GetPlatformName() + "/";
         m_url = url;
         m_firsturl = url;
         m_secondurl = url2;

@@ -72,21 +72,18 @@ public class EditorLineBlockPopUp : MonoBehaviour {
         transform.localPosition = new Vector3(pos.x, m_kInitPosY, 0);
 
         List<int> colList = null;
-        // Stored indices skip empty next blocks. The loop moves an offset past each empty slot to
-        // find the toggle; for example, with slot 1 empty, stored index 1 maps to toggle 2.
+        // Stored indices skip empty next blocks, as OnChangeValuse counts them; for example, with
+        // slot 1 empty, stored index 1 maps to toggle 2.
         if(m_lineDict != null && m_lineDict.TryGetValue(colNum, out colList)) {
             for(int i = 0; i < m_kItemMaxNum; i++) {
                 m_toggleList[i].isOn = false;
             }
-            int unValidValue = 0;
+            int checkNext = 0;
             if(colList != null) {
-                for(int i = 0; i < colList.Count; i++) {
-                    if(m_nextBlockList[colList[i] + unValidValue].m_tileInfo.kind == (int)TileKind.none) {
-                        unValidValue++;
-                        i--;
-                    }
-                    else {
-                        m_toggleList[colList[i] + unValidValue].isOn = true;
+                for(int i = 0; i < m_kItemMaxNum; i++) {
+                    if(m_nextBlockList[i].m_tileInfo.kind != (int)TileKind.none) {
+                        m_toggleList[i].isOn = colList.Contains(checkNext);
+                        checkNext++;
                     }
                 }
             }

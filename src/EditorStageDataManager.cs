@@ -14,7 +14,7 @@ using PelbeLor.Library;
 public class EditorStageDataManager : TMonoSingleton<EditorStageDataManager>
 {
     #region Field & Property
-    // AssetBundleDownLoader.SetURL reads every bundle from the Android folder.
+    // AssetBundleDownLoader.SetURL reads the bundles from the platform's folder, here Android's.
     private const string m_kStageDataFolder = "BundleFiles/Android/stagedata/";
     private const string m_kStageDataFileName = "StageData.bytes";
     private const string m_kBonusStageDataFileName = "BonusStageData.bytes";

@@ -93,8 +93,8 @@ public class SPASSNSManager : PelbeLor.Library.TMonoSingleton<SPASSNSManager>
 	{
 		if (FB.IsInitialized)
 		{
-			// The retry count is reset only once initialisation has been seen, so each fresh Login
-			// call after that gets the full three retries.
+			// The retry count is reset once initialisation has been seen or the retries are given
+			// up, so each fresh Login call after that gets the full three retries.
 			m_responseCount = 0;
             CallFBLogin(resultCallBack, FailCallBack);
 		}
@@ -103,9 +103,13 @@ public class SPASSNSManager : PelbeLor.Library.TMonoSingleton<SPASSNSManager>
 			Action action = delegate
 			{
 				m_responseCount++;
-				// After more than three retries Login gives up silently; neither the result nor
-				// the fail callback is invoked.
-				if (m_responseCount > m_kResponseLimit) return;
+				// After more than three retries Login gives up and calls the fail callback.
+				if (m_responseCount > m_kResponseLimit)
+				{
+					m_responseCount = 0;
+					if (FailCallBack != null) FailCallBack();
+					return;
+				}
 				Login(resultCallBack, FailCallBack);
 			};
 			CallFBInit(action);

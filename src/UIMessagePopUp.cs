@@ -265,9 +265,9 @@ public class UIMessagePopUp : UIPopupBase
         }
         else
         {
-            // An explicit X action runs before Close, the reverse order of the other buttons.
-            m_actionXbutton();
+            // Close runs before the X action, as for the other buttons.
             Close();
+            m_actionXbutton();
         }
     }
 

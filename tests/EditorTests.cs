@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using BPProtocol;
 using PelbeLor.Library;
 using TMPro;
@@ -119,6 +120,31 @@ public class EditorTests
         Assert.Equal(2, portals.Length);
         Assert.Equal(portals[0].ID, portals[1].ID);
         Assert.Equal(new[] { "In 0 0", "Out 2 1" }, System.Array.ConvertAll(portals, x => x.PortalType + " " + x.Row + " " + x.Column));
+    }
+
+    /// <summary>
+    /// A column's allowed blocks are stored counted over the non-empty next blocks; reopening the column
+    /// turns on the same blocks, past an empty slot between them.
+    /// </summary>
+    [Fact]
+    public void AColumnReopensWithTheBlocksItAllowedPastAnEmptyNextBlock()
+    {
+        // Stage 1's next blocks are red, blue and green; yellow and purple go in after an empty slot.
+        BootEditor();
+        GameRun.Send("Canvas/TypePanel/MainPanel/normal", "set_isOn", true);
+        GameRun.Send("Canvas/ColorPanel/MainPanel/Toggle" + (int)TileColorInfo.Yellow, "set_isOn", true);
+        GameRun.Send("Canvas/NextBlockPanel/MainPanel/TileButton(Clone)#5", "OnClick");
+        GameRun.Send("Canvas/ColorPanel/MainPanel/Toggle" + (int)TileColorInfo.Purple, "set_isOn", true);
+        GameRun.Send("Canvas/NextBlockPanel/MainPanel/TileButton(Clone)#6", "OnClick");
+        // Column 0 allows all but green and yellow.
+        GameRun.Send("Canvas/StagePanel/ColumnToggles/Toggle0", "set_isOn", true);
+        GameRun.Send("PopUpCanvas/LineBlockPopUp/MainPanel/TileButton2", "set_isOn", false);
+        GameRun.Send("PopUpCanvas/LineBlockPopUp/MainPanel/TileButton4", "set_isOn", false);
+        GameRun.Send("Canvas/StagePanel/ColumnToggles/Toggle0", "set_isOn", false);
+
+        GameRun.Send("Canvas/StagePanel/ColumnToggles/Toggle0", "set_isOn", true);
+        Assert.Equal(new[] { true, true, false, false, false, true, false, false, false },
+            Enumerable.Range(0, 9).Select(i => Host.Find("PopUpCanvas/LineBlockPopUp/MainPanel/TileButton" + i).GetComponent<UnityEngine.UI.Toggle>().isOn).ToArray());
     }
 
     /// <summary>

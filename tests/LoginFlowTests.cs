@@ -217,6 +217,23 @@ public class LoginFlowTests
     }
 
     [Fact]
+    public void AMessageThatTheXButtonOpensStaysOpenForItsOwnButtons()
+    {
+        GameRun.BootToLoginScreen();
+        bool ok = false;
+        UIMessagePopUp popUp = (UIMessagePopUp)TMonoSingleton<UIManager>.Instance.Open(UIType.kMessagePopUp);
+        popUp.SetMassegePopUp(BPMessageType.kOkAndCancel, message: "first", actionXButton: () =>
+            ((UIMessagePopUp)TMonoSingleton<UIManager>.Instance.Open(UIType.kMessagePopUp)).SetMassegePopUp(message: "second", actionOk: () => ok = true));
+
+        GameRun.Send(kMessagePopup, "OnclickXbutton");
+        GameRun.RunUntil(() => false, 2f);
+        Assert.True(Host.Find(kMessagePopup).activeSelf);
+        Assert.Equal("second", PopupMessage());
+        GameRun.Send(kMessagePopup, "OnClickOk");
+        Assert.True(ok);
+    }
+
+    [Fact]
     public void ConnectionFailureOffersARetryThatResendsTheRequest()
     {
         GameRun.BootToLoginScreen();
